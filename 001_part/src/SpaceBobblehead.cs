@@ -1,0 +1,54 @@
+using System.Collections;
+using UnityEngine;
+using ModWobblyLife;
+
+/// <summary>
+/// While released, it keeps torquing itself upright about world up, keeping its current yaw;
+/// grabbing stops this.
+/// </summary>
+public class SpaceBobblehead : MonoBehaviour, IGrabInteract, IModGrabbable
+{
+    private int grabRefCount;
+
+    private Coroutine fixedUpdateCoroutine;
+
+    public void OnPlayerArmGrab(PlayerCharacter character, RagdollHandJoint handJoint)
+    {
+        grabRefCount++;
+        // Only the first hand stops the righting; further hands only add to the count.
+        if (grabRefCount == 1 && fixedUpdateCoroutine != null)
+        {
+            StopCoroutine(fixedUpdateCoroutine);
+            fixedUpdateCoroutine = null;
+        }
+    }
+
+    public void OnPlayerArmRelease(PlayerCharacter character, RagdollHandJoint handJoint)
+    {
+        grabRefCount--;
+        // Righting restarts on every release, whatever grabRefCount is. StartCoroutine cannot run
+        // on an inactive object.
+        if (fixedUpdateCoroutine == null && base.gameObject.activeInHierarchy)
+        {
+            fixedUpdateCoroutine = StartCoroutine(FixedUpdatePhysics());
+        }
+    }
+
+    private IEnumerator FixedUpdatePhysics()
+    {
+        WaitForFixedUpdate fixedUpdate = new WaitForFixedUpdate();
+        Rigidbody rigidbody = GetComponent<Rigidbody>();
+        while (true)
+        {
+            yield return fixedUpdate;
+            Quaternion quaternion = Quaternion.Euler(new Vector3(0f, base.transform.eulerAngles.y, 0f));
+            Vector3 vector = HawkMathUtils.ComputeTorque(rigidbody, quaternion, 5.65f, 0.1f);
+            rigidbody.AddTorque(vector);
+        }
+    }
+
+    public bool IsGrabbable()
+    {
+        return true;
+    }
+}

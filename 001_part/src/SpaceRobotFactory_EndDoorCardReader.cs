@@ -1,0 +1,78 @@
+using HawkNetworking;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.Events;
+
+internal class SpaceRobotFactory_EndDoorCardReader : HawkNetworkSubBehaviour
+{
+	private byte RPC_CLIENT_SET_ACTIVATED;
+
+	[SerializeField]
+	private AssetReference cardPrefab;
+
+	[SerializeField]
+	private ColliderTriggerEvent deliveryTrigger;
+
+	[SerializeField]
+	private GameObject[] showOnceActivated;
+
+	[SerializeField]
+	private GameObject[] hideOnceActivated;
+
+	[SerializeField]
+	private AutomaticDoor automaticDoor;
+
+	private bool bActivated;
+
+	public override void RegisterRPCs(HawkNetworkObject networkObject)
+	{
+		base.RegisterRPCs(networkObject);
+		RPC_CLIENT_SET_ACTIVATED = networkObject.RegisterRPC(ClientSetActivated, RPCValidateMask.Server);
+	}
+
+	public override void NetworkStart(HawkNetworkObject networkObject)
+	{
+		base.NetworkStart(networkObject);
+		deliveryTrigger.onTriggerEnter.AddListener(OnDeliveryTriggerEnter);
+	}
+
+	private void OnDeliveryTriggerEnter(ColliderTriggerEvent triggerEvent, Collider collider)
+	{
+		// Entries are ignored once the reader is activated or while there is no network object, so
+		// only one card can ever trigger it.
+		if (!bActivated && !(networkObject == null))
+		{
+			DynamicObject componentInParent = collider.GetComponentInParent<DynamicObject>();
+			// A card counts only if it is active and its raw asset id matches the GUID of the
+			// configured card prefab.
+			if ((bool)componentInParent && componentInParent.gameObject.activeInHierarchy && cardPrefab != null && cardPrefab.AssetGUID == componentInParent.GetAssetIdRaw())
+			{
+				bActivated = true;
+				if ((bool)automaticDoor)
+				{
+					automaticDoor.Set(activated: true);
+				}
+				VanishComponent.VanishAndDestroy(componentInParent.gameObject);
+				// Sent to the server and all clients so every peer, host included, swaps the shown
+				// and hidden objects.
+				networkObject.SendRPC(RPC_CLIENT_SET_ACTIVATED, true, RPCRecievers.ServerAndClients);
+			}
+		}
+	}
+
+	private void ClientSetActivated(HawkNetReader reader, HawkRPCInfo info)
+	{
+		// The sent bool is never read; receiving this RPC always means activated.
+		bool flag = true;
+		GameObject[] array = showOnceActivated;
+		foreach (GameObject gameObject in array)
+		{
+			gameObject.SetActive(flag);
+		}
+		array = hideOnceActivated;
+		foreach (GameObject gameObject2 in array)
+		{
+			gameObject2.SetActive(!flag);
+		}
+	}
+}

@@ -1,0 +1,428 @@
+using System.Collections;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using FMODUnity;
+using Game;
+using HawkNetworking;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.Localization;
+using UnityEngine.ResourceManagement.AsyncOperations;
+
+internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCustomizeShop
+{
+	private byte RPC_CLIENT_PLAYER_VEHICLE_ENTERED_SHOP;
+
+	private byte RPC_CLIENT_PLAYER_VEHICLE_EXITED_SHOP;
+
+	private byte RPC_SERVER_REQUEST_CANCEL;
+
+	private byte RPC_SERVER_REQUEST_APPLY;
+
+	private byte RPC_CLIENT_SET_IN_USE;
+
+	[SerializeField]
+	private VehicleTriggerEvent vehicleTriggerEvent;
+
+	[SerializeField]
+	private VehicleTriggerEvent ensureOnlyOneVehicleTriggerEvent;
+
+	[SerializeField]
+	private AssetReference customizeShopDisplayPrefab;
+
+	[SerializeField]
+	private AssetReference overrideUIPrefab;
+
+	[SerializeField]
+	private VehicleTriggerEventNetworked notificationTrigger;
+
+	[SerializeField]
+	private GameObject[] showWhenInUse;
+
+	[SerializeField]
+	private GameObject[] showWhenNotInUse;
+
+	[SerializeField]
+	private LocalizedString nonPersonalVehicleText;
+
+	[SerializeField]
+	private LocalizedString nonCustomizableVehicleText;
+
+	[SerializeField]
+	private LocalizedString nonSpaceShipVehicleText;
+
+	private PlayerVehicle activeVehicle;
+
+	private PlayerVehicle waitingForVehicleToLeave;
+
+	private PlayerController activeController;
+
+	private VehicleCustomizeShopDisplay activeDisplay;
+
+	private Coroutine serverTriggerCoroutine;
+
+	private bool bInUse;
+
+	private bool bSpawningDisplay;
+
+	[SerializeField]
+	private int cost = 50;
+
+	protected override void OnDestroy()
+	{
+		base.OnDestroy();
+	}
+
+	protected override void RegisterRPCs(HawkNetworkObject networkObject)
+	{
+		base.RegisterRPCs(networkObject);
+		RPC_CLIENT_PLAYER_VEHICLE_ENTERED_SHOP = networkObject.RegisterRPC(ClientPlayerVehicleEnteredShop, RPCValidateMask.SERVER);
+		RPC_CLIENT_PLAYER_VEHICLE_EXITED_SHOP = networkObject.RegisterRPC(ClientPlayerVehicleExitedShop, RPCValidateMask.SERVER);
+		RPC_SERVER_REQUEST_CANCEL = networkObject.RegisterRPC(ServerRequestCancel);
+		RPC_SERVER_REQUEST_APPLY = networkObject.RegisterRPC(ServerRequestApply);
+		RPC_CLIENT_SET_IN_USE = networkObject.RegisterRPC(ClientSetInUse, RPCValidateMask.SERVER);
+	}
+
+	protected override void NetworkStart(HawkNetworkObject networkObject)
+	{
+		base.NetworkStart(networkObject);
+		vehicleTriggerEvent.onVehicleEntered += OnVehicleEnteredShopTrigger;
+		vehicleTriggerEvent.onVehicleExited += OnVehicleExitedShopTrigger;
+		notificationTrigger.onVehicleEntered += OnNotficationVehicleEntered;
+		notificationTrigger.onVehicleExited += OnNotficationVehicleExited;
+		UpdateInUse(bInUse: false);
+	}
+
+	private IEnumerator ServerEnterTriggerEnumerator()
+	{
+		List<PlayerVehicle> vehicles = vehicleTriggerEvent.GetVehicles();
+		while (waitingForVehicleToLeave ? true : false)
+		{
+			yield return null;
+		}
+		yield return new WaitForSeconds(1f);
+		do
+		{
+			yield return null;
+		}
+		while (vehicles.Count != 0 && !ContainsValidPersonalVehicleWithOwner(vehicles, out _));
+		PlayerVehicle inUseVehicle = null;
+		if (ContainsValidPersonalVehicleWithOwner(vehicles, out inUseVehicle) && ensureOnlyOneVehicleTriggerEvent.GetVehicles().Count == 1)
+		{
+			PlayerController driverPlayerController = inUseVehicle.GetDriverPlayerController();
+			ServerEnterShop(inUseVehicle, driverPlayerController);
+			inUseVehicle.SetLockMovement(this, bLockMovement: true);
+		}
+		while (InUse())
+		{
+			yield return null;
+		}
+		yield return null;
+		if ((bool)inUseVehicle && inUseVehicle.gameObject.activeInHierarchy)
+		{
+			waitingForVehicleToLeave = inUseVehicle;
+			inUseVehicle.SetLockMovement(this, bLockMovement: false);
+		}
+		serverTriggerCoroutine = null;
+	}
+
+	private void UpdateInUse(bool bInUse)
+	{
+		if (showWhenInUse != null)
+		{
+			GameObject[] array = showWhenInUse;
+			foreach (GameObject gameObject in array)
+			{
+				if ((bool)gameObject)
+				{
+					gameObject.SetActive(bInUse);
+				}
+			}
+		}
+		if (showWhenNotInUse != null)
+		{
+			GameObject[] array = showWhenNotInUse;
+			foreach (GameObject gameObject2 in array)
+			{
+				if ((bool)gameObject2)
+				{
+					gameObject2.SetActive(!bInUse);
+				}
+			}
+		}
+	}
+
+	private void ServerEnterShop(PlayerVehicle playerVehicle, PlayerController driverController)
+	{
+		if (InUse())
+		{
+			Debug.LogError("The shop is already in use!");
+			return;
+		}
+		activeVehicle = playerVehicle;
+		activeController = driverController;
+		PlayerVehicleDestructable component = activeVehicle.GetComponent<PlayerVehicleDestructable>();
+		if ((bool)component)
+		{
+			component.ServerResetVehicle();
+		}
+		playerVehicle.SetIndestructable(this, bIndestructable: true);
+		activeController.onServerPlayerDestroyed += OnServerShopPlayerDestroyed;
+		networkObject.SendRPC(RPC_CLIENT_PLAYER_VEHICLE_ENTERED_SHOP, driverController.networkObject.GetOwner(), playerVehicle.networkObject.GetNetworkID(), driverController.networkObject.GetNetworkID());
+		networkObject.SendRPC(RPC_CLIENT_SET_IN_USE, bReliable: true, RPCRecievers.ALL, bInUse: true);
+	}
+
+	private void ServerExitShop()
+	{
+		if (networkObject == null || !networkObject.IsServer())
+		{
+			return;
+		}
+		if (!activeController || !activeVehicle)
+		{
+			return;
+		}
+		activeController.onServerPlayerDestroyed -= OnServerShopPlayerDestroyed;
+		activeVehicle.SetIndestructable(this, bIndestructable: false);
+		networkObject.SendRPC(RPC_CLIENT_PLAYER_VEHICLE_EXITED_SHOP, activeController.networkObject.GetOwner(), activeVehicle.networkObject.GetNetworkID(), activeController.networkObject.GetNetworkID());
+		networkObject.SendRPC(RPC_CLIENT_SET_IN_USE, bReliable: true, RPCRecievers.ALL, bInUse: false);
+		activeVehicle = null;
+		activeController = null;
+	}
+
+	private void OnServerShopPlayerDestroyed(PlayerController arg1, PlayerCharacter arg2)
+	{
+		if ((bool)activeVehicle)
+		{
+			VanishComponent.VanishAndDestroy(activeVehicle.gameObject);
+		}
+		ServerExitShop();
+	}
+
+	private bool ContainsValidPersonalVehicleWithOwner(List<PlayerVehicle> vehicles, out PlayerVehicle vehicle)
+	{
+		vehicle = null;
+		for (int i = 0; i < vehicles.Count; i++)
+		{
+			if (vehicles[i].IsDriverTheOwner() && vehicles[i] is PlayerSpaceShip && (bool)vehicles[i].GetComponentInParent<PlayerVehicleCustomizeBase>())
+			{
+				PlayerSpaceShipMovement component = vehicles[i].GetComponent<PlayerSpaceShipMovement>();
+				if ((bool)component && component.HasLanded())
+				{
+					vehicle = vehicles[i];
+					return true;
+				}
+			}
+		}
+		return false;
+	}
+
+	public void RequestCancel(PlayerController playerController)
+	{
+		if ((bool)playerController && playerController.IsLocal() && networkObject != null && (bool)playerController && playerController.IsLocal())
+		{
+			networkObject.SendRPC(RPC_SERVER_REQUEST_CANCEL, RPCRecievers.SERVER_HOST, playerController.networkObject.GetNetworkID());
+		}
+	}
+
+	public void RequestBuy(PlayerController playerController, VehicleCustomizeDataBase vehicleCustomizeData)
+	{
+		if ((bool)playerController && playerController.IsLocal() && networkObject != null && (bool)playerController && playerController.IsLocal())
+		{
+			networkObject.SendRPC(RPC_SERVER_REQUEST_APPLY, RPCRecievers.SERVER_HOST, playerController.networkObject.GetNetworkID(), vehicleCustomizeData.SerializeNonAlloc());
+		}
+	}
+
+	private void OnNotficationVehicleEntered(PlayerVehicle playerVehicle)
+	{
+		PlayerController driverPlayerController = playerVehicle.GetDriverPlayerController();
+		if ((bool)driverPlayerController && driverPlayerController.IsLocal())
+		{
+			playerVehicle.onPlayerDriverChanged += OnNotficationVehicleDriverChanged;
+		}
+		UpdateNotification(playerVehicle);
+	}
+
+	private void UpdateNotification(PlayerVehicle playerVehicle)
+	{
+		if (!playerVehicle)
+		{
+			return;
+		}
+		PlayerController driverPlayerController = playerVehicle.GetDriverPlayerController();
+		if ((bool)driverPlayerController && driverPlayerController.IsLocal())
+		{
+			if (playerVehicle is PlayerSpaceShip)
+			{
+				if (!playerVehicle.IsPersonalVehicle(driverPlayerController))
+				{
+					PlayerControllerInteractor playerControllerInteractor = driverPlayerController.GetPlayerControllerInteractor();
+					if ((bool)playerControllerInteractor)
+					{
+						playerControllerInteractor.ShowInteractNotification(this, null, nonPersonalVehicleText.GetLocalizedString(), false);
+					}
+				}
+				else if (!playerVehicle.GetComponent<PlayerVehicleCustomizeBase>())
+				{
+					PlayerControllerInteractor playerControllerInteractor2 = driverPlayerController.GetPlayerControllerInteractor();
+					if ((bool)playerControllerInteractor2)
+					{
+						playerControllerInteractor2.ShowInteractNotification(this, null, nonCustomizableVehicleText.GetLocalizedString(), false);
+					}
+				}
+			}
+			else
+			{
+				PlayerControllerInteractor playerControllerInteractor3 = driverPlayerController.GetPlayerControllerInteractor();
+				if ((bool)playerControllerInteractor3)
+				{
+					playerControllerInteractor3.ShowInteractNotification(this, null, nonSpaceShipVehicleText.GetLocalizedString(), false);
+				}
+			}
+		}
+	}
+
+	private void OnNotficationVehicleDriverChanged(ActionEnterExitInteract actionInteract, PlayerController previousDriver, PlayerController currentDriver)
+	{
+		if ((bool)previousDriver && previousDriver.IsLocal())
+		{
+			PlayerControllerInteractor playerControllerInteractor = previousDriver.GetPlayerControllerInteractor();
+			if ((bool)playerControllerInteractor)
+			{
+				playerControllerInteractor.HideInteractNotification(this);
+			}
+		}
+		if ((bool)currentDriver && currentDriver.IsLocal())
+		{
+			UpdateNotification(actionInteract.GetComponentInParent<PlayerVehicle>());
+		}
+	}
+
+	private void OnNotficationVehicleExited(PlayerVehicle playerVehicle)
+	{
+		playerVehicle.onPlayerDriverChanged -= OnNotficationVehicleDriverChanged;
+		PlayerController driverPlayerController = playerVehicle.GetDriverPlayerController();
+		if ((bool)driverPlayerController && driverPlayerController.IsLocal())
+		{
+			PlayerControllerInteractor playerControllerInteractor = driverPlayerController.GetPlayerControllerInteractor();
+			if ((bool)playerControllerInteractor)
+			{
+				playerControllerInteractor.HideInteractNotification(this);
+			}
+		}
+	}
+
+	private void OnVehicleEnteredShopTrigger(PlayerVehicle playerVehicle)
+	{
+		if (networkObject.IsServer() && serverTriggerCoroutine == null)
+		{
+			serverTriggerCoroutine = StartCoroutine(ServerEnterTriggerEnumerator());
+		}
+	}
+
+	private void OnVehicleExitedShopTrigger(PlayerVehicle playerVehicle)
+	{
+		if (waitingForVehicleToLeave == playerVehicle)
+		{
+			waitingForVehicleToLeave = null;
+		}
+	}
+
+	private void ServerRequestApply(HawkNetReader reader, HawkRPCInfo info)
+	{
+		PlayerController playerControllerByNetworkID = GameInstance.Instance.GetPlayerControllerByNetworkID(reader.ReadUInt32());
+		if (!playerControllerByNetworkID || (object)playerControllerByNetworkID.networkObject.GetOwner() != (object)info.sender || !activeVehicle || activeVehicle.GetDriverPlayerController() != playerControllerByNetworkID)
+		{
+			return;
+		}
+		PlayerVehicleCustomizeBase vehicleCustomize = activeVehicle.GetVehicleCustomize();
+		if ((bool)vehicleCustomize)
+		{
+			VehicleCustomizeDataBase vehicleCustomizeDataBase = vehicleCustomize.ExportVehicleCustomizeData();
+			if (vehicleCustomizeDataBase != null)
+			{
+				vehicleCustomizeDataBase.Deserialize(reader.ReadBytesAndSize());
+				vehicleCustomize.ImportVehicleCustomizeData(vehicleCustomizeDataBase);
+				ServerExitShop();
+			}
+		}
+	}
+
+	private void ServerRequestCancel(HawkNetReader reader, HawkRPCInfo info)
+	{
+		PlayerController playerControllerByNetworkID = GameInstance.Instance.GetPlayerControllerByNetworkID(reader.ReadUInt32());
+		if ((bool)playerControllerByNetworkID && (object)playerControllerByNetworkID.networkObject.GetOwner() == (object)info.sender && (bool)activeVehicle && activeVehicle.GetDriverPlayerController() == playerControllerByNetworkID)
+		{
+			ServerExitShop();
+		}
+	}
+
+	private void ClientPlayerVehicleEnteredShop(HawkNetReader reader, HawkRPCInfo info)
+	{
+		if (!info.sender.IsHost)
+		{
+			return;
+		}
+		PlayerVehicle playerVehicle = HawkNetworkManager.DefaultInstance.FindNetworkBehaviour<PlayerVehicle>(reader.ReadUInt32());
+		PlayerController driverController = HawkNetworkManager.DefaultInstance.FindNetworkBehaviour<PlayerController>(reader.ReadUInt32());
+		if (!playerVehicle || !driverController || !driverController.IsLocal() || bSpawningDisplay || (bool)activeDisplay)
+		{
+			return;
+		}
+		bSpawningDisplay = true;
+		customizeShopDisplayPrefab.InstantiateAsync(Vector3.up * 5000f, Quaternion.identity).Completed += delegate(AsyncOperationHandle<GameObject> x)
+		{
+			bSpawningDisplay = false;
+			if (x.Status == AsyncOperationStatus.Succeeded)
+			{
+				VehicleCustomizeShopDisplay component = x.Result.GetComponent<VehicleCustomizeShopDisplay>();
+				if ((bool)component)
+				{
+					activeDisplay = component;
+					activeDisplay.SetOverridePrefabUI(overrideUIPrefab);
+					activeDisplay.StartCustomize(this, driverController, playerVehicle);
+				}
+				else
+				{
+					x.Result.DestroyRelease();
+				}
+			}
+		};
+	}
+
+	private void ClientPlayerVehicleExitedShop(HawkNetReader reader, HawkRPCInfo info)
+	{
+		if (!info.sender.IsHost)
+		{
+			return;
+		}
+		PlayerVehicle playerVehicle = HawkNetworkManager.DefaultInstance.FindNetworkBehaviour<PlayerVehicle>(reader.ReadUInt32());
+		PlayerController playerController = HawkNetworkManager.DefaultInstance.FindNetworkBehaviour<PlayerController>(reader.ReadUInt32());
+		if ((bool)playerVehicle && (bool)playerController && playerController.IsLocal() && (bool)activeDisplay)
+		{
+			activeDisplay.StopCustomize(this, playerController, playerVehicle);
+			activeDisplay.gameObject.DestroyRelease();
+			activeDisplay = null;
+		}
+	}
+
+	private void ClientSetInUse(HawkNetReader reader, HawkRPCInfo info)
+	{
+		bInUse = reader.ReadBoolean();
+		UpdateInUse(bInUse);
+	}
+
+	public bool InUse()
+	{
+		if (!activeVehicle)
+		{
+			return bInUse;
+		}
+		return true;
+	}
+
+	public int GetCost()
+	{
+		return cost;
+	}
+}

@@ -1,0 +1,107 @@
+using UnityEngine;
+
+[RequireComponent(typeof(GUIDComponent))]
+internal class SpaceSpecialPlanetVisibility : MonoBehaviour
+{
+	[SerializeField]
+	private PlayerVisibilityRenderer planetRenderer;
+
+	[SerializeField]
+	private bool bShowByDefault;
+
+	private void Awake()
+	{
+		if (bShowByDefault)
+		{
+			if ((bool)planetRenderer)
+			{
+				planetRenderer.ShowAll();
+			}
+		}
+		else if ((bool)planetRenderer)
+		{
+			planetRenderer.HideAll();
+		}
+		// Children are switched on whatever their authored state. Per-player visibility is then
+		// left to planetRenderer.
+		foreach (Transform item in base.transform)
+		{
+			item.gameObject.SetActive(value: true);
+		}
+	}
+
+	public void Show(PlayerController playerController)
+	{
+		// Only local players are handled. Null and remote controllers are ignored.
+		if (!(bool)playerController || !playerController.IsLocal())
+		{
+			return;
+		}
+		if ((bool)planetRenderer)
+		{
+			planetRenderer.Show(playerController);
+		}
+	}
+
+	public void Hide(PlayerController playerController)
+	{
+		if (!(bool)playerController || !playerController.IsLocal())
+		{
+			return;
+		}
+		if ((bool)planetRenderer)
+		{
+			planetRenderer.Hide(playerController);
+		}
+	}
+
+	private void OnEnable()
+	{
+		GameInstance.onAssignedPlayerController += OnAssignedPlayerController;
+		GameInstance.onUnassignedPlayerController += OnUnassignedPlayerController;
+		if ((bool)UnitySingleton<GameInstance>.Instance)
+		{
+			// Controllers assigned before this enable get the default applied now.
+			UnitySingleton<GameInstance>.GetRawInstance().IteratePlayerControllers(OnAssignedPlayerController);
+		}
+	}
+
+	private void OnDisable()
+	{
+		GameInstance.onAssignedPlayerController -= OnAssignedPlayerController;
+		GameInstance.onUnassignedPlayerController -= OnUnassignedPlayerController;
+		if ((bool)UnitySingleton<GameInstance>.GetRawInstance())
+		{
+			// On disable, every existing controller goes through the unassign path.
+			UnitySingleton<GameInstance>.GetRawInstance().IteratePlayerControllers(OnUnassignedPlayerController);
+		}
+	}
+
+	private void OnAssignedPlayerController(PlayerController playerController)
+	{
+		if (playerController.IsLocal() && bShowByDefault && (bool)planetRenderer)
+		{
+			planetRenderer.Show(playerController);
+		}
+	}
+
+	private void OnUnassignedPlayerController(PlayerController playerController)
+	{
+		if (!playerController.IsLocal())
+		{
+			return;
+		}
+		// On unassignment the renderer returns to the default state, undoing any per-player swap.
+		if (!bShowByDefault)
+		{
+			if ((bool)planetRenderer)
+			{
+				planetRenderer.Hide(playerController);
+			}
+		}
+		else if ((bool)planetRenderer)
+		{
+			planetRenderer.Show(playerController);
+		}
+	}
+}

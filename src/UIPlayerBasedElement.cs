@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// A UI element that belongs to one player.
+/// </summary>
+public class UIPlayerBasedElement : UIElement
+{
+}

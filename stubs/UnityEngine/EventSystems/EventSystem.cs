@@ -1,0 +1,91 @@
+// Stand-in for UnityEngine.EventSystems.EventSystem (Unity UI): the current selection, with
+// OnDeselect and OnSelect sent as Unity sends them; RaycastAll reports what the host puts under the pointer.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+    public class EventSystem : UIBehaviour
+    {
+        static readonly List<EventSystem> systems = new List<EventSystem>();
+        GameObject m_CurrentSelected;
+        bool m_SelectionGuard;
+
+        // Stand-in only: the objects under the pointer, front first, that RaycastAll reports.
+        public List<GameObject> raycastHits { get; } = new List<GameObject>();
+
+        public static EventSystem current
+        {
+            get => systems.Count > 0 ? systems[0] : null;
+            set
+            {
+                if (systems.Remove(value))
+                    systems.Insert(0, value);
+            }
+        }
+
+        public GameObject currentSelectedGameObject => m_CurrentSelected;
+        public bool alreadySelecting => m_SelectionGuard;
+
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            systems.Add(this);
+        }
+
+        protected override void OnDisable()
+        {
+            systems.Remove(this);
+            base.OnDisable();
+        }
+
+        public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
+
+        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        {
+            if (m_SelectionGuard)
+            {
+                Debug.LogError("Attempting to select " + selected + "while already selecting an object.");
+                return;
+            }
+
+            m_SelectionGuard = true;
+            if (selected == m_CurrentSelected)
+            {
+                m_SelectionGuard = false;
+                return;
+            }
+
+            Execute<IDeselectHandler>(m_CurrentSelected, h => h.OnDeselect(pointer));
+            m_CurrentSelected = selected;
+            Execute<ISelectHandler>(selected, h => h.OnSelect(pointer));
+            m_SelectionGuard = false;
+        }
+
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            foreach (var go in raycastHits)
+                if (go != null && go.activeInHierarchy)
+                    raycastResults.Add(new RaycastResult { gameObject = go });
+        }
+
+        static void Execute<T>(GameObject target, Action<T> handler) where T : IEventSystemHandler
+        {
+            if (target == null || !target.activeInHierarchy)
+                return;
+            foreach (var c in target.GetComponents<Component>())
+                if (c is T h && (!(c is Behaviour b) || b.isActiveAndEnabled))
+                {
+                    try
+                    {
+                        handler(h);
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogException(e);
+                    }
+                }
+        }
+    }
+}

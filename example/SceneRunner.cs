@@ -177,7 +177,12 @@ public class SceneRunner
             {
                 var go = new GameObject(Arg(1));
                 Add(go);
-                go.AddComponent<PlayerController>();
+                var controller = go.AddComponent<PlayerController>();
+                // Started at once, as a joining player is: the GameInstance assigns the controller
+                // and the gamemode spawns its character, named NAMECharacter.
+                HawkNetworking.HawkNetworkManager.DefaultInstance.NetworkSpawn(go);
+                if (controller.GetPlayerCharacter())
+                    Add(controller.GetPlayerCharacter().gameObject);
                 break;
             }
             case "press":

@@ -1,0 +1,9 @@
+/// <summary>
+/// Something a switch turns on and off.
+/// </summary>
+public interface IWobblySetBool
+{
+    void Set(bool bValue);
+
+    void Toggle();
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// A foot of a character's ragdoll.
+/// </summary>
+public class RagdollFoot : RagdollPart
+{
+}

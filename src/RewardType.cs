@@ -1,0 +1,7 @@
+/// <summary>
+/// What a reward from RewardManager pays.
+/// </summary>
+public enum RewardType
+{
+    Money
+}

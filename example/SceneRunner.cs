@@ -306,12 +306,26 @@ public class SceneRunner
 
     static Type MemberType(object target, string name)
     {
+        int dot = name.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            target = GetMember(target, name.Substring(0, dot));
+            name = name.Substring(dot + 1);
+        }
+
         var m = FindMember(target.GetType(), name);
         return m is FieldInfo f ? f.FieldType : ((PropertyInfo)m).PropertyType;
     }
 
     static void SetMember(object target, string name, object value)
     {
+        int dot = name.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            target = GetMember(target, name.Substring(0, dot));
+            name = name.Substring(dot + 1);
+        }
+
         var m = FindMember(target.GetType(), name);
         if (m is FieldInfo f)
             f.SetValue(target, value);
@@ -321,6 +335,13 @@ public class SceneRunner
 
     static object GetMember(object target, string name)
     {
+        int dot = name.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            target = GetMember(target, name.Substring(0, dot));
+            name = name.Substring(dot + 1);
+        }
+
         var m = FindMember(target.GetType(), name);
         return m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
     }
@@ -375,8 +396,11 @@ public class SceneRunner
             return list;
         }
 
-        if (typeof(AssetReference).IsAssignableFrom(type))
+        if (type.GetConstructor(new[] { typeof(string) }) != null && !typeof(Object).IsAssignableFrom(type))
             return Activator.CreateInstance(type, text);
+        var implicitFromString = type.GetMethod("op_Implicit", new[] { typeof(string) });
+        if (implicitFromString != null)
+            return implicitFromString.Invoke(null, new object[] { text });
         var numbers = text.Trim('(', ')').Split(',').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
         if (type == typeof(Vector3))
             return new Vector3(numbers[0], numbers[1], numbers[2]);

@@ -7,6 +7,6 @@ using UnityEngine.Localization;
 [Serializable]
 public class NPCDialogLineData
 {
-    public LocalizedString text;
+    public LocalizedString text = new LocalizedString();
     public float seconds = 3f;
 }

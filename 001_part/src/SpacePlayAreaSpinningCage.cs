@@ -94,6 +94,7 @@ public class SpacePlayAreaSpinningCage : HawkNetworkBehaviour
         // Without a Rigidbody the coroutine ends at once and nothing spins.
         if (rigidbody)
         {
+            networkObject.SendRPC(RPC_CLIENT_STARTSTOP_SOUND, RPCRecievers.Observers, true);
             for (; ; )
             {
                 yield return fixedUpdate;

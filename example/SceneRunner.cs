@@ -204,7 +204,8 @@ public class SceneRunner
             {
                 var (target, member) = Member(Arg(1));
                 var args = t.Skip(2).ToArray();
-                var method = target.GetType().GetMethods(Members).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == args.Length)
+                var method = target.GetType().GetMethods(Members).Where(m => m.Name == member && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
+                    .OrderBy(m => m.GetParameters().Length).FirstOrDefault()
                     ?? throw new MissingMemberException($"no method {member} with {args.Length} arguments on {target.GetType().Name}");
                 var result = method.Invoke(target, Arguments(method.GetParameters(), args));
                 if (result is IEnumerator routine && target is MonoBehaviour mb)
@@ -236,7 +237,7 @@ public class SceneRunner
                 values[i] = array;
             }
             else
-                values[i] = Convert(args[i], p.ParameterType, null);
+                values[i] = i < args.Length ? Convert(args[i], p.ParameterType, null) : p.DefaultValue;
         }
 
         return values;
@@ -256,7 +257,8 @@ public class SceneRunner
         return EventSystem.current;
     }
 
-    GameObject Object(string name) => Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
+    /// <summary>An object the script named, else the first live object of that name (a part the game made).</summary>
+    GameObject Object(string name) => Find(name) ?? GameObject.Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
 
     static Type ResolveType(string name)
     {

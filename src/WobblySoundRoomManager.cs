@@ -3,8 +3,9 @@ using FMODUnity;
 using UnityEngine;
 
 /// <summary>
-/// Plays sounds in the sound room they belong to: an instance is started with the room as its
-/// "SoundRoom" parameter, and can be moved to another room while it plays.
+/// Plays sounds in the sound room they belong to: an instance is made with the room as its
+/// "SoundRoom" parameter, and can be moved to another room while it plays. Callers start and stop
+/// their instances; releasing one lets it play out.
 /// </summary>
 public static class WobblySoundRoomManager
 {
@@ -20,11 +21,8 @@ public static class WobblySoundRoomManager
 
     public static void ReleaseInstance(SoundRoomData soundRoomData, EventInstance instance)
     {
-        if (!instance.isValid())
-            return;
-
-        instance.stop(STOP_MODE.ALLOWFADEOUT);
-        instance.release();
+        if (instance.isValid())
+            instance.release();
     }
 
     public static void ChangeSoundRoom(EventInstance instance, SoundRoom from, SoundRoom to)

@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.Animation (legacy) and AnimationClip (Unity engine): state only, the clip playing, by the clock.
+// Stand-in for UnityEngine.Animation (legacy), AnimationClip and AnimationEvent (Unity engine): state
+// only, the clip playing, by the clock; a clip's events are sent to the object's scripts as their time passes.
 using System;
 using System.Collections.Generic;
 
@@ -10,13 +11,14 @@ namespace UnityEngine
         readonly List<AnimationClip> queue = new List<AnimationClip>();
         [NonSerialized] AnimationClip playing;
         [NonSerialized] float playStart;
+        [NonSerialized] float firedUntil;
 
         public AnimationClip clip { get; set; }
         public bool playAutomatically { get; set; } = true;
 
         public void AddClip(AnimationClip clip, string newName)
         {
-            var named = clip.name == newName ? clip : new AnimationClip { name = newName, length = clip.length, wrapMode = clip.wrapMode };
+            var named = clip.name == newName ? clip : new AnimationClip { name = newName, length = clip.length, wrapMode = clip.wrapMode, events = clip.events };
             clips.RemoveAll(c => c.name == newName);
             clips.Add(named);
         }
@@ -55,6 +57,9 @@ namespace UnityEngine
             queue.Clear();
             playing = found;
             playStart = Time.time;
+            firedUntil = -1f;
+            if (found.events.Length > 0)
+                EngineLoop.Defer(FireEvents);
             return true;
         }
 
@@ -81,6 +86,35 @@ namespace UnityEngine
         {
         }
 
+        // Sends each event of the playing clip whose time has come, once per play, then looks again next frame.
+        void FireEvents()
+        {
+            var clipPlaying = playing;
+            if (clipPlaying == null || destroyed)
+                return;
+            float t = Time.time - playStart;
+            foreach (var e in clipPlaying.events)
+                if (e.time > firedUntil && e.time <= t)
+                    Send(e);
+            firedUntil = t;
+            if (playing == clipPlaying && t < clipPlaying.length)
+                EngineLoop.Defer(FireEvents);
+        }
+
+        void Send(AnimationEvent e)
+        {
+            foreach (var mb in GetComponents<MonoBehaviour>())
+            {
+                var m = Messages.Find(mb.GetType(), e.functionName);
+                if (m == null)
+                    continue;
+                var p = m.GetParameters();
+                object arg = p.Length == 0 ? null : p[0].ParameterType == typeof(AnimationEvent) ? e : p[0].ParameterType == typeof(string) ? e.stringParameter
+                    : p[0].ParameterType == typeof(float) ? e.floatParameter : p[0].ParameterType == typeof(int) ? e.intParameter : (object)e.objectReferenceParameter;
+                Messages.Send(mb, e.functionName, arg);
+            }
+        }
+
         // Ends the clip once its length has passed and starts the next queued one where it ended.
         void Advance()
         {
@@ -99,6 +133,19 @@ namespace UnityEngine
     {
         public float length { get; set; }
         public WrapMode wrapMode { get; set; }
+        public AnimationEvent[] events { get; set; } = new AnimationEvent[0];
+
+        public void AddEvent(AnimationEvent evt) => events = new List<AnimationEvent>(events) { evt }.ToArray();
+    }
+
+    public sealed class AnimationEvent
+    {
+        public string functionName { get; set; }
+        public float time { get; set; }
+        public float floatParameter { get; set; }
+        public int intParameter { get; set; }
+        public string stringParameter { get; set; }
+        public Object objectReferenceParameter { get; set; }
     }
 
     public enum PlayMode

@@ -21,11 +21,14 @@ public sealed class Scene
     public UnityEngine.GameObject this[string name] => Runner.Find(name);
 
     /// <summary>Plays one of the example's scene files.</summary>
-    public static Scene File(string name)
+    public static Scene File(string name) => new Scene(Script(name));
+
+    /// <summary>The text of one of the example's scene files, for a test that plays it changed.</summary>
+    public static string Script(string name)
     {
         var dir = new DirectoryInfo(System.AppContext.BaseDirectory);
         while (!System.IO.File.Exists(Path.Combine(dir.FullName, "Program.sln")))
             dir = dir.Parent;
-        return new Scene(System.IO.File.ReadAllText(Path.Combine(dir.FullName, "example", name)));
+        return System.IO.File.ReadAllText(Path.Combine(dir.FullName, "example", name));
     }
 }

@@ -31,7 +31,7 @@ public class WorldDynamicObject : DynamicObject
             return;
 
         bOriginal = false;
-        NetworkPrefab.DuplicateNetworkPrefab(this, null, originalPosition, originalRotation);
+        Instantiate(gameObject, originalPosition, originalRotation);
     }
 
     /// <summary>

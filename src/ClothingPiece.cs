@@ -37,9 +37,12 @@ public class ClothingPiece : MonoBehaviour
         return characterCustomize;
     }
 
+    /// <summary>
+    /// The worn colour; a piece not worn (a prefab) has its own.
+    /// </summary>
     public Color GetPrimaryColor()
     {
-        return data.clothingPrimaryColor;
+        return prefabKey == null ? defaultPrimaryColor : data.clothingPrimaryColor;
     }
 
     public void SetPrimaryColor(Color color)

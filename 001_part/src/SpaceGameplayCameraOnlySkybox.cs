@@ -112,7 +112,7 @@ public class SpaceGameplayCameraOnlySkybox : MonoBehaviour
 
 	private void OnPreCull()
 	{
-		UnitySingleton<GameplayCameraManager>.GetRawInstance().onCameraPreCull(ref gameplayCamera);
+		UnitySingleton<GameplayCameraManager>.GetRawInstance().onCameraPreCull.Invoke(gameplayCamera);
 		// CopyFrom runs every frame to follow the gameplay camera. It also overwrites rect, mask
 		// and target, so those are set again afterwards.
 		camera.CopyFrom(gameplayCamera_Camera);

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks an object that players ride in.
+/// </summary>
+public interface IVehicle
+{
+}

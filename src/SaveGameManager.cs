@@ -1,0 +1,14 @@
+using System;
+
+/// <summary>
+/// The game's settings store: onApplySettings tells its listeners when settings are applied.
+/// </summary>
+public static class SaveGameManager
+{
+    public static event Action onApplySettings;
+
+    public static void ApplySettings()
+    {
+        onApplySettings?.Invoke();
+    }
+}

@@ -177,7 +177,7 @@ public class SceneRunner
             {
                 var go = new GameObject(Arg(1));
                 Add(go);
-                var controller = go.AddComponent<PlayerController>();
+                var controller = (PlayerController)go.AddComponent(t.Count > 2 ? ResolveType(Arg(2)) : typeof(PlayerController));
                 // Started at once, as a joining player is: the GameInstance assigns the controller
                 // and the gamemode spawns its character, named NAMECharacter.
                 HawkNetworking.HawkNetworkManager.DefaultInstance.NetworkSpawn(go);

@@ -31,7 +31,8 @@ public class SceneRunner
         this.output = output;
     }
 
-    public GameObject Find(string name) => objects.TryGetValue(name, out var go) ? go : null;
+    /// <summary>An object the script made, else (a spawned clone, a new character) the live one of that name.</summary>
+    public GameObject Find(string name) => objects.TryGetValue(name, out var go) && go ? go : GameObject.Find(name);
 
     /// <summary>Plays the script from a clean scene; the engine's log is written as it comes.</summary>
     public void Run(string script)

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Rigidbody (Unity engine): a body that is not kinematic moves by its
-// velocity and gravity each physics step; forces change the velocity as Unity's ForceModes do.
+// velocity and gravity each physics step, unless a joint holds it; forces change the velocity as
+// Unity's ForceModes do.
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -101,6 +102,12 @@ namespace UnityEngine
         {
             if (isKinematic || sleeping || destroyed || !gameObject.activeInHierarchy)
                 return;
+            foreach (var joint in GetComponents<Joint>())
+                if (joint.HoldsInPlace)
+                {
+                    velocity = angularVelocity = Vector3.zero;
+                    return;
+                }
             if (useGravity)
                 velocity += Physics.gravity * dt;
             if (drag > 0f)

@@ -72,7 +72,8 @@ public class AlienTransporterBallPuzzleBallLightActivate : HawkNetworkSubBehavio
 		{
 			if (!this.bActivated)
 			{
-				this.networkObject.SendRPC(RPC_CLIENT_SET_ACTIVATED, true, RPCRecievers.Server, true);
+				// Buffered to every peer, so clients and late joiners show the lit state too.
+				this.networkObject.SendRPC(RPC_CLIENT_SET_ACTIVATED, true, RPCRecievers.All, true);
 				// Raised on the server only.
 				this.onServerActivateChanged?.Invoke(this);
 			}

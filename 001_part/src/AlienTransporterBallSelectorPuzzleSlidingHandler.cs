@@ -48,7 +48,9 @@ public class AlienTransporterBallSelectorPuzzleSlidingHandler : HawkNetworking.H
 
     private void OnServerFirstPlayerEnter(PlayerCharacter playerCharacter)
     {
-        // An empty list spawns nothing. Each new first entry respawns the first prefab.
+        // An empty list spawns nothing. Each new first entry respawns the first prefab and starts
+        // the count over, so the next completion brings the second.
+        puzzleIndex = 0;
         if(puzzlesInOrderPrefabs.Length > 0)
             ServerSetCurrentPuzzle(puzzlesInOrderPrefabs[0]);
     }

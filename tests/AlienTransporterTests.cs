@@ -91,6 +91,21 @@ public class AlienTransporterTests
     }
 
     [Fact]
+    public void TheCameraSeesTheOrbInViewGlowSelectedAndBrighterWhilePulled()
+    {
+        float Emission(Scene scene)
+        {
+            var block = new MaterialPropertyBlock();
+            scene["Orb(Clone)"].GetComponent<Renderer>().GetPropertyBlock(block);
+            return block.GetFloat(Shader.PropertyToID("_Emission"));
+        }
+
+        var script = Script("alien-transporter-point-pull.txt");
+        Assert.Equal(2.5f, Emission(new Scene(Before(script, "release"))));
+        Assert.Equal(1f, Emission(new Scene(script)));
+    }
+
+    [Fact]
     public void NoOrbSpawnsForAPlayerWhoIsNotAtThePuzzlesMissionStage()
     {
         var script = Script("alien-transporter-point-pull.txt").Replace("player P", Unmet + "set Selector.AlienTransporterBallSelectorPuzzle.puzzleSpawnRequirements $needs\nplayer P");

@@ -167,8 +167,7 @@ public class AlienTransporterTests
     {
         var script = Before(Script("alien-transporter-hole-key.txt"), "object Hole").Replace("pos KeyHolder 3 0 3", "pos KeyHolder 40 0 0")
             .Replace("set KeyHolder.AlienTransporterBallPuzzleKeyHolder.keySpawnTransform @KeySpawn\n", "");
-        var scene = new Scene(script + "player P\nrun 0.1\ncall KeyHolder.AlienTransporterBallPuzzleKeyHolder.AnimationEvent_ApplyVars\n"
-            + "call KeyHolder.AlienTransporterBallPuzzleKeyHolder.AnimationEvent_SpawnKey\nrun 0.2\nprint Mission.WorldMission.variables");
+        var scene = new Scene(script + "player P\nrun 0.1\ncall KeyHolder.AlienTransporterBallPuzzleKeyHolder.ServerSpawnKey\nrun 1.5\nprint Mission.WorldMission.variables");
 
         Assert.Contains("Mission.WorldMission.variables = []", scene.Output);
         Assert.Null(scene["Key(Clone)"]);

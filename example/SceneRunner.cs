@@ -31,7 +31,8 @@ public class SceneRunner
         this.output = output;
     }
 
-    public GameObject Find(string name) => objects.TryGetValue(name, out var go) ? go : null;
+    /// <summary>An object the script made; once it is destroyed, a live one of that name that replaced it (a respawned character), if any.</summary>
+    public GameObject Find(string name) => objects.TryGetValue(name, out var go) && go ? go : GameObject.Find(name) ?? go;
 
     /// <summary>Plays the script from a clean scene; the engine's log is written as it comes.</summary>
     public void Run(string script)

@@ -32,7 +32,23 @@ public class SceneRunner
     }
 
     /// <summary>An object the script made; once it is destroyed, a live one of that name that replaced it (a respawned character), if any.</summary>
-    public GameObject Find(string name) => objects.TryGetValue(name, out var go) && go ? go : GameObject.Find(name) ?? go;
+    /// <summary>An object the script named, while it lives in the scene; else a live object of that name (one the game made or
+    /// put in its place, active or not); else the script's object (a prefab, or a destroyed one).</summary>
+    public GameObject Find(string name)
+    {
+        objects.TryGetValue(name, out var go);
+        if (go && !IsAsset(go))
+            return go;
+        return UnityEngine.Object.FindObjectsOfType<GameObject>(true).FirstOrDefault(g => g.name == name) ?? go;
+    }
+
+    static bool IsAsset(GameObject go)
+    {
+        for (var t = go.transform; t != null; t = t.parent)
+            if (t.gameObject.isPrefabAsset)
+                return true;
+        return false;
+    }
 
     /// <summary>Plays the script from a clean scene; the engine's log is written as it comes.</summary>
     public void Run(string script)
@@ -264,8 +280,7 @@ public class SceneRunner
         return EventSystem.current;
     }
 
-    /// <summary>An object the script named, else the first live object of that name (a part the game made).</summary>
-    GameObject Object(string name) => Find(name) ?? GameObject.Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
+    GameObject Object(string name) => Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
 
     static Type ResolveType(string name)
     {

@@ -208,7 +208,7 @@ namespace UnityEngine
         internal static IEnumerable<Object> FindAll(Type type, bool includeInactive)
         {
             if (type == typeof(GameObject))
-                return gameObjects.Where(g => !g.destroyed && !g.isPrefabAsset && (includeInactive || g.activeInHierarchy)).ToArray();
+                return gameObjects.Where(g => !g.destroyed && !IsAsset(g) && (includeInactive || g.activeInHierarchy)).ToArray();
             return components.Where(c => type.IsInstanceOfType(c) && !c.destroyed && !IsAsset(c.gameObject)
                 && (includeInactive || (c.gameObject.activeInHierarchy && (!(c is Behaviour b) || b.enabled)))).ToArray();
         }

@@ -1,6 +1,7 @@
 // Stand-in only (no Unity counterpart): plays the engine's frame in Unity's order, for the start
 // (example/) and the tests. Step(dt) runs one frame: fixed steps with physics, Start, Update,
-// coroutines and Invoke, LateUpdate, end of frame, then the destroys that are due.
+// coroutines and Invoke, LateUpdate, the cameras' OnPreCull and OnPostRender, end of frame, then
+// the destroys that are due.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -103,8 +104,23 @@ namespace UnityEngine
             RunInvokes();
             ResumeCoroutines(Coroutine.Wait.Frame);
             SendAll("LateUpdate");
+            Render();
             ResumeCoroutines(Coroutine.Wait.EndOfFrame);
             RunDestroys();
+        }
+
+        // Each enabled camera draws: the scripts on its object get OnPreCull before and OnPostRender after.
+        static void Render()
+        {
+            foreach (var c in components.ToArray())
+            {
+                if (!(c is Camera camera) || !camera.isActiveAndEnabled)
+                    continue;
+                foreach (var message in new[] { "OnPreCull", "OnPostRender" })
+                    foreach (var mb in camera.GetComponents<MonoBehaviour>())
+                        if (mb.isActiveAndEnabled)
+                            Messages.Send(mb, message, null);
+            }
         }
 
         static void RunStarts()

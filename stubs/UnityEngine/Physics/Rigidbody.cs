@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Rigidbody (Unity engine): a body that is not kinematic moves by its
 // velocity and gravity each physics step; forces change the velocity as Unity's ForceModes do.
+// Joints keep their settings as state only.
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -112,6 +113,30 @@ namespace UnityEngine
                 transform.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * transform.rotation;
             }
         }
+    }
+
+    public class Joint : Component
+    {
+        public Rigidbody connectedBody { get; set; }
+        public bool enableCollision { get; set; }
+    }
+
+    public class ConfigurableJoint : Joint
+    {
+        public ConfigurableJointMotion xMotion { get; set; } = ConfigurableJointMotion.Free;
+        public ConfigurableJointMotion yMotion { get; set; } = ConfigurableJointMotion.Free;
+        public ConfigurableJointMotion zMotion { get; set; } = ConfigurableJointMotion.Free;
+        public ConfigurableJointMotion angularXMotion { get; set; } = ConfigurableJointMotion.Free;
+        public ConfigurableJointMotion angularYMotion { get; set; } = ConfigurableJointMotion.Free;
+        public ConfigurableJointMotion angularZMotion { get; set; } = ConfigurableJointMotion.Free;
+        public bool swapBodies { get; set; }
+    }
+
+    public enum ConfigurableJointMotion
+    {
+        Locked,
+        Limited,
+        Free
     }
 
     public enum ForceMode

@@ -168,6 +168,12 @@ public class SceneRunner
             {
                 var type = ResolveType(Arg(2));
                 var args = t.Skip(3).ToArray();
+                if (type.IsValueType && args.Length == 0)
+                {
+                    variables[Arg(1)] = Activator.CreateInstance(type);
+                    break;
+                }
+
                 var ctor = type.GetConstructors(Members).FirstOrDefault(c => c.GetParameters().Length == args.Length || c.GetParameters().LastOrDefault()?.IsDefined(typeof(ParamArrayAttribute)) == true)
                     ?? throw new MissingMemberException($"no constructor of {type.Name} with {args.Length} arguments");
                 variables[Arg(1)] = ctor.Invoke(Arguments(ctor.GetParameters(), args));
@@ -319,10 +325,18 @@ public class SceneRunner
             ((PropertyInfo)m).SetValue(target, value);
     }
 
+    /// <summary>"a.b.c": member a of the target, then b of that, …; null once one is null.</summary>
     static object GetMember(object target, string name)
     {
-        var m = FindMember(target.GetType(), name);
-        return m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
+        foreach (var part in name.Split('.'))
+        {
+            if (target == null || target is Object o && !o)
+                return null;
+            var m = FindMember(target.GetType(), part);
+            target = m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
+        }
+
+        return target;
     }
 
     object Convert(string text, Type type, object context)

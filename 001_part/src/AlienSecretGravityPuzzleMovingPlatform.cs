@@ -260,6 +260,10 @@ public class AlienSecretGravityPuzzleMovingPlatform : HawkNetworkBehaviour
         if(networkObject == null || !networkObject.IsServer())
             return;
 
+        // Marked dead first, so the section reset below skips this platform instead of calling
+        // HitDeath, which would restart the section a second time and respawn its players twice.
+        bDead = true;
+
         // Destruction is delayed by 1 s, so the restart and vanish below still run on a live
         // object.
         networkObject.Destroy(1f);

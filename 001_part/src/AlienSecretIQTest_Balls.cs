@@ -371,8 +371,9 @@ public class AlienSecretIQTest_Balls : HawkNetworkSubBehaviour
             buttonNumberOffset++;
         }
 
-        bool bFinishedSelectedBalls = false;
-        bool bFinishedNormalBalls = false;
+        // A kind whose count is 0 is done before any orb, so a round of 0 picked orbs shows none.
+        bool bFinishedSelectedBalls = selectedBallCount <= 0;
+        bool bFinishedNormalBalls = normalBallsCount <= 0;
         int spawnedSelectedCount = 0;
         int spawnedNormalCount = 0;
         float delay = 0;

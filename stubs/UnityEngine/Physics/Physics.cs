@@ -131,7 +131,8 @@ namespace UnityEngine
             var hits = new List<RaycastHit>();
             foreach (var c in Colliders())
             {
-                if (!Allowed(c, layerMask, q))
+                // As in Unity, a ray that starts inside a collider does not hit it.
+                if (!Allowed(c, layerMask, q) || c.bounds.Contains(origin))
                     continue;
                 if (Intersect(c.bounds, origin, dir, out float d, out Vector3 normal) && d <= maxDistance)
                     hits.Add(new RaycastHit { collider = c, distance = d, point = origin + dir * d, normal = normal });

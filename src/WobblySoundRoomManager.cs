@@ -3,29 +3,38 @@ using FMODUnity;
 using UnityEngine;
 
 /// <summary>
-/// Plays sounds in the sound room of the object that makes them. The room only picks the acoustics
-/// in the game; here sounds are FMOD state, so the one-shots and instances go straight to FMOD.
+/// Plays sounds in the sound room they belong to: an instance is made with the room as its
+/// "SoundRoom" parameter, and can be moved to another room while it plays. Callers start and stop
+/// their instances; releasing one lets it play out.
 /// </summary>
 public static class WobblySoundRoomManager
 {
-    public static void PlayOneShot(SoundRoomData soundRoom, string eventPath, Vector3 position)
-    {
-        RuntimeManager.PlayOneShot(eventPath, position);
-    }
+    private const string SoundRoomParameter = "SoundRoom";
 
-    /// <summary>
-    /// An instance at the volume given, not started; the caller starts it and gives it back through
-    /// ReleaseInstance.
-    /// </summary>
-    public static EventInstance CreateInstance(SoundRoomData soundRoom, string eventPath, float volume)
+    public static EventInstance CreateInstance(SoundRoomData soundRoomData, string path, float volume = 1f)
     {
-        EventInstance instance = RuntimeManager.CreateInstance(eventPath);
+        EventInstance instance = RuntimeManager.CreateInstance(path);
+        instance.setParameterByName(SoundRoomParameter, (float)soundRoomData.soundRoom);
         instance.setVolume(volume);
         return instance;
     }
 
-    public static void ReleaseInstance(SoundRoomData soundRoom, EventInstance instance)
+    public static void ReleaseInstance(SoundRoomData soundRoomData, EventInstance instance)
     {
-        instance.release();
+        if (instance.isValid())
+            instance.release();
+    }
+
+    public static void ChangeSoundRoom(EventInstance instance, SoundRoom from, SoundRoom to)
+    {
+        instance.setParameterByName(SoundRoomParameter, (float)to);
+    }
+
+    public static void PlayOneShot(SoundRoomData soundRoomData, string path, Vector3 position)
+    {
+        if (string.IsNullOrEmpty(path))
+            return;
+
+        RuntimeManager.PlayOneShot(path, position);
     }
 }

@@ -147,7 +147,7 @@ print Particles");
     public void MovingBlockWithoutStopTriggerEndsItsLoopOnceItStops()
     {
         var scene = Edited("alien-test-moving-block.txt", ("(0,2,0)", "(0,0,0)"), ("add Block Rigidbody\n", "add Block Rigidbody\nset Block.Rigidbody.drag 5\n"),
-            ("set Block.AlienSecretGravityPuzzleMovingBlock.stopSoundColliderTrigger @Stop.ColliderTriggerEvent", ""));
+            ("set Block.AlienSecretGravityPuzzleMovingBlock.stopSoundColliderTrigger @Stop.ColliderTriggerEvent", ""), (".State.Playing", ".State"));
 
         var loop = Assert.Single(RuntimeManager.Instances);
         Assert.True(loop.Started && loop.CueTriggered && loop.Released);
@@ -159,7 +159,7 @@ print Particles");
         var scene = Scene.File("scenes/alien-test-moving-platform.txt");
 
         Assert.Contains("children=[Boom(Clone)]", scene.Output);
-        Assert.Contains("P2Character = active=False", scene.Output);
+        Assert.Contains("P2Character = active=True position=(-6.00, 0.00, -6.00)", scene.Output);
         Assert.Contains("P1.PlayerController.playerCharacter.transform.position = (-6.00, 0.00, -6.00)", scene.Output);
         Assert.Contains("$platformSlot.instance.collisionEvent.transform.position = (0.00, 0.00, 0.00)", scene.Output);
         Assert.Single(Object.FindObjectsOfType<AlienSecretGravityPuzzleMovingPlatform>());

@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Rigidbody (Unity engine): a body that is not kinematic moves by its
-// velocity and gravity each physics step; forces change the velocity as Unity's ForceModes do.
-// Joints keep their settings as state only.
+// velocity and gravity each physics step, unless a joint holds it; forces change the velocity as
+// Unity's ForceModes do.
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -102,6 +102,12 @@ namespace UnityEngine
         {
             if (isKinematic || sleeping || destroyed || !gameObject.activeInHierarchy)
                 return;
+            foreach (var joint in GetComponents<Joint>())
+                if (joint.HoldsInPlace)
+                {
+                    velocity = angularVelocity = Vector3.zero;
+                    return;
+                }
             if (useGravity)
                 velocity += Physics.gravity * dt;
             if (drag > 0f)
@@ -113,30 +119,6 @@ namespace UnityEngine
                 transform.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * transform.rotation;
             }
         }
-    }
-
-    public class Joint : Component
-    {
-        public Rigidbody connectedBody { get; set; }
-        public bool enableCollision { get; set; }
-    }
-
-    public class ConfigurableJoint : Joint
-    {
-        public ConfigurableJointMotion xMotion { get; set; } = ConfigurableJointMotion.Free;
-        public ConfigurableJointMotion yMotion { get; set; } = ConfigurableJointMotion.Free;
-        public ConfigurableJointMotion zMotion { get; set; } = ConfigurableJointMotion.Free;
-        public ConfigurableJointMotion angularXMotion { get; set; } = ConfigurableJointMotion.Free;
-        public ConfigurableJointMotion angularYMotion { get; set; } = ConfigurableJointMotion.Free;
-        public ConfigurableJointMotion angularZMotion { get; set; } = ConfigurableJointMotion.Free;
-        public bool swapBodies { get; set; }
-    }
-
-    public enum ConfigurableJointMotion
-    {
-        Locked,
-        Limited,
-        Free
     }
 
     public enum ForceMode

@@ -308,9 +308,9 @@ public class PlayerController : HawkNetworkBehaviour
         lastCameraShake = shakeSettings;
     }
 
-    public void SetMinimapVisible(bool bVisible)
+    public void SetMinimapVisible(bool visible)
     {
-        bMinimapVisible = bVisible;
+        bMinimapVisible = visible;
     }
 
     public SavePlayerPersistentData GetPlayerPersistentData()

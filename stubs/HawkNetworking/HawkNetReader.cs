@@ -25,6 +25,8 @@ namespace HawkNetworking
         public ulong ReadUInt64() => reader.ReadUInt64();
         public float ReadSingle() => reader.ReadSingle();
         public Guid ReadGUID() => new Guid(reader.ReadBytes(16));
+        public string ReadString() => reader.ReadString();
+        public Color ReadColor() => new Color(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
 
         public Vector3 ReadVector3() => new Vector3(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
 

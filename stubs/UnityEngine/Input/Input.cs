@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Input (legacy input): the mouse state that the host sets through the
 // stand-in-only setters; a button is down (up) in the frame after the host presses (releases) it.
+// Also UnityEngine.Cursor: whether the mouse cursor is shown and locked, state only.
 namespace UnityEngine
 {
     public static class Input
@@ -43,6 +44,21 @@ namespace UnityEngine
             }
 
             mousePosition = Vector3.zero;
+            Cursor.visible = true;
+            Cursor.lockState = CursorLockMode.None;
         }
+    }
+
+    public static class Cursor
+    {
+        public static bool visible { get; set; } = true;
+        public static CursorLockMode lockState { get; set; }
+    }
+
+    public enum CursorLockMode
+    {
+        None = 0,
+        Locked = 1,
+        Confined = 2
     }
 }

@@ -168,6 +168,12 @@ public class SceneRunner
             {
                 var type = ResolveType(Arg(2));
                 var args = t.Skip(3).ToArray();
+                if (type.IsValueType && args.Length == 0)
+                {
+                    variables[Arg(1)] = Activator.CreateInstance(type);
+                    break;
+                }
+
                 var ctor = type.GetConstructors(Members).FirstOrDefault(c => c.GetParameters().Length == args.Length || c.GetParameters().LastOrDefault()?.IsDefined(typeof(ParamArrayAttribute)) == true)
                     ?? throw new MissingMemberException($"no constructor of {type.Name} with {args.Length} arguments");
                 variables[Arg(1)] = ctor.Invoke(Arguments(ctor.GetParameters(), args));
@@ -177,12 +183,19 @@ public class SceneRunner
             {
                 var go = new GameObject(Arg(1));
                 Add(go);
-                var controller = go.AddComponent<PlayerController>();
+                var controller = (PlayerController)go.AddComponent(t.Count > 2 ? ResolveType(Arg(2)) : typeof(PlayerController));
                 // Started at once, as a joining player is: the GameInstance assigns the controller
                 // and the gamemode spawns its character, named NAMECharacter.
                 HawkNetworking.HawkNetworkManager.DefaultInstance.NetworkSpawn(go);
                 if (controller.GetPlayerCharacter())
                     Add(controller.GetPlayerCharacter().gameObject);
+                break;
+            }
+            case "find":
+            {
+                // An object the game made (a clone, a spawn), named NAME from here on.
+                var name = t.Count > 2 ? Arg(2).Trim('"') : Arg(1);
+                objects[Arg(1)] = GameObject.Find(name) ?? throw new ArgumentException($"no active object '{name}'");
                 break;
             }
             case "press":
@@ -354,6 +367,8 @@ public class SceneRunner
             return Enum.Parse(type, text.Replace('|', ','), true);
         if (type == typeof(bool))
             return bool.Parse(text);
+        if (type == typeof(Guid))
+            return Guid.Parse(text);
         if (type.IsPrimitive)
             return System.Convert.ChangeType(double.Parse(text, CultureInfo.InvariantCulture), type, CultureInfo.InvariantCulture);
         if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))

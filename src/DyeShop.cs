@@ -3,8 +3,8 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 
 /// <summary>
-/// A shop that dyes a player's clothes, one player at a time. Opening it dresses the preview
-/// character as the player is dressed and shows the player's dye screen (the one on their UI, else
+/// A shop that dyes a player's clothes, one player at a time. Opening it shows the preview
+/// character dressed as the player is, and the player's dye screen (the one on their UI, else
 /// one made from dyeClothesUIPrefab). Buying pays the cost from the player's money and lets the
 /// screen apply the dye; cancelling leaves the clothes as they were.
 /// </summary>
@@ -50,9 +50,13 @@ public class DyeShop : MonoBehaviour
         }
 
         activePlayerController = playerController;
-        if (characterUIRenderer && characterUIRenderer.GetCharacterCustomize())
+        if (characterUIRenderer)
         {
-            characterUIRenderer.GetCharacterCustomize().SetClothesData(playerController.GetPlayerPersistentData().CurrentClothes);
+            characterUIRenderer.gameObject.SetActive(true);
+            if (characterUIRenderer.GetCharacterCustomize())
+            {
+                characterUIRenderer.GetCharacterCustomize().SetClothesData(playerController.GetPlayerPersistentData().CurrentClothes);
+            }
         }
 
         UIPlayerBasedShopDyeClothesBase ui = playerController.GetComponentInChildren<UIPlayerBasedShopDyeClothesBase>(true);
@@ -121,6 +125,11 @@ public class DyeShop : MonoBehaviour
         if (activeUI)
         {
             activeUI.Hide();
+        }
+
+        if (characterUIRenderer)
+        {
+            characterUIRenderer.gameObject.SetActive(false);
         }
 
         activeUI = null;

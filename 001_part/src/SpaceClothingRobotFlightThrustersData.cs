@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 [Serializable]
-internal struct SpaceClothingRobotFlightThrustersData
+internal class SpaceClothingRobotFlightThrustersData
 {
     [SerializeField]
     private BaseParticle[] thrustersParticles;

@@ -147,7 +147,7 @@ namespace UnityEngine
             if (value is Object o)
                 return map.TryGetValue(o, out var mapped) ? mapped : o;
             var type = value.GetType();
-            if (type.IsPrimitive || type.IsEnum || value is string || type.IsValueType)
+            if (type.IsPrimitive || type.IsEnum || value is string || (type.IsValueType && !type.IsDefined(typeof(SerializableAttribute), false)))
                 return value;
             if (value is Array array)
             {

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Material, Shader and MaterialPropertyBlock (Unity engine): state only, values by property id.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -33,6 +34,12 @@ namespace UnityEngine
                 return id;
             }
         }
+
+        internal static string NameOf(int id)
+        {
+            lock (ids)
+                return ids.FirstOrDefault(pair => pair.Value == id).Key ?? id.ToString();
+        }
     }
 
     public sealed class MaterialPropertyBlock
@@ -54,6 +61,9 @@ namespace UnityEngine
         public Texture GetTexture(int nameID) => Get<Texture>(nameID);
 
         T Get<T>(int nameID) => values.TryGetValue(nameID, out var v) && v is T t ? t : default;
+
+        // Stand-in only: the values by property name, for a host to print.
+        public override string ToString() => "{" + string.Join(", ", values.Select(pair => $"{Shader.NameOf(pair.Key)}={pair.Value}")) + "}";
 
         internal void CopyFrom(Dictionary<int, object> source)
         {

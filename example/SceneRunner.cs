@@ -391,8 +391,6 @@ public class SceneRunner
             return Enum.Parse(type, text.Replace('|', ','), true);
         if (type == typeof(bool))
             return bool.Parse(text);
-        if (type == typeof(Guid))
-            return Guid.Parse(text);
         if (type.IsPrimitive)
             return System.Convert.ChangeType(double.Parse(text, CultureInfo.InvariantCulture), type, CultureInfo.InvariantCulture);
         if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using FMODUnity;
 using UnityEngine;
@@ -11,10 +10,7 @@ public class ClothingTests
     /// <summary>A scene file up to its first line starting with until, with edits, then the commands.</summary>
     static Scene Setup(string file, string until, string then, params (string from, string to)[] edits)
     {
-        var dir = new DirectoryInfo(System.AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "Program.sln")))
-            dir = dir.Parent;
-        var lines = File.ReadAllLines(Path.Combine(dir.FullName, "example/scenes", file));
+        var lines = Scene.Script("scenes/" + file).Split('\n');
         var script = string.Join("\n", lines.TakeWhile(l => !l.StartsWith(until)));
         foreach (var (from, to) in edits)
             script = script.Replace(from, to);
@@ -147,8 +143,8 @@ public class ClothingTests
     {
         var scene = Scene.File("scenes/clothing-hibachi.txt");
 
-        Assert.Contains("Worn.Animation.isPlaying = True", scene.Output);
-        Assert.Contains("Thrown.Rigidbody.velocity = (0.00, -0.78, 10.00)", scene.Output);
+        Assert.Contains("Grill.Animation.isPlaying = True", scene.Output);
+        Assert.Contains("Thrown.Rigidbody.velocity = (0.00, -0.59, 10.00)", scene.Output);
         Assert.Contains("Worn.SpaceClothingHibachi.spawnedBananaPeels = [Peel(Clone)]", scene.Output);
         Assert.Contains("Worn.SpaceClothingHibachi.customMask = 0", scene.Output);
     }
@@ -156,8 +152,7 @@ public class ClothingTests
     [Fact]
     public void HibachiKeepsTheNewestFivePeels()
     {
-        var cycle = Press + "call Worn.SpaceClothingHibachiAnimation.AnimationEventThrow\nrun 1.2\n";
-        Setup("clothing-hibachi.txt", "press", string.Concat(Enumerable.Repeat(cycle, 6)));
+        Setup("clothing-hibachi.txt", "press", string.Concat(Enumerable.Repeat(Press + "run 1.2\n", 6)) + "run 1");
 
         Assert.Equal(5, Count("Peel(Clone)"));
     }
@@ -165,8 +160,7 @@ public class ClothingTests
     [Fact]
     public void HibachiAnimationWithoutItsHibachiThrowsNothing()
     {
-        Setup("clothing-hibachi.txt", "press", Press + "call Worn.SpaceClothingHibachiAnimation.AnimationEventThrow\nrun 0.1",
-            ("set Hibachi.SpaceClothingHibachiAnimation.hibachi @Hibachi.SpaceClothingHibachi", ""));
+        Setup("clothing-hibachi.txt", "press", Press + "run 0.5", ("set Grill.SpaceClothingHibachiAnimation.hibachi @Hibachi.SpaceClothingHibachi", ""));
 
         Assert.Equal(0, Count("Banana(Clone)"));
     }

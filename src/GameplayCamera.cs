@@ -20,6 +20,7 @@ public class GameplayCamera : MonoBehaviour
     private CameraFocus cameraFocus;
     private float fov;
     private bool bFOVFromGame;
+    private bool bInputEnabled = true;
 
     private void Awake()
     {
@@ -114,10 +115,15 @@ public class GameplayCamera : MonoBehaviour
         return player != null && player.GetButton(actionId);
     }
 
+    public void SetInputEnabled(bool bEnabled)
+    {
+        bInputEnabled = bEnabled;
+    }
+
     private Player GetRewiredPlayer()
     {
         PlayerController controller = GetPlayerController();
-        return controller ? ReInput.players.GetPlayer(controller.GetLocalPlayerid()) : null;
+        return controller && bInputEnabled ? ReInput.players.GetPlayer(controller.GetLocalPlayerid()) : null;
     }
 
     private void LateUpdate()

@@ -1,8 +1,54 @@
+using Rewired;
 using UnityEngine;
 
 /// <summary>
-/// A canvas that belongs to one player.
+/// A canvas that belongs to one player: the one whose UI it was put on.
 /// </summary>
 public class UIPlayerBasedCanvas : UIElement
 {
+    protected PlayerController playerController;
+
+    protected override void Awake()
+    {
+        base.Awake();
+        playerController = GetComponentInParent<PlayerController>();
+    }
+
+    public PlayerController GetPlayerController()
+    {
+        return playerController;
+    }
+
+    public Player GetRewiredPlayer()
+    {
+        return playerController ? playerController.GetPlayerControllerInputManager().GetRewiredPlayer() : null;
+    }
+
+    public ControllerType GetActiveControllerType()
+    {
+        Player player = GetRewiredPlayer();
+        return player != null ? player.controllers.GetLastActiveController().type : ControllerType.Keyboard;
+    }
+
+    public virtual void Show()
+    {
+        gameObject.SetActive(true);
+    }
+
+    public virtual void Hide()
+    {
+        gameObject.SetActive(false);
+    }
+
+    /// <summary>
+    /// Whether the player's look input turns their camera while this canvas is up.
+    /// </summary>
+    public void SetGameplayCameraInputEnabled(bool bEnabled)
+    {
+        GameplayCamera gameplayCamera = playerController ? playerController.GetGameplayCamera() : null;
+        if (gameplayCamera)
+        {
+            gameplayCamera.SetInputEnabled(bEnabled);
+        }
+    }
 }

@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.Rigidbody (Unity engine): a body that is not kinematic moves by its
-// velocity and gravity each physics step; forces change the velocity as Unity's ForceModes do.
+// Stand-in for UnityEngine.Rigidbody and its joints (Unity engine): a body that is not kinematic
+// moves by its velocity and gravity each physics step; forces change the velocity as Unity's
+// ForceModes do. A body with a joint is held: it stays where it is.
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -101,6 +102,12 @@ namespace UnityEngine
         {
             if (isKinematic || sleeping || destroyed || !gameObject.activeInHierarchy)
                 return;
+            if (GetComponent<Joint>())
+            {
+                velocity = Vector3.zero;
+                return;
+            }
+
             if (useGravity)
                 velocity += Physics.gravity * dt;
             if (drag > 0f)
@@ -112,6 +119,15 @@ namespace UnityEngine
                 transform.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * transform.rotation;
             }
         }
+    }
+
+    public class Joint : Component
+    {
+        public Rigidbody connectedBody { get; set; }
+    }
+
+    public class FixedJoint : Joint
+    {
     }
 
     public enum ForceMode

@@ -150,7 +150,9 @@ public class SceneRunner
             case "set":
             {
                 var (target, member) = Member(Arg(1));
-                SetMember(target, member, Convert(Arg(2), MemberType(target, member), target));
+                // A GameObject's layer may be given by its name, as the editor shows it.
+                bool layerName = target is GameObject && member == "layer" && !char.IsDigit(Arg(2)[0]);
+                SetMember(target, member, layerName ? LayerMask.NameToLayer(Arg(2)) : Convert(Arg(2), MemberType(target, member), target));
                 break;
             }
             case "pos":
@@ -168,6 +170,13 @@ public class SceneRunner
             {
                 var type = ResolveType(Arg(2));
                 var args = t.Skip(3).ToArray();
+                if (type.IsValueType && args.Length == 0)
+                {
+                    // A serialized struct: its fields are then set one by one.
+                    variables[Arg(1)] = Activator.CreateInstance(type);
+                    break;
+                }
+
                 var ctor = type.GetConstructors(Members).FirstOrDefault(c => c.GetParameters().Length == args.Length || c.GetParameters().LastOrDefault()?.IsDefined(typeof(ParamArrayAttribute)) == true)
                     ?? throw new MissingMemberException($"no constructor of {type.Name} with {args.Length} arguments");
                 variables[Arg(1)] = ctor.Invoke(Arguments(ctor.GetParameters(), args));
@@ -256,7 +265,8 @@ public class SceneRunner
         return EventSystem.current;
     }
 
-    GameObject Object(string name) => Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
+    // An object the script made, else one the game made (the first active one of that name).
+    GameObject Object(string name) => Find(name) ?? GameObject.Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
 
     static Type ResolveType(string name)
     {
@@ -321,6 +331,10 @@ public class SceneRunner
 
     static object GetMember(object target, string name)
     {
+        // "a.b.c": a member of a member.
+        int dot = name.IndexOf('.');
+        if (dot > 0)
+            return GetMember(GetMember(target, name.Substring(0, dot)), name.Substring(dot + 1));
         var m = FindMember(target.GetType(), name);
         return m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
     }

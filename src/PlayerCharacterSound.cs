@@ -5,7 +5,7 @@ using UnityEngine;
 
 /// <summary>
 /// The character's sounds, each reported to listeners as it plays: footsteps (from walking) and
-/// one-shots (a jump, a big landing; this world has no jumping, so none play).
+/// one-shots (a jump, a big landing).
 /// </summary>
 public class PlayerCharacterSound : MonoBehaviour
 {
@@ -18,6 +18,12 @@ public class PlayerCharacterSound : MonoBehaviour
 
     [SerializeField]
     private string footstepEvent = "event:/Player/Footstep";
+
+    [SerializeField]
+    private string jumpEvent = "event:/Player/Jump";
+
+    [SerializeField]
+    private string landedBigEvent = "event:/Player/LandedBig";
 
     public event Action<PlayerCharacter, PlayerSoundEvent> onPlayOneShot;
     public event Action<PlayerCharacter, EventInstance, PlayerSoundEvent> onPlayStepOneShot;
@@ -45,5 +51,12 @@ public class PlayerCharacterSound : MonoBehaviour
         eventInstance.start();
         eventInstance.release();
         onPlayStepOneShot?.Invoke(Character, eventInstance, PlayerSoundEvent.Footstep);
+    }
+
+    public void PlayOneShot(PlayerSoundEvent soundEvent)
+    {
+        string path = soundEvent == PlayerSoundEvent.Jump ? jumpEvent : soundEvent == PlayerSoundEvent.OnLandedBig ? landedBigEvent : footstepEvent;
+        RuntimeManager.PlayOneShot(path, Character.GetPlayerCharacterMovement().GetCenterFeetPosition());
+        onPlayOneShot?.Invoke(Character, soundEvent);
     }
 }

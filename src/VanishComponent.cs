@@ -5,9 +5,10 @@ using UnityEngine;
 /// <summary>
 /// Makes objects vanish (shrink away, then go inactive or be destroyed) and reappear (come back
 /// and grow to their size). The static calls add this component to the object to keep its size
-/// and the running change; a newer call replaces a running one. A disabled component makes its
-/// object go and come at once, without the animation. The animation runs on the NetworkCoroutine
-/// host, so it goes on while the object itself is inactive.
+/// and the running change; a newer call replaces a running one, but not one that destroys the
+/// object: that is final. A disabled component makes its object go and come at once, without the
+/// animation. The animation runs on the NetworkCoroutine host, so it goes on while the object
+/// itself is inactive.
 /// </summary>
 public class VanishComponent : MonoBehaviour
 {
@@ -17,15 +18,18 @@ public class VanishComponent : MonoBehaviour
     private Vector3 visibleScale;
     private bool bHasVisibleScale;
     private Coroutine routine;
+    private bool bDestroying;
 
     /// <summary>
     /// Vanishes the object after destroySeconds, then destroys it.
     /// </summary>
     public static void VanishAndDestroy(GameObject gameObject, float destroySeconds = 0f)
     {
-        if (gameObject)
+        VanishComponent running = gameObject ? gameObject.GetComponent<VanishComponent>() : null;
+        if (gameObject && !(running && running.bDestroying))
         {
             VanishComponent vanish = Begin(gameObject);
+            vanish.bDestroying = true;
             vanish.routine = NetworkCoroutine.Instance.StartCoroutine(vanish.VanishRoutine(destroySeconds, true));
         }
     }

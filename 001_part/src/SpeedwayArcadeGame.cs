@@ -335,7 +335,7 @@ public class SpeedwayArcadeGame : HawkNetworkBehaviour
             
             floorRenderer.SetPropertyBlock(floorPropertyBlock);
 
-            if (timeSinceStarted >= startUpDelay)
+            if (Time.time - timeSinceStarted >= startUpDelay)
             {
                 scoreTime += Time.deltaTime;
             }

@@ -331,10 +331,12 @@ public class SceneRunner
 
     static object GetMember(object target, string name)
     {
-        // "a.b.c": a member of a member.
+        // "a.b.c": a member of a member; "list.0": an item.
         int dot = name.IndexOf('.');
         if (dot > 0)
             return GetMember(GetMember(target, name.Substring(0, dot)), name.Substring(dot + 1));
+        if (target is IList list && int.TryParse(name, out int index))
+            return list[index];
         var m = FindMember(target.GetType(), name);
         return m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
     }
@@ -391,6 +393,9 @@ public class SceneRunner
 
         if (typeof(AssetReference).IsAssignableFrom(type))
             return Activator.CreateInstance(type, text);
+        var fromString = type.GetMethod("op_Implicit", new[] { typeof(string) });
+        if (fromString != null && fromString.ReturnType == type)
+            return fromString.Invoke(null, new object[] { text });
         var numbers = text.Trim('(', ')').Split(',').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
         if (type == typeof(Vector3))
             return new Vector3(numbers[0], numbers[1], numbers[2]);

@@ -33,11 +33,12 @@ public class TreasureSpot : HawkNetworkBehaviour
     }
 
     /// <summary>
-    /// Takes the buried treasure of another spot, so a respawned spot holds what the dug one held.
+    /// Takes the buried treasure of another spot, so a respawned spot holds what the dug one held
+    /// (the dug one may be gone by then; its settings are still there to read).
     /// </summary>
     public void CopyFrom(TreasureSpot other)
     {
-        if (other != null)
+        if (!ReferenceEquals(other, null))
         {
             treasurePrefab = other.treasurePrefab;
         }

@@ -240,6 +240,7 @@ public class MissionToTheMoonComputerMinigame : HawkNetworkBehaviour
         // Reports about players who are not seated here are ignored.
         if (actionEnterExit.GetVehicleInfo().IsPlayerInVehicle(playerController))
         {
+            actionEnterExit.SetLocked(false);
             actionEnterExit.RequestExit(playerController);
 
             var playerCharacter = playerController.GetPlayerCharacter();

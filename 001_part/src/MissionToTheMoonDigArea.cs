@@ -55,6 +55,7 @@ public class MissionToTheMoonDigArea : HawkNetworkBehaviour
                         if (x is TreasureSpot newTreasureSpot)
                         {
                             newTreasureSpot.CopyFrom(treasureSpot);
+                            newTreasureSpot.onDug += OnTreasureDug;
                         }
 
                         x.transform.parent = parent;

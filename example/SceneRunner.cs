@@ -31,7 +31,8 @@ public class SceneRunner
         this.output = output;
     }
 
-    public GameObject Find(string name) => objects.TryGetValue(name, out var go) ? go : null;
+    /// <summary>An object the script made; once it is destroyed, a live one of that name that replaced it (a respawned character), if any.</summary>
+    public GameObject Find(string name) => objects.TryGetValue(name, out var go) && go ? go : GameObject.Find(name) ?? go;
 
     /// <summary>Plays the script from a clean scene; the engine's log is written as it comes.</summary>
     public void Run(string script)
@@ -213,7 +214,8 @@ public class SceneRunner
             {
                 var (target, member) = Member(Arg(1));
                 var args = t.Skip(2).ToArray();
-                var method = target.GetType().GetMethods(Members).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == args.Length)
+                var method = target.GetType().GetMethods(Members).Where(m => m.Name == member && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
+                    .OrderBy(m => m.GetParameters().Length).FirstOrDefault()
                     ?? throw new MissingMemberException($"no method {member} with {args.Length} arguments on {target.GetType().Name}");
                 var result = method.Invoke(target, Arguments(method.GetParameters(), args));
                 if (result is IEnumerator routine && target is MonoBehaviour mb)
@@ -245,7 +247,7 @@ public class SceneRunner
                 values[i] = array;
             }
             else
-                values[i] = Convert(args[i], p.ParameterType, null);
+                values[i] = i < args.Length ? Convert(args[i], p.ParameterType, null) : p.DefaultValue;
         }
 
         return values;
@@ -265,7 +267,7 @@ public class SceneRunner
         return EventSystem.current;
     }
 
-    // An object the script made, else one the game made (the first active one of that name).
+    /// <summary>An object the script named, else the first live object of that name (a part the game made).</summary>
     GameObject Object(string name) => Find(name) ?? GameObject.Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
 
     static Type ResolveType(string name)
@@ -316,12 +318,26 @@ public class SceneRunner
 
     static Type MemberType(object target, string name)
     {
+        int dot = name.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            target = GetMember(target, name.Substring(0, dot));
+            name = name.Substring(dot + 1);
+        }
+
         var m = FindMember(target.GetType(), name);
         return m is FieldInfo f ? f.FieldType : ((PropertyInfo)m).PropertyType;
     }
 
     static void SetMember(object target, string name, object value)
     {
+        int dot = name.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            target = GetMember(target, name.Substring(0, dot));
+            name = name.Substring(dot + 1);
+        }
+
         var m = FindMember(target.GetType(), name);
         if (m is FieldInfo f)
             f.SetValue(target, value);
@@ -331,10 +347,13 @@ public class SceneRunner
 
     static object GetMember(object target, string name)
     {
-        // "a.b.c": a member of a member; "list.0": an item.
-        int dot = name.IndexOf('.');
-        if (dot > 0)
-            return GetMember(GetMember(target, name.Substring(0, dot)), name.Substring(dot + 1));
+        int dot = name.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            target = GetMember(target, name.Substring(0, dot));
+            name = name.Substring(dot + 1);
+        }
+
         if (target is IList list && int.TryParse(name, out int index))
             return list[index];
         var m = FindMember(target.GetType(), name);
@@ -391,11 +410,11 @@ public class SceneRunner
             return list;
         }
 
-        if (typeof(AssetReference).IsAssignableFrom(type))
+        if (type.GetConstructor(new[] { typeof(string) }) != null && !typeof(Object).IsAssignableFrom(type))
             return Activator.CreateInstance(type, text);
-        var fromString = type.GetMethod("op_Implicit", new[] { typeof(string) });
-        if (fromString != null && fromString.ReturnType == type)
-            return fromString.Invoke(null, new object[] { text });
+        var implicitFromString = type.GetMethod("op_Implicit", new[] { typeof(string) });
+        if (implicitFromString != null)
+            return implicitFromString.Invoke(null, new object[] { text });
         var numbers = text.Trim('(', ')').Split(',').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
         if (type == typeof(Vector3))
             return new Vector3(numbers[0], numbers[1], numbers[2]);

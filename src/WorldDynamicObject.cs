@@ -1,14 +1,42 @@
 using UnityEngine;
 
 /// <summary>
-/// A dynamic object of the world map. As it travels it is handed on to the scene of the place it
-/// reaches, unless that is switched off for it: then it stays with the scene it is in (as one set
-/// down in a mission area must).
+/// A prop placed in the world. While it is the original it keeps its place stocked: once it is
+/// taken for good (ForceReplacement), a copy of it is spawned where it was placed and this one is
+/// an ordinary prop from then on.
 /// </summary>
-public class WorldDynamicObject : MonoBehaviour
+public class WorldDynamicObject : DynamicObject
 {
+    private bool bOriginal = true;
     private bool bAllowedSceneChanged = true;
+    private Vector3 originalPosition;
+    private Quaternion originalRotation;
 
+    protected override void Awake()
+    {
+        base.Awake();
+
+        originalPosition = transform.position;
+        originalRotation = transform.rotation;
+    }
+
+    public bool IsOrignalObject()
+    {
+        return bOriginal;
+    }
+
+    public void ForceReplacement()
+    {
+        if (!bOriginal)
+            return;
+
+        bOriginal = false;
+        Instantiate(gameObject, originalPosition, originalRotation);
+    }
+
+    /// <summary>
+    /// Whether the prop may be carried into another scene.
+    /// </summary>
     public void SetAllowedSceneChanged(bool bAllowed)
     {
         bAllowedSceneChanged = bAllowed;

@@ -200,8 +200,8 @@ public class ArcadeTests
     {
         var scene = Variant("arcade-speedway.txt", "player Player\n", "player Player\nobject Mission\nadd Mission WorldMission\n"
             + "set Mission.WorldMission.missionGUIDStr \"9d2c7a61-4e0b-4f3a-8c5d-1e2f3a4b5c6d\"\nnew beaten MissionCommonVarSetter\n"
-            + "set $beaten.missionGUIDStr \"9d2c7a61-4e0b-4f3a-8c5d-1e2f3a4b5c6d\"\nset $beaten.variableGUIDStr \"beatSpeedway\"\nnew requirements MissionCommonComponentRequirements\n"
-            + "object Hook\nadd Hook MissionComponentSpacerSpeedwayBeatScore\nset Hook.MissionComponentSpacerSpeedwayBeatScore.requirements $requirements\n"
+            + "set $beaten.missionGUIDStr \"9d2c7a61-4e0b-4f3a-8c5d-1e2f3a4b5c6d\"\nset $beaten.variableGUIDStr \"beatSpeedway\"\n"
+            + "object Hook\nadd Hook MissionComponentSpacerSpeedwayBeatScore\n"
             + "set Hook.MissionComponentSpacerSpeedwayBeatScore.beatScore 4\nset Hook.MissionComponentSpacerSpeedwayBeatScore.completedVarSetters [$beaten]\n");
         var mission = scene["Mission"].GetComponent<WorldMission>();
 

@@ -151,7 +151,9 @@ public class SceneRunner
             case "set":
             {
                 var (target, member) = Member(Arg(1));
-                SetMember(target, member, Convert(Arg(2), MemberType(target, member), target));
+                // A GameObject's layer may be given by its name, as the editor shows it.
+                bool layerName = target is GameObject && member == "layer" && !char.IsDigit(Arg(2)[0]);
+                SetMember(target, member, layerName ? LayerMask.NameToLayer(Arg(2)) : Convert(Arg(2), MemberType(target, member), target));
                 break;
             }
             case "pos":
@@ -171,6 +173,7 @@ public class SceneRunner
                 var args = t.Skip(3).ToArray();
                 if (type.IsValueType && args.Length == 0)
                 {
+                    // A serialized struct: its fields are then set one by one.
                     variables[Arg(1)] = Activator.CreateInstance(type);
                     break;
                 }
@@ -358,6 +361,8 @@ public class SceneRunner
             name = name.Substring(dot + 1);
         }
 
+        if (target is IList list && int.TryParse(name, out int index))
+            return list[index];
         var m = FindMember(target.GetType(), name);
         return m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
     }

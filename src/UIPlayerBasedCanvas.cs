@@ -2,7 +2,7 @@ using Rewired;
 using UnityEngine;
 
 /// <summary>
-/// A canvas that belongs to one player: the one whose UI it is under.
+/// A canvas that belongs to one player: the one whose UI it was put on.
 /// </summary>
 public class UIPlayerBasedCanvas : UIElement
 {
@@ -12,6 +12,11 @@ public class UIPlayerBasedCanvas : UIElement
     {
         base.Awake();
         playerController = GetComponentInParent<PlayerController>();
+    }
+
+    public PlayerController GetPlayerController()
+    {
+        return playerController;
     }
 
     public Player GetRewiredPlayer()
@@ -33,5 +38,17 @@ public class UIPlayerBasedCanvas : UIElement
     public virtual void Hide()
     {
         gameObject.SetActive(false);
+    }
+
+    /// <summary>
+    /// Whether the player's look input turns their camera while this canvas is up.
+    /// </summary>
+    public void SetGameplayCameraInputEnabled(bool bEnabled)
+    {
+        GameplayCamera gameplayCamera = playerController ? playerController.GetGameplayCamera() : null;
+        if (gameplayCamera)
+        {
+            gameplayCamera.SetInputEnabled(bEnabled);
+        }
     }
 }

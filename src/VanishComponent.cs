@@ -6,7 +6,7 @@ using UnityEngine;
 /// Makes objects vanish (shrink away, then go inactive or be destroyed) and reappear (come back
 /// and grow to their size). The static calls add this component to the object to keep its size
 /// and the running change; a newer call replaces a running one, but not one that destroys the
-/// object: that is final. A disabled component makes its object go and come at once, without the
+/// object as soon or sooner. A disabled component makes its object go and come at once, without the
 /// animation. The animation runs on the NetworkCoroutine host, so it goes on while the object
 /// itself is inactive.
 /// </summary>
@@ -19,17 +19,20 @@ public class VanishComponent : MonoBehaviour
     private bool bHasVisibleScale;
     private Coroutine routine;
     private bool bDestroying;
+    private float destroyStartTime;
 
     /// <summary>
-    /// Vanishes the object after destroySeconds, then destroys it.
+    /// Vanishes the object after destroySeconds, then destroys it. A destroy already under way that
+    /// starts no later is kept.
     /// </summary>
     public static void VanishAndDestroy(GameObject gameObject, float destroySeconds = 0f)
     {
         VanishComponent running = gameObject ? gameObject.GetComponent<VanishComponent>() : null;
-        if (gameObject && !(running && running.bDestroying))
+        if (gameObject && !(running && running.bDestroying && running.destroyStartTime <= Time.time + destroySeconds))
         {
             VanishComponent vanish = Begin(gameObject);
             vanish.bDestroying = true;
+            vanish.destroyStartTime = Time.time + destroySeconds;
             vanish.routine = NetworkCoroutine.Instance.StartCoroutine(vanish.VanishRoutine(destroySeconds, true));
         }
     }

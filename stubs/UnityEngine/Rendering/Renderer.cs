@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Renderer and its kinds, and MeshFilter (Unity engine): state only, materials, block and flags.
+// Stand-in for UnityEngine.Renderer and its kinds, MeshFilter and StaticBatchingUtility (Unity engine): state only, materials, block and flags.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -13,6 +13,7 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool forceRenderingOff { get; set; }
         public bool receiveShadows { get; set; } = true;
+        public bool isPartOfStaticBatch { get; internal set; }
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
 
         public Material[] sharedMaterials
@@ -92,6 +93,17 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
+    }
+
+    // No meshes are merged here: the renderers of the objects are only marked as batched.
+    public static class StaticBatchingUtility
+    {
+        public static void Combine(GameObject[] gos, GameObject staticBatchRoot)
+        {
+            foreach (var go in gos)
+                foreach (var renderer in go.GetComponents<Renderer>())
+                    renderer.isPartOfStaticBatch = true;
+        }
     }
 }
 

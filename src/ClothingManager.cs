@@ -9,6 +9,17 @@ public class ClothingManager : UnitySingleton<ClothingManager>
     [SerializeField]
     private ClothingAssetReference[] clothingReferences;
 
+    [SerializeField]
+    private ClothingScriptableObject npcClothing;
+
+    /// <summary>
+    /// What characters that are not players are dressed in.
+    /// </summary>
+    public ClothingScriptableObject GetNPCClothing()
+    {
+        return npcClothing;
+    }
+
     /// <summary>
     /// The known clothing with the same key as the reference, or null when it is not known.
     /// </summary>

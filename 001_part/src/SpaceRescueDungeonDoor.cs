@@ -22,7 +22,7 @@ internal class SpaceRescueDungeonDoor : HawkNetworkSubBehaviour, ISpaceRescueDun
         {
             if (i == 0)
             {
-                potentialDoors[i].TryShow(bPermeanetly:true);
+                potentialDoors[i].TryShow(bForce:true);
             }
             else
             {

@@ -187,7 +187,7 @@ public class SpaceRescueDungeonGenerator : HawkNetworkBehaviour
             light.AddClosestPower(depthIndex, power);
         }
 
-        foreach (ISpaceRescueDungeonDoor door in room.GetDungeonDoors())
+        foreach (ISpaceRescueDungeonDoor door in ((ISpaceRescueDungeonRoom)room).GetDungeonDoors())
         {
             SpaceRescueDungeonRoom spaceRescueDungeonRoom = door.GetConnectedRoom() as SpaceRescueDungeonRoom;
             if (!!spaceRescueDungeonRoom)

@@ -288,10 +288,10 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 		{
 			// The seat was locked on entry and must be unlocked for the exit. Relocking afterwards
 			// keeps anyone from entering again.
-			actionEnterExitInteract.SetLocked(b: false);
+			actionEnterExitInteract.SetLocked(locked: false);
 			actionEnterExitInteract.RequestExit(playerControllerByNetworkID);
 			actionEnterExitInteract.EvacuateAll(bEvacuateInvalidPlayers: false);
-			actionEnterExitInteract.SetLocked(b: true);
+			actionEnterExitInteract.SetLocked(locked: true);
 			networkObject.SendRPC(RPC_CLIENT_SUCCESS, allowSelfReceive: true, RPCRecievers.AllButSender);
 		}
 	}

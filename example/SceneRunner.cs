@@ -77,7 +77,9 @@ public class SceneRunner
     {
         var pending = loading.ToArray();
         loading.Clear();
-        foreach (var go in pending)
+        // Children of waking objects are only marked active first, so each tree wakes with its root
+        // and an Awake that hides a child keeps it hidden.
+        foreach (var go in pending.OrderBy(g => g.transform.parent && pending.Contains(g.transform.parent.gameObject) ? 0 : 1))
             go.SetActive(true);
     }
 
@@ -168,6 +170,13 @@ public class SceneRunner
             {
                 var type = ResolveType(Arg(2));
                 var args = t.Skip(3).ToArray();
+                // A struct without arguments starts as its default value.
+                if (type.IsValueType && args.Length == 0)
+                {
+                    variables[Arg(1)] = Activator.CreateInstance(type);
+                    break;
+                }
+
                 var ctor = type.GetConstructors(Members).FirstOrDefault(c => c.GetParameters().Length == args.Length || c.GetParameters().LastOrDefault()?.IsDefined(typeof(ParamArrayAttribute)) == true)
                     ?? throw new MissingMemberException($"no constructor of {type.Name} with {args.Length} arguments");
                 variables[Arg(1)] = ctor.Invoke(Arguments(ctor.GetParameters(), args));
@@ -202,10 +211,14 @@ public class SceneRunner
                 break;
             case "call":
             {
-                var (target, member) = Member(Arg(1));
+                // TYPE.METHOD when the first part names no object: a static method.
+                string path = Arg(1), owner = path.Split('.')[0];
+                bool isStatic = !path.StartsWith("$") && Find(owner) == null && GameObject.Find(owner) == null;
+                var (target, member) = isStatic ? (null, path.Substring(path.LastIndexOf('.') + 1)) : Member(path);
+                var type = isStatic ? ResolveType(path.Substring(0, path.LastIndexOf('.'))) : target.GetType();
                 var args = t.Skip(2).ToArray();
-                var method = target.GetType().GetMethods(Members).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == args.Length)
-                    ?? throw new MissingMemberException($"no method {member} with {args.Length} arguments on {target.GetType().Name}");
+                var method = type.GetMethods(Members).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == args.Length)
+                    ?? throw new MissingMemberException($"no method {member} with {args.Length} arguments on {type.Name}");
                 var result = method.Invoke(target, Arguments(method.GetParameters(), args));
                 if (result is IEnumerator routine && target is MonoBehaviour mb)
                     mb.StartCoroutine(routine);
@@ -256,7 +269,8 @@ public class SceneRunner
         return EventSystem.current;
     }
 
-    GameObject Object(string name) => Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
+    // An object the script did not make (a spawned clone) is found by name among the live ones.
+    GameObject Object(string name) => Find(name) ?? GameObject.Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
 
     static Type ResolveType(string name)
     {

@@ -269,8 +269,9 @@ public class SceneRunner
         return EventSystem.current;
     }
 
-    // An object the script did not make (a spawned clone) is found by name among the live ones.
-    GameObject Object(string name) => Find(name) ?? GameObject.Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
+    // An object the script did not make (a spawned clone), or made and since destroyed, is found by
+    // name among the live ones.
+    GameObject Object(string name) => (Find(name) is GameObject go && go ? go : GameObject.Find(name)) ?? throw new ArgumentException($"unknown object '{name}'");
 
     static Type ResolveType(string name)
     {

@@ -270,8 +270,14 @@ public class SceneRunner
     }
 
     // An object the script did not make (a spawned clone), or made and since destroyed, is found by
-    // name among the live ones.
-    GameObject Object(string name) => (Find(name) is GameObject go && go ? go : GameObject.Find(name)) ?? throw new ArgumentException($"unknown object '{name}'");
+    // name among the live ones; OBJ/CHILD/… is a child by its path.
+    GameObject Object(string name)
+    {
+        int slash = name.IndexOf('/');
+        var found = slash > 0 ? Object(name.Substring(0, slash)).transform.Find(name.Substring(slash + 1))?.gameObject
+            : Find(name) is GameObject go && go ? go : GameObject.Find(name);
+        return found ?? throw new ArgumentException($"unknown object '{name}'");
+    }
 
     static Type ResolveType(string name)
     {

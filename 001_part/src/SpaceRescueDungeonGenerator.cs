@@ -62,8 +62,8 @@ public class SpaceRescueDungeonGenerator : HawkNetworkBehaviour
         // With 4 players and multipliers of 1.1, difficulty is 3 and each limit grows by (int)3.3
         // = 3. Zero or negative player counts are treated as one player.
         int difficulty = Mathf.Max(info.playerCount, 1) - 1;
-        maxRoomsAdjusted = maxRooms + (int)(difficulty * playerMaxDepthMultiplier);
-        maxDepthAdjusted = maxDepth + (int)(difficulty * playerMaxRoomMultiplier);
+        maxRoomsAdjusted = maxRooms + (int)(difficulty * playerMaxRoomMultiplier);
+        maxDepthAdjusted = maxDepth + (int)(difficulty * playerMaxDepthMultiplier);
 
         requirements = GetComponentsInChildren<SpaceRescueDungeonGeneratorRequirement>();
 

@@ -38,7 +38,7 @@ class SpaceRescueDungeonRoomFire : MonoBehaviour
 	}
 
     /// <summary>
-    /// Reports only whether points were set, not whether any unused ones remain.
+    /// Reports whether points were set and any unused ones remain.
     /// </summary>
     internal bool CanSpawnFires()
     {
@@ -47,6 +47,6 @@ class SpaceRescueDungeonRoomFire : MonoBehaviour
             return false;
         }
 
-        return true;
+        return potentialFireSpawnPoints == null || potentialFireSpawnPoints.Count > 0;
     }
 }

@@ -239,6 +239,8 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 		}
 		if (actionEnterExitInteract.GetVehicleInfo().IsPlayerInVehicle(playerControllerByNetworkID))
 		{
+			// The seat was locked on entry and must be unlocked for the exit, as on success.
+			actionEnterExitInteract.SetLocked(locked: false);
 			actionEnterExitInteract.RequestExit(playerControllerByNetworkID);
 			PlayerCharacter playerCharacter = playerControllerByNetworkID.GetPlayerCharacter();
 			if ((bool)playerCharacter)

@@ -115,7 +115,7 @@ class SpaceRescueJobCutscene : MonoBehaviour
         }
 
         // Wait for animation
-        while (animation.isPlaying)
+        while (animation && animation.isPlaying)
         {
             yield return null;
         }

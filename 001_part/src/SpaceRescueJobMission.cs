@@ -292,9 +292,8 @@ internal class SpaceRescueJobMission : JobMission
                     rescuePoint.onRescuedWobbly += OnRescuedWobbly;
                 }
 
-                // This compares against wobbliesCount, the rescued count, which is still at its
-                // starting value at this point.
-                if (wobblyRescuePoints.Length < jobInformation.wobbliesCount)
+                // Each rescue point takes one wobbly, so there must be a point for every wobbly asked for.
+                if (wobblyRescuePoints.Length < info.amountOfWobblies)
                 {
                     yield return null;
                     ServerJobFailed("There is not enough rescue points");

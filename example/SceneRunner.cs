@@ -213,7 +213,7 @@ public class SceneRunner
             {
                 // TYPE.METHOD when the first part names no object: a static method.
                 string path = Arg(1), owner = path.Split('.')[0];
-                bool isStatic = !path.StartsWith("$") && Find(owner) == null && GameObject.Find(owner) == null;
+                bool isStatic = !path.StartsWith("$") && TryObject(owner) == null;
                 var (target, member) = isStatic ? (null, path.Substring(path.LastIndexOf('.') + 1)) : Member(path);
                 var type = isStatic ? ResolveType(path.Substring(0, path.LastIndexOf('.'))) : target.GetType();
                 var args = t.Skip(2).ToArray();
@@ -271,12 +271,14 @@ public class SceneRunner
 
     // An object the script did not make (a spawned clone), or made and since destroyed, is found by
     // name among the live ones; OBJ/CHILD/… is a child by its path.
-    GameObject Object(string name)
+    GameObject Object(string name) => TryObject(name) ?? throw new ArgumentException($"unknown object '{name}'");
+
+    GameObject TryObject(string name)
     {
         int slash = name.IndexOf('/');
-        var found = slash > 0 ? Object(name.Substring(0, slash)).transform.Find(name.Substring(slash + 1))?.gameObject
-            : Find(name) is GameObject go && go ? go : GameObject.Find(name);
-        return found ?? throw new ArgumentException($"unknown object '{name}'");
+        if (slash > 0)
+            return TryObject(name.Substring(0, slash))?.transform.Find(name.Substring(slash + 1))?.gameObject;
+        return Find(name) is GameObject go && go ? go : GameObject.Find(name);
     }
 
     static Type ResolveType(string name)

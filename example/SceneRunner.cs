@@ -31,7 +31,8 @@ public class SceneRunner
         this.output = output;
     }
 
-    public GameObject Find(string name) => objects.TryGetValue(name, out var go) ? go : null;
+    /// <summary>An object the script made; once it is destroyed, a live one of that name that replaced it (a respawned character), if any.</summary>
+    public GameObject Find(string name) => objects.TryGetValue(name, out var go) && go ? go : GameObject.Find(name) ?? go;
 
     /// <summary>Plays the script from a clean scene; the engine's log is written as it comes.</summary>
     public void Run(string script)
@@ -170,7 +171,6 @@ public class SceneRunner
             {
                 var type = ResolveType(Arg(2));
                 var args = t.Skip(3).ToArray();
-                // A struct without arguments starts as its default value.
                 if (type.IsValueType && args.Length == 0)
                 {
                     variables[Arg(1)] = Activator.CreateInstance(type);
@@ -186,12 +186,19 @@ public class SceneRunner
             {
                 var go = new GameObject(Arg(1));
                 Add(go);
-                var controller = go.AddComponent<PlayerController>();
+                var controller = (PlayerController)go.AddComponent(t.Count > 2 ? ResolveType(Arg(2)) : typeof(PlayerController));
                 // Started at once, as a joining player is: the GameInstance assigns the controller
                 // and the gamemode spawns its character, named NAMECharacter.
                 HawkNetworking.HawkNetworkManager.DefaultInstance.NetworkSpawn(go);
                 if (controller.GetPlayerCharacter())
                     Add(controller.GetPlayerCharacter().gameObject);
+                break;
+            }
+            case "find":
+            {
+                // An object the game made (a clone, a spawn), named NAME from here on.
+                var name = t.Count > 2 ? Arg(2).Trim('"') : Arg(1);
+                objects[Arg(1)] = GameObject.Find(name) ?? throw new ArgumentException($"no active object '{name}'");
                 break;
             }
             case "press":
@@ -213,11 +220,12 @@ public class SceneRunner
             {
                 // TYPE.METHOD when the first part names no object: a static method.
                 string path = Arg(1), owner = path.Split('.')[0];
-                bool isStatic = !path.StartsWith("$") && TryObject(owner) == null;
+                bool isStatic = !path.StartsWith("$") && Find(owner) == null && GameObject.Find(owner) == null;
                 var (target, member) = isStatic ? (null, path.Substring(path.LastIndexOf('.') + 1)) : Member(path);
                 var type = isStatic ? ResolveType(path.Substring(0, path.LastIndexOf('.'))) : target.GetType();
                 var args = t.Skip(2).ToArray();
-                var method = type.GetMethods(Members).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == args.Length)
+                var method = type.GetMethods(Members).Where(m => m.Name == member && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
+                    .OrderBy(m => m.GetParameters().Length).FirstOrDefault()
                     ?? throw new MissingMemberException($"no method {member} with {args.Length} arguments on {type.Name}");
                 var result = method.Invoke(target, Arguments(method.GetParameters(), args));
                 if (result is IEnumerator routine && target is MonoBehaviour mb)
@@ -249,7 +257,7 @@ public class SceneRunner
                 values[i] = array;
             }
             else
-                values[i] = Convert(args[i], p.ParameterType, null);
+                values[i] = i < args.Length ? Convert(args[i], p.ParameterType, null) : p.DefaultValue;
         }
 
         return values;
@@ -269,17 +277,8 @@ public class SceneRunner
         return EventSystem.current;
     }
 
-    // An object the script did not make (a spawned clone), or made and since destroyed, is found by
-    // name among the live ones; OBJ/CHILD/… is a child by its path.
-    GameObject Object(string name) => TryObject(name) ?? throw new ArgumentException($"unknown object '{name}'");
-
-    GameObject TryObject(string name)
-    {
-        int slash = name.IndexOf('/');
-        if (slash > 0)
-            return TryObject(name.Substring(0, slash))?.transform.Find(name.Substring(slash + 1))?.gameObject;
-        return Find(name) is GameObject go && go ? go : GameObject.Find(name);
-    }
+    /// <summary>An object the script named, else the first live object of that name (a part the game made).</summary>
+    GameObject Object(string name) => Find(name) ?? GameObject.Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
 
     static Type ResolveType(string name)
     {
@@ -329,12 +328,26 @@ public class SceneRunner
 
     static Type MemberType(object target, string name)
     {
+        int dot = name.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            target = GetMember(target, name.Substring(0, dot));
+            name = name.Substring(dot + 1);
+        }
+
         var m = FindMember(target.GetType(), name);
         return m is FieldInfo f ? f.FieldType : ((PropertyInfo)m).PropertyType;
     }
 
     static void SetMember(object target, string name, object value)
     {
+        int dot = name.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            target = GetMember(target, name.Substring(0, dot));
+            name = name.Substring(dot + 1);
+        }
+
         var m = FindMember(target.GetType(), name);
         if (m is FieldInfo f)
             f.SetValue(target, value);
@@ -344,6 +357,13 @@ public class SceneRunner
 
     static object GetMember(object target, string name)
     {
+        int dot = name.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            target = GetMember(target, name.Substring(0, dot));
+            name = name.Substring(dot + 1);
+        }
+
         var m = FindMember(target.GetType(), name);
         return m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
     }
@@ -398,8 +418,11 @@ public class SceneRunner
             return list;
         }
 
-        if (typeof(AssetReference).IsAssignableFrom(type))
+        if (type.GetConstructor(new[] { typeof(string) }) != null && !typeof(Object).IsAssignableFrom(type))
             return Activator.CreateInstance(type, text);
+        var implicitFromString = type.GetMethod("op_Implicit", new[] { typeof(string) });
+        if (implicitFromString != null)
+            return implicitFromString.Invoke(null, new object[] { text });
         var numbers = text.Trim('(', ')').Split(',').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
         if (type == typeof(Vector3))
             return new Vector3(numbers[0], numbers[1], numbers[2]);

@@ -1,19 +1,53 @@
+using Rewired;
 using UnityEngine;
 
 /// <summary>
-/// A canvas that belongs to one player.
+/// A canvas that belongs to one player: the one whose UI it is under.
 /// </summary>
-public class UIPlayerBasedCanvas : UIPlayerBasedElement
+public class UIPlayerBasedCanvas : UIElement
 {
+    protected PlayerController playerController;
+
+    protected override void Awake()
+    {
+        base.Awake();
+        playerController = GetComponentInParent<PlayerController>();
+    }
+
+    public Player GetRewiredPlayer()
+    {
+        return playerController ? playerController.GetPlayerControllerInputManager().GetRewiredPlayer() : null;
+    }
+
+    public ControllerType GetActiveControllerType()
+    {
+        Player player = GetRewiredPlayer();
+        return player != null ? player.controllers.GetLastActiveController().type : ControllerType.Keyboard;
+    }
+
+    public PlayerController GetPlayerController()
+    {
+        return playerController;
+    }
+
     /// <summary>
     /// Turns the player's camera look on or off while this canvas wants it.
     /// </summary>
     protected void SetGameplayCameraInputEnabled(bool bEnabled)
     {
-        PlayerControllerInputManager inputManager = playerController ? playerController.GetPlayerControllerInputManager() : null;
-        if (inputManager)
+        if (playerController)
         {
-            inputManager.SetGameplayCameraInputEnabled(this, bEnabled);
+            playerController.GetPlayerControllerInputManager().SetGameplayCameraInputEnabled(this, bEnabled);
         }
+    }
+
+    public virtual void Show()
+    {
+        gameObject.SetActive(true);
+    }
+
+    public virtual void Hide()
+    {
+        gameObject.SetActive(false);
     }
 }

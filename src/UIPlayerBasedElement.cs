@@ -2,7 +2,7 @@ using Rewired;
 using UnityEngine;
 
 /// <summary>
-/// A UI element that belongs to one player: the player whose UI it is put under.
+/// A UI element that belongs to one player: the one whose UI it is under.
 /// </summary>
 public class UIPlayerBasedElement : UIElement
 {
@@ -14,30 +14,14 @@ public class UIPlayerBasedElement : UIElement
         playerController = GetComponentInParent<PlayerController>();
     }
 
-    public PlayerController GetPlayerController()
+    protected Player GetRewiredPlayer()
     {
-        return playerController;
-    }
-
-    public virtual void Show()
-    {
-        gameObject.SetActive(true);
-    }
-
-    public virtual void Hide()
-    {
-        gameObject.SetActive(false);
+        return playerController ? playerController.GetPlayerControllerInputManager().GetRewiredPlayer() : null;
     }
 
     /// <summary>
-    /// The Rewired player of the player this belongs to, or null.
+    /// The player has switched to another controller (keyboard, pad…).
     /// </summary>
-    protected Player GetRewiredPlayer()
-    {
-        PlayerControllerInputManager inputManager = playerController ? playerController.GetPlayerControllerInputManager() : null;
-        return inputManager ? inputManager.GetRewiredPlayer() : null;
-    }
-
     protected virtual void OnLastActiveControllerChanged(ControllerType controllerType, Controller controller)
     {
     }

@@ -1,25 +1,40 @@
 using FMOD.Studio;
 using FMODUnity;
+using UnityEngine;
 
 /// <summary>
-/// Makes and releases the sound instances that play in a sound room: an instance is told its room
-/// through its "SoundRoom" parameter.
+/// Plays sounds in the sound room they belong to: an instance is made with the room as its
+/// "SoundRoom" parameter, and can be moved to another room while it plays. Callers start and stop
+/// their instances; releasing one lets it play out.
 /// </summary>
 public static class WobblySoundRoomManager
 {
-    public static EventInstance CreateInstance(SoundRoomData soundRoomData, string eventPath, float volume = 1f)
+    private const string SoundRoomParameter = "SoundRoom";
+
+    public static EventInstance CreateInstance(SoundRoomData soundRoomData, string path, float volume = 1f)
     {
-        EventInstance instance = RuntimeManager.CreateInstance(eventPath);
+        EventInstance instance = RuntimeManager.CreateInstance(path);
+        instance.setParameterByName(SoundRoomParameter, (float)soundRoomData.soundRoom);
         instance.setVolume(volume);
-        instance.setParameterByName("SoundRoom", soundRoomData != null ? (float)soundRoomData.soundRoom : 0f);
         return instance;
     }
 
     public static void ReleaseInstance(SoundRoomData soundRoomData, EventInstance instance)
     {
         if (instance.isValid())
-        {
             instance.release();
-        }
+    }
+
+    public static void ChangeSoundRoom(EventInstance instance, SoundRoom from, SoundRoom to)
+    {
+        instance.setParameterByName(SoundRoomParameter, (float)to);
+    }
+
+    public static void PlayOneShot(SoundRoomData soundRoomData, string path, Vector3 position)
+    {
+        if (string.IsNullOrEmpty(path))
+            return;
+
+        RuntimeManager.PlayOneShot(path, position);
     }
 }

@@ -1,16 +1,44 @@
 using UnityEngine;
 
 /// <summary>
-/// A dynamic object that belongs to the world map. The original is the one placed in the map,
-/// which every peer runs for itself; the copies the server spawns of it are not originals.
+/// A prop placed in the world. While it is the original it keeps its place stocked: once it is
+/// taken for good (ForceReplacement), a copy of it is spawned where it was placed and this one is
+/// an ordinary prop from then on.
 /// </summary>
 public class WorldDynamicObject : DynamicObject
 {
-    [SerializeField]
-    private bool bOriginalObject;
+    private bool bOriginal = true;
+    private bool bAllowedSceneChanged = true;
+    private Vector3 originalPosition;
+    private Quaternion originalRotation;
+
+    protected override void Awake()
+    {
+        base.Awake();
+
+        originalPosition = transform.position;
+        originalRotation = transform.rotation;
+    }
 
     public bool IsOrignalObject()
     {
-        return bOriginalObject;
+        return bOriginal;
+    }
+
+    public void ForceReplacement()
+    {
+        if (!bOriginal)
+            return;
+
+        bOriginal = false;
+        Instantiate(gameObject, originalPosition, originalRotation);
+    }
+
+    /// <summary>
+    /// Whether the prop may be carried into another scene.
+    /// </summary>
+    public void SetAllowedSceneChanged(bool bAllowed)
+    {
+        bAllowedSceneChanged = bAllowed;
     }
 }

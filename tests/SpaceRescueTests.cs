@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using FMODUnity;
 using UnityEngine;
@@ -7,13 +6,7 @@ using Xunit;
 
 public class SpaceRescueTests
 {
-    static string Text(string name)
-    {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "Program.sln")))
-            dir = dir.Parent;
-        return File.ReadAllText(Path.Combine(dir.FullName, "example", "scenes", "space-rescue-" + name + ".txt"));
-    }
+    static string Text(string name) => Scene.Script("scenes/space-rescue-" + name + ".txt");
 
     // The scene text up to (not including) marker, then the extra lines.
     static Scene Until(string text, string marker, string extra) =>
@@ -156,7 +149,7 @@ public class SpaceRescueTests
         var lines = Lines(Scene.File("scenes/space-rescue-power-lever.txt"));
 
         Assert.Equal("Seat.ActionEnterExitInteract.vehicleInfo = {controllersInVehicle=[]}", lines[1]);
-        Assert.Equal("PlayerCharacter/Hip.Rigidbody.velocity = (0.00, 0.00, 8.53)", lines[2]);
+        Assert.Equal("Hip.Rigidbody.velocity = (0.00, 0.00, 8.53)", lines[2]);
         Assert.Equal("LeverA.Animation.playing = Pulled", lines[5]);
         Assert.Equal("LeverB.Animation.playing = Pulled", lines[7]);
         Assert.Equal("Seat.SpaceRescueDungeonRoomPower.bPoweredOn = True", lines[8]);
@@ -205,17 +198,19 @@ public class SpaceRescueTests
         Assert.Equal("Gen.SpaceRescueDungeonGenerator.burningFlames = [Flame(Clone); Flame(Clone)]", lines[0]);
         Assert.Equal("Wobbly(Clone) = active=True position=(3.00, 0.00, -3.00) children=[Overalls(Clone); Overalls(Clone); Overalls(Clone)]", lines[2]);
         Assert.Contains("flamesCount=1, flamesCountOutOf=2, wobbliesCount=1", lines[4]);
-        Assert.Equal("Hold(Clone)/Dock/Rescued = active=True position=(0.00, 0.00, 0.00) children=[Overalls(Clone); Overalls(Clone); Overalls(Clone)]", lines[6]);
+        Assert.Equal("ShipDock.SpaceRescueWobblyRescuePoint.npc.gameObject.activeSelf = False", lines[3]);
+        Assert.Equal("ShipRescued = active=True position=(0.00, 0.00, 0.00) children=[Overalls(Clone); Overalls(Clone); Overalls(Clone)]", lines[6]);
         Assert.Equal("Gen.SpaceRescueDungeonGenerator.wobblies = [null]", lines[7]);
     }
 
     [Fact]
     public void RescuePointRefusesWhatTheShipDidNotStrand()
     {
-        var scene = new Scene(Text("fires-and-wobblies").Replace("pos Wobbly(Clone) -3 0 -3", "object Crate\nadd Crate DynamicObject\nadd Crate BoxCollider\nadd Crate Rigidbody\nset Crate.Rigidbody.isKinematic true\npos Crate -3 0 -3"));
+        var scene = Until(Text("fires-and-wobblies").Replace("pos Wobbly(Clone) -3 0 -3", "object Crate\nadd Crate DynamicObject\nadd Crate BoxCollider\nadd Crate Rigidbody\nset Crate.Rigidbody.isKinematic true\npos Crate -3 0 -3"),
+            "find ShipRescued", "print ShipDock.SpaceRescueWobblyRescuePoint.npc.gameObject.activeSelf\nprint Gen.SpaceRescueDungeonGenerator.wobblies");
 
         Assert.Contains("wobbliesCount=0", scene.Output);
-        Assert.EndsWith("Gen.SpaceRescueDungeonGenerator.wobblies = [Wobbly(Clone)]\n", scene.Output);
+        Assert.EndsWith("activeSelf = False\nGen.SpaceRescueDungeonGenerator.wobblies = [Wobbly(Clone)]\n", scene.Output);
     }
 
     [Fact]

@@ -9,7 +9,6 @@ using UnityEngine;
 public class PlayerControllerInputManager : MonoBehaviour
 {
     private readonly HashSet<object> gameplayInputLocks = new HashSet<object>();
-    private readonly HashSet<object> gameplayCameraInputLocks = new HashSet<object>();
 
     /// <summary>
     /// The Rewired player of a local player (numbered as its local player id), else null.
@@ -49,16 +48,5 @@ public class PlayerControllerInputManager : MonoBehaviour
     public void EnableGameplayInput(object handle)
     {
         gameplayInputLocks.Remove(handle);
-    }
-
-    /// <summary>
-    /// Camera look is off while any handle holds it off.
-    /// </summary>
-    public void SetGameplayCameraInputEnabled(object handle, bool bEnabled)
-    {
-        if (bEnabled)
-            gameplayCameraInputLocks.Remove(handle);
-        else
-            gameplayCameraInputLocks.Add(handle);
     }
 }

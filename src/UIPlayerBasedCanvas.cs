@@ -30,22 +30,6 @@ public class UIPlayerBasedCanvas : UIElement
         return player != null ? player.controllers.GetLastActiveController().type : ControllerType.Keyboard;
     }
 
-    public PlayerController GetPlayerController()
-    {
-        return playerController;
-    }
-
-    /// <summary>
-    /// Turns the player's camera look on or off while this canvas wants it.
-    /// </summary>
-    protected void SetGameplayCameraInputEnabled(bool bEnabled)
-    {
-        if (playerController)
-        {
-            playerController.GetPlayerControllerInputManager().SetGameplayCameraInputEnabled(this, bEnabled);
-        }
-    }
-
     public virtual void Show()
     {
         gameObject.SetActive(true);

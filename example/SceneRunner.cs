@@ -94,7 +94,9 @@ public class SceneRunner
     {
         var pending = loading.ToArray();
         loading.Clear();
-        foreach (var go in pending)
+        // Children of waking objects are only marked active first, so each tree wakes with its root
+        // and an Awake that hides a child keeps it hidden.
+        foreach (var go in pending.OrderBy(g => g.transform.parent && pending.Contains(g.transform.parent.gameObject) ? 0 : 1))
             go.SetActive(true);
     }
 
@@ -167,7 +169,9 @@ public class SceneRunner
             case "set":
             {
                 var (target, member) = Member(Arg(1));
-                SetMember(target, member, Convert(Arg(2), MemberType(target, member), target));
+                // A GameObject's layer may be given by its name, as the editor shows it.
+                bool layerName = target is GameObject && member == "layer" && !char.IsDigit(Arg(2)[0]);
+                SetMember(target, member, layerName ? LayerMask.NameToLayer(Arg(2)) : Convert(Arg(2), MemberType(target, member), target));
                 break;
             }
             case "pos":
@@ -187,6 +191,7 @@ public class SceneRunner
                 var args = t.Skip(3).ToArray();
                 if (type.IsValueType && args.Length == 0)
                 {
+                    // A serialized struct: its fields are then set one by one.
                     variables[Arg(1)] = Activator.CreateInstance(type);
                     break;
                 }
@@ -208,6 +213,13 @@ public class SceneRunner
                     Add(controller.GetPlayerCharacter().gameObject);
                 break;
             }
+            case "find":
+            {
+                // An object the game made (a clone, a spawn), named NAME from here on.
+                var name = t.Count > 2 ? Arg(2).Trim('"') : Arg(1);
+                objects[Arg(1)] = GameObject.Find(name) ?? throw new ArgumentException($"no active object '{name}'");
+                break;
+            }
             case "press":
                 Rewired.ReInput.players.GetPlayer(0).SetButton(Arg(1), true);
                 break;
@@ -225,11 +237,15 @@ public class SceneRunner
                 break;
             case "call":
             {
-                var (target, member) = Member(Arg(1));
+                // TYPE.METHOD when the first part names no object: a static method.
+                string path = Arg(1), owner = path.Split('.')[0];
+                bool isStatic = !path.StartsWith("$") && Find(owner) == null && GameObject.Find(owner) == null;
+                var (target, member) = isStatic ? (null, path.Substring(path.LastIndexOf('.') + 1)) : Member(path);
+                var type = isStatic ? ResolveType(path.Substring(0, path.LastIndexOf('.'))) : target.GetType();
                 var args = t.Skip(2).ToArray();
-                var method = target.GetType().GetMethods(Members).Where(m => m.Name == member && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
+                var method = type.GetMethods(Members).Where(m => m.Name == member && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
                     .OrderBy(m => m.GetParameters().Length).FirstOrDefault()
-                    ?? throw new MissingMemberException($"no method {member} with {args.Length} arguments on {target.GetType().Name}");
+                    ?? throw new MissingMemberException($"no method {member} with {args.Length} arguments on {type.Name}");
                 var result = method.Invoke(target, Arguments(method.GetParameters(), args));
                 if (result is IEnumerator routine && target is MonoBehaviour mb)
                     mb.StartCoroutine(routine);
@@ -366,6 +382,8 @@ public class SceneRunner
             name = name.Substring(dot + 1);
         }
 
+        if (target is IList list && int.TryParse(name, out int index))
+            return list[index];
         var m = FindMember(target.GetType(), name);
         return m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
     }

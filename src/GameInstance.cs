@@ -36,7 +36,7 @@ public class GameInstance : UnitySingleton<GameInstance>
     [SerializeField]
     private PhysicsPrecisionMode serverPhysicsPrecisionMode = PhysicsPrecisionMode.Full;
 
-    private List<PlayerController> playerControllers = new List<PlayerController>();
+    private PlayerList<PlayerController> playerControllers = new PlayerList<PlayerController>();
     private BaseGamemode gamemode;
 
     /// <summary>
@@ -62,7 +62,7 @@ public class GameInstance : UnitySingleton<GameInstance>
             onUnassignedPlayerController?.Invoke(playerController);
     }
 
-    public List<PlayerController> GetPlayerControllers()
+    public PlayerList<PlayerController> GetPlayerControllers()
     {
         return playerControllers;
     }

@@ -35,6 +35,15 @@ public class WorldDynamicObject : DynamicObject
     }
 
     /// <summary>
+    /// Brings the prop up to date after it was moved at once (a teleport): its body wakes.
+    /// </summary>
+    public void ManagerUpdate()
+    {
+        if (GetRigidbody())
+            GetRigidbody().WakeUp();
+    }
+
+    /// <summary>
     /// Whether the prop may be carried into another scene.
     /// </summary>
     public void SetAllowedSceneChanged(bool bAllowed)

@@ -89,7 +89,21 @@ namespace Rewired
         }
 
         // Stand-in only: releases every button and axis at once, with no "up" frame.
-        public void ResetInput() => states.Clear();
+        public void ResetInput()
+        {
+            states.Clear();
+            vibrations.Clear();
+        }
+
+        readonly Dictionary<int, (float level, float until)> vibrations = new Dictionary<int, (float, float)>();
+
+        // Runs a rumble motor of the player's controllers at a level (0..1) for a time.
+        public void SetVibration(int motorIndex, float motorLevel, float duration) =>
+            vibrations[motorIndex] = (Mathf.Clamp01(motorLevel), Time.unscaledTime + duration);
+
+        // Stand-in only: the level a motor runs at now (0 once its time is over).
+        public float GetVibration(int motorIndex) =>
+            vibrations.TryGetValue(motorIndex, out var v) && Time.unscaledTime < v.until ? v.level : 0f;
 
         public sealed class ControllerHelper
         {

@@ -20,7 +20,7 @@ public class SceneRunner
     readonly Dictionary<string, GameObject> objects = new Dictionary<string, GameObject>();
     readonly Dictionary<string, object> variables = new Dictionary<string, object>();
     readonly List<GameObject> loading = new List<GameObject>();
-    static readonly string[] EditCommands = { "object", "prefab", "add", "set", "pos", "active", "new" };
+    static readonly string[] EditCommands = { "object", "prefab", "add", "set", "pos", "active", "new", "layer" };
     readonly TextWriter output;
     int lineNumber;
 
@@ -211,6 +211,16 @@ public class SceneRunner
                     mb.StartCoroutine(routine);
                 break;
             }
+            case "layer":
+                Object(Arg(1)).layer = LayerMask.NameToLayer(Arg(2));
+                break;
+            case "sounds":
+                foreach (var shot in FMODUnity.RuntimeManager.OneShots)
+                    output.WriteLine($"one-shot {shot.Path} {(shot.Attached ? "on " + shot.Attached.name : "at " + shot.Position)}");
+                foreach (var sound in FMODUnity.RuntimeManager.Instances)
+                    output.WriteLine($"instance {sound.Path} {(sound.Playing ? "playing" : sound.Started ? "stopped" : "made")}"
+                        + (sound.AttachedTo ? " on " + sound.AttachedTo.name : " at " + sound.Position) + (sound.CueTriggered ? " cued" : "") + string.Concat(sound.Parameters.Select(p => $" {p.Key}={p.Value}")));
+                break;
             case "run":
                 EngineLoop.Run(float.Parse(Arg(1), CultureInfo.InvariantCulture));
                 break;

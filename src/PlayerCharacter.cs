@@ -36,6 +36,7 @@ public class PlayerCharacter : HawkNetworkBehaviour
         if (!playerBody)
         {
             GameObject hip = new GameObject("Hip");
+            hip.layer = LayerMask.NameToLayer("Ragdoll");
             hip.transform.SetParent(transform, false);
             hip.transform.localPosition = new Vector3(0f, 1f, 0f);
             Rigidbody rigidbody = hip.AddComponent<Rigidbody>();

@@ -7,6 +7,12 @@ using UnityEngine;
 /// </summary>
 public class PlayerSpaceShipInput : PlayerVehicleInput<SpaceShipInput>
 {
+    /// <summary>
+    /// The chase camera rests this far above the ship's nose (SpaceCameraFocusShip.SetToForward),
+    /// so a camera at rest flies the ship level.
+    /// </summary>
+    private const float CameraRestPitch = 20f;
+
     private SpaceCameraFocusShip cameraFocus;
 
     protected override SpaceShipInput ReadInput(Player player)
@@ -16,7 +22,7 @@ public class PlayerSpaceShipInput : PlayerVehicleInput<SpaceShipInput>
             cameraFocus = GetComponentInChildren<SpaceCameraFocusShip>();
         }
 
-        Vector3 heading = cameraFocus ? cameraFocus.GetRotationEulers() : transform.rotation.eulerAngles;
+        Vector3 heading = cameraFocus ? cameraFocus.GetRotationEulers() - new Vector3(CameraRestPitch, 0f, 0f) : transform.rotation.eulerAngles;
 
         SpaceShipInput input = default;
         input.acceleration = player.GetAxis("VehicleAccelerate");

@@ -61,6 +61,19 @@ public class PlayerVehicle : HawkNetworkBehaviour
     protected virtual void OnPlayerDriverChanged(ActionEnterExitInteract actionInteract, PlayerController previousDriver, PlayerController currentDriver)
     {
         driverPlayerController = currentDriver;
+
+        // A local driver's camera follows the vehicle while they drive it.
+        if (previousDriver && previousDriver.IsLocal() && previousDriver.GetCurrentCameraFocus() == GetComponentInChildren<CameraFocus>())
+        {
+            previousDriver.SetOwnerCameraFocusPlayer();
+        }
+
+        CameraFocus cameraFocus = GetComponentInChildren<CameraFocus>();
+        if (currentDriver && currentDriver.IsLocal() && cameraFocus)
+        {
+            currentDriver.SetOwnerCameraFocus(cameraFocus, true);
+        }
+
         onPlayerDriverChanged?.Invoke(actionInteract, previousDriver, currentDriver);
     }
 

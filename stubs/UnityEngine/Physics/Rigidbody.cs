@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Rigidbody (Unity engine): a body that is not kinematic moves by its
 // velocity and gravity each physics step; forces change the velocity as Unity's ForceModes do.
+// MovePosition takes the body there at the next physics step, as Unity's does.
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -33,7 +34,9 @@ namespace UnityEngine
             set => transform.rotation = value;
         }
 
-        public void MovePosition(Vector3 p) => transform.position = p;
+        [System.NonSerialized] Vector3? movePosition;
+
+        public void MovePosition(Vector3 p) => movePosition = p;
 
         public void MoveRotation(Quaternion r) => transform.rotation = r;
 
@@ -99,6 +102,9 @@ namespace UnityEngine
 
         internal void Integrate(float dt)
         {
+            if (movePosition is Vector3 target && !destroyed)
+                transform.position = target;
+            movePosition = null;
             if (isKinematic || sleeping || destroyed || !gameObject.activeInHierarchy)
                 return;
             if (useGravity)

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -168,9 +169,15 @@ public class SceneRunner
             {
                 var type = ResolveType(Arg(2));
                 var args = t.Skip(3).ToArray();
-                var ctor = type.GetConstructors(Members).FirstOrDefault(c => c.GetParameters().Length == args.Length || c.GetParameters().LastOrDefault()?.IsDefined(typeof(ParamArrayAttribute)) == true)
-                    ?? throw new MissingMemberException($"no constructor of {type.Name} with {args.Length} arguments");
-                variables[Arg(1)] = ctor.Invoke(Arguments(ctor.GetParameters(), args));
+                var ctor = type.GetConstructors(Members).FirstOrDefault(c => c.GetParameters().Length == args.Length || c.GetParameters().LastOrDefault()?.IsDefined(typeof(ParamArrayAttribute)) == true);
+                if (ctor == null && type.IsValueType && args.Length == 0)
+                {
+                    variables[Arg(1)] = Activator.CreateInstance(type);
+                    break;
+                }
+
+                variables[Arg(1)] = (ctor ?? throw new MissingMemberException($"no constructor of {type.Name} with {args.Length} arguments"))
+                    .Invoke(Arguments(ctor.GetParameters(), args));
                 break;
             }
             case "player":
@@ -266,7 +273,8 @@ public class SceneRunner
         return EventSystem.current;
     }
 
-    GameObject Object(string name) => Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
+    // An object the script made, else a live one of that name (one the game spawned).
+    GameObject Object(string name) => Find(name) ?? GameObject.Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
 
     static Type ResolveType(string name)
     {
@@ -402,9 +410,19 @@ public class SceneRunner
     /// <summary>"obj.Type.Method", "$var.Method" or "Type.StaticMethod" as a callback of the given type.</summary>
     Delegate MakeDelegate(string path, Type delegateType)
     {
+        // METHOD(ARG): the call takes ARG, given here as the editor keeps it for a persistent call.
+        string bound = null;
+        int open = path.IndexOf('(');
+        if (open > 0 && path.EndsWith(")"))
+        {
+            bound = path.Substring(open + 1, path.Length - open - 2);
+            path = path.Substring(0, open);
+        }
+
         int dot = path.LastIndexOf('.');
         string owner = path.Substring(0, dot), name = path.Substring(dot + 1);
-        int count = delegateType.GetMethod("Invoke").GetParameters().Length;
+        var invokeParameters = delegateType.GetMethod("Invoke").GetParameters();
+        int count = bound == null ? invokeParameters.Length : 1;
         object target = null;
         Type type;
         if (owner.StartsWith("$") || Find(owner.Split('.')[0]) != null)
@@ -417,6 +435,13 @@ public class SceneRunner
             type = ResolveType(owner);
         var method = type.GetMethods(Members).FirstOrDefault(m => m.Name == name && m.GetParameters().Length == count && m.IsStatic == (target == null))
             ?? throw new MissingMemberException($"no method {name} on {type.Name} for {delegateType.Name}");
+        if (bound != null)
+        {
+            var argumentType = method.GetParameters()[0].ParameterType;
+            var call = Expression.Call(target == null ? null : Expression.Constant(target), method, Expression.Constant(Convert(bound, argumentType, null), argumentType));
+            return Expression.Lambda(delegateType, call, invokeParameters.Select(p => Expression.Parameter(p.ParameterType))).Compile();
+        }
+
         return target == null ? Delegate.CreateDelegate(delegateType, method) : Delegate.CreateDelegate(delegateType, target, method);
     }
 

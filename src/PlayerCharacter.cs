@@ -47,6 +47,8 @@ public class PlayerCharacter : HawkNetworkBehaviour
             CapsuleCollider capsule = hip.AddComponent<CapsuleCollider>();
             capsule.radius = 0.35f;
             capsule.height = 2f;
+            // What the players see of the body.
+            hip.AddComponent<MeshRenderer>();
             playerBody = hip.AddComponent<PlayerBody>();
         }
 

@@ -64,6 +64,10 @@ public class PlayerConcealmentMovement : HawkNetworkSubBehaviour
             // Runs after each physics step for the life of the object.
             yield return waitForFixedUpdate;
 
+            // Disabling the component does not stop this coroutine, so a disabled one skips its steps.
+            if (!enabled)
+                continue;
+
             UpdateCharacterCustoms();
 
             // With controls off, drag keeps its last value.

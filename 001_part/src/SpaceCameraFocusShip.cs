@@ -139,7 +139,7 @@ public class SpaceCameraFocusShip : CameraFocus
 		bool button = camera.GetButton(rewired_LookLeft);
 		bool button2 = camera.GetButton(rewired_LookRight);
 		Vector3 position = transformSync.transform.position;
-		if (num5 > 0.05f || num4 >= 0.05f)
+		if (Mathf.Abs(num5) > 0.05f || Mathf.Abs(num4) >= 0.05f)
 		{
 			timeSinceMouseDeltaMoved = Time.time;
 		}

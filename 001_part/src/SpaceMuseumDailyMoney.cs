@@ -61,7 +61,7 @@ public class SpaceMuseumDailyMoney : HawkNetworkSubBehaviour
         if (networkObject == null) return;
 
         SpaceMuseumDailyMoneyPersist persist = FindObjectOfType<SpaceMuseumDailyMoneyPersist>();
-        if (persist.IsMoneyReady())
+        if (persist && persist.IsMoneyReady())
         {
             if (dialog)
                 dialog.SetInteractable(false);

@@ -63,12 +63,12 @@ public class PlayerVehicle : HawkNetworkBehaviour
         driverPlayerController = currentDriver;
 
         // A local driver's camera follows the vehicle while they drive it.
-        if (previousDriver && previousDriver.IsLocal() && previousDriver.GetCurrentCameraFocus() == GetComponentInChildren<CameraFocus>())
+        CameraFocus cameraFocus = GetComponentInChildren<CameraFocus>();
+        if (previousDriver && previousDriver.IsLocal() && cameraFocus && previousDriver.GetCurrentCameraFocus() == cameraFocus)
         {
             previousDriver.SetOwnerCameraFocusPlayer();
         }
 
-        CameraFocus cameraFocus = GetComponentInChildren<CameraFocus>();
         if (currentDriver && currentDriver.IsLocal() && cameraFocus)
         {
             currentDriver.SetOwnerCameraFocus(cameraFocus, true);
@@ -163,14 +163,12 @@ public class PlayerVehicle : HawkNetworkBehaviour
         }
     }
 
+    /// <summary>
+    /// While any key holds it, the vehicle is not to be destroyed.
+    /// </summary>
     public void SetIndestructable(object key, bool bIndestructable)
     {
         SetKey(indestructableKeys, key, bIndestructable);
-    }
-
-    public bool IsIndestructable()
-    {
-        return indestructableKeys.Count > 0;
     }
 
     private static void SetKey(List<object> keys, object key, bool bSet)

@@ -21,7 +21,7 @@ public class SceneRunner
     readonly Dictionary<string, GameObject> objects = new Dictionary<string, GameObject>();
     readonly Dictionary<string, object> variables = new Dictionary<string, object>();
     readonly List<GameObject> loading = new List<GameObject>();
-    static readonly string[] EditCommands = { "object", "prefab", "add", "set", "pos", "active", "new", "layer" };
+    static readonly string[] EditCommands = { "object", "prefab", "add", "set", "pos", "active", "new" };
     readonly TextWriter output;
     int lineNumber;
 
@@ -32,7 +32,8 @@ public class SceneRunner
         this.output = output;
     }
 
-    public GameObject Find(string name) => objects.TryGetValue(name, out var go) ? go : null;
+    /// <summary>An object the script made; once it is destroyed, a live one of that name that replaced it (a respawned character), if any.</summary>
+    public GameObject Find(string name) => objects.TryGetValue(name, out var go) && go ? go : GameObject.Find(name) ?? go;
 
     /// <summary>Plays the script from a clean scene; the engine's log is written as it comes.</summary>
     public void Run(string script)
@@ -78,7 +79,9 @@ public class SceneRunner
     {
         var pending = loading.ToArray();
         loading.Clear();
-        foreach (var go in pending)
+        // Children of waking objects are only marked active first, so each tree wakes with its root
+        // and an Awake that hides a child keeps it hidden.
+        foreach (var go in pending.OrderBy(g => g.transform.parent && pending.Contains(g.transform.parent.gameObject) ? 0 : 1))
             go.SetActive(true);
     }
 
@@ -151,7 +154,9 @@ public class SceneRunner
             case "set":
             {
                 var (target, member) = Member(Arg(1));
-                SetMember(target, member, Convert(Arg(2), MemberType(target, member), target));
+                // A GameObject's layer may be given by its name, as the editor shows it.
+                bool layerName = target is GameObject && member == "layer" && !char.IsDigit(Arg(2)[0]);
+                SetMember(target, member, layerName ? LayerMask.NameToLayer(Arg(2)) : Convert(Arg(2), MemberType(target, member), target));
                 break;
             }
             case "pos":
@@ -169,27 +174,35 @@ public class SceneRunner
             {
                 var type = ResolveType(Arg(2));
                 var args = t.Skip(3).ToArray();
-                var ctor = type.GetConstructors(Members).FirstOrDefault(c => c.GetParameters().Length == args.Length || c.GetParameters().LastOrDefault()?.IsDefined(typeof(ParamArrayAttribute)) == true);
-                if (ctor == null && type.IsValueType && args.Length == 0)
+                if (type.IsValueType && args.Length == 0)
                 {
+                    // A serialized struct: its fields are then set one by one.
                     variables[Arg(1)] = Activator.CreateInstance(type);
                     break;
                 }
 
-                variables[Arg(1)] = (ctor ?? throw new MissingMemberException($"no constructor of {type.Name} with {args.Length} arguments"))
-                    .Invoke(Arguments(ctor.GetParameters(), args));
+                var ctor = type.GetConstructors(Members).FirstOrDefault(c => c.GetParameters().Length == args.Length || c.GetParameters().LastOrDefault()?.IsDefined(typeof(ParamArrayAttribute)) == true)
+                    ?? throw new MissingMemberException($"no constructor of {type.Name} with {args.Length} arguments");
+                variables[Arg(1)] = ctor.Invoke(Arguments(ctor.GetParameters(), args));
                 break;
             }
             case "player":
             {
                 var go = new GameObject(Arg(1));
                 Add(go);
-                var controller = go.AddComponent<PlayerController>();
+                var controller = (PlayerController)go.AddComponent(t.Count > 2 ? ResolveType(Arg(2)) : typeof(PlayerController));
                 // Started at once, as a joining player is: the GameInstance assigns the controller
                 // and the gamemode spawns its character, named NAMECharacter.
                 HawkNetworking.HawkNetworkManager.DefaultInstance.NetworkSpawn(go);
                 if (controller.GetPlayerCharacter())
                     Add(controller.GetPlayerCharacter().gameObject);
+                break;
+            }
+            case "find":
+            {
+                // An object the game made (a clone, a spawn), named NAME from here on.
+                var name = t.Count > 2 ? Arg(2).Trim('"') : Arg(1);
+                objects[Arg(1)] = GameObject.Find(name) ?? throw new ArgumentException($"no active object '{name}'");
                 break;
             }
             case "press":
@@ -209,18 +222,20 @@ public class SceneRunner
                 break;
             case "call":
             {
-                var (target, member) = Member(Arg(1));
+                // TYPE.METHOD when the first part names no object: a static method.
+                string path = Arg(1), owner = path.Split('.')[0];
+                bool isStatic = !path.StartsWith("$") && Find(owner) == null && GameObject.Find(owner) == null;
+                var (target, member) = isStatic ? (null, path.Substring(path.LastIndexOf('.') + 1)) : Member(path);
+                var type = isStatic ? ResolveType(path.Substring(0, path.LastIndexOf('.'))) : target.GetType();
                 var args = t.Skip(2).ToArray();
-                var method = target.GetType().GetMethods(Members).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == args.Length)
-                    ?? throw new MissingMemberException($"no method {member} with {args.Length} arguments on {target.GetType().Name}");
+                var method = type.GetMethods(Members).Where(m => m.Name == member && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
+                    .OrderBy(m => m.GetParameters().Length).FirstOrDefault()
+                    ?? throw new MissingMemberException($"no method {member} with {args.Length} arguments on {type.Name}");
                 var result = method.Invoke(target, Arguments(method.GetParameters(), args));
                 if (result is IEnumerator routine && target is MonoBehaviour mb)
                     mb.StartCoroutine(routine);
                 break;
             }
-            case "layer":
-                Object(Arg(1)).layer = LayerMask.NameToLayer(Arg(2));
-                break;
             case "sounds":
                 foreach (var shot in FMODUnity.RuntimeManager.OneShots)
                     output.WriteLine($"one-shot {shot.Path} {(shot.Attached ? "on " + shot.Attached.name : "at " + shot.Position)}");
@@ -253,7 +268,7 @@ public class SceneRunner
                 values[i] = array;
             }
             else
-                values[i] = Convert(args[i], p.ParameterType, null);
+                values[i] = i < args.Length ? Convert(args[i], p.ParameterType, null) : p.DefaultValue;
         }
 
         return values;
@@ -273,7 +288,7 @@ public class SceneRunner
         return EventSystem.current;
     }
 
-    // An object the script made, else a live one of that name (one the game spawned).
+    /// <summary>An object the script named, else the first live object of that name (a part the game made).</summary>
     GameObject Object(string name) => Find(name) ?? GameObject.Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
 
     static Type ResolveType(string name)
@@ -324,12 +339,26 @@ public class SceneRunner
 
     static Type MemberType(object target, string name)
     {
+        int dot = name.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            target = GetMember(target, name.Substring(0, dot));
+            name = name.Substring(dot + 1);
+        }
+
         var m = FindMember(target.GetType(), name);
         return m is FieldInfo f ? f.FieldType : ((PropertyInfo)m).PropertyType;
     }
 
     static void SetMember(object target, string name, object value)
     {
+        int dot = name.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            target = GetMember(target, name.Substring(0, dot));
+            name = name.Substring(dot + 1);
+        }
+
         var m = FindMember(target.GetType(), name);
         if (m is FieldInfo f)
             f.SetValue(target, value);
@@ -339,6 +368,15 @@ public class SceneRunner
 
     static object GetMember(object target, string name)
     {
+        int dot = name.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            target = GetMember(target, name.Substring(0, dot));
+            name = name.Substring(dot + 1);
+        }
+
+        if (target is IList list && int.TryParse(name, out int index))
+            return list[index];
         var m = FindMember(target.GetType(), name);
         return m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
     }
@@ -393,8 +431,11 @@ public class SceneRunner
             return list;
         }
 
-        if (typeof(AssetReference).IsAssignableFrom(type))
+        if (type.GetConstructor(new[] { typeof(string) }) != null && !typeof(Object).IsAssignableFrom(type))
             return Activator.CreateInstance(type, text);
+        var implicitFromString = type.GetMethod("op_Implicit", new[] { typeof(string) });
+        if (implicitFromString != null)
+            return implicitFromString.Invoke(null, new object[] { text });
         var numbers = text.Trim('(', ')').Split(',').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
         if (type == typeof(Vector3))
             return new Vector3(numbers[0], numbers[1], numbers[2]);

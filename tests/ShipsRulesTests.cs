@@ -10,7 +10,7 @@ using Xunit;
 public class ShipsRulesTests
 {
     // A ship a player has got into, gears up, standing at the origin.
-    const string DrivenShip = "player Player\npos PlayerCharacter 50 0 0\nobject Ship\nlayer Ship Vehicle\nadd Ship Rigidbody\nset Ship.Rigidbody.useGravity false\nadd Ship BoxCollider\n"
+    const string DrivenShip = "player Player\npos PlayerCharacter 50 0 0\nobject Ship\nset Ship.layer Vehicle\nadd Ship Rigidbody\nset Ship.Rigidbody.useGravity false\nadd Ship BoxCollider\n"
         + "add Ship HawkTransformSync\nadd Ship PlayerSpaceShip\nadd Ship ActionEnterExitInteract\nadd Ship PlayerSpaceShipInput\nadd Ship PlayerSpaceShipStun\n"
         + "set Ship.PlayerSpaceShipStun.hullRenderers []\n";
 
@@ -132,7 +132,7 @@ public class ShipsRulesTests
     {
         var scene = new Scene("object Hover\nadd Hover PlayerSpaceHovercraft\nobject Trailer Hover\nadd Trailer Rigidbody\nset Trailer.Rigidbody.useGravity false\nadd Trailer BoxCollider\n"
             + "add Trailer LineRenderer\nadd Trailer PlayerSpaceHovercraftSound\nadd Trailer PlayerSpaceHovercraftTrailer\nset Trailer.PlayerSpaceHovercraftTrailer.lineRenderer @Trailer.LineRenderer\n"
-            + "object Wall\npos Wall 0 0 -3\nadd Wall BoxCollider\nobject Body\npos Body 3 0 0\nlayer Body Ragdoll\nadd Body BoxCollider\n"
+            + "object Wall\npos Wall 0 0 -3\nadd Wall BoxCollider\nobject Body\npos Body 3 0 0\nset Body.layer Ragdoll\nadd Body BoxCollider\n"
             + "run 0.1\nset Trailer.Rigidbody.velocity (0,0,-2)\nrun 1\nset Trailer.Rigidbody.velocity (20,0,0)\nrun 0.5");
 
         Assert.Empty(RuntimeManager.Instances);

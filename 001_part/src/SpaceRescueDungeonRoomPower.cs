@@ -239,6 +239,8 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 		}
 		if (actionEnterExitInteract.GetVehicleInfo().IsPlayerInVehicle(playerControllerByNetworkID))
 		{
+			// The seat was locked on entry and must be unlocked for the exit, as on success.
+			actionEnterExitInteract.SetLocked(locked: false);
 			actionEnterExitInteract.RequestExit(playerControllerByNetworkID);
 			PlayerCharacter playerCharacter = playerControllerByNetworkID.GetPlayerCharacter();
 			if ((bool)playerCharacter)
@@ -288,10 +290,10 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 		{
 			// The seat was locked on entry and must be unlocked for the exit. Relocking afterwards
 			// keeps anyone from entering again.
-			actionEnterExitInteract.SetLocked(b: false);
+			actionEnterExitInteract.SetLocked(locked: false);
 			actionEnterExitInteract.RequestExit(playerControllerByNetworkID);
 			actionEnterExitInteract.EvacuateAll(bEvacuateInvalidPlayers: false);
-			actionEnterExitInteract.SetLocked(b: true);
+			actionEnterExitInteract.SetLocked(locked: true);
 			networkObject.SendRPC(RPC_CLIENT_SUCCESS, allowSelfReceive: true, RPCRecievers.AllButSender);
 		}
 	}

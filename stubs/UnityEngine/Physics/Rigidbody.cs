@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.Rigidbody (Unity engine): a body that is not kinematic moves by its
-// velocity and gravity each physics step; forces change the velocity as Unity's ForceModes do.
-// MovePosition takes the body there at the next physics step, as Unity's does.
+// velocity and gravity each physics step, unless a joint holds it; forces change the velocity as
+// Unity's ForceModes do.
+// MovePosition takes a body that is not kinematic there at the next physics step, as Unity's
+// does, and a kinematic one at once.
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -36,7 +38,13 @@ namespace UnityEngine
 
         [System.NonSerialized] Vector3? movePosition;
 
-        public void MovePosition(Vector3 p) => movePosition = p;
+        public void MovePosition(Vector3 p)
+        {
+            if (isKinematic)
+                transform.position = p;
+            else
+                movePosition = p;
+        }
 
         public void MoveRotation(Quaternion r) => transform.rotation = r;
 
@@ -107,6 +115,12 @@ namespace UnityEngine
             movePosition = null;
             if (isKinematic || sleeping || destroyed || !gameObject.activeInHierarchy)
                 return;
+            foreach (var joint in GetComponents<Joint>())
+                if (joint.HoldsInPlace)
+                {
+                    velocity = angularVelocity = Vector3.zero;
+                    return;
+                }
             if (useGravity)
                 velocity += Physics.gravity * dt;
             if (drag > 0f)

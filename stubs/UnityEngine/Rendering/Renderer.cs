@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Renderer and its kinds, and MeshFilter (Unity engine): state only, materials, block and flags.
+// Stand-in for UnityEngine.Renderer and its kinds, MeshFilter and CombineInstance (Unity engine): state only, materials, block and flags.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -92,6 +92,11 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
+    }
+
+    // A mesh to merge; the scripts only group them.
+    public struct CombineInstance
+    {
     }
 }
 

@@ -37,4 +37,9 @@ public static class WobblySoundRoomManager
 
         RuntimeManager.PlayOneShot(path, position);
     }
+
+    public static void PlayOneShot(SoundRoom soundRoom, string path, Vector3 position)
+    {
+        PlayOneShot(new SoundRoomData { soundRoom = soundRoom }, path, position);
+    }
 }

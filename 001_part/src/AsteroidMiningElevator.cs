@@ -239,7 +239,7 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 			TouchButtonSet[] array = touchButtons;
 			for (int i = 0; i < array.Length; i++)
 			{
-				array[i].SetOn(!bLockButton, bRemote: true, true);
+				array[i].SetOn(!bLockButton, fireEvent: true, true);
 			}
 		}
 	}
@@ -292,7 +292,7 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 		TouchButtonSet[] array = touchButtons;
 		for (int i = 0; i < array.Length; i++)
 		{
-			array[i].SetOn(bOn: false, bRemote: true, true);
+			array[i].SetOn(on: false, fireEvent: true, true);
 		}
 		// Each trip starts from rest, even one that interrupts a moving lift.
 		currentSpeed = 0f;
@@ -370,7 +370,7 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 			array = touchButtons;
 			for (int i = 0; i < array.Length; i++)
 			{
-				array[i].SetOn(bOn: true, bRemote: true, true);
+				array[i].SetOn(on: true, fireEvent: true, true);
 			}
 		}
 		liftFakeGravity.gameObject.SetActive(value: false);

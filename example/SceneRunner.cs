@@ -168,6 +168,12 @@ public class SceneRunner
             {
                 var type = ResolveType(Arg(2));
                 var args = t.Skip(3).ToArray();
+                if (type.IsValueType && args.Length == 0)
+                {
+                    variables[Arg(1)] = Activator.CreateInstance(type);
+                    break;
+                }
+
                 var ctor = type.GetConstructors(Members).FirstOrDefault(c => c.GetParameters().Length == args.Length || c.GetParameters().LastOrDefault()?.IsDefined(typeof(ParamArrayAttribute)) == true)
                     ?? throw new MissingMemberException($"no constructor of {type.Name} with {args.Length} arguments");
                 variables[Arg(1)] = ctor.Invoke(Arguments(ctor.GetParameters(), args));
@@ -377,6 +383,9 @@ public class SceneRunner
 
         if (typeof(AssetReference).IsAssignableFrom(type))
             return Activator.CreateInstance(type, text);
+        var fromString = type.GetMethod("op_Implicit", new[] { typeof(string) });
+        if (fromString != null && fromString.ReturnType == type)
+            return fromString.Invoke(null, new object[] { text });
         var numbers = text.Trim('(', ')').Split(',').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
         if (type == typeof(Vector3))
             return new Vector3(numbers[0], numbers[1], numbers[2]);

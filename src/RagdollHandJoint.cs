@@ -73,7 +73,7 @@ public class RagdollHandJoint : PlayerHand
     }
 
     /// <summary>
-    /// Lets go of anything held, then holds target at localPosition (in its local space). With
+    /// Lets go of anything held, then holds target at localPosition (in the space of its body). With
     /// bLockRotation the object also turns with the hand.
     /// </summary>
     public void ForceGrab(GameObject target, Vector3 localPosition = default, bool bLockRotation = false)
@@ -194,7 +194,7 @@ public class RagdollHandJoint : PlayerHand
             Collider nearest = FindNearestGrabbable(character);
             if (nearest)
             {
-                ForceGrab(nearest.gameObject, nearest.transform.InverseTransformPoint(nearest.ClosestPoint(GetAnchorTransform().position)));
+                ForceGrab(nearest.gameObject, HeldTransformOf(nearest.gameObject).InverseTransformPoint(nearest.ClosestPoint(GetAnchorTransform().position)));
             }
         }
         else if (player.GetButtonUp(grabActionName) && IsGrabbing())
@@ -248,7 +248,7 @@ public class RagdollHandJoint : PlayerHand
             moved.rotation = anchor.rotation * grabRotationOffset;
         }
 
-        moved.position += anchor.position - grabbingObject.transform.TransformPoint(localPositionToGrab);
+        moved.position += anchor.position - moved.TransformPoint(localPositionToGrab);
         if (body)
         {
             body.velocity = Vector3.zero;
@@ -259,8 +259,13 @@ public class RagdollHandJoint : PlayerHand
     // What moves with the hand: the held object's body, else the object itself.
     private Transform GetHeldTransform()
     {
-        Rigidbody body = grabbingObject.GetComponentInParent<Rigidbody>();
-        return body ? body.transform : grabbingObject.transform;
+        return HeldTransformOf(grabbingObject);
+    }
+
+    private static Transform HeldTransformOf(GameObject target)
+    {
+        Rigidbody body = target.GetComponentInParent<Rigidbody>();
+        return body ? body.transform : target.transform;
     }
 
     private void OnDestroy()

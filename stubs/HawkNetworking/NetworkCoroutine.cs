@@ -24,6 +24,13 @@ namespace HawkNetworking
 
         public static NetworkCoroutine GetRawInstance() => instance;
 
+        // The one in the scene is the instance.
+        void Awake()
+        {
+            if (!instance)
+                instance = this;
+        }
+
         /// <summary>Waits, a frame at a time, until a behaviour of type T has the network id, then hands it on.</summary>
         public static IEnumerator WaitUntillNetworkObjectAvaliable<T>(uint networkId, Action<T> callback) where T : HawkNetworkBehaviour
         {

@@ -262,7 +262,7 @@ public class SceneRunner
         return EventSystem.current;
     }
 
-    GameObject Object(string name) => Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
+    GameObject Object(string name) => Find(name) ?? GameObject.Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
 
     static Type ResolveType(string name)
     {
@@ -391,6 +391,8 @@ public class SceneRunner
             return new Vector3(numbers[0], numbers[1], numbers[2]);
         if (type == typeof(Vector2))
             return new Vector2(numbers[0], numbers[1]);
+        if (type == typeof(Vector2Int))
+            return new Vector2Int((int)numbers[0], (int)numbers[1]);
         if (type == typeof(Quaternion))
             return Quaternion.Euler(numbers[0], numbers[1], numbers[2]);
         if (type == typeof(Color))

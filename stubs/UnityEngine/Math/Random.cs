@@ -4,7 +4,8 @@ using System;
 namespace UnityEngine
 {
     // Xorshift128 as Unity's own generator, seeded as Unity seeds it. Unlike Unity, the start
-    // state is a fixed seed (0), so a run is repeatable unless InitState is called.
+    // state is a fixed seed (0), again at each EngineLoop.Reset, so a run is repeatable unless
+    // InitState is called.
     public static class Random
     {
         [Serializable]
@@ -17,6 +18,11 @@ namespace UnityEngine
         }
 
         private static State current = Seeded(0);
+
+        static Random()
+        {
+            EngineLoop.ResetHooks += () => current = Seeded(0);
+        }
 
         private static State Seeded(int seed)
         {

@@ -262,7 +262,12 @@ public class SceneRunner
         return EventSystem.current;
     }
 
-    GameObject Object(string name) => Find(name) ?? GameObject.Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
+    // A named object that was destroyed gives way to a live one of the same name the game made.
+    GameObject Object(string name)
+    {
+        var go = Find(name);
+        return go ? go : GameObject.Find(name) ?? go ?? throw new ArgumentException($"unknown object '{name}'");
+    }
 
     static Type ResolveType(string name)
     {
@@ -362,7 +367,7 @@ public class SceneRunner
             return bool.Parse(text);
         if (type.IsPrimitive)
             return System.Convert.ChangeType(double.Parse(text, CultureInfo.InvariantCulture), type, CultureInfo.InvariantCulture);
-        if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+        if (type.IsArray || type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(List<>) || type.GetGenericTypeDefinition() == typeof(IList<>)))
         {
             var element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
             var inner = text.Trim('[', ']').Trim();
@@ -375,7 +380,7 @@ public class SceneRunner
                 return array;
             }
 
-            var list = (IList)Activator.CreateInstance(type);
+            var list = (IList)Activator.CreateInstance(type.IsInterface ? typeof(List<>).MakeGenericType(element) : type);
             foreach (var item in items)
                 list.Add(item);
             return list;

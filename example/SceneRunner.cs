@@ -262,11 +262,14 @@ public class SceneRunner
         return EventSystem.current;
     }
 
-    // A named object that was destroyed gives way to a live one of the same name the game made.
+    // A named object that is gone, or a part of a prefab, gives way to a live one of that name that
+    // the game made (a respawn, a prefab's instance), when there is one.
     GameObject Object(string name)
     {
         var go = Find(name);
-        return go ? go : GameObject.Find(name) ?? go ?? throw new ArgumentException($"unknown object '{name}'");
+        if (go && !go.GetComponentsInParent<Transform>(true).Any(t => t.gameObject.isPrefabAsset))
+            return go;
+        return GameObject.Find(name) ?? go ?? throw new ArgumentException($"unknown object '{name}'");
     }
 
     static Type ResolveType(string name)

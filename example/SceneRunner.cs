@@ -31,7 +31,8 @@ public class SceneRunner
         this.output = output;
     }
 
-    public GameObject Find(string name) => objects.TryGetValue(name, out var go) ? go : null;
+    /// <summary>An object the script made; once it is destroyed, a live one of that name that replaced it (a respawned character), if any.</summary>
+    public GameObject Find(string name) => objects.TryGetValue(name, out var go) && go ? go : GameObject.Find(name) ?? go;
 
     /// <summary>Plays the script from a clean scene; the engine's log is written as it comes.</summary>
     public void Run(string script)
@@ -210,7 +211,8 @@ public class SceneRunner
             {
                 var (target, member) = Member(Arg(1));
                 var args = t.Skip(2).ToArray();
-                var method = target.GetType().GetMethods(Members).FirstOrDefault(m => m.Name == member && m.GetParameters().Length == args.Length)
+                var method = target.GetType().GetMethods(Members).Where(m => m.Name == member && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
+                    .OrderBy(m => m.GetParameters().Length).FirstOrDefault()
                     ?? throw new MissingMemberException($"no method {member} with {args.Length} arguments on {target.GetType().Name}");
                 var result = method.Invoke(target, Arguments(method.GetParameters(), args));
                 if (result is IEnumerator routine && target is MonoBehaviour mb)
@@ -242,7 +244,7 @@ public class SceneRunner
                 values[i] = array;
             }
             else
-                values[i] = Convert(args[i], p.ParameterType, null);
+                values[i] = i < args.Length ? Convert(args[i], p.ParameterType, null) : p.DefaultValue;
         }
 
         return values;
@@ -262,14 +264,14 @@ public class SceneRunner
         return EventSystem.current;
     }
 
-    // A named object that is gone, or a part of a prefab, gives way to a live one of that name that
-    // the game made (a respawn, a prefab's instance), when there is one.
+    /// <summary>An object the script named, else the first live object of that name (a part the game made); a
+    /// part of a prefab gives way to a live one of its name (in an instance of the prefab).</summary>
     GameObject Object(string name)
     {
         var go = Find(name);
-        if (go && !go.GetComponentsInParent<Transform>(true).Any(t => t.gameObject.isPrefabAsset))
-            return go;
-        return GameObject.Find(name) ?? go ?? throw new ArgumentException($"unknown object '{name}'");
+        if (go && go.GetComponentsInParent<Transform>(true).Any(t => t.gameObject.isPrefabAsset))
+            go = GameObject.Find(name) ?? go;
+        return go ?? GameObject.Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
     }
 
     static Type ResolveType(string name)
@@ -320,12 +322,26 @@ public class SceneRunner
 
     static Type MemberType(object target, string name)
     {
+        int dot = name.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            target = GetMember(target, name.Substring(0, dot));
+            name = name.Substring(dot + 1);
+        }
+
         var m = FindMember(target.GetType(), name);
         return m is FieldInfo f ? f.FieldType : ((PropertyInfo)m).PropertyType;
     }
 
     static void SetMember(object target, string name, object value)
     {
+        int dot = name.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            target = GetMember(target, name.Substring(0, dot));
+            name = name.Substring(dot + 1);
+        }
+
         var m = FindMember(target.GetType(), name);
         if (m is FieldInfo f)
             f.SetValue(target, value);
@@ -335,6 +351,13 @@ public class SceneRunner
 
     static object GetMember(object target, string name)
     {
+        int dot = name.LastIndexOf('.');
+        if (dot >= 0)
+        {
+            target = GetMember(target, name.Substring(0, dot));
+            name = name.Substring(dot + 1);
+        }
+
         var m = FindMember(target.GetType(), name);
         return m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
     }
@@ -389,11 +412,11 @@ public class SceneRunner
             return list;
         }
 
-        if (typeof(AssetReference).IsAssignableFrom(type))
+        if (type.GetConstructor(new[] { typeof(string) }) != null && !typeof(Object).IsAssignableFrom(type))
             return Activator.CreateInstance(type, text);
-        var fromString = type.GetMethod("op_Implicit", new[] { typeof(string) });
-        if (fromString != null && fromString.ReturnType == type)
-            return fromString.Invoke(null, new object[] { text });
+        var implicitFromString = type.GetMethod("op_Implicit", new[] { typeof(string) });
+        if (implicitFromString != null)
+            return implicitFromString.Invoke(null, new object[] { text });
         var numbers = text.Trim('(', ')').Split(',').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
         if (type == typeof(Vector3))
             return new Vector3(numbers[0], numbers[1], numbers[2]);

@@ -184,12 +184,19 @@ public class SceneRunner
             {
                 var go = new GameObject(Arg(1));
                 Add(go);
-                var controller = go.AddComponent<PlayerController>();
+                var controller = (PlayerController)go.AddComponent(t.Count > 2 ? ResolveType(Arg(2)) : typeof(PlayerController));
                 // Started at once, as a joining player is: the GameInstance assigns the controller
                 // and the gamemode spawns its character, named NAMECharacter.
                 HawkNetworking.HawkNetworkManager.DefaultInstance.NetworkSpawn(go);
                 if (controller.GetPlayerCharacter())
                     Add(controller.GetPlayerCharacter().gameObject);
+                break;
+            }
+            case "find":
+            {
+                // An object the game made (a clone, a spawn), named NAME from here on.
+                var name = t.Count > 2 ? Arg(2).Trim('"') : Arg(1);
+                objects[Arg(1)] = GameObject.Find(name) ?? throw new ArgumentException($"no active object '{name}'");
                 break;
             }
             case "press":

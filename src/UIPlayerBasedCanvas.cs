@@ -1,7 +1,8 @@
+using Rewired;
 using UnityEngine;
 
 /// <summary>
-/// A canvas that belongs to one player: the one whose UI it is put on.
+/// A canvas that belongs to one player: the one whose UI it is under.
 /// </summary>
 public class UIPlayerBasedCanvas : UIElement
 {
@@ -16,5 +17,16 @@ public class UIPlayerBasedCanvas : UIElement
     public virtual void AssignPlayerController(PlayerController playerController)
     {
         this.playerController = playerController;
+    }
+
+    public Player GetRewiredPlayer()
+    {
+        return playerController ? playerController.GetPlayerControllerInputManager().GetRewiredPlayer() : null;
+    }
+
+    public ControllerType GetActiveControllerType()
+    {
+        Player player = GetRewiredPlayer();
+        return player != null ? player.controllers.GetLastActiveController().type : ControllerType.Keyboard;
     }
 }

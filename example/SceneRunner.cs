@@ -151,7 +151,9 @@ public class SceneRunner
             case "set":
             {
                 var (target, member) = Member(Arg(1));
-                SetMember(target, member, Convert(Arg(2), MemberType(target, member), target));
+                // A GameObject's layer may be given by its name, as the editor shows it.
+                bool layerName = target is GameObject && member == "layer" && !char.IsDigit(Arg(2)[0]);
+                SetMember(target, member, layerName ? LayerMask.NameToLayer(Arg(2)) : Convert(Arg(2), MemberType(target, member), target));
                 break;
             }
             case "pos":
@@ -171,6 +173,7 @@ public class SceneRunner
                 var args = t.Skip(3).ToArray();
                 if (type.IsValueType && args.Length == 0)
                 {
+                    // A serialized struct: its fields are then set one by one.
                     variables[Arg(1)] = Activator.CreateInstance(type);
                     break;
                 }
@@ -271,15 +274,8 @@ public class SceneRunner
         return EventSystem.current;
     }
 
-    /// <summary>An object the script named, else the first live object of that name (a part the game made); a
-    /// part of a prefab gives way to a live one of its name (in an instance of the prefab).</summary>
-    GameObject Object(string name)
-    {
-        var go = Find(name);
-        if (go && go.GetComponentsInParent<Transform>(true).Any(t => t.gameObject.isPrefabAsset))
-            go = GameObject.Find(name) ?? go;
-        return go ?? GameObject.Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
-    }
+    /// <summary>An object the script named, else the first live object of that name (a part the game made).</summary>
+    GameObject Object(string name) => Find(name) ?? GameObject.Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
 
     static Type ResolveType(string name)
     {
@@ -365,6 +361,8 @@ public class SceneRunner
             name = name.Substring(dot + 1);
         }
 
+        if (target is IList list && int.TryParse(name, out int index))
+            return list[index];
         var m = FindMember(target.GetType(), name);
         return m is FieldInfo f ? f.GetValue(target) : ((PropertyInfo)m).GetValue(target);
     }

@@ -2,7 +2,7 @@ using Rewired;
 using UnityEngine;
 
 /// <summary>
-/// A canvas that belongs to one player: the one whose UI it is under.
+/// A canvas that belongs to one player: the one whose UI it was put on.
 /// </summary>
 public class UIPlayerBasedCanvas : UIElement
 {
@@ -19,6 +19,11 @@ public class UIPlayerBasedCanvas : UIElement
         this.playerController = playerController;
     }
 
+    public PlayerController GetPlayerController()
+    {
+        return playerController;
+    }
+
     public Player GetRewiredPlayer()
     {
         return playerController ? playerController.GetPlayerControllerInputManager().GetRewiredPlayer() : null;
@@ -28,5 +33,17 @@ public class UIPlayerBasedCanvas : UIElement
     {
         Player player = GetRewiredPlayer();
         return player != null ? player.controllers.GetLastActiveController().type : ControllerType.Keyboard;
+    }
+
+    /// <summary>
+    /// Whether the player's look input turns their camera while this canvas is up.
+    /// </summary>
+    public void SetGameplayCameraInputEnabled(bool bEnabled)
+    {
+        GameplayCamera gameplayCamera = playerController ? playerController.GetGameplayCamera() : null;
+        if (gameplayCamera)
+        {
+            gameplayCamera.SetInputEnabled(bEnabled);
+        }
     }
 }

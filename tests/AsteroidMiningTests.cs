@@ -43,7 +43,7 @@ public class AsteroidMiningTests
     [Fact]
     public void MiningJobWithNoOreFailsWhenTimeIsUpAndPaysNothing()
     {
-        var output = Edited("asteroid-mining-job.txt", "call Rock.AsteroidMiningOreBreakable.Explode $blast", "").Output;
+        var output = Edited("asteroid-mining-job.txt", "call Rock.AsteroidMiningOreBreakable.Explode $blast", "", "find CardA\nfind CardAValue\nfind CardAGem\n", "").Output;
 
         Assert.Contains("Job: Ann failed the job (time is up)", output);
         Assert.DoesNotContain("Reward:", output);

@@ -412,7 +412,7 @@ public class SceneRunner
             return bool.Parse(text);
         if (type.IsPrimitive)
             return System.Convert.ChangeType(double.Parse(text, CultureInfo.InvariantCulture), type, CultureInfo.InvariantCulture);
-        if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+        if (type.IsArray || type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(List<>) || type.GetGenericTypeDefinition() == typeof(IList<>)))
         {
             var element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
             var inner = text.Trim('[', ']').Trim();
@@ -425,7 +425,7 @@ public class SceneRunner
                 return array;
             }
 
-            var list = (IList)Activator.CreateInstance(type);
+            var list = (IList)Activator.CreateInstance(type.IsInterface ? typeof(List<>).MakeGenericType(element) : type);
             foreach (var item in items)
                 list.Add(item);
             return list;
@@ -441,6 +441,8 @@ public class SceneRunner
             return new Vector3(numbers[0], numbers[1], numbers[2]);
         if (type == typeof(Vector2))
             return new Vector2(numbers[0], numbers[1]);
+        if (type == typeof(Vector2Int))
+            return new Vector2Int((int)numbers[0], (int)numbers[1]);
         if (type == typeof(Quaternion))
             return Quaternion.Euler(numbers[0], numbers[1], numbers[2]);
         if (type == typeof(Color))

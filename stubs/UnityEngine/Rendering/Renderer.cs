@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Renderer and its kinds, MeshFilter and StaticBatchingUtility (Unity engine): state only, materials, block and flags.
+// Stand-in for UnityEngine.Renderer and its kinds, MeshFilter, CombineInstance and StaticBatchingUtility (Unity engine): state only, materials, block and flags.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -104,6 +104,11 @@ namespace UnityEngine
                 foreach (var renderer in go.GetComponents<Renderer>())
                     renderer.isPartOfStaticBatch = true;
         }
+    }
+
+    // A mesh to merge; the scripts only group them.
+    public struct CombineInstance
+    {
     }
 }
 

@@ -8,4 +8,14 @@ public class UIElement : MonoBehaviour
     protected virtual void Awake()
     {
     }
+
+    public virtual void Show()
+    {
+        gameObject.SetActive(true);
+    }
+
+    public virtual void Hide()
+    {
+        gameObject.SetActive(false);
+    }
 }

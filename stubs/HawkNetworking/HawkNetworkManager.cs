@@ -78,6 +78,12 @@ namespace HawkNetworking
             InstantiateNonNetworked(Addressables.InstantiateAsync(key), key, callback);
         }
 
+        public void InstantiateNonNetworkedPrefab(Guid assetId, Action<HawkNetworkBehaviour> callback, Vector3 position, Quaternion rotation)
+        {
+            string key = AssetKey(assetId);
+            InstantiateNonNetworked(Addressables.InstantiateAsync(key, position, rotation), key, callback);
+        }
+
         public void InstantiateNonNetworkedPrefab(AssetReference prefab, Action<HawkNetworkBehaviour> callback, Vector3 position, Quaternion rotation) =>
             InstantiateNonNetworked(Addressables.InstantiateAsync(prefab.RuntimeKey, position, rotation), prefab.AssetGUID, callback);
 

@@ -24,6 +24,15 @@ namespace HawkNetworking
 
         public static NetworkCoroutine GetRawInstance() => instance;
 
+        /// <summary>The same for the object's main behaviour.</summary>
+        public static IEnumerator WaitUntillNetworkObjectAvaliable(uint networkId, Action<HawkNetworkBehaviour> callback)
+        {
+            HawkNetworkBehaviour found;
+            while (!(found = HawkNetworkManager.DefaultInstance.FindNetworkBehaviour(networkId)))
+                yield return null;
+            callback?.Invoke(found);
+        }
+
         /// <summary>Waits, a frame at a time, until a behaviour of type T has the network id, then hands it on.</summary>
         public static IEnumerator WaitUntillNetworkObjectAvaliable<T>(uint networkId, Action<T> callback) where T : HawkNetworkBehaviour
         {

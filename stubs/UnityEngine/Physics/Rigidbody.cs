@@ -1,5 +1,8 @@
 // Stand-in for UnityEngine.Rigidbody (Unity engine): a body that is not kinematic moves by its
 // velocity and gravity each physics step; forces change the velocity as Unity's ForceModes do.
+// Joint and FixedJoint: a FixedJoint holds its connected body where it is while the joint lives.
+using System.Linq;
+
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -97,9 +100,11 @@ namespace UnityEngine
 
         public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
 
+        bool IsHeld() => EngineLoop.Components().OfType<FixedJoint>().Any(j => j.connectedBody == this && !j.destroyed);
+
         internal void Integrate(float dt)
         {
-            if (isKinematic || sleeping || destroyed || !gameObject.activeInHierarchy)
+            if (isKinematic || sleeping || destroyed || !gameObject.activeInHierarchy || IsHeld())
                 return;
             if (useGravity)
                 velocity += Physics.gravity * dt;
@@ -112,6 +117,16 @@ namespace UnityEngine
                 transform.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * transform.rotation;
             }
         }
+    }
+
+    public class Joint : Component
+    {
+        public Rigidbody connectedBody { get; set; }
+        public bool enableCollision { get; set; }
+    }
+
+    public class FixedJoint : Joint
+    {
     }
 
     public enum ForceMode

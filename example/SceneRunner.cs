@@ -262,7 +262,8 @@ public class SceneRunner
         return EventSystem.current;
     }
 
-    GameObject Object(string name) => Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
+    // An object the script made, else a live one of that name (one spawned while playing: "Banana(Clone)").
+    GameObject Object(string name) => Find(name) ?? GameObject.Find(name) ?? throw new ArgumentException($"unknown object '{name}'");
 
     static Type ResolveType(string name)
     {
@@ -383,6 +384,9 @@ public class SceneRunner
 
         if (typeof(AssetReference).IsAssignableFrom(type))
             return Activator.CreateInstance(type, text);
+        var fromString = type.GetMethod("op_Implicit", new[] { typeof(string) });
+        if (fromString != null && fromString.ReturnType == type)
+            return fromString.Invoke(null, new object[] { text });
         var numbers = text.Trim('(', ')').Split(',').Select(s => float.Parse(s, CultureInfo.InvariantCulture)).ToArray();
         if (type == typeof(Vector3))
             return new Vector3(numbers[0], numbers[1], numbers[2]);
@@ -418,6 +422,8 @@ public class SceneRunner
 
     string Describe(string path)
     {
+        if (!path.Contains('.') && !path.StartsWith("$") && Find(path) == null && GameObject.Find(path) == null)
+            return "none";
         var (target, member) = Member(path);
         if (member == null)
         {

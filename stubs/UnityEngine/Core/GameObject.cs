@@ -213,7 +213,15 @@ namespace UnityEngine
                     Messages.Send(mb, methodName, value);
         }
 
-        public static GameObject Find(string name) => EngineLoop.GameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
+        // A name with '/' is a path: an object of the first name, then its children by name.
+        public static GameObject Find(string name)
+        {
+            int slash = name.IndexOf('/');
+            if (slash <= 0)
+                return EngineLoop.GameObjects().FirstOrDefault(g => g.activeInHierarchy && g.name == name);
+            var child = Find(name.Substring(0, slash))?.transform.Find(name.Substring(slash + 1));
+            return child != null && child.gameObject.activeInHierarchy ? child.gameObject : null;
+        }
 
         public static GameObject FindWithTag(string tag) => EngineLoop.GameObjects().FirstOrDefault(g => g.activeInHierarchy && g.tag == tag);
 

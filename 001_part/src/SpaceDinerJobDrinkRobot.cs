@@ -236,6 +236,12 @@ public class SpaceDinerJobDrinkRobot : HawkNetworkBehaviour
 
                 HawkNetworkManager.DefaultInstance.InstantiateNonNetworkedPrefab(foodItems[nextDrink].foodItemPrefab, onInstantiated, food.startNode.transform.position, food.startNode.transform.rotation);
             }
+            else
+            {
+                // An index with no drink is dropped too, so it does not block the queue.
+                pendingDrinks.Dequeue();
+                SpawnNextDrink();
+            }
         }
     }
 

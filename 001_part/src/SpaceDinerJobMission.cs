@@ -221,7 +221,11 @@ class SpaceDinerJobMission : JobMission
     private void OnServerTableCleared(SpaceDinerJobTable table)
     {
         tablesInUse.Remove(table);
-        freeTables.Add(table);
+        // Repopulating clears the table first, so it may be listed already.
+        if (!freeTables.Contains(table))
+        {
+            freeTables.Add(table);
+        }
     }
 
     private void OnTablePopulated(SpaceDinerJobTable table)

@@ -20,8 +20,10 @@ public class DinerTests
     [Fact]
     public void JobPaysServedPlatesAndFailsOnTheThirdMissedOrder()
     {
+        UnityEngine.Localization.LocalizedString.Register("Diner", "objective", "Earned {0}");
         var scene = Scene.File("scenes/diner-job.txt");
 
+        Assert.Contains("objectives = [[P (PlayerController), Earned 5]]", scene.Output);
         Assert.Contains("{platesSuccess=1, platesFailed=2, startingPlayerCount=1}", scene.Output);
         Assert.Contains("DinerUI(Clone)/Plate1/Cross1 = active=True", scene.Output);
         Assert.Contains("DinerUI(Clone)/Plate3/Cross3 = none", scene.Output);
@@ -74,6 +76,8 @@ public class DinerTests
 
         Assert.Equal("Chef.SpaceDinerHibachiChef.animationData = {bIsOnJob=True, bIsOnLeft=False}", lines[0]);
         Assert.Equal("Chef.SpaceDinerHibachiChef.animationData = {bIsOnJob=True, bIsOnLeft=True}", lines[1]);
+        var animator = scene["Chef"].GetComponent<Animator>();
+        Assert.True(animator.GetBool("tAttackLeft") || animator.GetBool("tAttackRight"));
         Assert.StartsWith("Peel(Clone) = active=True", lines[3]);
         Assert.Equal("Peel(Clone) = none", lines[5]);
         Assert.Contains("{bIsOnJob=False", lines[6]);

@@ -4,33 +4,37 @@ using UnityEngine;
 using UnityEngine.AddressableAssets;
 
 /// <summary>
-/// A thrown banana that turns into a peel where it first lands: on the server the first collision
-/// spawns the peel prefab there, upright, tells the listeners, and removes the banana.
+/// A thrown thing that lands as something else (a banana that leaves its peel). On the server the
+/// first collision spawns peelPrefab where it landed, upright, hands it to the listeners and
+/// removes this object.
 /// </summary>
 public class BananaToPeel : HawkNetworkBehaviour
 {
     [SerializeField]
     private AssetReference peelPrefab;
 
-    private bool bPeeled;
+    private bool bLanded;
 
     public event Action<HawkNetworkBehaviour> onServerBananaPeelSpawned;
 
     private void OnCollisionEnter(Collision collision)
     {
-        if (bPeeled || networkObject == null || !networkObject.IsServer())
+        if (bLanded || networkObject == null || !networkObject.IsServer())
         {
             return;
         }
 
-        bPeeled = true;
-        NetworkPrefab.SpawnNetworkPrefab(peelPrefab, peel =>
+        bLanded = true;
+        if (peelPrefab != null && peelPrefab.RuntimeKeyIsValid())
         {
-            if (peel)
+            NetworkPrefab.SpawnNetworkPrefab(peelPrefab, peel =>
             {
-                onServerBananaPeelSpawned?.Invoke(peel);
-            }
-        }, transform.position, Quaternion.Euler(0f, transform.eulerAngles.y, 0f));
+                if (peel)
+                {
+                    onServerBananaPeelSpawned?.Invoke(peel);
+                }
+            }, transform.position, Quaternion.AngleAxis(transform.eulerAngles.y, Vector3.up));
+        }
 
         networkObject.Destroy();
     }

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -8,10 +7,7 @@ public class DinerTests
     // The editing part of a scene file (what comes before its first run), to drive another way.
     static string Setup(string name)
     {
-        var dir = new DirectoryInfo(System.AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "Program.sln")))
-            dir = dir.Parent;
-        var text = File.ReadAllText(Path.Combine(dir.FullName, "example", name));
+        var text = Scene.Script(name);
         return text.Substring(0, text.IndexOf("\nrun ") + 1);
     }
 

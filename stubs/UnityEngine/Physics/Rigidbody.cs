@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Rigidbody (Unity engine): a body that is not kinematic moves by its
-// velocity and gravity each physics step; forces change the velocity as Unity's ForceModes do.
-// Joint and FixedJoint: a FixedJoint holds its connected body where it is while the joint lives.
+// velocity and gravity each physics step, unless a joint holds it; forces change the velocity as
+// Unity's ForceModes do.
 using System.Linq;
 
 namespace UnityEngine
@@ -100,12 +100,24 @@ namespace UnityEngine
 
         public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
 
-        bool IsHeld() => EngineLoop.Components().OfType<FixedJoint>().Any(j => j.connectedBody == this && !j.destroyed);
-
         internal void Integrate(float dt)
         {
-            if (isKinematic || sleeping || destroyed || !gameObject.activeInHierarchy || IsHeld())
+            if (isKinematic || sleeping || destroyed || !gameObject.activeInHierarchy)
                 return;
+            var holder = EngineLoop.Components().OfType<FixedJoint>().FirstOrDefault(j => j.connectedBody == this && !j.destroyed);
+            if (holder != null)
+            {
+                transform.position = holder.transform.TransformPoint(holder.connectedOffset);
+                velocity = angularVelocity = Vector3.zero;
+                return;
+            }
+
+            foreach (var joint in GetComponents<Joint>())
+                if (joint.HoldsInPlace)
+                {
+                    velocity = angularVelocity = Vector3.zero;
+                    return;
+                }
             if (useGravity)
                 velocity += Physics.gravity * dt;
             if (drag > 0f)
@@ -117,16 +129,6 @@ namespace UnityEngine
                 transform.rotation = Quaternion.AngleAxis(angularVelocity.magnitude * dt * Mathf.Rad2Deg, angularVelocity) * transform.rotation;
             }
         }
-    }
-
-    public class Joint : Component
-    {
-        public Rigidbody connectedBody { get; set; }
-        public bool enableCollision { get; set; }
-    }
-
-    public class FixedJoint : Joint
-    {
     }
 
     public enum ForceMode

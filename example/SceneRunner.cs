@@ -78,7 +78,9 @@ public class SceneRunner
     {
         var pending = loading.ToArray();
         loading.Clear();
-        foreach (var go in pending)
+        // Children of waking objects are only marked active first, so each tree wakes with its root
+        // and an Awake that hides a child keeps it hidden.
+        foreach (var go in pending.OrderBy(g => g.transform.parent && pending.Contains(g.transform.parent.gameObject) ? 0 : 1))
             go.SetActive(true);
     }
 
@@ -219,11 +221,15 @@ public class SceneRunner
                 break;
             case "call":
             {
-                var (target, member) = Member(Arg(1));
+                // TYPE.METHOD when the first part names no object: a static method.
+                string path = Arg(1), owner = path.Split('.')[0];
+                bool isStatic = !path.StartsWith("$") && Find(owner) == null && GameObject.Find(owner) == null;
+                var (target, member) = isStatic ? (null, path.Substring(path.LastIndexOf('.') + 1)) : Member(path);
+                var type = isStatic ? ResolveType(path.Substring(0, path.LastIndexOf('.'))) : target.GetType();
                 var args = t.Skip(2).ToArray();
-                var method = target.GetType().GetMethods(Members).Where(m => m.Name == member && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
+                var method = type.GetMethods(Members).Where(m => m.Name == member && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
                     .OrderBy(m => m.GetParameters().Length).FirstOrDefault()
-                    ?? throw new MissingMemberException($"no method {member} with {args.Length} arguments on {target.GetType().Name}");
+                    ?? throw new MissingMemberException($"no method {member} with {args.Length} arguments on {type.Name}");
                 var result = method.Invoke(target, Arguments(method.GetParameters(), args));
                 if (result is IEnumerator routine && target is MonoBehaviour mb)
                     mb.StartCoroutine(routine);

@@ -16,7 +16,6 @@ public class DinerTests
     [Fact]
     public void JobPaysServedPlatesAndFailsOnTheThirdMissedOrder()
     {
-        UnityEngine.Localization.LocalizedString.Register("Diner", "objective", "Earned {0}");
         var scene = Scene.File("scenes/diner-job.txt");
 
         Assert.Contains("objectives = [[P (PlayerController), Earned 5]]", scene.Output);

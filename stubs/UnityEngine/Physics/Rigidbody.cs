@@ -3,6 +3,8 @@
 // Unity's ForceModes do.
 // MovePosition takes a body that is not kinematic there at the next physics step, as Unity's
 // does, and a kinematic one at once.
+using System.Linq;
+
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -115,6 +117,14 @@ namespace UnityEngine
             movePosition = null;
             if (isKinematic || sleeping || destroyed || !gameObject.activeInHierarchy)
                 return;
+            var holder = EngineLoop.Components().OfType<FixedJoint>().FirstOrDefault(j => j.connectedBody == this && !j.destroyed);
+            if (holder != null)
+            {
+                transform.position = holder.transform.TransformPoint(holder.connectedOffset);
+                velocity = angularVelocity = Vector3.zero;
+                return;
+            }
+
             foreach (var joint in GetComponents<Joint>())
                 if (joint.HoldsInPlace)
                 {

@@ -32,6 +32,10 @@ namespace UnityEngine
             foreach (var go in gameObjects.ToArray())
                 if (go.transform.parent == null)
                     go.DestroyNow();
+            foreach (var go in gameObjects.ToArray())
+                go.DestroyNow();
+            foreach (var c in components.ToArray())
+                c.destroyed = true;
             gameObjects.Clear();
             components.Clear();
             startQueue.Clear();

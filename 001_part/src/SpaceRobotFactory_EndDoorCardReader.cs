@@ -50,7 +50,7 @@ internal class SpaceRobotFactory_EndDoorCardReader : HawkNetworkSubBehaviour
 				bActivated = true;
 				if ((bool)automaticDoor)
 				{
-					automaticDoor.Set(activated: true);
+					automaticDoor.Set(b: true);
 				}
 				VanishComponent.VanishAndDestroy(componentInParent.gameObject);
 				// Sent to the server and all clients so every peer, host included, swaps the shown

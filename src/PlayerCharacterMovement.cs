@@ -153,7 +153,7 @@ public class PlayerCharacterMovement : MonoBehaviour
         lastInput = ReadInput();
 
         RagdollController ragdollController = Character.GetRagdollController();
-        if (stopMovementHandles.Count > 0 || (ragdollController && ragdollController.IsActiveRagdoll()))
+        if (stopMovementHandles.Count > 0 || (ragdollController && !ragdollController.IsActiveRagdoll()))
         {
             return;
         }

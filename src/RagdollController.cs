@@ -16,9 +16,12 @@ public class RagdollController : MonoBehaviour
     private bool bLocked;
     private float standUpTime;
 
+    /// <summary>
+    /// True while the character holds itself up (an active ragdoll), false while it is limp.
+    /// </summary>
     public bool IsActiveRagdoll()
     {
-        return bRagdoll;
+        return !bRagdoll;
     }
 
     public void Ragdoll()

@@ -6,7 +6,8 @@ namespace UnityEngine
 {
     public class Animator : Behaviour
     {
-        readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
+        // By name, so that the host and the tests read them back as set.
+        readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         string stateName = "";
         float stateStart, stateOffset, fadeEnd = -1f;
 
@@ -27,19 +28,19 @@ namespace UnityEngine
             return (int)~crc;
         }
 
-        public void SetFloat(string name, float value) => parameters[StringToHash(name)] = value;
-        public void SetInteger(string name, int value) => parameters[StringToHash(name)] = value;
-        public void SetBool(string name, bool value) => parameters[StringToHash(name)] = value;
+        public void SetFloat(string name, float value) => parameters[name] = value;
+        public void SetInteger(string name, int value) => parameters[name] = value;
+        public void SetBool(string name, bool value) => parameters[name] = value;
 
         // No transition consumes a trigger here: it stays set until ResetTrigger (read it with GetBool).
-        public void SetTrigger(string name) => parameters[StringToHash(name)] = true;
-        public void ResetTrigger(string name) => parameters[StringToHash(name)] = false;
+        public void SetTrigger(string name) => parameters[name] = true;
+        public void ResetTrigger(string name) => parameters[name] = false;
 
         public float GetFloat(string name) => Get<float>(name);
         public int GetInteger(string name) => Get<int>(name);
         public bool GetBool(string name) => Get<bool>(name);
 
-        T Get<T>(string name) => parameters.TryGetValue(StringToHash(name), out var v) && v is T t ? t : default;
+        T Get<T>(string name) => parameters.TryGetValue(name, out var v) && v is T t ? t : default;
 
         public void Play(string stateName) => Enter(stateName, 0f);
 

@@ -36,6 +36,7 @@ public class PlayerCharacter : HawkNetworkBehaviour
         if (!playerBody)
         {
             GameObject hip = new GameObject("Hip");
+            hip.layer = LayerMask.NameToLayer("Ragdoll");
             hip.transform.SetParent(transform, false);
             hip.transform.localPosition = new Vector3(0f, 1f, 0f);
             Rigidbody rigidbody = hip.AddComponent<Rigidbody>();
@@ -46,6 +47,8 @@ public class PlayerCharacter : HawkNetworkBehaviour
             CapsuleCollider capsule = hip.AddComponent<CapsuleCollider>();
             capsule.radius = 0.35f;
             capsule.height = 2f;
+            // What the players see of the body.
+            hip.AddComponent<MeshRenderer>();
             playerBody = hip.AddComponent<PlayerBody>();
         }
 

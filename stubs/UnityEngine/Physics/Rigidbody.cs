@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.Rigidbody (Unity engine): a body that is not kinematic moves by its
 // velocity and gravity each physics step, unless a joint holds it; forces change the velocity as
 // Unity's ForceModes do.
+// MovePosition takes a body that is not kinematic there at the next physics step, as Unity's
+// does, and a kinematic one at once.
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -34,7 +36,15 @@ namespace UnityEngine
             set => transform.rotation = value;
         }
 
-        public void MovePosition(Vector3 p) => transform.position = p;
+        [System.NonSerialized] Vector3? movePosition;
+
+        public void MovePosition(Vector3 p)
+        {
+            if (isKinematic)
+                transform.position = p;
+            else
+                movePosition = p;
+        }
 
         public void MoveRotation(Quaternion r) => transform.rotation = r;
 
@@ -100,6 +110,9 @@ namespace UnityEngine
 
         internal void Integrate(float dt)
         {
+            if (movePosition is Vector3 target && !destroyed)
+                transform.position = target;
+            movePosition = null;
             if (isKinematic || sleeping || destroyed || !gameObject.activeInHierarchy)
                 return;
             foreach (var joint in GetComponents<Joint>())

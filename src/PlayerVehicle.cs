@@ -5,4 +5,14 @@ using HawkNetworking;
 /// </summary>
 public class PlayerVehicle : HawkNetworkBehaviour
 {
+    /// <summary>
+    /// Removes the vehicle, for every peer when it is networked.
+    /// </summary>
+    public void DestroyGameObject()
+    {
+        if (networkObject != null)
+            networkObject.Destroy();
+        else
+            Destroy(gameObject);
+    }
 }

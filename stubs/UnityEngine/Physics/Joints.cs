@@ -1,11 +1,25 @@
 // Stand-in for UnityEngine.Joint, FixedJoint and ConfigurableJoint (Unity engine): a joint links its
 // body to connectedBody, or to the world when none is set; a FixedJoint to the world, or a
-// ConfigurableJoint to the world with every axis locked, holds its body still.
+// ConfigurableJoint to the world with every axis locked, holds its body still; a FixedJoint's
+// connectedBody keeps the place it had, relative to the joint's object, when it was connected.
 namespace UnityEngine
 {
     public class Joint : Component
     {
-        public Rigidbody connectedBody { get; set; }
+        Rigidbody connected;
+        internal Vector3 connectedOffset;
+
+        public Rigidbody connectedBody
+        {
+            get => connected;
+            set
+            {
+                connected = value;
+                if (value != null)
+                    connectedOffset = transform.InverseTransformPoint(value.position);
+            }
+        }
+
         public bool enableCollision { get; set; }
 
         internal virtual bool HoldsInPlace => false;

@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.Rigidbody (Unity engine): a body that is not kinematic moves by its
 // velocity and gravity each physics step, unless a joint holds it; forces change the velocity as
 // Unity's ForceModes do.
+using System.Linq;
+
 namespace UnityEngine
 {
     public class Rigidbody : Component
@@ -102,6 +104,14 @@ namespace UnityEngine
         {
             if (isKinematic || sleeping || destroyed || !gameObject.activeInHierarchy)
                 return;
+            var holder = EngineLoop.Components().OfType<FixedJoint>().FirstOrDefault(j => j.connectedBody == this && !j.destroyed);
+            if (holder != null)
+            {
+                transform.position = holder.transform.TransformPoint(holder.connectedOffset);
+                velocity = angularVelocity = Vector3.zero;
+                return;
+            }
+
             foreach (var joint in GetComponents<Joint>())
                 if (joint.HoldsInPlace)
                 {

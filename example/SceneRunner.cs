@@ -457,6 +457,8 @@ public class SceneRunner
 
     string Describe(string path)
     {
+        if (!path.Contains('.') && !path.StartsWith("$") && Find(path) == null && GameObject.Find(path) == null)
+            return "none";
         var (target, member) = Member(path);
         if (member == null)
         {

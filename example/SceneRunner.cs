@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -78,7 +79,9 @@ public class SceneRunner
     {
         var pending = loading.ToArray();
         loading.Clear();
-        foreach (var go in pending)
+        // Children of waking objects are only marked active first, so each tree wakes with its root
+        // and an Awake that hides a child keeps it hidden.
+        foreach (var go in pending.OrderBy(g => g.transform.parent && pending.Contains(g.transform.parent.gameObject) ? 0 : 1))
             go.SetActive(true);
     }
 
@@ -219,16 +222,27 @@ public class SceneRunner
                 break;
             case "call":
             {
-                var (target, member) = Member(Arg(1));
+                // TYPE.METHOD when the first part names no object: a static method.
+                string path = Arg(1), owner = path.Split('.')[0];
+                bool isStatic = !path.StartsWith("$") && Find(owner) == null && GameObject.Find(owner) == null;
+                var (target, member) = isStatic ? (null, path.Substring(path.LastIndexOf('.') + 1)) : Member(path);
+                var type = isStatic ? ResolveType(path.Substring(0, path.LastIndexOf('.'))) : target.GetType();
                 var args = t.Skip(2).ToArray();
-                var method = target.GetType().GetMethods(Members).Where(m => m.Name == member && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
+                var method = type.GetMethods(Members).Where(m => m.Name == member && m.GetParameters().Count(p => !p.IsOptional) <= args.Length && m.GetParameters().Length >= args.Length)
                     .OrderBy(m => m.GetParameters().Length).FirstOrDefault()
-                    ?? throw new MissingMemberException($"no method {member} with {args.Length} arguments on {target.GetType().Name}");
+                    ?? throw new MissingMemberException($"no method {member} with {args.Length} arguments on {type.Name}");
                 var result = method.Invoke(target, Arguments(method.GetParameters(), args));
                 if (result is IEnumerator routine && target is MonoBehaviour mb)
                     mb.StartCoroutine(routine);
                 break;
             }
+            case "sounds":
+                foreach (var shot in FMODUnity.RuntimeManager.OneShots)
+                    output.WriteLine($"one-shot {shot.Path} {(shot.Attached ? "on " + shot.Attached.name : "at " + shot.Position)}");
+                foreach (var sound in FMODUnity.RuntimeManager.Instances)
+                    output.WriteLine($"instance {sound.Path} {(sound.Playing ? "playing" : sound.Started ? "stopped" : "made")}"
+                        + (sound.AttachedTo ? " on " + sound.AttachedTo.name : " at " + sound.Position) + (sound.CueTriggered ? " cued" : "") + string.Concat(sound.Parameters.Select(p => $" {p.Key}={p.Value}")));
+                break;
             case "run":
                 EngineLoop.Run(float.Parse(Arg(1), CultureInfo.InvariantCulture));
                 break;
@@ -437,9 +451,19 @@ public class SceneRunner
     /// <summary>"obj.Type.Method", "$var.Method" or "Type.StaticMethod" as a callback of the given type.</summary>
     Delegate MakeDelegate(string path, Type delegateType)
     {
+        // METHOD(ARG): the call takes ARG, given here as the editor keeps it for a persistent call.
+        string bound = null;
+        int open = path.IndexOf('(');
+        if (open > 0 && path.EndsWith(")"))
+        {
+            bound = path.Substring(open + 1, path.Length - open - 2);
+            path = path.Substring(0, open);
+        }
+
         int dot = path.LastIndexOf('.');
         string owner = path.Substring(0, dot), name = path.Substring(dot + 1);
-        int count = delegateType.GetMethod("Invoke").GetParameters().Length;
+        var invokeParameters = delegateType.GetMethod("Invoke").GetParameters();
+        int count = bound == null ? invokeParameters.Length : 1;
         object target = null;
         Type type;
         if (owner.StartsWith("$") || Find(owner.Split('.')[0]) != null)
@@ -452,6 +476,13 @@ public class SceneRunner
             type = ResolveType(owner);
         var method = type.GetMethods(Members).FirstOrDefault(m => m.Name == name && m.GetParameters().Length == count && m.IsStatic == (target == null))
             ?? throw new MissingMemberException($"no method {name} on {type.Name} for {delegateType.Name}");
+        if (bound != null)
+        {
+            var argumentType = method.GetParameters()[0].ParameterType;
+            var call = Expression.Call(target == null ? null : Expression.Constant(target), method, Expression.Constant(Convert(bound, argumentType, null), argumentType));
+            return Expression.Lambda(delegateType, call, invokeParameters.Select(p => Expression.Parameter(p.ParameterType))).Compile();
+        }
+
         return target == null ? Delegate.CreateDelegate(delegateType, method) : Delegate.CreateDelegate(delegateType, target, method);
     }
 

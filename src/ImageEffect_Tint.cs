@@ -1,11 +1,18 @@
 using UnityEngine;
 
 /// <summary>
-/// A camera image effect that tints the picture.
+/// A full-screen colour multiplied over a camera's picture: white leaves it as it is, black
+/// blacks it out.
 /// </summary>
 public class ImageEffect_Tint : MonoBehaviour
 {
+    [SerializeField]
     private Color tint = Color.white;
+
+    public Color GetTint()
+    {
+        return tint;
+    }
 
     public void SetTint(Color tint)
     {

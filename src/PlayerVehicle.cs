@@ -171,6 +171,20 @@ public class PlayerVehicle : HawkNetworkBehaviour
         SetKey(indestructableKeys, key, bIndestructable);
     }
 
+    /// <summary>
+    /// Removes the vehicle, for every peer when it is networked, unless a key holds it.
+    /// </summary>
+    public void DestroyGameObject()
+    {
+        if (indestructableKeys.Count > 0)
+            return;
+
+        if (networkObject != null)
+            networkObject.Destroy();
+        else
+            Destroy(gameObject);
+    }
+
     private static void SetKey(List<object> keys, object key, bool bSet)
     {
         if (bSet && !keys.Contains(key))

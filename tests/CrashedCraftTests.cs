@@ -136,6 +136,6 @@ public class CrashedCraftTests
             .Replace("run 0.5\nprint P.PlayerController.cameraFocus", "run 1.5\ncall Lever1.ActionInteractLever.Interact @P\nrun 1\nprint P.PlayerController.cameraFocus"));
 
         Assert.Equal("null", Printed(scene, "P.PlayerController.cameraFocus").First());
-        Assert.Equal(new[] { "[[-1550593285, 2]]" }, Printed(scene, "Machine.Animator.parameters").Take(1));
+        Assert.Equal(new[] { "[[state, 2]]" }, Printed(scene, "Machine.Animator.parameters").Take(1));
     }
 }

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
@@ -251,6 +252,13 @@ public class SceneRunner
                     mb.StartCoroutine(routine);
                 break;
             }
+            case "sounds":
+                foreach (var shot in FMODUnity.RuntimeManager.OneShots)
+                    output.WriteLine($"one-shot {shot.Path} {(shot.Attached ? "on " + shot.Attached.name : "at " + shot.Position)}");
+                foreach (var sound in FMODUnity.RuntimeManager.Instances)
+                    output.WriteLine($"instance {sound.Path} {(sound.Playing ? "playing" : sound.Started ? "stopped" : "made")}"
+                        + (sound.AttachedTo ? " on " + sound.AttachedTo.name : " at " + sound.Position) + (sound.CueTriggered ? " cued" : "") + string.Concat(sound.Parameters.Select(p => $" {p.Key}={p.Value}")));
+                break;
             case "run":
                 EngineLoop.Run(float.Parse(Arg(1), CultureInfo.InvariantCulture));
                 break;
@@ -419,7 +427,7 @@ public class SceneRunner
             return bool.Parse(text);
         if (type.IsPrimitive)
             return System.Convert.ChangeType(double.Parse(text, CultureInfo.InvariantCulture), type, CultureInfo.InvariantCulture);
-        if (type.IsArray || type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+        if (type.IsArray || type.IsGenericType && (type.GetGenericTypeDefinition() == typeof(List<>) || type.GetGenericTypeDefinition() == typeof(IList<>)))
         {
             var element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
             var inner = text.Trim('[', ']').Trim();
@@ -432,7 +440,7 @@ public class SceneRunner
                 return array;
             }
 
-            var list = (IList)Activator.CreateInstance(type);
+            var list = (IList)Activator.CreateInstance(type.IsInterface ? typeof(List<>).MakeGenericType(element) : type);
             foreach (var item in items)
                 list.Add(item);
             return list;
@@ -448,6 +456,8 @@ public class SceneRunner
             return new Vector3(numbers[0], numbers[1], numbers[2]);
         if (type == typeof(Vector2))
             return new Vector2(numbers[0], numbers[1]);
+        if (type == typeof(Vector2Int))
+            return new Vector2Int((int)numbers[0], (int)numbers[1]);
         if (type == typeof(Quaternion))
             return Quaternion.Euler(numbers[0], numbers[1], numbers[2]);
         if (type == typeof(Color))
@@ -458,9 +468,19 @@ public class SceneRunner
     /// <summary>"obj.Type.Method", "$var.Method" or "Type.StaticMethod" as a callback of the given type.</summary>
     Delegate MakeDelegate(string path, Type delegateType)
     {
+        // METHOD(ARG): the call takes ARG, given here as the editor keeps it for a persistent call.
+        string bound = null;
+        int open = path.IndexOf('(');
+        if (open > 0 && path.EndsWith(")"))
+        {
+            bound = path.Substring(open + 1, path.Length - open - 2);
+            path = path.Substring(0, open);
+        }
+
         int dot = path.LastIndexOf('.');
         string owner = path.Substring(0, dot), name = path.Substring(dot + 1);
-        int count = delegateType.GetMethod("Invoke").GetParameters().Length;
+        var invokeParameters = delegateType.GetMethod("Invoke").GetParameters();
+        int count = bound == null ? invokeParameters.Length : 1;
         object target = null;
         Type type;
         if (owner.StartsWith("$") || Find(owner.Split('.')[0]) != null)
@@ -473,11 +493,20 @@ public class SceneRunner
             type = ResolveType(owner);
         var method = type.GetMethods(Members).FirstOrDefault(m => m.Name == name && m.GetParameters().Length == count && m.IsStatic == (target == null))
             ?? throw new MissingMemberException($"no method {name} on {type.Name} for {delegateType.Name}");
+        if (bound != null)
+        {
+            var argumentType = method.GetParameters()[0].ParameterType;
+            var call = Expression.Call(target == null ? null : Expression.Constant(target), method, Expression.Constant(Convert(bound, argumentType, null), argumentType));
+            return Expression.Lambda(delegateType, call, invokeParameters.Select(p => Expression.Parameter(p.ParameterType))).Compile();
+        }
+
         return target == null ? Delegate.CreateDelegate(delegateType, method) : Delegate.CreateDelegate(delegateType, target, method);
     }
 
     string Describe(string path)
     {
+        if (!path.Contains('.') && !path.StartsWith("$") && Find(path) == null && GameObject.Find(path) == null)
+            return "none";
         var (target, member) = Member(path);
         if (member == null)
         {

@@ -11,7 +11,12 @@ public class UIPlayerBasedCanvas : UIElement
     protected override void Awake()
     {
         base.Awake();
-        playerController = GetComponentInParent<PlayerController>();
+        AssignPlayerController(GetComponentInParent<PlayerController>());
+    }
+
+    public virtual void AssignPlayerController(PlayerController playerController)
+    {
+        this.playerController = playerController;
     }
 
     public PlayerController GetPlayerController()
@@ -28,16 +33,6 @@ public class UIPlayerBasedCanvas : UIElement
     {
         Player player = GetRewiredPlayer();
         return player != null ? player.controllers.GetLastActiveController().type : ControllerType.Keyboard;
-    }
-
-    public virtual void Show()
-    {
-        gameObject.SetActive(true);
-    }
-
-    public virtual void Hide()
-    {
-        gameObject.SetActive(false);
     }
 
     /// <summary>

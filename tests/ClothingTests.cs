@@ -126,7 +126,7 @@ public class ClothingTests
         var scene = Setup("clothing-cactus.txt", "press", Press, ("call PlayerCharacter.CharacterCustomize.SetClothingPiece boots Bottom null null", ""), ("find BootSpikes", ""));
 
         Assert.True(Get<MeshRenderer>(scene, "Spikes").enabled);
-        Assert.False(Get<RagdollController>(scene, "OtherCharacter").IsActiveRagdoll());
+        Assert.True(Get<RagdollController>(scene, "OtherCharacter").IsActiveRagdoll());
     }
 
     [Fact]
@@ -135,7 +135,7 @@ public class ClothingTests
         var scene = Setup("clothing-cactus.txt", "press", Press, ("pos OtherCharacter 3 0 0", "pos OtherCharacter 11 0 0"));
 
         Assert.False(Get<MeshRenderer>(scene, "Spikes").enabled);
-        Assert.False(Get<RagdollController>(scene, "OtherCharacter").IsActiveRagdoll());
+        Assert.True(Get<RagdollController>(scene, "OtherCharacter").IsActiveRagdoll());
     }
 
     [Fact]

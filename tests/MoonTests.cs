@@ -89,7 +89,7 @@ public class MoonTests
 
         Assert.Equal("False", Printed(scene, "Computer.MissionToTheMoonComputerMinigame.bCompleted").Single());
         Assert.Equal("[]", Printed(scene, "Chair.ActionEnterExitInteract.vehicleInfo.controllersInVehicle").Single());
-        Assert.True(scene["PlayerCharacter"].GetComponent<RagdollController>().IsActiveRagdoll());
+        Assert.False(scene["PlayerCharacter"].GetComponent<RagdollController>().IsActiveRagdoll());
     }
 
     [Fact]

@@ -40,7 +40,7 @@ public class SceneRunner
         objects.TryGetValue(name, out var go);
         if (go && !IsAsset(go))
             return go;
-        return UnityEngine.Object.FindObjectsOfType<GameObject>(true).FirstOrDefault(g => g.name == name) ?? go;
+        return GameObject.Find(name) ?? UnityEngine.Object.FindObjectsOfType<GameObject>(true).FirstOrDefault(g => g.name == name) ?? go;
     }
 
     static bool IsAsset(GameObject go)

@@ -101,7 +101,7 @@ public class SpacePropsTests
     {
         var values = Values(Scene.File("scenes/props-fill-bucket.txt"));
 
-        Assert.StartsWith("active=False", values[0]);
+        Assert.Equal("none", values[0]);
         Assert.Equal("FullBucket(Clone)", values[1]);
     }
 

@@ -7,21 +7,6 @@ using Xunit;
 
 public class AlienTestTests
 {
-    /// <summary>A scene file of the example with some of its lines replaced.</summary>
-    static Scene Edited(string file, params (string from, string to)[] edits)
-    {
-        var dir = new DirectoryInfo(System.AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "Program.sln")))
-            dir = dir.Parent;
-        var script = File.ReadAllText(Path.Combine(dir.FullName, "example", "scenes", file));
-        foreach (var (from, to) in edits)
-        {
-            Assert.Contains(from, script);
-            script = script.Replace(from, to);
-        }
-
-        return new Scene(script);
-    }
 
     static bool Active(Scene scene, string name) => scene[name] && scene[name].activeInHierarchy;
 
@@ -123,11 +108,11 @@ print Particles");
     public void AntiGravityGeneratorDeploysOnceAndOnlyWithGroundBelow()
     {
         var again = "call Handle.ActionInteractBasic.Interact @P\nrun 1\n";
-        var twice = Edited("alien-test-anti-gravity.txt", (again, again + "call Handle.ActionInteractBasic.Interact @P\nrun 0.1\n" + again));
+        var twice = Scene.Edited("alien-test-anti-gravity.txt", (again, again + "call Handle.ActionInteractBasic.Interact @P\nrun 0.1\n" + again));
         Assert.Single(RuntimeManager.OneShots, s => s.Path == "event:/generator/deploy");
         Assert.Contains("Field.Transform.localScale = (15.00, 15.00, 15.00)", twice.Output);
 
-        var high = Edited("alien-test-anti-gravity.txt", ("pos Generator 0 0.8 0", "pos Generator 0 3 0"));
+        var high = Scene.Edited("alien-test-anti-gravity.txt", ("pos Generator 0 0.8 0", "pos Generator 0 3 0"));
         Assert.Contains("Generator.position = (0.00, 3.00, 0.00)", high.Output);
         Assert.Contains("Field.Transform.localScale = (0.00, 0.00, 0.00)", high.Output);
         Assert.Empty(RuntimeManager.OneShots);
@@ -146,7 +131,7 @@ print Particles");
     [Fact]
     public void MovingBlockWithoutStopTriggerEndsItsLoopOnceItStops()
     {
-        var scene = Edited("alien-test-moving-block.txt", ("(0,2,0)", "(0,0,0)"), ("add Block Rigidbody\n", "add Block Rigidbody\nset Block.Rigidbody.drag 5\n"),
+        var scene = Scene.Edited("alien-test-moving-block.txt", ("(0,2,0)", "(0,0,0)"), ("add Block Rigidbody\n", "add Block Rigidbody\nset Block.Rigidbody.drag 5\n"),
             ("set Block.AlienSecretGravityPuzzleMovingBlock.stopSoundColliderTrigger @Stop.ColliderTriggerEvent", ""), (".State.Playing", ".State"));
 
         var loop = Assert.Single(RuntimeManager.Instances);
@@ -169,7 +154,7 @@ print Particles");
     [Fact]
     public void PlatformAtItsEndRestartsTenSecondsLaterRespawningPlayersOnce()
     {
-        var scene = Edited("alien-test-moving-platform.txt", ("pos PlatformEnd 0 0 14", "pos PlatformEnd 0 0 5"));
+        var scene = Scene.Edited("alien-test-moving-platform.txt", ("pos PlatformEnd 0 0 14", "pos PlatformEnd 0 0 5"));
         var first = Object.FindObjectOfType<AlienSecretGravityPuzzleMovingPlatform>();
         int spawns = 0;
         foreach (var controller in Object.FindObjectsOfType<PlayerController>())
@@ -232,7 +217,7 @@ print Particles");
     [Fact]
     public void GravityPuzzleAreaGivesNoSpawnEffectToALateRespawn()
     {
-        var scene = Edited("alien-test-death-fx.txt", ("Kill 0", "Kill 3"), ("run 0.5\nprint Particles", "run 3.5\nprint Particles"));
+        var scene = Scene.Edited("alien-test-death-fx.txt", ("Kill 0", "Kill 3"), ("run 0.5\nprint Particles", "run 3.5\nprint Particles"));
 
         Assert.Contains("children=[DeathFX(Clone)]", scene.Output);
         Assert.EndsWith("timeSinceCharacterDied = []", scene.Output.TrimEnd().Split('\n')[^2].Trim());
@@ -253,7 +238,7 @@ print Particles");
     [Fact]
     public void IQTestWrongCountGoesBackToTheFirstRound()
     {
-        var scene = Edited("alien-test-iq-test.txt", ("run 7\ncall IQ.AlienSecretIQTest_Balls.OnButtonPressed 3", "run 7\ncall IQ.AlienSecretIQTest_Balls.OnButtonPressed 2\nrun 1.1\nprint IQ.AlienSecretIQTest_Balls.levelIndex"));
+        var scene = Scene.Edited("alien-test-iq-test.txt", ("run 7\ncall IQ.AlienSecretIQTest_Balls.OnButtonPressed 3", "run 7\ncall IQ.AlienSecretIQTest_Balls.OnButtonPressed 2\nrun 1.1\nprint IQ.AlienSecretIQTest_Balls.levelIndex"));
 
         Assert.Contains("IQ.AlienSecretIQTest_Balls.levelIndex = 0", scene.Output);
         Assert.False(Active(scene, "Lit1") || Active(scene, "Prize"));
@@ -263,7 +248,7 @@ print Particles");
     [Fact]
     public void IQTestRoundOfNoOrbsShowsNone()
     {
-        var scene = Edited("alien-test-iq-test.txt", ("Min 3", "Min 0"), ("Max 4", "Max 1"), ("Min 2", "Min 0"), ("Max 3", "Max 1"));
+        var scene = Scene.Edited("alien-test-iq-test.txt", ("Min 3", "Min 0"), ("Max 4", "Max 1"), ("Min 2", "Min 0"), ("Max 3", "Max 1"));
 
         Assert.Contains("spawnedBalls.Count = 0", scene.Output);
         Assert.Contains("correctNumber = 0", scene.Output);
@@ -284,7 +269,7 @@ print Particles");
     [Fact]
     public void TestDoorWithoutARendererStillGatesButShowsNothing()
     {
-        var scene = Edited("alien-test-door.txt", ("set Door.AlienSecretTestDoor.doorRenderer @Door.MeshRenderer", ""));
+        var scene = Scene.Edited("alien-test-door.txt", ("set Door.AlienSecretTestDoor.doorRenderer @Door.MeshRenderer", ""));
 
         Assert.Contains("playerBody.transform.position = (0.00, 1.00, 5.00)", scene.Output);
         Assert.Contains("playerBody.transform.position = (0.00, 0.00, 20.00)", scene.Output);

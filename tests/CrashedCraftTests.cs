@@ -7,17 +7,6 @@ public class CrashedCraftTests
 {
     static string[] Printed(Scene scene, string path) => ArcadeTests.Printed(scene, path);
 
-    static Scene Edited(string file, params (string from, string to)[] edits)
-    {
-        var script = Scene.Script("scenes/" + file);
-        foreach (var (from, to) in edits)
-        {
-            Assert.Contains(from, script);
-            script = script.Replace(from, to);
-        }
-
-        return new Scene(script);
-    }
 
     [Fact]
     public void StartingTheReaderDialogPlaysTheSparksAtTheReader()
@@ -42,7 +31,7 @@ public class CrashedCraftTests
     {
         foreach (var edit in new[] { ("spawnTransform @Tray", "spawnTransform null"), ("[coffee; tea; soup]", "[]") })
         {
-            var scene = Edited("crashed-craft-coffee-robot.txt", edit);
+            var scene = Scene.Edited("crashed-craft-coffee-robot.txt", edit);
 
             Assert.Equal(new[] { "[]", "[]" }, Printed(scene, "Robot.DynamicObjectLimitSpawner.spawned"));
         }
@@ -61,7 +50,7 @@ public class CrashedCraftTests
     [Fact]
     public void SlowEngineCoreDischargesAtFullSizeAndOneWithoutABodyNever()
     {
-        var slow = Edited("crashed-craft-engine-core-discharge.txt", ("velocity (20,0,0)", "velocity (4,0,0)"));
+        var slow = Scene.Edited("crashed-craft-engine-core-discharge.txt", ("velocity (20,0,0)", "velocity (4,0,0)"));
         Assert.Equal("(1.00, 1.00, 1.00)", Printed(slow, "Discharge(Clone).Transform.localScale").Single());
 
         var script = string.Join("\n", Scene.Script("scenes/crashed-craft-engine-core-discharge.txt").Split('\n')
@@ -91,7 +80,7 @@ public class CrashedCraftTests
     [Fact]
     public void EngineCoreFoundCutsceneNotSelfTriggeredLogsAndPlaysNothing()
     {
-        var scene = Edited("crashed-craft-engine-core-found.txt", ("cutsceneMode SELF_TRIGGER", "cutsceneMode 1"),
+        var scene = Scene.Edited("crashed-craft-engine-core-found.txt", ("cutsceneMode SELF_TRIGGER", "cutsceneMode 1"),
             ("print WorldMissionManager.WorldMissionManager.cutscenes", ""));
 
         Assert.Contains("Error: Cutscene must be set to SELF_TRIGGER Cutscene", scene.Output);
@@ -121,7 +110,7 @@ public class CrashedCraftTests
     [Fact]
     public void LeverPuzzleAlarmLoopsOnlyWithALocalPlayerInTheRoom()
     {
-        var scene = Edited("crashed-craft-engine-core-levers.txt", ("player P", "player P\npos PCharacter 0 0 40"),
+        var scene = Scene.Edited("crashed-craft-engine-core-levers.txt", ("player P", "player P\npos PCharacter 0 0 40"),
             ("print System.SpaceCraftDamaged_EngineCoreSystem.timerSoundInstance.State.Parameters", ""));
 
         Assert.DoesNotContain(RuntimeManager.Instances, i => i.Path == "event:/engine_core/alarm");

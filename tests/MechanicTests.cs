@@ -8,17 +8,6 @@ public class MechanicTests
 
     static int Count(string name) => Object.FindObjectsOfType<GameObject>().Count(g => g.name == name);
 
-    static Scene Edited(string file, params (string from, string to)[] edits)
-    {
-        var script = Scene.Script("scenes/" + file);
-        foreach (var (from, to) in edits)
-        {
-            Assert.Contains(from, script);
-            script = script.Replace(from, to);
-        }
-
-        return new Scene(script);
-    }
 
     [Fact]
     public void ItemTubeDragsPropsAlongAndLetsAGrabbedOneGoThenStopVanishesAll()
@@ -35,7 +24,7 @@ public class MechanicTests
     [Fact]
     public void ItemTubeSendsWantedItemsFromItsQueueAndVanishesPropsPastTheLastNode()
     {
-        var scene = Edited("mechanic-item-tube.txt",
+        var scene = Scene.Edited("mechanic-item-tube.txt",
             ("prefab Bolt bolt", "prefab Gear gear\nadd Gear DynamicObject\nadd Gear Rigidbody\nprefab Bolt bolt"),
             ("call Tube.SpaceMechanicJobItemTube.ServerStartItemTube", "call Tube.SpaceMechanicJobItemTube.AddToItemQueue gear\ncall Tube.SpaceMechanicJobItemTube.ServerStartItemTube\nrun 24"),
             ("call RightHand", "#"), ("call Tube.SpaceMechanicJobItemTube.ServerStopItemTube", "#"));
@@ -50,7 +39,7 @@ public class MechanicTests
     {
         foreach (var edit in new[] { ("[@Node0; @Node1; @Node2]", "[]"), ("player P", "active Tube false\nplayer P") })
         {
-            Edited("mechanic-item-tube.txt", edit, ("print Bolt(Clone)", ""), ("print PhyscisMover_Bolt(Clone)", ""), ("call RightHand.RagdollHandJoint.ForceGrab @Bolt(Clone)", ""));
+            Scene.Edited("mechanic-item-tube.txt", edit, ("print Bolt(Clone)", ""), ("print PhyscisMover_Bolt(Clone)", ""), ("call RightHand.RagdollHandJoint.ForceGrab @Bolt(Clone)", ""));
 
             Assert.Equal(0, Count("Bolt(Clone)"));
         }
@@ -69,7 +58,7 @@ public class MechanicTests
     [Fact]
     public void ShipAnimationWithoutAShipRelaysNothing()
     {
-        var scene = Edited("mechanic-ship-thrusters.txt", ("call Body.SpaceMechanicJobShipAnimation.SetJobShip @Ship.SpaceMechanicJobShip", ""));
+        var scene = Scene.Edited("mechanic-ship-thrusters.txt", ("call Body.SpaceMechanicJobShipAnimation.SetJobShip @Ship.SpaceMechanicJobShip", ""));
 
         Assert.All(Printed(scene, "Ship.SpaceMechanicJobShip.stage"), s => Assert.Equal("Waiting", s));
         Assert.All(Printed(scene, "ThrusterRight.ParticleSystem.isEmitting"), s => Assert.Equal("False", s));
@@ -88,11 +77,11 @@ public class MechanicTests
     [Fact]
     public void EvacuationSkipsAPlayerWhoseSpawnPointIsMissingAndNeedsSpawnPoints()
     {
-        var skipped = Edited("mechanic-ship-evacuate.txt", ("@Exit1.PlayerCharacterSpawnPoint]", "null]"));
+        var skipped = Scene.Edited("mechanic-ship-evacuate.txt", ("@Exit1.PlayerCharacterSpawnPoint]", "null]"));
         Assert.Equal(new Vector3(-3, 0, 0), skipped["ACharacter"].transform.position);
         Assert.Equal(new Vector3(-1, 0, 21), skipped["BCharacter"].transform.position);
 
-        var none = Edited("mechanic-ship-evacuate.txt", ("[@Exit0.PlayerCharacterSpawnPoint; @Exit1.PlayerCharacterSpawnPoint]", "[]"));
+        var none = Scene.Edited("mechanic-ship-evacuate.txt", ("[@Exit0.PlayerCharacterSpawnPoint; @Exit1.PlayerCharacterSpawnPoint]", "[]"));
         Assert.Equal(new Vector3(1, 0, 20), none["ACharacter"].transform.position);
     }
 

@@ -23,6 +23,19 @@ public sealed class Scene
     /// <summary>Plays one of the example's scene files.</summary>
     public static Scene File(string name) => new Scene(Script(name));
 
+    /// <summary>One of the example's scene files (under scenes/) played with some of its lines replaced.</summary>
+    public static Scene Edited(string file, params (string from, string to)[] edits)
+    {
+        var script = Script("scenes/" + file);
+        foreach (var (from, to) in edits)
+        {
+            Assert.Contains(from, script);
+            script = script.Replace(from, to);
+        }
+
+        return new Scene(script);
+    }
+
     /// <summary>The text of one of the example's scene files, for a test that plays it changed.</summary>
     public static string Script(string name)
     {

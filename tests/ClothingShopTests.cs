@@ -1,0 +1,65 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class ClothingShopTests
+{
+    const string Press = "press Character_Special_01\nrun 0.1\nrelease Character_Special_01\nrun 0.3\n";
+
+    /// <summary>A scene file up to its first line starting with until, with edits, then the commands.</summary>
+    static Scene Setup(string file, string until, string then, params (string from, string to)[] edits)
+    {
+        var lines = Scene.Script("scenes/" + file).Split('\n');
+        var script = string.Join("\n", lines.TakeWhile(l => !l.StartsWith(until)));
+        foreach (var (from, to) in edits)
+            script = script.Replace(from, to);
+        return new Scene(script + "\n" + then);
+    }
+
+    static int Count(string name) => Object.FindObjectsOfType<GameObject>().Count(g => g.name == name);
+
+    const string Coat = "clothing-detective-concealment.txt";
+
+    [Fact]
+    public void DetectiveCoatSpawnsADisguiseAtTheChestOncePerWearing()
+    {
+        var lines = Scene.File("scenes/" + Coat).Output.Split('\n');
+
+        Assert.Equal("Player.PlayerControllerInputHint.hints.0.owner = Coat(Clone)", lines[0]);
+        Assert.StartsWith("Spawned = active=True position=(3.00, 1.40, 0.00)", lines[1]);
+        Assert.Equal("Spawned.PlayerConcealment.playerController = Player", lines[2]);
+        Assert.Equal("Player.PlayerController.playerTransformOverride = Disguise(Clone)", lines[3]);
+        Assert.Equal("Player.PlayerControllerInputHint.hints.0.owner = Disguise(Clone)", lines[5]);
+        Assert.Equal(1, Count("Disguise(Clone)"));
+    }
+
+    [Fact]
+    public void DetectiveCoatWithNoValidPrefabSpawnsNothingAndIsUsedUp()
+    {
+        var scene = Setup(Coat, "find Spawned", "print Worn.SpaceClothingDetectiveConcealment.customMask\nprint Player.PlayerControllerInputHint.hints",
+            ("set Coat.SpaceClothingDetectiveConcealment.concealmentPrefab disguise", ""));
+
+        Assert.Equal(0, Count("Disguise(Clone)"));
+        Assert.Contains("customMask = 1", scene.Output);
+        Assert.Contains("hints = []", scene.Output);
+    }
+
+    [Fact]
+    public void DetectiveCoatDestroysASpawnThatIsNotADisguise()
+    {
+        Setup(Coat, "find Spawned", "run 0.1", ("add Disguise PlayerConcealment", "add Disguise HawkNetworkBehaviour"));
+
+        Assert.Equal(0, Count("Disguise(Clone)"));
+    }
+
+    [Fact]
+    public void DetectiveCoatHasNoHintNorActionWhileKnockedOut()
+    {
+        var scene = Setup(Coat, "print", "call PlayerCharacter.RagdollController.Knockout\nrun 0.1\nprint Player.PlayerControllerInputHint.hints\n" + Press
+            + "print Worn.SpaceClothingDetectiveConcealment.customMask");
+
+        Assert.Contains("hints = []", scene.Output);
+        Assert.Contains("customMask = 0", scene.Output);
+        Assert.Equal(0, Count("Disguise(Clone)"));
+    }
+}

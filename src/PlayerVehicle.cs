@@ -136,6 +136,11 @@ public class PlayerVehicle : HawkNetworkBehaviour
         return optimizationRadius;
     }
 
+    public PlayerVehicleCustomizeBase GetVehicleCustomize()
+    {
+        return GetComponentInParent<PlayerVehicleCustomizeBase>();
+    }
+
     public bool IsPersonalVehicle(PlayerController playerController)
     {
         return playerController && playerController.networkObject != null && networkObject != null

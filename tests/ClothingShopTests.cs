@@ -62,4 +62,53 @@ public class ClothingShopTests
         Assert.Contains("customMask = 0", scene.Output);
         Assert.Equal(0, Count("Disguise(Clone)"));
     }
+
+    const string Shop = "clothing-spaceship-customize-shop.txt";
+
+    [Fact]
+    public void SpaceshipShopTakesInALandedShipAndPaintsItWhenBought()
+    {
+        var lines = Scene.File("scenes/" + Shop).Output.Split('\n');
+
+        Assert.StartsWith("InUseLight = active=True", lines[1]);
+        Assert.StartsWith("FreeLight = active=False", lines[2]);
+        Assert.Equal("Ship.Rigidbody.isKinematic = True", lines[3]);
+        Assert.Equal("Ship.PlayerVehicleDestructable.health = 100", lines[4]);
+        Assert.Equal("Stage = active=True position=(0.00, 5000.00, 0.00) children=[ShopUI(Clone)]", lines[5]);
+        Assert.Equal("Ship.PlayerVehicleCustomizeBase.colors = [RGBA(1.000, 0.000, 0.000, 1.000)]", lines[7]);
+        Assert.Equal("Stage = none", lines[8]);
+        Assert.StartsWith("FreeLight = active=True", lines[10]);
+        Assert.Equal("Ship.Rigidbody.isKinematic = False", lines[11]);
+    }
+
+    [Fact]
+    public void SpaceshipShopTurnsAwayAShipWithNothingToCustomizeAndSaysWhy()
+    {
+        var scene = Setup(Shop, "find Stage", "print Player.PlayerControllerInteractor.notifications", ("add Ship PlayerVehicleCustomizeBase", ""), ("set Ship.PlayerVehicleCustomizeBase.colors [(1,1,1,1)]", ""));
+
+        Assert.Contains("InUseLight = active=False", scene.Output);
+        Assert.Contains("notifications = [[Shop (SpaceShipVehicleCustomizeShop), Not customizable]]", scene.Output);
+        Assert.Equal(0, Count("Display(Clone)"));
+    }
+
+    [Fact]
+    public void SpaceshipShopCancelledLeavesTheLookAndIsRefusedWhileInUse()
+    {
+        var scene = Setup(Shop, "new paint", "call Shop.SpaceShipVehicleCustomizeShop.ServerEnterShop @Ship @Player\n"
+            + "call Shop.SpaceShipVehicleCustomizeShop.RequestCancel @Player\nrun 0.1\nprint Ship.PlayerVehicleCustomizeBase.colors\nprint FreeLight");
+
+        Assert.Contains("Error: The shop is already in use!", scene.Output);
+        Assert.Contains("colors = [RGBA(1.000, 1.000, 1.000, 1.000)]", scene.Output);
+        Assert.Contains("FreeLight = active=True", scene.Output);
+        Assert.Equal(0, Count("Display(Clone)"));
+    }
+
+    [Fact]
+    public void SpaceshipShopFreesItselfAndVanishesTheShipWhenTheDriverDies()
+    {
+        var scene = Setup(Shop, "new paint", "call Object.Destroy @PlayerCharacter\nrun 2\nprint FreeLight");
+
+        Assert.Contains("FreeLight = active=True", scene.Output);
+        Assert.Equal(0, Count("Ship") + Count("Display(Clone)"));
+    }
 }

@@ -21,11 +21,8 @@ namespace UnityEngine.Animations
             return sources.Count - 1;
         }
 
-        public ConstraintSource GetSource(int index) => sources[index];
-
         public void SetRotationOffset(int index, Vector3 value) => rotationOffsets[index] = value;
 
-        public Vector3 GetRotationOffset(int index) => rotationOffsets[index];
     }
 
     public struct ConstraintSource

@@ -1,5 +1,5 @@
-// Stand-in for the UnityEngine.EventSystems event data (Unity UI): BaseEventData, PointerEventData,
-// AxisEventData and RaycastResult hold what they are given.
+// Stand-in for the UnityEngine.EventSystems event data (Unity UI): BaseEventData, PointerEventData
+// and RaycastResult hold what they are given.
 namespace UnityEngine.EventSystems
 {
     public class BaseEventData
@@ -19,13 +19,6 @@ namespace UnityEngine.EventSystems
         }
 
         public Vector2 position { get; set; }
-    }
-
-    public class AxisEventData : BaseEventData
-    {
-        public AxisEventData(EventSystem eventSystem) : base(eventSystem)
-        {
-        }
     }
 
     public struct RaycastResult

@@ -19,14 +19,4 @@ namespace UnityEngine.EventSystems
     {
         void OnSubmit(BaseEventData eventData);
     }
-
-    public interface IPointerEnterHandler : IEventSystemHandler
-    {
-        void OnPointerEnter(PointerEventData eventData);
-    }
-
-    public interface IPointerClickHandler : IEventSystemHandler
-    {
-        void OnPointerClick(PointerEventData eventData);
-    }
 }

@@ -98,16 +98,6 @@ namespace UnityEngine
 
         public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0);
 
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float angle = Range(0f, 2f * Mathf.PI);
-                float radius = (float)Math.Sqrt(value);
-                return new Vector2(radius * (float)Math.Cos(angle), radius * (float)Math.Sin(angle));
-            }
-        }
-
         public static Quaternion rotation
         {
             get
@@ -121,19 +111,6 @@ namespace UnityEngine
                         return Quaternion.Normalize(q);
                     }
                 }
-            }
-        }
-
-        public static Quaternion rotationUniform
-        {
-            get
-            {
-                double u1 = value;
-                double u2 = value * 2.0 * Math.PI;
-                double u3 = value * 2.0 * Math.PI;
-                double a = Math.Sqrt(1.0 - u1);
-                double b = Math.Sqrt(u1);
-                return Quaternion.Normalize(new Quaternion((float)(a * Math.Sin(u2)), (float)(a * Math.Cos(u2)), (float)(b * Math.Sin(u3)), (float)(b * Math.Cos(u3))));
             }
         }
 

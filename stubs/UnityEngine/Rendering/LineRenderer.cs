@@ -17,6 +17,5 @@ namespace UnityEngine
 
         public void SetPositions(Vector3[] points) => Array.Copy(points, positions, Mathf.Min(points.Length, positions.Length));
 
-        public Vector3 GetPosition(int index) => positions[index];
     }
 }

@@ -57,7 +57,6 @@ namespace UnityEngine
 
         public float GetFloat(int nameID) => Get<float>(nameID);
         public Color GetColor(int nameID) => Get<Color>(nameID);
-        public Vector4 GetVector(int nameID) => Get<Vector4>(nameID);
         public Texture GetTexture(int nameID) => Get<Texture>(nameID);
 
         T Get<T>(int nameID) => values.TryGetValue(nameID, out var v) && v is T t ? t : default;

@@ -18,7 +18,6 @@ namespace UnityEngine
         float EmitEnd => Mathf.Min(loop ? float.PositiveInfinity : duration, stoppedAt);
         public bool isPlaying => playing && !paused && Elapsed < EmitEnd + lifetime;
         public bool isEmitting => playing && !paused && Elapsed < EmitEnd;
-        public bool isPaused => playing && paused;
 
         public void Play(bool withChildren = true)
         {
@@ -31,17 +30,6 @@ namespace UnityEngine
                 ps.stoppedAt = float.PositiveInfinity;
                 ps.playing = true;
                 ps.paused = false;
-            }
-        }
-
-        public void Pause(bool withChildren = true)
-        {
-            foreach (var ps in Systems(withChildren))
-            {
-                if (!ps.isPlaying)
-                    continue;
-                ps.pausedElapsed = ps.Elapsed;
-                ps.paused = true;
             }
         }
 

@@ -21,8 +21,6 @@ namespace UnityEngine
 
         public void SetPixels(Color[] colors) => pixels = (Color[])colors.Clone();
 
-        public Color[] GetPixels() => (Color[])pixels.Clone();
-
         public void Apply()
         {
         }
@@ -47,8 +45,6 @@ namespace UnityEngine
         }
 
         public bool Create() => created = true;
-
-        public bool IsCreated() => created;
 
         public void Release() => created = false;
     }

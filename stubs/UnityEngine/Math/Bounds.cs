@@ -78,48 +78,6 @@ namespace UnityEngine
             return lo.x <= otherHi.x && hi.x >= otherLo.x && lo.y <= otherHi.y && hi.y >= otherLo.y && lo.z <= otherHi.z && hi.z >= otherLo.z;
         }
 
-        public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
-
-        // Slab test; a ray starting inside gives a distance of 0.
-        public bool IntersectRay(Ray ray, out float distance)
-        {
-            float tMin = 0f;
-            float tMax = float.PositiveInfinity;
-            Vector3 lo = min;
-            Vector3 hi = max;
-            for (int i = 0; i < 3; i++)
-            {
-                float origin = ray.origin[i];
-                float direction = ray.direction[i];
-                if (Math.Abs(direction) < 1e-8f)
-                {
-                    if (origin < lo[i] || origin > hi[i])
-                    {
-                        distance = 0f;
-                        return false;
-                    }
-                    continue;
-                }
-                float t1 = (lo[i] - origin) / direction;
-                float t2 = (hi[i] - origin) / direction;
-                if (t1 > t2)
-                {
-                    float swap = t1;
-                    t1 = t2;
-                    t2 = swap;
-                }
-                tMin = Math.Max(tMin, t1);
-                tMax = Math.Min(tMax, t2);
-                if (tMin > tMax)
-                {
-                    distance = 0f;
-                    return false;
-                }
-            }
-            distance = tMin;
-            return true;
-        }
-
         public Vector3 ClosestPoint(Vector3 point) => Vector3.Min(Vector3.Max(point, min), max);
         public float SqrDistance(Vector3 point) => (ClosestPoint(point) - point).sqrMagnitude;
 

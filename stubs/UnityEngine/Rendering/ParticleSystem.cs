@@ -94,12 +94,6 @@ namespace UnityEngine
 
             public MinMaxCurve(float constant) : this() => this.constant = constant;
 
-            public MinMaxCurve(float min, float max) : this()
-            {
-                constantMin = min;
-                constantMax = max;
-            }
-
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
         }
 

@@ -56,11 +56,6 @@ public class Elevator : HawkNetworkBehaviour
         return currentFloorNum;
     }
 
-    public bool IsMoving()
-    {
-        return bMoving;
-    }
-
     /// <summary>
     /// Server only; a floor it is at, or that does not exist, is ignored.
     /// </summary>

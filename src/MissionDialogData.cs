@@ -2,12 +2,11 @@ using System;
 using UnityEngine.Localization;
 
 /// <summary>
-/// One line of a mission dialog: who says it, what is said, and how long it stays up.
+/// One line of a mission dialog: what is said, and how long it stays up.
 /// </summary>
 [Serializable]
 public class MissionDialogData
 {
-    public LocalizedString speakerName;
     public LocalizedString text;
     public float seconds = 3f;
 }

@@ -16,11 +16,6 @@ public class NPCNavigationNodeBase : MonoBehaviour
         reachedNodeCallbacks += callback;
     }
 
-    public void RemoveReachedNodeCallback(Action<NPCNavigationNodeBase, PlayerNPCNavigation> callback)
-    {
-        reachedNodeCallbacks -= callback;
-    }
-
     /// <summary>
     /// How long an NPC stays here before it walks on.
     /// </summary>

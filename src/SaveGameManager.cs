@@ -6,9 +6,4 @@ using System;
 public static class SaveGameManager
 {
     public static event Action onApplySettings;
-
-    public static void ApplySettings()
-    {
-        onApplySettings?.Invoke();
-    }
 }

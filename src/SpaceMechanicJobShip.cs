@@ -22,11 +22,6 @@ public class SpaceMechanicJobShip : HawkNetworkBehaviour
 
     private SpaceMechanicJobShipStage stage;
 
-    public SpaceMechanicJobShipStage GetStage()
-    {
-        return stage;
-    }
-
     public void AnimationEvent_ShipStarted()
     {
         stage = SpaceMechanicJobShipStage.Arriving;

@@ -27,14 +27,6 @@ public class PlayerBasedUI : MonoBehaviour
         return canvas.AddComponent<T>();
     }
 
-    /// <summary>
-    /// The player this UI belongs to.
-    /// </summary>
-    public PlayerController GetPlayerController()
-    {
-        return GetComponentInParent<PlayerController>();
-    }
-
     public UIPlayerBasedGameplayCanvas GetUIGameplayCanvas()
     {
         return gameplayCanvas;

@@ -22,11 +22,6 @@ public class PlayerNPCNavigation : MonoBehaviour
                 callbacks.Add(callback);
         }
 
-        public void RemoveCallback(Func<PlayerNPCNavigation, Rigidbody, bool> callback)
-        {
-            callbacks.Remove(callback);
-        }
-
         /// <summary>
         /// True when any callback took over; every callback is asked.
         /// </summary>

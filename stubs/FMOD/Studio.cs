@@ -12,15 +12,6 @@ namespace FMOD.Studio
         IMMEDIATE
     }
 
-    public enum PLAYBACK_STATE
-    {
-        PLAYING,
-        SUSTAINING,
-        STOPPED,
-        STARTING,
-        STOPPING
-    }
-
     // Stand-in only: what happened to one event instance, for the host and the tests.
     public sealed class EventInstanceState
     {
@@ -31,7 +22,6 @@ namespace FMOD.Studio
         public bool Stopped => Started && !Playing;
         public STOP_MODE? StopMode { get; internal set; }
         public bool CueTriggered { get; internal set; }
-        public bool Paused { get; internal set; }
         public float Volume { get; internal set; } = 1f;
         public bool Released { get; internal set; }
         public bool Destroyed { get; internal set; }
@@ -111,33 +101,12 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
-        public RESULT getPlaybackState(out PLAYBACK_STATE playbackState)
-        {
-            playbackState = isValid() && state.Playing ? PLAYBACK_STATE.PLAYING : PLAYBACK_STATE.STOPPED;
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
-
         public RESULT setParameterByName(string name, float value, bool ignoreseekspeed = false)
         {
             if (!isValid())
                 return RESULT.ERR_INVALID_HANDLE;
             state.Parameters[name] = value;
             return RESULT.OK;
-        }
-
-        public RESULT getParameterByName(string name, out float value)
-        {
-            value = 0f;
-            if (!isValid())
-                return RESULT.ERR_INVALID_HANDLE;
-            return state.Parameters.TryGetValue(name, out value) ? RESULT.OK : RESULT.ERR_INVALID_PARAM;
-        }
-
-        public RESULT getParameterByName(string name, out float value, out float finalvalue)
-        {
-            var result = getParameterByName(name, out value);
-            finalvalue = value;
-            return result;
         }
 
         public RESULT set3DAttributes(ATTRIBUTES_3D attributes)
@@ -148,38 +117,12 @@ namespace FMOD.Studio
             return RESULT.OK;
         }
 
-        public RESULT get3DAttributes(out ATTRIBUTES_3D attributes)
-        {
-            attributes = isValid() ? state.Attributes : default;
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
-
-        public RESULT setPaused(bool paused)
-        {
-            if (!isValid())
-                return RESULT.ERR_INVALID_HANDLE;
-            state.Paused = paused;
-            return RESULT.OK;
-        }
-
-        public RESULT getPaused(out bool paused)
-        {
-            paused = isValid() && state.Paused;
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
-
         public RESULT setVolume(float volume)
         {
             if (!isValid())
                 return RESULT.ERR_INVALID_HANDLE;
             state.Volume = volume;
             return RESULT.OK;
-        }
-
-        public RESULT getVolume(out float volume)
-        {
-            volume = isValid() ? state.Volume : 0f;
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
         }
 
         public RESULT getDescription(out EventDescription description)
@@ -203,12 +146,6 @@ namespace FMOD.Studio
         }
 
         public bool isValid() => path != null;
-
-        public RESULT getPath(out string path)
-        {
-            path = this.path;
-            return isValid() ? RESULT.OK : RESULT.ERR_INVALID_HANDLE;
-        }
 
         // The length in milliseconds comes from FMODUnity.RuntimeManager.EventLengths (0 if unset).
         public RESULT getLength(out int length)

@@ -16,7 +16,6 @@ namespace FMODUnity
             public string Path;
             public Vector3 Position;
             public GameObject Attached;
-            public int Frame;
         }
 
         // Stand-in only: the records the host and the tests read.
@@ -45,7 +44,7 @@ namespace FMODUnity
                 return;
             }
 
-            OneShots.Add(new OneShot { Path = path, Position = position, Frame = Time.frameCount });
+            OneShots.Add(new OneShot { Path = path, Position = position });
         }
 
         public static void PlayOneShotAttached(string path, GameObject gameObject)
@@ -56,7 +55,7 @@ namespace FMODUnity
                 return;
             }
 
-            OneShots.Add(new OneShot { Path = path, Position = gameObject ? gameObject.transform.position : Vector3.zero, Attached = gameObject, Frame = Time.frameCount });
+            OneShots.Add(new OneShot { Path = path, Position = gameObject ? gameObject.transform.position : Vector3.zero, Attached = gameObject });
         }
 
         public static EventInstance CreateInstance(string path)
@@ -91,11 +90,8 @@ namespace FMODUnity
 
     public class EventNotFoundException : Exception
     {
-        public string Path;
-
         public EventNotFoundException(string path) : base("[FMOD] Event not found: " + path)
         {
-            Path = path;
         }
     }
 }

@@ -35,8 +35,6 @@ namespace HawkNetworking
                 callbacks.Add(callback);
         }
 
-        public void RemoveCallback(Func<bool> callback) => callbacks.Remove(callback);
-
         public bool Invoke()
         {
             foreach (var callback in callbacks.ToArray())

@@ -72,12 +72,6 @@ namespace HawkNetworking
 
         // Loaded through Addressables a frame later, like the real one; the instance joins no network.
         // The callback gets null when the key is unknown.
-        public void InstantiateNonNetworkedPrefab(Guid assetId, Action<HawkNetworkBehaviour> callback)
-        {
-            string key = AssetKey(assetId);
-            InstantiateNonNetworked(Addressables.InstantiateAsync(key), key, callback);
-        }
-
         public void InstantiateNonNetworkedPrefab(Guid assetId, Action<HawkNetworkBehaviour> callback, Vector3 position, Quaternion rotation)
         {
             string key = AssetKey(assetId);

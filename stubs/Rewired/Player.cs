@@ -15,7 +15,7 @@ namespace Rewired
         sealed class ActionState
         {
             public float value;
-            public int positiveDown = Never, positiveUp = Never, negativeDown = Never, negativeUp = Never;
+            public int positiveDown = Never, positiveUp = Never, negativeDown = Never;
         }
 
         readonly Dictionary<int, ActionState> states = new Dictionary<int, ActionState>();
@@ -24,7 +24,7 @@ namespace Rewired
         {
             this.id = id;
             this.name = name;
-            controllers = new ControllerHelper(this);
+            controllers = new ControllerHelper();
         }
 
         public int id { get; }
@@ -43,16 +43,10 @@ namespace Rewired
         public bool GetButtonDown(string actionName) => GetButtonDown(Id(actionName));
         public bool GetButtonUp(int actionId) => Get(actionId) is ActionState s && !(s.value > 0f) && Recent(s.positiveUp);
         public bool GetButtonUp(string actionName) => GetButtonUp(Id(actionName));
-        public bool GetNegativeButton(int actionId) => Get(actionId)?.value < 0f;
-        public bool GetNegativeButton(string actionName) => GetNegativeButton(Id(actionName));
         public bool GetNegativeButtonDown(int actionId) => Get(actionId) is ActionState s && s.value < 0f && Recent(s.negativeDown);
         public bool GetNegativeButtonDown(string actionName) => GetNegativeButtonDown(Id(actionName));
-        public bool GetNegativeButtonUp(int actionId) => Get(actionId) is ActionState s && !(s.value < 0f) && Recent(s.negativeUp);
-        public bool GetNegativeButtonUp(string actionName) => GetNegativeButtonUp(Id(actionName));
         public float GetAxis(int actionId) => Get(actionId)?.value ?? 0f;
         public float GetAxis(string actionName) => GetAxis(Id(actionName));
-        public float GetAxisRaw(int actionId) => GetAxis(actionId);
-        public float GetAxisRaw(string actionName) => GetAxis(actionName);
 
         // A mouse axis is already relative (a delta); other controllers give an absolute value, made
         // relative by the sensitivity per second.
@@ -66,7 +60,6 @@ namespace Rewired
 
         // Stand-in only: holds (true) or releases (false) a button action; an axis reads 1 or 0.
         public void SetButton(string actionName, bool pressed) => SetAxis(Id(actionName), pressed ? 1f : 0f);
-        public void SetButton(int actionId, bool pressed) => SetAxis(actionId, pressed ? 1f : 0f);
 
         // Stand-in only: sets an axis action; above 0 it holds the button, below 0 the negative button.
         public void SetAxis(string actionName, float value) => SetAxis(Id(actionName), value);
@@ -84,8 +77,6 @@ namespace Rewired
                 s.positiveUp = frame;
             if (!wasNegative && value < 0f)
                 s.negativeDown = frame;
-            if (wasNegative && !(value < 0f))
-                s.negativeUp = frame;
         }
 
         // Stand-in only: releases every button and axis at once, with no "up" frame.
@@ -101,20 +92,14 @@ namespace Rewired
         public void SetVibration(int motorIndex, float motorLevel, float duration) =>
             vibrations[motorIndex] = (Mathf.Clamp01(motorLevel), Time.unscaledTime + duration);
 
-        // Stand-in only: the level a motor runs at now (0 once its time is over).
-        public float GetVibration(int motorIndex) =>
-            vibrations.TryGetValue(motorIndex, out var v) && Time.unscaledTime < v.until ? v.level : 0f;
-
         public sealed class ControllerHelper
         {
-            readonly Player player;
             readonly Dictionary<ControllerType, Controller> byType = new Dictionary<ControllerType, Controller>();
             readonly List<PlayerActiveControllerChangedDelegate> changed = new List<PlayerActiveControllerChangedDelegate>();
             Controller last;
 
-            internal ControllerHelper(Player player)
+            internal ControllerHelper()
             {
-                this.player = player;
                 last = Of(ControllerType.Keyboard);
             }
 
@@ -134,18 +119,6 @@ namespace Rewired
             }
 
             public void RemoveLastActiveControllerChangedDelegate(PlayerActiveControllerChangedDelegate callback) => changed.Remove(callback);
-
-            // Stand-in only: makes a controller of that type the last active one (Keyboard at first) and
-            // tells the delegates when it changes.
-            public void SetLastActiveController(ControllerType type)
-            {
-                var c = Of(type);
-                if (c == last)
-                    return;
-                last = c;
-                foreach (var callback in changed.ToArray())
-                    callback(player, c);
-            }
         }
     }
 

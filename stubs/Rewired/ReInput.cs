@@ -7,7 +7,6 @@ namespace Rewired
 {
     public static class ReInput
     {
-        public static bool isReady => true;
         public static PlayerHelper players { get; } = new PlayerHelper();
         public static MappingHelper mapping { get; } = new MappingHelper();
 
@@ -36,15 +35,6 @@ namespace Rewired
                 }
 
                 return list[playerId];
-            }
-
-            public Player GetPlayer(string name)
-            {
-                foreach (var p in list)
-                    if (p.name == name)
-                        return p;
-                Debug.LogError("Rewired: No Player named \"" + name + "\" exists.");
-                return null;
             }
 
             // Stand-in only: the number of players (4 by default, ids 0.., names "Player0"..).
@@ -76,8 +66,6 @@ namespace Rewired
             public int GetActionId(string actionName) => GetAction(actionName)?.id ?? -1;
 
             public InputAction GetAction(string actionName) => actionName == null ? null : RegisterAction(actionName);
-
-            public InputAction GetAction(int actionId) => actionId >= 0 && actionId < actions.Count ? actions[actionId] : null;
 
             // Stand-in only: gives the action of that name, adding it with the next id if new.
             public InputAction RegisterAction(string actionName)

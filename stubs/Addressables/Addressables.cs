@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.AddressableAssets.Addressables (Addressables package): a key resolves to
-// the asset the host registered with the stand-in-only Register; loads and instantiations complete
+// the asset the host registered with the stand-in-only Register; instantiations complete
 // one frame later (after Update), an unknown key fails with an error logged. Instances made here
 // are tracked, so ReleaseInstance destroys them. Registrations stay across EngineLoop.Reset;
 // pending operations and tracked instances do not.
@@ -30,9 +30,6 @@ namespace UnityEngine.AddressableAssets
             assets[key] = asset;
         }
 
-        // Stand-in only.
-        public static bool Unregister(string key) => assets.Remove(key);
-
         // Stand-in only: the asset registered under a key (a string or an AssetReference), for the other stand-ins.
         public static bool TryGetAsset(object key, out Object asset)
         {
@@ -42,23 +39,6 @@ namespace UnityEngine.AddressableAssets
         }
 
         static string KeyOf(object key) => key is AssetReference r ? r.RuntimeKey?.ToString() : key?.ToString();
-
-        public static AsyncOperationHandle<TObject> LoadAssetAsync<TObject>(object key)
-        {
-            var k = KeyOf(key);
-            var op = new AddressableOperation();
-            op.Schedule(() =>
-            {
-                if (!Resolve(op, k, out var asset))
-                    return;
-                object result = As(asset, typeof(TObject));
-                if (result == null)
-                    Fail(op, $"Addressables: the asset under key {k} is not a {typeof(TObject).Name}.");
-                else
-                    op.Finish(result, AsyncOperationStatus.Succeeded, null);
-            });
-            return new AsyncOperationHandle<TObject>(op);
-        }
 
         public static AsyncOperationHandle<GameObject> InstantiateAsync(object key, Transform parent = null, bool instantiateInWorldSpace = false, bool trackHandle = true) =>
             Instantiate(key, trackHandle, prefab => parent != null ? Object.Instantiate(prefab, parent, instantiateInWorldSpace) : Object.Instantiate(prefab));
@@ -89,7 +69,7 @@ namespace UnityEngine.AddressableAssets
                 catch (Exception e)
                 {
                     Debug.LogException(e);
-                    op.Finish(null, AsyncOperationStatus.Failed, e);
+                    op.Finish(null, AsyncOperationStatus.Failed);
                     return;
                 }
 
@@ -101,7 +81,7 @@ namespace UnityEngine.AddressableAssets
                     instances[instance] = op;
                 }
 
-                op.Finish(instance, AsyncOperationStatus.Succeeded, null);
+                op.Finish(instance, AsyncOperationStatus.Succeeded);
             });
             return new AsyncOperationHandle<GameObject>(op);
         }
@@ -118,18 +98,7 @@ namespace UnityEngine.AddressableAssets
         static void Fail(AddressableOperation op, string message)
         {
             Debug.LogError(message);
-            op.Finish(null, AsyncOperationStatus.Failed, new Exception(message));
-        }
-
-        static object As(Object asset, Type type)
-        {
-            if (type.IsInstanceOfType(asset))
-                return asset;
-            if (asset is GameObject go && (typeof(Component).IsAssignableFrom(type) || type.IsInterface))
-                return go.GetComponent(type);
-            if (asset is Component c && type == typeof(GameObject))
-                return c.gameObject;
-            return null;
+            op.Finish(null, AsyncOperationStatus.Failed);
         }
 
         public static bool ReleaseInstance(GameObject instance)
@@ -155,14 +124,6 @@ namespace UnityEngine.AddressableAssets
         }
 
         public static bool ReleaseInstance(AsyncOperationHandle<GameObject> handle) => ReleaseInstance((AsyncOperationHandle)handle);
-
-        public static void Release(AsyncOperationHandle handle)
-        {
-            if (handle.IsValid())
-                Release(handle.op);
-        }
-
-        public static void Release<TObject>(AsyncOperationHandle<TObject> handle) => Release((AsyncOperationHandle)handle);
 
         static void Release(AddressableOperation op)
         {

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.AddressableAssets.AssetReference and AssetReferenceT (Addressables
-// package): a serialized key (the AssetGUID) that loads or instantiates through Addressables.
+// package): a serialized key (the AssetGUID) that instantiates through Addressables.
 using System;
 using UnityEngine.ResourceManagement.AsyncOperations;
 
@@ -10,8 +10,6 @@ namespace UnityEngine.AddressableAssets
     {
         [SerializeField]
         string m_AssetGUID = "";
-        [NonSerialized]
-        AsyncOperationHandle m_Operation;
 
         public AssetReference()
         {
@@ -29,38 +27,11 @@ namespace UnityEngine.AddressableAssets
         // In Unity the key must be a GUID; here any key that is not empty is valid.
         public virtual bool RuntimeKeyIsValid() => !string.IsNullOrEmpty(m_AssetGUID);
 
-        public virtual AsyncOperationHandle<TObject> LoadAssetAsync<TObject>()
-        {
-            if (m_Operation.IsValid())
-            {
-                Debug.LogError("Attempting to load AssetReference that has already been loaded. Handle is exposed through getter OperationHandle");
-                return default;
-            }
-
-            var handle = Addressables.LoadAssetAsync<TObject>(RuntimeKey);
-            m_Operation = handle;
-            return handle;
-        }
-
-        public virtual void ReleaseAsset()
-        {
-            if (!m_Operation.IsValid())
-            {
-                Debug.LogWarning("Cannot release a null or unloaded asset.");
-                return;
-            }
-
-            Addressables.Release(m_Operation);
-            m_Operation = default;
-        }
-
         public virtual AsyncOperationHandle<GameObject> InstantiateAsync(Vector3 position, Quaternion rotation, Transform parent = null) =>
             Addressables.InstantiateAsync(RuntimeKey, position, rotation, parent, true);
 
         public virtual AsyncOperationHandle<GameObject> InstantiateAsync(Transform parent = null, bool instantiateInWorldSpace = false) =>
             Addressables.InstantiateAsync(RuntimeKey, parent, instantiateInWorldSpace, true);
-
-        public virtual void ReleaseInstance(GameObject obj) => Addressables.ReleaseInstance(obj);
 
         public override string ToString() => "[" + m_AssetGUID + "]";
     }
@@ -71,7 +42,5 @@ namespace UnityEngine.AddressableAssets
         public AssetReferenceT(string guid) : base(guid)
         {
         }
-
-        public virtual AsyncOperationHandle<TObject> LoadAssetAsync() => LoadAssetAsync<TObject>();
     }
 }

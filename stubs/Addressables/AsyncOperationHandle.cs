@@ -26,14 +26,13 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public AsyncOperationStatus Status;
         public bool IsDone;
         public bool Released;
-        public Exception OperationException;
 
         static AddressableOperation()
         {
             EngineLoop.ResetHooks += pending.Clear;
         }
 
-        // Runs runner in the first frame after this one, after Update (or at once on WaitForCompletion).
+        // Runs runner in the first frame after this one, after Update.
         public void Schedule(Action runner)
         {
             this.runner = runner;
@@ -60,11 +59,10 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
 
         public void Cancel() => pending.Remove(this);
 
-        public void Finish(object result, AsyncOperationStatus status, Exception error)
+        public void Finish(object result, AsyncOperationStatus status)
         {
             Result = result;
             Status = status;
-            OperationException = error;
             IsDone = true;
             var handlers = completed.ToArray();
             completed.Clear();
@@ -109,33 +107,9 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
             this.op = op;
         }
 
-        AddressableOperation Op => IsValid() ? op : throw new Exception("Attempting to use an invalid operation handle");
-
-        public event Action<AsyncOperationHandle> Completed
-        {
-            add
-            {
-                var o = Op;
-                o.AddCompleted(value, () => value(new AsyncOperationHandle(o)));
-            }
-            remove => op?.RemoveCompleted(value);
-        }
-
-        public AsyncOperationStatus Status => Op.Status;
-        public object Result => Op.Result;
         public bool IsDone => !IsValid() || op.IsDone;
-        public Exception OperationException => Op.OperationException;
 
         public bool IsValid() => op != null && !op.Released;
-
-        public object WaitForCompletion()
-        {
-            if (IsValid())
-                op.CompleteNow();
-            return Result;
-        }
-
-        public AsyncOperationHandle<T> Convert<T>() => new AsyncOperationHandle<T>(op);
 
         object IEnumerator.Current => null;
         bool IEnumerator.MoveNext() => !IsDone;
@@ -169,16 +143,8 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public AsyncOperationStatus Status => Op.Status;
         public TObject Result => Op.Result is TObject result ? result : default;
         public bool IsDone => !IsValid() || op.IsDone;
-        public Exception OperationException => Op.OperationException;
 
         public bool IsValid() => op != null && !op.Released;
-
-        public TObject WaitForCompletion()
-        {
-            if (IsValid())
-                op.CompleteNow();
-            return Result;
-        }
 
         public static implicit operator AsyncOperationHandle(AsyncOperationHandle<TObject> handle) => new AsyncOperationHandle(handle.op);
 

@@ -27,12 +27,6 @@ namespace UnityEngine.Localization
             m_TableEntryReference = entryReference;
         }
 
-        public TableReference TableReference
-        {
-            get => m_TableReference;
-            set => m_TableReference = value;
-        }
-
         public TableEntryReference TableEntryReference
         {
             get => m_TableEntryReference;
@@ -48,9 +42,6 @@ namespace UnityEngine.Localization
 
         // Stand-in only: the text for an entry key in one table (looked up before the key alone).
         public static void Register(string table, string key, string text) => texts[table + "/" + key] = text;
-
-        // Stand-in only.
-        public static void ClearRegistrations() => texts.Clear();
 
         public string GetLocalizedString() => GetLocalizedString(null);
 

@@ -30,8 +30,6 @@ namespace UnityEngine.Localization.Tables
 
         public static implicit operator TableEntryReference(string key) => new TableEntryReference { m_Key = key };
 
-        public static implicit operator TableEntryReference(long keyId) => new TableEntryReference { m_KeyId = keyId };
-
         public override string ToString() => m_Key ?? m_KeyId.ToString();
     }
 }

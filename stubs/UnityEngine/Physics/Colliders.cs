@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's colliders (Unity engine): each has world-space bounds (box, sphere,
-// capsule; a mesh collider counts as a unit box) that Physics tests for triggers and queries.
+// capsule) that Physics tests for triggers and queries.
 namespace UnityEngine
 {
     public class Collider : Component
@@ -13,16 +13,12 @@ namespace UnityEngine
         }
 
         public bool isTrigger { get; set; }
-        public PhysicMaterial sharedMaterial { get; set; }
-        public PhysicMaterial material { get; set; }
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
         internal bool Live => !destroyed && enabledField && gameObject.activeInHierarchy;
 
         public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-
-        public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
 
         /// <summary>World bounds of a local box (center, size) through this transform.</summary>
         protected Bounds WorldBox(Vector3 center, Vector3 size)
@@ -75,20 +71,6 @@ namespace UnityEngine
                 return WorldBox(center, size);
             }
         }
-    }
-
-    public class MeshCollider : Collider
-    {
-        public bool convex { get; set; }
-        public Mesh sharedMesh { get; set; }
-        public override Bounds bounds => WorldBox(Vector3.zero, Vector3.one);
-    }
-
-    public class PhysicMaterial : Object
-    {
-        public float bounciness { get; set; }
-        public float dynamicFriction { get; set; }
-        public float staticFriction { get; set; }
     }
 
     public class Mesh : Object

@@ -18,12 +18,9 @@ namespace UnityEngine
         public float angularDrag { get; set; } = 0.05f;
         public bool detectCollisions { get; set; } = true;
         public bool freezeRotation { get; set; }
-        public float maxAngularVelocity { get; set; } = 7f;
         public Vector3 centerOfMass { get; set; }
         public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
         public CollisionDetectionMode collisionDetectionMode { get; set; }
-        public RigidbodyConstraints constraints { get; set; }
-        public RigidbodyInterpolation interpolation { get; set; }
         internal bool sleeping;
 
         public Vector3 position
@@ -50,8 +47,6 @@ namespace UnityEngine
 
         public void MoveRotation(Quaternion r) => transform.rotation = r;
 
-        public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
-
         public void AddForce(Vector3 force, ForceMode mode)
         {
             if (isKinematic)
@@ -59,12 +54,6 @@ namespace UnityEngine
             velocity += Change(force, mode);
             sleeping = false;
         }
-
-        public void AddForce(float x, float y, float z) => AddForce(new Vector3(x, y, z));
-
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(force), mode);
-
-        public void AddForceAtPosition(Vector3 force, Vector3 position) => AddForceAtPosition(force, position, ForceMode.Force);
 
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode)
         {
@@ -80,8 +69,6 @@ namespace UnityEngine
                 return;
             angularVelocity += Change(torque, mode);
         }
-
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => AddTorque(transform.TransformDirection(torque), mode);
 
         public void AddExplosionForce(float force, Vector3 position, float radius, float upwards = 0f, ForceMode mode = ForceMode.Force)
         {
@@ -104,11 +91,7 @@ namespace UnityEngine
 
         public void WakeUp() => sleeping = false;
 
-        public void Sleep() => sleeping = true;
-
         public bool IsSleeping() => sleeping;
-
-        public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
 
         internal void Integrate(float dt)
         {
@@ -158,27 +141,5 @@ namespace UnityEngine
         Continuous,
         ContinuousDynamic,
         ContinuousSpeculative
-    }
-
-    public enum RigidbodyInterpolation
-    {
-        None,
-        Interpolate,
-        Extrapolate
-    }
-
-    [System.Flags]
-    public enum RigidbodyConstraints
-    {
-        None = 0,
-        FreezePositionX = 2,
-        FreezePositionY = 4,
-        FreezePositionZ = 8,
-        FreezeRotationX = 16,
-        FreezeRotationY = 32,
-        FreezeRotationZ = 64,
-        FreezePosition = 14,
-        FreezeRotation = 112,
-        FreezeAll = 126
     }
 }

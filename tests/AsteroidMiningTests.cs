@@ -7,20 +7,9 @@ using Xunit;
 
 public class AsteroidMiningTests
 {
-    /// <summary>A scene file of the example with some of its lines changed.</summary>
-    internal static Scene Edited(string file, params string[] edits)
-    {
-        var dir = new DirectoryInfo(AppContext.BaseDirectory);
-        while (!File.Exists(Path.Combine(dir.FullName, "Program.sln")))
-            dir = dir.Parent;
-        var text = File.ReadAllText(Path.Combine(dir.FullName, "example", "scenes", file));
-        for (int i = 0; i < edits.Length; i += 2)
-        {
-            Assert.Contains(edits[i], text);
-            text = text.Replace(edits[i], edits[i + 1]);
-        }
-        return new Scene(text);
-    }
+    /// <summary>A scene file of the example with some of its lines changed, given as from, to, from, to….</summary>
+    internal static Scene Edited(string file, params string[] edits) =>
+        Scene.Edited(file, Enumerable.Range(0, edits.Length / 2).Select(i => (edits[2 * i], edits[2 * i + 1])).ToArray());
 
     [Fact]
     public void MiningJobCashesOreSharesTheMoneyAndBringsThePlayersUp()

@@ -6,15 +6,7 @@ public class ClothingShopTests
 {
     const string Press = "press Character_Special_01\nrun 0.1\nrelease Character_Special_01\nrun 0.3\n";
 
-    /// <summary>A scene file up to its first line starting with until, with edits, then the commands.</summary>
-    static Scene Setup(string file, string until, string then, params (string from, string to)[] edits)
-    {
-        var lines = Scene.Script("scenes/" + file).Split('\n');
-        var script = string.Join("\n", lines.TakeWhile(l => !l.StartsWith(until)));
-        foreach (var (from, to) in edits)
-            script = script.Replace(from, to);
-        return new Scene(script + "\n" + then);
-    }
+    static Scene Setup(string file, string until, string then, params (string from, string to)[] edits) => ClothingTests.Setup(file, until, then, edits);
 
     static int Count(string name) => Object.FindObjectsOfType<GameObject>().Count(g => g.name == name);
 

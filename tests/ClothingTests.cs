@@ -8,7 +8,7 @@ public class ClothingTests
     const string Press = "press Character_Special_01\nrun 0.1\nrelease Character_Special_01\n";
 
     /// <summary>A scene file up to its first line starting with until, with edits, then the commands.</summary>
-    static Scene Setup(string file, string until, string then, params (string from, string to)[] edits)
+    internal static Scene Setup(string file, string until, string then, params (string from, string to)[] edits)
     {
         var lines = Scene.Script("scenes/" + file).Split('\n');
         var script = string.Join("\n", lines.TakeWhile(l => !l.StartsWith(until)));

@@ -47,8 +47,13 @@ namespace UnityEngine
         /// <summary>One physics step: bodies move, then the messages of beginning, lasting and ended overlaps go out.</summary>
         internal static void Simulate(float dt)
         {
-            foreach (var rb in EngineLoop.Components().OfType<Rigidbody>().ToArray())
-                rb.Integrate(dt);
+            var components = EngineLoop.Components().ToArray();
+            var holders = new Dictionary<Rigidbody, FixedJoint>();
+            foreach (var joint in components.OfType<FixedJoint>())
+                if (!joint.destroyed && joint.connectedBody != null && !holders.ContainsKey(joint.connectedBody))
+                    holders[joint.connectedBody] = joint;
+            foreach (var rb in components.OfType<Rigidbody>())
+                rb.Integrate(dt, holders.TryGetValue(rb, out var holder) ? holder : null);
 
             var live = Colliders().ToArray();
             var now = new HashSet<(Collider, Collider)>();

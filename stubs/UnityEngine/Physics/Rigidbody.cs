@@ -3,7 +3,6 @@
 // Unity's ForceModes do.
 // MovePosition takes a body that is not kinematic there at the next physics step, as Unity's
 // does, and a kinematic one at once.
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -93,14 +92,14 @@ namespace UnityEngine
 
         public bool IsSleeping() => sleeping;
 
-        internal void Integrate(float dt)
+        // holder: the first live FixedJoint whose connectedBody this is, found once per step by Physics.
+        internal void Integrate(float dt, FixedJoint holder)
         {
             if (movePosition is Vector3 target && !destroyed)
                 transform.position = target;
             movePosition = null;
             if (isKinematic || sleeping || destroyed || !gameObject.activeInHierarchy)
                 return;
-            var holder = EngineLoop.Components().OfType<FixedJoint>().FirstOrDefault(j => j.connectedBody == this && !j.destroyed);
             if (holder != null)
             {
                 transform.position = holder.transform.TransformPoint(holder.connectedOffset);

@@ -230,6 +230,15 @@ public class SceneRunner
             case "axis":
                 Rewired.ReInput.players.GetPlayer(0).SetAxis(Arg(1), float.Parse(Arg(2), CultureInfo.InvariantCulture));
                 break;
+            case "controller":
+                Rewired.ReInput.players.GetPlayer(0).controllers.SetLastActiveController((Rewired.ControllerType)Enum.Parse(typeof(Rewired.ControllerType), Arg(1)));
+                break;
+            case "mouse":
+                Input.SetMouseButton(int.Parse(Arg(1)), bool.Parse(Arg(2)));
+                break;
+            case "pointer":
+                Input.mousePosition = new Vector3(float.Parse(Arg(1), CultureInfo.InvariantCulture), float.Parse(Arg(2), CultureInfo.InvariantCulture), 0f);
+                break;
             case "click":
                 Object(Arg(1)).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
                 break;

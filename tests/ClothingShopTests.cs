@@ -55,6 +55,17 @@ public class ClothingShopTests
         Assert.Equal(0, Count("Disguise(Clone)"));
     }
 
+    [Fact]
+    public void DyeShopPreviewTurnsWithTheMouseHeldOverItAndWithAJoystickThatShowsTheHints()
+    {
+        var lines = Scene.File("scenes/clothing-dye-shop.txt").Output.Split('\n');
+
+        Assert.Equal("Preview.Transform.localEulerAngles = (0.00, 50.00, 0.00)", lines[1]);
+        Assert.StartsWith("LB = active=False", lines[2]);
+        Assert.StartsWith("LB = active=True", lines[3]);
+        Assert.Equal("Preview.Transform.localEulerAngles = (0.00, 75.00, 0.00)", lines[4]);
+    }
+
     const string Shop = "clothing-spaceship-customize-shop.txt";
 
     [Fact]

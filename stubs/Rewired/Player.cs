@@ -1,6 +1,7 @@
 // Stand-in for Rewired.Player (Rewired input): buttons and axes read the values the host sets with
-// the stand-in-only SetButton/SetAxis. A press counts as "down" in the frame it was set in and the
-// next one, so a press set between frames is down during the next frame that runs.
+// the stand-in-only SetButton/SetAxis, and the controller used last is the one it sets (keyboard at
+// first). A press counts as "down" in the frame it was set in and the next one, so a press set
+// between frames is down during the next frame that runs.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -24,7 +25,7 @@ namespace Rewired
         {
             this.id = id;
             this.name = name;
-            controllers = new ControllerHelper();
+            controllers = new ControllerHelper(this);
         }
 
         public int id { get; }
@@ -79,11 +80,13 @@ namespace Rewired
                 s.negativeDown = frame;
         }
 
-        // Stand-in only: releases every button and axis at once, with no "up" frame.
+        // Stand-in only: releases every button and axis at once, with no "up" frame; the keyboard is used
+        // last again.
         public void ResetInput()
         {
             states.Clear();
             vibrations.Clear();
+            controllers.ResetLastActiveController();
         }
 
         readonly Dictionary<int, (float level, float until)> vibrations = new Dictionary<int, (float, float)>();
@@ -96,10 +99,12 @@ namespace Rewired
         {
             readonly Dictionary<ControllerType, Controller> byType = new Dictionary<ControllerType, Controller>();
             readonly List<PlayerActiveControllerChangedDelegate> changed = new List<PlayerActiveControllerChangedDelegate>();
+            readonly Player player;
             Controller last;
 
-            internal ControllerHelper()
+            internal ControllerHelper(Player player)
             {
+                this.player = player;
                 last = Of(ControllerType.Keyboard);
             }
 
@@ -119,6 +124,19 @@ namespace Rewired
             }
 
             public void RemoveLastActiveControllerChangedDelegate(PlayerActiveControllerChangedDelegate callback) => changed.Remove(callback);
+
+            // Stand-in only: the player now uses a controller of that type; on a change the callbacks are called.
+            public void SetLastActiveController(ControllerType type)
+            {
+                var controller = Of(type);
+                if (controller == last)
+                    return;
+                last = controller;
+                foreach (var callback in changed.ToArray())
+                    callback(player, controller);
+            }
+
+            internal void ResetLastActiveController() => last = Of(ControllerType.Keyboard);
         }
     }
 

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.EventSystems.EventSystem (Unity UI): the current selection, with
-// OnDeselect and OnSelect sent as Unity sends them; RaycastAll reports what the host puts under the pointer.
+// OnDeselect and OnSelect sent as Unity sends them; RaycastAll reports the UI graphics under the pointer.
 using System;
 using System.Collections.Generic;
+using UnityEngine.UI;
 
 namespace UnityEngine.EventSystems
 {
@@ -10,9 +11,6 @@ namespace UnityEngine.EventSystems
         static readonly List<EventSystem> systems = new List<EventSystem>();
         GameObject m_CurrentSelected;
         bool m_SelectionGuard;
-
-        // Stand-in only: the objects under the pointer, front first, that RaycastAll reports.
-        public List<GameObject> raycastHits { get; } = new List<GameObject>();
 
         public static EventSystem current
         {
@@ -61,12 +59,14 @@ namespace UnityEngine.EventSystems
             m_SelectionGuard = false;
         }
 
+        // The live graphics whose rect holds the position: on a screen-space canvas a RectTransform's
+        // world position is in pixels, as the pointer's is.
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
-            foreach (var go in raycastHits)
-                if (go != null && go.activeInHierarchy)
-                    raycastResults.Add(new RaycastResult { gameObject = go });
+            foreach (var graphic in FindObjectsOfType<Graphic>())
+                if (graphic.rectTransform.rect.Contains(eventData.position - (Vector2)graphic.rectTransform.position))
+                    raycastResults.Add(new RaycastResult { gameObject = graphic.gameObject });
         }
 
         static void Execute<T>(GameObject target, Action<T> handler) where T : IEventSystemHandler

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Input (legacy input): the mouse state; no mouse here, so no button is
-// held and the pointer stays at zero.
+// Stand-in for UnityEngine.Input (legacy input): the mouse state, which the host sets (no button
+// held and the pointer at zero until it does).
 // Also UnityEngine.Cursor: whether the mouse cursor is shown and locked, state only.
 namespace UnityEngine
 {
@@ -12,9 +12,13 @@ namespace UnityEngine
             EngineLoop.ResetHooks += Reset;
         }
 
-        public static Vector3 mousePosition { get; private set; }
+        // The pointer's position in screen pixels; the setter is stand-in only.
+        public static Vector3 mousePosition { get; set; }
 
         public static bool GetMouseButton(int button) => held[button];
+
+        // Stand-in only: holds (true) or releases (false) a mouse button (0 is the left one).
+        public static void SetMouseButton(int button, bool pressed) => held[button] = pressed;
 
         static void Reset()
         {

@@ -40,7 +40,10 @@ public class ActionEnterExitInteract : ActionInteract
         foreach (var controller in vehicleInfo.GetControllers())
         {
             if ((object)controller != null)
+            {
                 controller.onDestroy.RemoveCallback(OnControllerDestroyed);
+                controller.onPlayerDestroyed -= OnPlayerCharacterDestroyed;
+            }
         }
     }
 
@@ -150,6 +153,7 @@ public class ActionEnterExitInteract : ActionInteract
 
         vehicleInfo.Add(controller);
         controller.onDestroy.AddCallback(OnControllerDestroyed);
+        controller.onPlayerDestroyed += OnPlayerCharacterDestroyed;
         var interactor = controller.GetPlayerControllerInteractor();
         if (interactor)
             interactor.SetEnteredAction(this);
@@ -168,12 +172,19 @@ public class ActionEnterExitInteract : ActionInteract
         RemovePlayer(networkBehaviour as PlayerController);
     }
 
+    // A rider whose character is gone (beamed off, killed) leaves the seat.
+    private void OnPlayerCharacterDestroyed(PlayerController playerController, PlayerCharacter playerCharacter)
+    {
+        RemovePlayer(playerController);
+    }
+
     private void RemovePlayer(PlayerController playerController)
     {
         if (!vehicleInfo.Remove(playerController))
             return;
 
         playerController.onDestroy.RemoveCallback(OnControllerDestroyed);
+        playerController.onPlayerDestroyed -= OnPlayerCharacterDestroyed;
         var interactor = playerController ? playerController.GetPlayerControllerInteractor() : null;
         if (interactor && interactor.GetEnteredAction() == this)
             interactor.SetEnteredAction(null);

@@ -9,7 +9,7 @@ using UnityEngine;
 /// wheel. The vehicle belongs to the player whose machine owns it; it can be switched on and off,
 /// and callers can hold its movement or its destruction off, each under its own key.
 /// </summary>
-public class PlayerVehicle : HawkNetworkBehaviour
+public class PlayerVehicle : HawkNetworkBehaviour, IVehicle
 {
     [SerializeField]
     private float optimizationRadius = 5f;

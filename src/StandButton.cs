@@ -38,6 +38,12 @@ public class StandButton : MonoBehaviour
         }
     }
 
+    // A pad switched off hears no exits, so it forgets who stood on it.
+    private void OnDisable()
+    {
+        standing.Clear();
+    }
+
     private void OnTriggerExit(Collider other)
     {
         standing.Remove(other);

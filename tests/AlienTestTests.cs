@@ -226,19 +226,22 @@ print Particles");
     [Fact]
     public void IQTestPassesWithTheRightCountEachRound()
     {
+        // P steps on the pad in rounds 1 and 2 and Q in round 3; each step must count.
         var scene = Scene.File("scenes/alien-test-iq-test.txt");
 
         Assert.Contains("Pad1 = active=False", scene.Output);
         Assert.Contains("Pad1 = active=True", scene.Output);
-        Assert.Contains("3", new[] { "Label1", "Label2" }.Select(l => scene[l].GetComponent<TextMeshPro>().text));
-        Assert.True(Active(scene, "Lit2") && Active(scene, "Prize"));
+        Assert.Equal("3", scene["Label1"].GetComponent<TextMeshPro>().text);
+        Assert.Contains("Lit2 = active=True", scene.Output);
+        Assert.True(Active(scene, "Lit3") && Active(scene, "Prize"));
         Assert.False(Active(scene, "Wall") || Active(scene, "StartAlien"));
     }
 
     [Fact]
     public void IQTestWrongCountGoesBackToTheFirstRound()
     {
-        var scene = Scene.Edited("alien-test-iq-test.txt", ("run 7\ncall IQ.AlienSecretIQTest_Balls.OnButtonPressed 3", "run 7\ncall IQ.AlienSecretIQTest_Balls.OnButtonPressed 2\nrun 1.1\nprint IQ.AlienSecretIQTest_Balls.levelIndex"));
+        var scene = Scene.Edited("alien-test-iq-test.txt", ("run 7\npos PCharacter 0 0 5", "run 7\ncall IQ.AlienSecretIQTest_Balls.OnButtonPressed 2\nrun 1.1\nprint IQ.AlienSecretIQTest_Balls.levelIndex"),
+            ("pos QCharacter 0 0 5", ""));
 
         Assert.Contains("IQ.AlienSecretIQTest_Balls.levelIndex = 0", scene.Output);
         Assert.False(Active(scene, "Lit1") || Active(scene, "Prize"));

@@ -49,6 +49,9 @@ public class AlienTransporterTests
         Assert.Equal(new Vector3(40f, 0f, 0f), Position(lines[6]));
         Assert.Equal("P.PlayerControllerInputManager.gameplayInputLocks = []", lines[7]);
         Assert.Equal("Transporter.WorldKeepChunkLoadedLock = null", lines[8]);
+        // Q's ride in the one seat beams Q alone.
+        Assert.Equal("Q.PlayerController.playerCharacter = null", lines[9]);
+        Assert.Equal("P.PlayerController.playerCharacter = PCharacter", lines[10]);
     }
 
     [Fact]

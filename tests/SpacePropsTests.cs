@@ -23,6 +23,20 @@ public class SpacePropsTests
     }
 
     [Fact]
+    public void AirlockLeavesAPlayerSeatedInAVehicleTheirAirMode()
+    {
+        // After the Air lock, the player gets into a rover and is driven into a NoAir lock that spares vehicles.
+        var scene = Scene.Edited("props-airlock.txt",
+            ("player Player", "object Lock\nadd Lock BoxCollider\nset Lock.BoxCollider.isTrigger true\nset Lock.BoxCollider.size (4,4,4)\n"
+                + "add Lock SpaceAirLockTrigger\nset Lock.SpaceAirLockTrigger.airMode NoAir\nset Lock.SpaceAirLockTrigger.bDontChangeIfInVehicle true\n"
+                + "pos Lock 20 0 0\nobject Rover\nadd Rover PlayerVehicle\nadd Rover ActionEnterExitInteract\nplayer Player"),
+            ("pos PlayerCharacter 10 0 0\nrun 0.1\n", "pos PlayerCharacter 10 0 0\nrun 0.1\ncall Rover.ActionEnterExitInteract.Interact @Player\nrun 0.1\n"
+                + "pos Rover 20 0 0\npos PlayerCharacter 20 0 0\nrun 0.1\n"));
+
+        Assert.Equal(new[] { "null", "Air" }, Values(scene));
+    }
+
+    [Fact]
     public void AirSpawnPointSetsTheModePushesAndSurvivesARespawn()
     {
         var values = Values(Scene.File("scenes/props-air-spawn-point.txt"));

@@ -3,8 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// Something a player can interact with. The game's input calls Interact with the player's
-/// controller; it goes ahead when the action is interactable and every isAllowedToInteract callback
-/// agrees.
+/// controller; it goes ahead when the player's interactor is not held off, the action is
+/// interactable and every isAllowedToInteract callback agrees.
 /// </summary>
 public abstract class ActionInteract : HawkNetworkBehaviour
 {
@@ -14,7 +14,7 @@ public abstract class ActionInteract : HawkNetworkBehaviour
 
     public void Interact(PlayerController playerController)
     {
-        if (playerController && IsAllowedToInteract(playerController))
+        if (playerController && playerController.GetPlayerControllerInteractor().IsInteractEnabled() && IsAllowedToInteract(playerController))
             OnInteract(playerController);
     }
 

@@ -129,6 +129,7 @@ public class PlayerController : HawkNetworkBehaviour
     {
         this.playerCharacter = playerCharacter;
         playerTransformOverride = null;
+        cameraFocus = null;
         onPlayerSpawned?.Invoke(this, playerCharacter);
     }
 

@@ -92,7 +92,10 @@ public class PlayerSpaceShipMovement : HawkNetworkSubBehaviour
 
         if (!bInputEnabled)
         {
+            // With no pilot the ship holds the heading it has.
             input.ResetInput();
+            input.cameraX = transform.eulerAngles.x;
+            input.cameraY = transform.eulerAngles.y;
         }
 
         bool bAccelerating = !updateInfo.bGearsDown && input.acceleration > 0f;

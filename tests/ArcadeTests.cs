@@ -81,6 +81,14 @@ public class ArcadeTests
     }
 
     [Fact]
+    public void GForceGameGivesTheCameraBackToThePlayer()
+    {
+        var scene = Variant("arcade-gforce.txt", "run 9\n", "run 9\nprint Player.PlayerController.cameraFocus\n");
+
+        Assert.Equal(new[] { "View", "null" }, Printed(scene, "Player.PlayerController.cameraFocus"));
+    }
+
+    [Fact]
     public void GForceGameWaitsForTheCabinetsAnimationEvent()
     {
         var scene = Variant("arcade-gforce.txt", "call Cabinet.GForceArcadeGame.AnimationEvent_EnteredGameState\n", "");
@@ -151,6 +159,16 @@ public class ArcadeTests
 
         Assert.Equal(new[] { "0", "0" }, Printed(scene, "Cabinet.TextMeshPro.text"));
         Assert.Equal("[]", Printed(scene, "Seat.ActionEnterExitInteract.vehicleInfo.controllersInVehicle").Single());
+    }
+
+    [Fact]
+    public void InteractIsRefusedWhileTheWormBoppersGameHoldsItOff()
+    {
+        string text = Text("arcade-worm-boppers.txt");
+        string interact = "pos PlayerCharacter 5 0 1\npress Interact\nrun 0.1\nrelease Interact\nrun 0.1\nprint Seat.ActionEnterExitInteract.vehicleInfo.controllersInVehicle\n";
+        var scene = new Scene(text.Substring(0, text.IndexOf("call Seat")) + interact + interact + "run 8\nprint Seat.ActionEnterExitInteract.vehicleInfo.controllersInVehicle\n" + interact);
+
+        Assert.Equal(new[] { "[Player]", "[Player]", "[]", "[Player]" }, Printed(scene, "Seat.ActionEnterExitInteract.vehicleInfo.controllersInVehicle"));
     }
 
     [Fact]

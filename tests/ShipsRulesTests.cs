@@ -60,6 +60,14 @@ public class ShipsRulesTests
     }
 
     [Fact]
+    public void ShipWithNoPilotKeepsItsHeading()
+    {
+        var scene = new Scene(DrivenShip + "add Ship PlayerSpaceShipMovement\nset Ship.Transform.rotation (0,90,0)\nrun 1");
+
+        Assert.InRange(scene["Ship"].transform.eulerAngles.y, 89f, 91f);
+    }
+
+    [Fact]
     public void ChaseCameraTakesMouseInputToTheLeftWhileRecentring()
     {
         var scene = new Scene(DrivenShip + "add Ship PlayerSpaceShipMovement\nadd Ship PlayerSpaceShipWarp\nobject Cam Player\nadd Cam GameplayCamera\nobject ShipCam Ship\nadd ShipCam SpaceCameraFocusShip\n" + Enter

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -80,7 +81,9 @@ public class PlayerBody : MonoBehaviour
     {
         if (ragdollParts == null)
         {
-            ragdollParts = GetComponentsInChildren<RagdollPart>();
+            // One part for each body: the parts here share the hip's Rigidbody, and a push or move
+            // through every part must land once.
+            ragdollParts = GetComponentsInChildren<RagdollPart>().GroupBy(part => part.GetRigidbody()).Select(parts => parts.First()).ToArray();
         }
 
         return ragdollParts;

@@ -4,7 +4,8 @@ using UnityEngine;
 /// <summary>
 /// Moves a character's body. There is no ground in this world to stand on, so while the character
 /// stands its legs hold the body at its height, walk it by the owner's "Horizontal" and "Vertical"
-/// input and bring it to rest. A ragdoll, or a body whose movement is stopped, is left to its
+/// input and bring it to rest; over solid ground "Jump" throws it up, and it falls until its feet
+/// meet the ground again. A ragdoll, or a body whose movement is stopped, is left to its
 /// Rigidbody: forces and drag only.
 /// </summary>
 public class PlayerCharacterMovement : MonoBehaviour
@@ -28,12 +29,19 @@ public class PlayerCharacterMovement : MonoBehaviour
     [SerializeField]
     private float stepDistance = 0.7f;
 
+    [SerializeField]
+    private float jumpSpeed = 5f;
+
+    [SerializeField]
+    private float landedBigSpeed = 3f;
+
     private readonly HashSet<object> stopMovementHandles = new HashSet<object>();
     private float speedMultiplier = 1f;
     private Transform activePlatform;
     private Vector3 activePlatformLastPosition;
     private float distanceSinceStep;
     private MovementInput lastInput;
+    private bool bInAir;
 
     private PlayerCharacter playerCharacter;
 
@@ -155,6 +163,32 @@ public class PlayerCharacterMovement : MonoBehaviour
         RagdollController ragdollController = Character.GetRagdollController();
         if (stopMovementHandles.Count > 0 || (ragdollController && !ragdollController.IsActiveRagdoll()))
         {
+            return;
+        }
+
+        // In the air the legs hold nothing up.
+        if (bInAir)
+        {
+            hip.velocity += Physics.gravity * Time.fixedDeltaTime;
+            if (hip.velocity.y < 0f && IsGrounded())
+            {
+                bInAir = false;
+                if (-hip.velocity.y >= landedBigSpeed)
+                {
+                    Character.GetPlayerCharacterSound().PlayOneShot(PlayerCharacterSound.PlayerSoundEvent.OnLandedBig);
+                }
+
+                hip.velocity = new Vector3(hip.velocity.x, 0f, hip.velocity.z);
+            }
+
+            return;
+        }
+
+        if (lastInput.bJump && IsGrounded())
+        {
+            bInAir = true;
+            hip.velocity += Vector3.up * jumpSpeed;
+            Character.GetPlayerCharacterSound().PlayOneShot(PlayerCharacterSound.PlayerSoundEvent.Jump);
             return;
         }
 

@@ -1,10 +1,12 @@
+using ModWobblyLife;
 using UnityEngine;
 
 /// <summary>
 /// A hand that points and grabs. On its owner's machine it reads the player's point and grab
-/// buttons: a grab takes the nearest solid collider within reach of the anchor. A held object is
-/// kept at the hand each physics step. Grabs and releases are reported to the object's GrabStat
-/// and IGrabInteract components and to this hand's listeners.
+/// buttons: a grab takes the nearest solid collider within reach of the anchor, passing over what
+/// is marked NonGrabbable or whose IModGrabbable says no. A held object is kept at the hand each
+/// physics step. Grabs and releases are reported to the object's GrabStat and IGrabInteract
+/// components and to this hand's listeners.
 /// </summary>
 public class RagdollHandJoint : PlayerHand
 {
@@ -210,7 +212,9 @@ public class RagdollHandJoint : PlayerHand
         float nearestSqrDistance = float.MaxValue;
         foreach (Collider collider in Physics.OverlapSphere(anchor, grabRadius, Physics.AllLayers, QueryTriggerInteraction.Ignore))
         {
-            if (collider.GetComponentInParent<PlayerCharacter>() == character)
+            IModGrabbable grabbable = collider.GetComponentInParent<IModGrabbable>();
+            if (collider.GetComponentInParent<PlayerCharacter>() == character || collider.GetComponentInParent<NonGrabbable>()
+                || (grabbable != null && !grabbable.IsGrabbable()))
             {
                 continue;
             }

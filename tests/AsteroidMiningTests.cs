@@ -132,10 +132,11 @@ public class AsteroidMiningTests
     }
 
     [Fact]
-    public void ProcessorLiftsOreAndCashesItIn()
+    public void ProcessorLiftsOreThatHandsCannotTakeAndCashesItIn()
     {
         var scene = Scene.File("scenes/asteroid-ore-processor.txt");
 
+        Assert.Contains("LeftHand.RagdollHandJoint.grabbingObject = null", scene.Output);
         Assert.Contains("Ore.NonGrabbable = Ore\nOre.Rigidbody.isKinematic = True\nOre (AsteroidMiningOre)\nOre = active=False position=(0.05, 2.92, 0.05)", scene.Output);
         Assert.Contains("Sparkle(Clone) = active=True position=(0.05, 2.92, 0.05)", scene.Output);
         Assert.Contains(RuntimeManager.OneShots, s => s.Path.EndsWith("MiningBeam_DeliverOre") && s.Position == new Vector3(1f, 0f, 1f));

@@ -106,12 +106,12 @@ public class AsteroidShowersTests
     }
 
     [Fact]
-    public void EarthDrillSnapsIntoTheHandAndRunsWhileHeld()
+    public void EarthDrillSnapsIntoTheHandRunsWhileHeldAndIsNotTakenByTheOtherHand()
     {
         var output = Scene.File("scenes/asteroid-earth-drill.txt").Output;
 
         Assert.Equal("Drill.SpaceEarthDrill.bHolding = True\nLeftSnap.position = (-0.45, 1.40, 0.20)\nDrill.Animation.isPlaying = True\n"
-            + "Drill.SpaceEarthDrill.bHolding = False\nDrill.Animation.isPlaying = False\n", output);
+            + "RightHand.RagdollHandJoint.grabbingObject = null\nDrill.SpaceEarthDrill.bHolding = False\nDrill.Animation.isPlaying = False\n", output);
         var sound = RuntimeManager.Instances.Single();
         Assert.True(sound.Started && sound.StopMode == FMOD.Studio.STOP_MODE.ALLOWFADEOUT && sound.Released);
     }

@@ -7,14 +7,17 @@ using static ArcadeTests;
 public class MoonTests
 {
     [Fact]
-    public void MoonStepsKickUpDustAtAlternatingFeetAndLeaveFootprintsOnlyOnTerrain()
+    public void MoonStepsAndAJumpKickUpDustAndStepsLeaveFootprintsOnlyOnTerrain()
     {
         var scene = Scene.File("scenes/moon-area.txt");
 
         Assert.Equal(new[] { "[{bLeftFootStep=False, bOnMoon=False}]", "[{bLeftFootStep=True, bOnMoon=True}]", "[]" }, Printed(scene, "Area.MissionToTheMoonArea.characterMoonData.Values"));
         Assert.Equal("active=True position=(1.96, 0.00, 0.00) children=[]", Printed(scene, "Dust(Clone)").Single());
         Assert.Equal("active=True position=(2.11, 0.00, 0.00) children=[]", Printed(scene, "FootPrint(Clone)").Single());
+        Assert.StartsWith("active=True position=(2.64, 1.43, 0.00)", Printed(scene, "Hip").Single());
         Assert.Single(Printed(scene, "JumpDust(Clone)"));
+        Assert.Single(Printed(scene, "LandDust(Clone)"));
+        Assert.Equal(new[] { "event:/Player/Jump", "event:/Player/LandedBig" }, FMODUnity.RuntimeManager.OneShots.Select(s => s.Path));
         Assert.Equal(int.MaxValue.ToString(), Printed(scene, "PlayerCharacter.PlayerCharacterFootPrintEmitter.groundMask").Single());
         Assert.Equal("False", Printed(scene, "Crate.WorldDynamicObject.bAllowedSceneChanged").Single());
     }

@@ -74,13 +74,15 @@ public class PropsTests
     }
 
     [Fact]
-    public void SpaceCactusKnocksOutAndPushesPlayersAwayAndUp()
+    public void SpaceCactusKnocksOutAndPushesPlayersAwayAndUpOnce()
     {
         var scene = Scene.File("scenes/props-space-cactus.txt");
         var velocity = GameObject.Find("Hip").GetComponent<Rigidbody>().velocity;
 
         Assert.Contains("bRagdoll = True", scene.Output);
         Assert.True(velocity.x < 0f && velocity.y > 0f);
+        // One push of pushForce 10, slowed a little by the body's drag since.
+        Assert.InRange(velocity.magnitude, 9f, 10f);
     }
 
     [Fact]

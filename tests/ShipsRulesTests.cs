@@ -30,6 +30,15 @@ public class ShipsRulesTests
     }
 
     [Fact]
+    public void CrystalShipJumpCarriesEachRiderOnce()
+    {
+        var scene = new Scene(DrivenShip + "set Ship.ActionEnterExitInteract.seats 2\nadd Ship PlayerSpaceShipWarp\nadd Ship CrystalShipMovement\n"
+            + "set Ship.CrystalShipMovement.bGearsDownOnStart false\nplayer Rider\n" + Enter + "call Ship.ActionEnterExitInteract.Interact @Rider\nrun 0.1\naxis VehicleAccelerate 1\npress VehicleBoost\nrun 0.1");
+
+        Assert.Equal(new[] { 100f, 100f }, new[] { "PlayerCharacter/Hip", "RiderCharacter/Hip" }.Select(hip => scene[hip].transform.position.z));
+    }
+
+    [Fact]
     public void ShipStunWithinATenthOfASecondOfTheLastIsIgnored()
     {
         var scene = new Scene(DrivenShip + "run 1\ncall Ship.PlayerSpaceShipStun.ServerStun (0,0,0) 5\ncall Ship.PlayerSpaceShipStun.ServerStun (0,0,0) 1\nrun 2\n"

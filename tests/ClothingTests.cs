@@ -150,6 +150,14 @@ public class ClothingTests
     }
 
     [Fact]
+    public void HibachiForgetsTheBananaOnceItIsDestroyed()
+    {
+        var scene = Scene.File("scenes/clothing-hibachi.txt");
+
+        Assert.Contains("Worn.SpaceClothingHibachi.spawnedBananas = []", scene.Output);
+    }
+
+    [Fact]
     public void HibachiKeepsTheNewestFivePeels()
     {
         Setup("clothing-hibachi.txt", "press", string.Concat(Enumerable.Repeat(Press + "run 1.2\n", 6)) + "run 1");

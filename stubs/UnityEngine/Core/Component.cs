@@ -51,10 +51,20 @@ namespace UnityEngine
                 return;
             }
 
+            SendDestroy();
+            Forget();
+        }
+
+        internal void SendDestroy()
+        {
             if (this is Behaviour b)
                 b.OnBecameInactive();
             if (this is MonoBehaviour mb && mb.awoken)
                 Messages.Send(mb, "OnDestroy", null);
+        }
+
+        internal void Forget()
+        {
             base.DestroyNow();
             gameObject?.components.Remove(this);
             EngineLoop.Unregister(this);

@@ -237,9 +237,13 @@ namespace UnityEngine
                 DeactivateTree();
             foreach (var child in transform.children.ToArray())
                 child.gameObject.DestroyNow();
-            foreach (var c in components.ToArray())
-                if (!(c is Transform))
-                    c.DestroyNow();
+            // Every component is still found until all of their OnDestroy have run.
+            var own = components.Where(c => !(c is Transform)).ToArray();
+            foreach (var c in own)
+                if (!c.destroyed)
+                    c.SendDestroy();
+            foreach (var c in own)
+                c.Forget();
             transform.SetParent(null, false);
             transform.destroyed = true;
             EngineLoop.Unregister(transform);

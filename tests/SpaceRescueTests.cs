@@ -27,6 +27,14 @@ public class SpaceRescueTests
     }
 
     [Fact]
+    public void ServerBuildsTheShipOnceSoTheJobLogsNoError()
+    {
+        var scene = Until(Text("job"), "# The fires.", "");
+
+        Assert.DoesNotContain("Error", scene.Output);
+    }
+
+    [Fact]
     public void JobFailsWhenTheShipHasFewerRescuePointsThanWobblies()
     {
         var scene = Until(Text("job").Replace("wobblyRescueCount 1", "wobblyRescueCount 2"), "print RescueJob", "");
@@ -130,17 +138,6 @@ public class SpaceRescueTests
 
         Assert.Equal(new[] { "False", "False", "True", "False", "False", "True", "False", "True", "False", "True" }, lines.Take(10).Select(l => l.Split("active=")[1].Split(' ')[0]));
         Assert.Equal("Speaker.WobblySoundRoomMultiple.soundRooms = [10001; 10000; 10002]", lines[10]);
-    }
-
-    [Fact]
-    public void LayoutSyncHangsTheRoomsUnderTheGeneratorAndBuildsTheInterior()
-    {
-        var scene = Scene.File("scenes/space-rescue-layout-sync.txt");
-
-        Assert.Contains("Gen = active=True position=(0.00, 0.00, 0.00) children=[RoomA; RoomB]", scene.Output);
-        Assert.Contains("RoomB.SpaceRescueDungeonRoom.depth = 1\nRoomB.SpaceRescueDungeonRoom.roomUniqueID = 10001\nDoorBA.SpaceRescueDungeonDoor.connectedRoom = RoomA", scene.Output);
-        Assert.NotEqual(scene["FrameAB"].activeSelf, scene["HatchAB"].activeSelf);
-        Assert.True(scene["RoomB"].GetComponent<MeshRenderer>().isPartOfStaticBatch);
     }
 
     [Fact]

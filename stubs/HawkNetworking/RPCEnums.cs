@@ -15,10 +15,11 @@ namespace HawkNetworking
         Host = Server,
         SERVER_HOST = Server,
         AUTHORITY = Server,
-        SCOPE_SERVER = Server,
 
-        // The remote peers only, never the sender: never this machine.
+        // The remote peers only, never the sender: never this machine. SCOPE_SERVER too: with it
+        // the server sends the peers what it has already done itself.
         Others = 2,
+        SCOPE_SERVER = Others,
         OtherClients = Others,
         AllOthers = Others,
         AllButSender = Others,

@@ -128,35 +128,26 @@ namespace UnityEngine
             return current + Sign(target - current) * maxDelta;
         }
 
-        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, Infinity, Time.deltaTime);
-        }
-
-        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-        }
-
+        // A critically damped spring of rate k = 2 / smoothTime. Its gap to the target solves
+        // g'' + 2k g' + k^2 g = 0, so g(t) = (a + b t) e^(-k t) with a = g(0) and b = g'(0) + k a; it
+        // closes in about smoothTime. A gap wider than maxSpeed * smoothTime is taken as that wide,
+        // and a step that would cross the target stops on it.
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
         {
-            smoothTime = Max(0.0001f, smoothTime);
-            float omega = 2f / smoothTime;
-            float x = omega * deltaTime;
-            float exp = 1f / (1f + x + 0.48f * x * x + 0.235f * x * x * x);
-            float originalTo = target;
-            float maxChange = maxSpeed * smoothTime;
-            float change = Clamp(current - target, -maxChange, maxChange);
-            target = current - change;
-            float temp = (currentVelocity + omega * change) * deltaTime;
-            currentVelocity = (currentVelocity - omega * temp) * exp;
-            float output = target + (change + temp) * exp;
-            if (originalTo - current > 0f == output > originalTo)
+            float time = Max(smoothTime, 0.0001f);
+            float k = 2f / time;
+            float a = Clamp(current - target, -maxSpeed * time, maxSpeed * time);
+            float b = currentVelocity + k * a;
+            float e = (float)Math.Exp(-k * deltaTime);
+            float gap = (a + b * deltaTime) * e;
+            currentVelocity = b * e - k * gap;
+            float next = current - a + gap;
+            if ((current - target) * (next - target) < 0f)
             {
-                output = originalTo;
-                currentVelocity = deltaTime > 0f ? (output - originalTo) / deltaTime : 0f;
+                currentVelocity = 0f;
+                return target;
             }
-            return output;
+            return next;
         }
 
         public static bool Approximately(float a, float b)

@@ -22,32 +22,6 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public float this[int index]
-        {
-            get
-            {
-                switch (index)
-                {
-                    case 0: return x;
-                    case 1: return y;
-                    case 2: return z;
-                    case 3: return w;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-            set
-            {
-                switch (index)
-                {
-                    case 0: x = value; break;
-                    case 1: y = value; break;
-                    case 2: z = value; break;
-                    case 3: w = value; break;
-                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
-                }
-            }
-        }
-
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
         public Quaternion normalized => Normalize(this);
@@ -200,11 +174,6 @@ namespace UnityEngine
             }
             double mag = Math.Sqrt(qx * qx + qy * qy + qz * qz + qw * qw);
             return new Quaternion((float)(qx / mag), (float)(qy / mag), (float)(qz / mag), (float)(qw / mag));
-        }
-
-        internal static Quaternion FromMatrixColumns(Vector3 right, Vector3 up, Vector3 forward)
-        {
-            return FromBasis(right.normalized, up.normalized, forward.normalized);
         }
 
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)

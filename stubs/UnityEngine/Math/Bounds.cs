@@ -3,90 +3,84 @@ using System;
 
 namespace UnityEngine
 {
+    // A box along the world axes, kept as its middle and half its size.
     [Serializable]
-    public struct Bounds : IEquatable<Bounds>
+    public struct Bounds
     {
-        private Vector3 m_Center;
-        private Vector3 m_Extents;
+        private Vector3 middle;
+        private Vector3 halfSize;
 
         public Bounds(Vector3 center, Vector3 size)
         {
-            m_Center = center;
-            m_Extents = size * 0.5f;
+            middle = center;
+            halfSize = size * 0.5f;
         }
 
-        public Vector3 center
-        {
-            get => m_Center;
-            set => m_Center = value;
-        }
+        public Vector3 center => middle;
+        public Vector3 extents => halfSize;
+        public Vector3 size => halfSize * 2f;
+        public Vector3 min => middle - halfSize;
+        public Vector3 max => middle + halfSize;
 
-        public Vector3 extents
-        {
-            get => m_Extents;
-            set => m_Extents = value;
-        }
-
-        public Vector3 size
-        {
-            get => m_Extents * 2f;
-            set => m_Extents = value * 0.5f;
-        }
-
-        public Vector3 min
-        {
-            get => m_Center - m_Extents;
-            set => SetMinMax(value, max);
-        }
-
-        public Vector3 max
-        {
-            get => m_Center + m_Extents;
-            set => SetMinMax(min, value);
-        }
-
-        public void SetMinMax(Vector3 min, Vector3 max)
-        {
-            m_Extents = (max - min) * 0.5f;
-            m_Center = min + m_Extents;
-        }
-
+        // Grows the box just enough to take the point in.
         public void Encapsulate(Vector3 point)
         {
-            SetMinMax(Vector3.Min(min, point), Vector3.Max(max, point));
+            Vector3 low = Vector3.Min(min, point);
+            Vector3 high = Vector3.Max(max, point);
+            middle = (low + high) * 0.5f;
+            halfSize = (high - low) * 0.5f;
         }
 
         public void Encapsulate(Bounds bounds)
         {
-            Encapsulate(bounds.center - bounds.extents);
-            Encapsulate(bounds.center + bounds.extents);
+            Encapsulate(bounds.min);
+            Encapsulate(bounds.max);
         }
 
+        // Inside or on a face.
         public bool Contains(Vector3 point)
         {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
+            Vector3 low = min;
+            Vector3 high = max;
+            for (int axis = 0; axis < 3; axis++)
+            {
+                if (point[axis] < low[axis] || point[axis] > high[axis])
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
+        // The boxes overlap or touch: on no axis does one end before the other starts.
         public bool Intersects(Bounds bounds)
         {
-            Vector3 lo = min;
-            Vector3 hi = max;
-            Vector3 otherLo = bounds.min;
-            Vector3 otherHi = bounds.max;
-            return lo.x <= otherHi.x && hi.x >= otherLo.x && lo.y <= otherHi.y && hi.y >= otherLo.y && lo.z <= otherHi.z && hi.z >= otherLo.z;
+            Vector3 low = min;
+            Vector3 high = max;
+            Vector3 otherLow = bounds.min;
+            Vector3 otherHigh = bounds.max;
+            for (int axis = 0; axis < 3; axis++)
+            {
+                if (high[axis] < otherLow[axis] || otherHigh[axis] < low[axis])
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
-        public Vector3 ClosestPoint(Vector3 point) => Vector3.Min(Vector3.Max(point, min), max);
+        // The point of the box nearest to the given one: each axis held between the faces.
+        public Vector3 ClosestPoint(Vector3 point)
+        {
+            Vector3 low = min;
+            Vector3 high = max;
+            for (int axis = 0; axis < 3; axis++)
+            {
+                point[axis] = Mathf.Clamp(point[axis], low[axis], high[axis]);
+            }
+            return point;
+        }
+
         public float SqrDistance(Vector3 point) => (ClosestPoint(point) - point).sqrMagnitude;
-
-        public static bool operator ==(Bounds lhs, Bounds rhs) => lhs.center == rhs.center && lhs.extents == rhs.extents;
-        public static bool operator !=(Bounds lhs, Bounds rhs) => !(lhs == rhs);
-
-        public bool Equals(Bounds other) => center.Equals(other.center) && extents.Equals(other.extents);
-        public override bool Equals(object other) => other is Bounds b && Equals(b);
-        public override int GetHashCode() => center.GetHashCode() ^ (extents.GetHashCode() << 2);
-        public override string ToString() => "Center: " + m_Center + ", Extents: " + m_Extents;
     }
 }

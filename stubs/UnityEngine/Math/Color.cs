@@ -5,7 +5,7 @@ using System.Globalization;
 namespace UnityEngine
 {
     [Serializable]
-    public struct Color : IEquatable<Color>, IFormattable
+    public struct Color : IEquatable<Color>
     {
         public float r;
         public float g;
@@ -25,101 +25,71 @@ namespace UnityEngine
         {
         }
 
-        public static Color red => new Color(1f, 0f, 0f, 1f);
-        public static Color green => new Color(0f, 1f, 0f, 1f);
-        public static Color blue => new Color(0f, 0f, 1f, 1f);
-        public static Color white => new Color(1f, 1f, 1f, 1f);
-        public static Color black => new Color(0f, 0f, 0f, 1f);
-        public static Color yellow => new Color(1f, 0.921568632f, 0.0156862754f, 1f);
-        public static Color cyan => new Color(0f, 1f, 1f, 1f);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
-        public static Color clear => new Color(0f, 0f, 0f, 0f);
+        public static Color red => new Color(1f, 0f, 0f);
+        public static Color green => new Color(0f, 1f, 0f);
+        public static Color blue => new Color(0f, 0f, 1f);
+        public static Color white => new Color(1f, 1f, 1f);
+        public static Color black => new Color(0f, 0f, 0f);
+        // A warm yellow: 235 of 255 green and 4 of 255 blue.
+        public static Color yellow => new Color(1f, 235f / 255f, 4f / 255f);
+        public static Color cyan => new Color(0f, 1f, 1f);
+        public static Color gray => new Color(0.5f, 0.5f, 0.5f);
 
-
-        public static Color Lerp(Color a, Color b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-        public static Color LerpUnclamped(Color a, Color b, float t) => new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t, a.a + (b.a - a.a) * t);
-
-        public static Color HSVToRGB(float H, float S, float V) => HSVToRGB(H, S, V, true);
-
-        public static Color HSVToRGB(float H, float S, float V, bool hdr)
+        // t of the way from a to b in every channel, t held to 0..1.
+        public static Color Lerp(Color a, Color b, float t)
         {
-            Color result = white;
-            if (S == 0f)
-            {
-                result.r = V;
-                result.g = V;
-                result.b = V;
-                return result;
-            }
-            if (V == 0f)
-            {
-                result.r = 0f;
-                result.g = 0f;
-                result.b = 0f;
-                return result;
-            }
-            float h = H * 6f;
-            int sector = (int)Math.Floor(h);
-            float t = h - sector;
-            float p = V * (1f - S);
-            float q = V * (1f - S * t);
-            float u = V * (1f - S * (1f - t));
-            switch (sector)
-            {
-                case -1: result.r = V; result.g = p; result.b = q; break;
-                case 0: result.r = V; result.g = u; result.b = p; break;
-                case 1: result.r = q; result.g = V; result.b = p; break;
-                case 2: result.r = p; result.g = V; result.b = u; break;
-                case 3: result.r = p; result.g = q; result.b = V; break;
-                case 4: result.r = u; result.g = p; result.b = V; break;
-                case 5: result.r = V; result.g = p; result.b = q; break;
-                case 6: result.r = V; result.g = u; result.b = p; break;
-                default: result.r = 0f; result.g = 0f; result.b = 0f; break;
-            }
-            if (!hdr)
-            {
-                result.r = Mathf.Clamp01(result.r);
-                result.g = Mathf.Clamp01(result.g);
-                result.b = Mathf.Clamp01(result.b);
-            }
-            return result;
+            return new Color(Mathf.Lerp(a.r, b.r, t), Mathf.Lerp(a.g, b.g, t), Mathf.Lerp(a.b, b.b, t), Mathf.Lerp(a.a, b.a, t));
         }
 
+        // Hue, saturation and value to an opaque colour. The hue (0..1) goes once round the six
+        // sectors red, yellow, green, cyan, blue, magenta; in each, one channel is at the value, one
+        // at the value less the saturation, and the third rises or falls between them.
+        public static Color HSVToRGB(float H, float S, float V)
+        {
+            float turn = H * 6f;
+            float sector = (float)Math.Floor(turn);
+            float along = turn - sector;
+            float high = V;
+            float low = V * (1f - S);
+            float falling = V * (1f - S * along);
+            float rising = V * (1f - S * (1f - along));
+            switch (((int)sector % 6 + 6) % 6)
+            {
+                case 0: return new Color(high, rising, low);
+                case 1: return new Color(falling, high, low);
+                case 2: return new Color(low, high, rising);
+                case 3: return new Color(low, falling, high);
+                case 4: return new Color(rising, low, high);
+                default: return new Color(high, low, falling);
+            }
+        }
+
+        // The way back: the value is the largest channel, the saturation how far the smallest falls
+        // below it, and the hue which sector the colour is in and how far along.
         public static void RGBToHSV(Color rgbColor, out float H, out float S, out float V)
         {
-            if (rgbColor.b > rgbColor.g && rgbColor.b > rgbColor.r)
-            {
-                RGBToHSVHelper(4f, rgbColor.b, rgbColor.r, rgbColor.g, out H, out S, out V);
-            }
-            else if (rgbColor.g > rgbColor.r)
-            {
-                RGBToHSVHelper(2f, rgbColor.g, rgbColor.b, rgbColor.r, out H, out S, out V);
-            }
-            else
-            {
-                RGBToHSVHelper(0f, rgbColor.r, rgbColor.g, rgbColor.b, out H, out S, out V);
-            }
-        }
-
-        private static void RGBToHSVHelper(float offset, float dominant, float one, float two, out float H, out float S, out float V)
-        {
-            V = dominant;
-            if (V == 0f)
+            float r = rgbColor.r, g = rgbColor.g, b = rgbColor.b;
+            float high = Math.Max(r, Math.Max(g, b));
+            float spread = high - Math.Min(r, Math.Min(g, b));
+            V = high;
+            if (spread == 0f || high == 0f)
             {
                 S = 0f;
                 H = 0f;
                 return;
             }
-            float diff = V - Math.Min(one, two);
-            if (diff != 0f)
+            S = spread / high;
+            if (b > g && b > r)
             {
-                S = diff / V;
-                H = offset + (one - two) / diff;
+                H = 4f + (r - g) / spread;
+            }
+            else if (g > r)
+            {
+                H = 2f + (b - r) / spread;
             }
             else
             {
-                S = 0f;
-                H = offset + (one - two);
+                H = (g - b) / spread;
             }
             H /= 6f;
             if (H < 0f)
@@ -128,32 +98,13 @@ namespace UnityEngine
             }
         }
 
-        public static Color operator +(Color a, Color b) => new Color(a.r + b.r, a.g + b.g, a.b + b.b, a.a + b.a);
-        public static Color operator -(Color a, Color b) => new Color(a.r - b.r, a.g - b.g, a.b - b.b, a.a - b.a);
-        public static Color operator *(Color a, Color b) => new Color(a.r * b.r, a.g * b.g, a.b * b.b, a.a * b.a);
-        public static Color operator *(Color a, float d) => new Color(a.r * d, a.g * d, a.b * d, a.a * d);
-        public static Color operator *(float d, Color a) => new Color(a.r * d, a.g * d, a.b * d, a.a * d);
-        public static Color operator /(Color a, float d) => new Color(a.r / d, a.g / d, a.b / d, a.a / d);
-        public static bool operator ==(Color lhs, Color rhs) => (Vector4)lhs == (Vector4)rhs;
-        public static bool operator !=(Color lhs, Color rhs) => !(lhs == rhs);
-        public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
-        public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
+        public static Color operator *(Color c, float d) => new Color(c.r * d, c.g * d, c.b * d, c.a * d);
 
         public bool Equals(Color other) => r == other.r && g == other.g && b == other.b && a == other.a;
         public override bool Equals(object other) => other is Color c && Equals(c);
-        public override int GetHashCode() => ((Vector4)this).GetHashCode();
+        public override int GetHashCode() => HashCode.Combine(r, g, b, a);
 
-        public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
-
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format))
-            {
-                format = "F3";
-            }
-            formatProvider ??= CultureInfo.InvariantCulture.NumberFormat;
-            return "RGBA(" + r.ToString(format, formatProvider) + ", " + g.ToString(format, formatProvider) + ", " + b.ToString(format, formatProvider) + ", " + a.ToString(format, formatProvider) + ")";
-        }
+        // Three decimals each, as the example prints colours: "RGBA(1.000, 0.500, 0.000, 1.000)".
+        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a);
     }
 }

@@ -6,12 +6,12 @@ namespace UnityEngine
     [Serializable]
     public struct Matrix4x4
     {
-        public float m00, m10, m20, m30;
-        public float m01, m11, m21, m31;
-        public float m02, m12, m22, m32;
-        public float m03, m13, m23, m33;
+        private float m00, m10, m20, m30;
+        private float m01, m11, m21, m31;
+        private float m02, m12, m22, m32;
+        private float m03, m13, m23, m33;
 
-        public Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
+        private Matrix4x4(Vector4 column0, Vector4 column1, Vector4 column2, Vector4 column3)
         {
             m00 = column0.x; m10 = column0.y; m20 = column0.z; m30 = column0.w;
             m01 = column1.x; m11 = column1.y; m21 = column1.z; m31 = column1.w;
@@ -29,7 +29,7 @@ namespace UnityEngine
                 {
                     return new Matrix4x4();
                 }
-                Vector4 Column(int c) => new Vector4(inv[4 * c], inv[4 * c + 1], inv[4 * c + 2], inv[4 * c + 3]) / det;
+                Vector4 Column(int c) => new Vector4(inv[4 * c] / det, inv[4 * c + 1] / det, inv[4 * c + 2] / det, inv[4 * c + 3] / det);
                 return new Matrix4x4(Column(0), Column(1), Column(2), Column(3));
             }
         }
@@ -66,7 +66,7 @@ namespace UnityEngine
             return w == 0f || w == 1f ? result : result / w;
         }
 
-        public Vector3 MultiplyPoint3x4(Vector3 point)
+        private Vector3 MultiplyPoint3x4(Vector3 point)
         {
             return new Vector3(
                 m00 * point.x + m01 * point.y + m02 * point.z + m03,

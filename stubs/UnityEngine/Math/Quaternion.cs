@@ -1,13 +1,13 @@
 // Stand-in for UnityEngine.Quaternion (Unity engine): real math, no rendering.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
     [Serializable]
-    public struct Quaternion : IEquatable<Quaternion>, IFormattable
+    public struct Quaternion
     {
-        public const float kEpsilon = 1e-6f;
+        // Unit directions whose dot product is this close to 1 (or -1) count as the same (or opposite).
+        private const float Parallel = 1e-6f;
 
         public float x;
         public float y;
@@ -68,20 +68,6 @@ namespace UnityEngine
             return result >= 360f ? 0f : result;
         }
 
-        public void Set(float newX, float newY, float newZ, float newW)
-        {
-            x = newX;
-            y = newY;
-            z = newZ;
-            w = newW;
-        }
-
-        public void Normalize()
-        {
-            this = Normalize(this);
-        }
-
-
         public void ToAngleAxis(out float angle, out Vector3 axis)
         {
             Quaternion q = Normalize(this);
@@ -96,22 +82,25 @@ namespace UnityEngine
 
         public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
 
+        // The same rotation at length 1; no rotation for a zero quaternion.
         public static Quaternion Normalize(Quaternion q)
         {
-            float mag = (float)Math.Sqrt(Dot(q, q));
-            return mag < Mathf.Epsilon ? identity : new Quaternion(q.x / mag, q.y / mag, q.z / mag, q.w / mag);
+            float length = (float)Math.Sqrt(Dot(q, q));
+            return length == 0f ? identity : new Quaternion(q.x / length, q.y / length, q.z / length, q.w / length);
         }
 
+        // The opposite rotation of a unit quaternion: the axis turned round.
         public static Quaternion Inverse(Quaternion rotation) => new Quaternion(-rotation.x, -rotation.y, -rotation.z, rotation.w);
 
+        // A turn of angle degrees about the axis: the unit axis times the sine of half the angle, and
+        // the cosine of half the angle. An axis without direction gives no rotation.
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
-            float mag = axis.magnitude;
-            if (mag < Vector3.kEpsilon)
+            axis = axis.normalized;
+            if (axis == Vector3.zero)
             {
                 return identity;
             }
-            axis /= mag;
             double half = angle * Mathf.Deg2Rad * 0.5;
             float s = (float)Math.Sin(half);
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
@@ -185,11 +174,11 @@ namespace UnityEngine
                 return identity;
             }
             float dot = Vector3.Dot(from, to);
-            if (dot >= 1f - kEpsilon)
+            if (dot >= 1f - Parallel)
             {
                 return identity;
             }
-            if (dot <= -1f + kEpsilon)
+            if (dot <= -1f + Parallel)
             {
                 Vector3 axis = Vector3.Cross(Vector3.right, from);
                 if (axis.sqrMagnitude < 1e-6f)
@@ -202,29 +191,11 @@ namespace UnityEngine
             return Normalize(new Quaternion(c.x, c.y, c.z, 1f + dot));
         }
 
-        public static float Angle(Quaternion a, Quaternion b)
+        // The turn t of the way (held to 0..1) from a to b along the shorter arc, at even speed. Where
+        // the two are all but the same, a straight blend of the two, set back to length 1.
+        public static Quaternion Slerp(Quaternion a, Quaternion b, float t)
         {
-            float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-            return IsEqualUsingDot(dot) ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
-        }
-
-        private static bool IsEqualUsingDot(float dot) => dot > 1f - kEpsilon;
-
-        public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
-
-        public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
-            if (Dot(a, b) < 0f)
-            {
-                b = new Quaternion(-b.x, -b.y, -b.z, -b.w);
-            }
-            return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
-        }
-
-        public static Quaternion Slerp(Quaternion a, Quaternion b, float t) => SlerpUnclamped(a, b, Mathf.Clamp01(t));
-
-        public static Quaternion SlerpUnclamped(Quaternion a, Quaternion b, float t)
-        {
+            t = Mathf.Clamp01(t);
             float dot = Dot(a, b);
             if (dot < 0f)
             {
@@ -233,7 +204,7 @@ namespace UnityEngine
             }
             if (dot > 0.9995f)
             {
-                return LerpUnclamped(a, b, t);
+                return Normalize(new Quaternion(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t, a.w + (b.w - a.w) * t));
             }
             double theta = Math.Acos(Math.Min(dot, 1f));
             double sinTheta = Math.Sin(theta);
@@ -251,36 +222,14 @@ namespace UnityEngine
                 lhs.w * rhs.w - lhs.x * rhs.x - lhs.y * rhs.y - lhs.z * rhs.z);
         }
 
+        // The point turned by the rotation matrix of the unit quaternion.
         public static Vector3 operator *(Quaternion rotation, Vector3 point)
         {
-            float x2 = rotation.x * 2f, y2 = rotation.y * 2f, z2 = rotation.z * 2f;
-            float xx = rotation.x * x2, yy = rotation.y * y2, zz = rotation.z * z2;
-            float xy = rotation.x * y2, xz = rotation.x * z2, yz = rotation.y * z2;
-            float wx = rotation.w * x2, wy = rotation.w * y2, wz = rotation.w * z2;
-            return new Vector3(
-                (1f - (yy + zz)) * point.x + (xy - wz) * point.y + (xz + wy) * point.z,
-                (xy + wz) * point.x + (1f - (xx + zz)) * point.y + (yz - wx) * point.z,
-                (xz - wy) * point.x + (yz + wx) * point.y + (1f - (xx + yy)) * point.z);
-        }
-
-        public static bool operator ==(Quaternion lhs, Quaternion rhs) => IsEqualUsingDot(Dot(lhs, rhs));
-        public static bool operator !=(Quaternion lhs, Quaternion rhs) => !(lhs == rhs);
-
-        public bool Equals(Quaternion other) => x == other.x && y == other.y && z == other.z && w == other.w;
-        public override bool Equals(object other) => other is Quaternion q && Equals(q);
-        public override int GetHashCode() => x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1);
-
-        public override string ToString() => ToString(null, null);
-        public string ToString(string format) => ToString(format, null);
-
-        public string ToString(string format, IFormatProvider formatProvider)
-        {
-            if (string.IsNullOrEmpty(format))
-            {
-                format = "F5";
-            }
-            formatProvider ??= CultureInfo.InvariantCulture.NumberFormat;
-            return "(" + x.ToString(format, formatProvider) + ", " + y.ToString(format, formatProvider) + ", " + z.ToString(format, formatProvider) + ", " + w.ToString(format, formatProvider) + ")";
+            float x = rotation.x, y = rotation.y, z = rotation.z, w = rotation.w;
+            Vector3 row0 = new Vector3(1f - 2f * (y * y + z * z), 2f * (x * y - w * z), 2f * (x * z + w * y));
+            Vector3 row1 = new Vector3(2f * (x * y + w * z), 1f - 2f * (x * x + z * z), 2f * (y * z - w * x));
+            Vector3 row2 = new Vector3(2f * (x * z - w * y), 2f * (y * z + w * x), 1f - 2f * (x * x + y * y));
+            return new Vector3(Vector3.Dot(row0, point), Vector3.Dot(row1, point), Vector3.Dot(row2, point));
         }
     }
 }

@@ -8,56 +8,35 @@ namespace UnityEngine
     // unless InitState is called.
     public static class Random
     {
-        [Serializable]
-        public struct State
-        {
-            internal uint s0;
-            internal uint s1;
-            internal uint s2;
-            internal uint s3;
-        }
-
-        private static State current = Seeded(0);
+        private static uint s0, s1, s2, s3;
 
         static Random()
         {
-            EngineLoop.ResetHooks += () => current = Seeded(0);
-        }
-
-        private static State Seeded(int seed)
-        {
-            State s;
-            unchecked
-            {
-                s.s0 = (uint)seed;
-                s.s1 = s.s0 * 1812433253u + 1u;
-                s.s2 = s.s1 * 1812433253u + 1u;
-                s.s3 = s.s2 * 1812433253u + 1u;
-            }
-            return s;
+            InitState(0);
+            EngineLoop.ResetHooks += () => InitState(0);
         }
 
         public static void InitState(int seed)
         {
-            current = Seeded(seed);
-        }
-
-        public static State state
-        {
-            get => current;
-            set => current = value;
+            unchecked
+            {
+                s0 = (uint)seed;
+                s1 = s0 * 1812433253u + 1u;
+                s2 = s1 * 1812433253u + 1u;
+                s3 = s2 * 1812433253u + 1u;
+            }
         }
 
         private static uint NextUInt()
         {
             unchecked
             {
-                uint t = current.s0 ^ (current.s0 << 11);
-                current.s0 = current.s1;
-                current.s1 = current.s2;
-                current.s2 = current.s3;
-                current.s3 = current.s3 ^ (current.s3 >> 19) ^ t ^ (t >> 8);
-                return current.s3;
+                uint t = s0 ^ (s0 << 11);
+                s0 = s1;
+                s1 = s2;
+                s2 = s3;
+                s3 = s3 ^ (s3 >> 19) ^ t ^ (t >> 8);
+                return s3;
             }
         }
 
@@ -85,18 +64,19 @@ namespace UnityEngine
             return minInclusive;
         }
 
-        public static Vector3 onUnitSphere
+        // A point on the unit sphere: a height, then an angle round the vertical axis; then a
+        // distance from the centre whose cube is even, so the points fill the ball evenly.
+        public static Vector3 insideUnitSphere
         {
             get
             {
                 float z = Range(-1f, 1f);
-                float angle = Range(0f, 2f * Mathf.PI);
+                float angle = Range(0f, 2f * (float)Math.PI);
                 float r = (float)Math.Sqrt(1f - z * z);
-                return new Vector3(r * (float)Math.Cos(angle), r * (float)Math.Sin(angle), z);
+                Vector3 onSphere = new Vector3(r * (float)Math.Cos(angle), r * (float)Math.Sin(angle), z);
+                return onSphere * (float)Math.Pow(value, 1.0 / 3.0);
             }
         }
-
-        public static Vector3 insideUnitSphere => onUnitSphere * (float)Math.Pow(value, 1.0 / 3.0);
 
         public static Quaternion rotation
         {
@@ -114,27 +94,15 @@ namespace UnityEngine
             }
         }
 
-        public static Color ColorHSV() => ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
-        public static Color ColorHSV(float hueMin, float hueMax) => ColorHSV(hueMin, hueMax, 0f, 1f, 0f, 1f, 1f, 1f);
-
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax)
-        {
-            return ColorHSV(hueMin, hueMax, saturationMin, saturationMax, 0f, 1f, 1f, 1f);
-        }
-
+        // An opaque colour of a hue, saturation and value each drawn from its range. A colour takes
+        // a fourth draw, for the alpha, though here the alpha is always 1.
         public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax)
-        {
-            return ColorHSV(hueMin, hueMax, saturationMin, saturationMax, valueMin, valueMax, 1f, 1f);
-        }
-
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin, float alphaMax)
         {
             float h = Mathf.Lerp(hueMin, hueMax, value);
             float s = Mathf.Lerp(saturationMin, saturationMax, value);
             float v = Mathf.Lerp(valueMin, valueMax, value);
-            Color color = Color.HSVToRGB(h, s, v, true);
-            color.a = Mathf.Lerp(alphaMin, alphaMax, value);
-            return color;
+            _ = value;
+            return Color.HSVToRGB(h, s, v);
         }
     }
 }

@@ -1,128 +1,26 @@
 // Stand-in for UnityEngine.Rect (Unity engine): real math, no rendering.
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
+    // A rectangle from its corner (x, y) across width and up height.
     [Serializable]
-    public struct Rect : IEquatable<Rect>
+    public struct Rect
     {
-        private float m_XMin;
-        private float m_YMin;
-        private float m_Width;
-        private float m_Height;
+        private float left;
+        private float bottom;
+        private float width;
+        private float height;
 
         public Rect(float x, float y, float width, float height)
         {
-            m_XMin = x;
-            m_YMin = y;
-            m_Width = width;
-            m_Height = height;
+            left = x;
+            bottom = y;
+            this.width = width;
+            this.height = height;
         }
 
-        public Rect(Vector2 position, Vector2 size)
-            : this(position.x, position.y, size.x, size.y)
-        {
-        }
-
-        public static Rect zero => new Rect(0f, 0f, 0f, 0f);
-
-        public float x
-        {
-            get => m_XMin;
-            set => m_XMin = value;
-        }
-
-        public float y
-        {
-            get => m_YMin;
-            set => m_YMin = value;
-        }
-
-        public float width
-        {
-            get => m_Width;
-            set => m_Width = value;
-        }
-
-        public float height
-        {
-            get => m_Height;
-            set => m_Height = value;
-        }
-
-        public Vector2 position
-        {
-            get => new Vector2(m_XMin, m_YMin);
-            set
-            {
-                m_XMin = value.x;
-                m_YMin = value.y;
-            }
-        }
-
-        public Vector2 size
-        {
-            get => new Vector2(m_Width, m_Height);
-            set
-            {
-                m_Width = value.x;
-                m_Height = value.y;
-            }
-        }
-
-        public Vector2 center => new Vector2(m_XMin + m_Width / 2f, m_YMin + m_Height / 2f);
-        public Vector2 min => new Vector2(xMin, yMin);
-        public Vector2 max => new Vector2(xMax, yMax);
-
-        public float xMin
-        {
-            get => m_XMin;
-            set
-            {
-                float oldMax = xMax;
-                m_XMin = value;
-                m_Width = oldMax - m_XMin;
-            }
-        }
-
-        public float yMin
-        {
-            get => m_YMin;
-            set
-            {
-                float oldMax = yMax;
-                m_YMin = value;
-                m_Height = oldMax - m_YMin;
-            }
-        }
-
-        public float xMax
-        {
-            get => m_Width + m_XMin;
-            set => m_Width = value - m_XMin;
-        }
-
-        public float yMax
-        {
-            get => m_Height + m_YMin;
-            set => m_Height = value - m_YMin;
-        }
-
-        public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;
-        public bool Contains(Vector3 point) => Contains(new Vector2(point.x, point.y));
-
-        public static bool operator ==(Rect lhs, Rect rhs) => lhs.Equals(rhs);
-        public static bool operator !=(Rect lhs, Rect rhs) => !lhs.Equals(rhs);
-
-        public bool Equals(Rect other) => x == other.x && y == other.y && width == other.width && height == other.height;
-        public override bool Equals(object other) => other is Rect r && Equals(r);
-        public override int GetHashCode() => x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1);
-
-        public override string ToString()
-        {
-            IFormatProvider p = CultureInfo.InvariantCulture.NumberFormat;
-            return "(x:" + x.ToString("F2", p) + ", y:" + y.ToString("F2", p) + ", width:" + width.ToString("F2", p) + ", height:" + height.ToString("F2", p) + ")";
-        }
+        // The left and bottom edges are inside, the right and top ones not.
+        public bool Contains(Vector2 point) => point.x >= left && point.x < left + width && point.y >= bottom && point.y < bottom + height;
     }
 }

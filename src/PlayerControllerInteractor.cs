@@ -5,7 +5,8 @@ using UnityEngine;
 /// <summary>
 /// A player's interactions: the enter/exit action they are in, the notifications shown to them,
 /// and the handles holding their interact input or action interactions off. The player's
-/// "Interact" press goes to the action they are in, else to the nearest one within reach.
+/// "Interact" press goes to the action they are in, else to the nearest one within reach; while
+/// their gameplay input is off it does nothing.
 /// </summary>
 public class PlayerControllerInteractor : MonoBehaviour
 {
@@ -19,7 +20,8 @@ public class PlayerControllerInteractor : MonoBehaviour
     private void Update()
     {
         PlayerController playerController = GetComponent<PlayerController>();
-        Player player = playerController.GetPlayerControllerInputManager().GetRewiredPlayer();
+        PlayerControllerInputManager inputManager = playerController.GetPlayerControllerInputManager();
+        Player player = inputManager.IsGameplayInputEnabled() ? inputManager.GetRewiredPlayer() : null;
         Transform playerTransform = playerController.GetPlayerTransform();
         if (player == null || !player.GetButtonDown("Interact") || !playerTransform)
         {

@@ -39,6 +39,7 @@ public class AlienTransporterTests
     [Fact]
     public void TransporterBeamsThePlayerOffAndTheDoorGivesThemANewCharacterAtItsExit()
     {
+        // P gets in with an Interact press and presses again during the wait: gameplay input is off, so P stays in.
         var lines = Scene.File("scenes/alien-transporter-beam.txt").Output.Split('\n');
 
         Assert.Equal("Beam.ParticleSystem.isPlaying = True", lines[0]);
@@ -48,10 +49,11 @@ public class AlienTransporterTests
         Assert.Equal("P.PlayerController.playerCharacter = PCharacter", lines[5]);
         Assert.Equal(new Vector3(40f, 0f, 0f), Position(lines[6]));
         Assert.Equal("P.PlayerControllerInputManager.gameplayInputLocks = []", lines[7]);
-        Assert.Equal("Transporter.WorldKeepChunkLoadedLock = null", lines[8]);
+        Assert.Equal("P.PlayerController.respawnLocks = []", lines[8]);
+        Assert.Equal("Transporter.WorldKeepChunkLoadedLock = null", lines[9]);
         // Q's ride in the one seat beams Q alone.
-        Assert.Equal("Q.PlayerController.playerCharacter = null", lines[9]);
-        Assert.Equal("P.PlayerController.playerCharacter = PCharacter", lines[10]);
+        Assert.Equal("Q.PlayerController.playerCharacter = null", lines[10]);
+        Assert.Equal("P.PlayerController.playerCharacter = PCharacter", lines[11]);
     }
 
     [Fact]

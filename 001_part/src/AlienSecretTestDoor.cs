@@ -59,6 +59,8 @@ public class AlienSecretTestDoor : HawkNetworkSubBehaviour
         // The callback is registered on every enable and removed on disable, so it never fires
         // while the door is disabled.
         allowedThroughRequirements.SetupVariableChangeCallback(OnVariableChanged, false);
+        // Variables may have changed while disabled, so re-evaluate the cached result.
+        OnVariableChanged(null, null, 0);
     }
 
     private void OnDisable()

@@ -35,6 +35,10 @@ public class AlienTransporterBallPuzzleSingleHole : HawkNetworkSubBehaviour {
 	/// entry neither resends the lock-in nor asks the key holders again.
 	/// </summary>
 	private void OnColliderTriggerEnter(ColliderTriggerEvent triggerEvent, Collider collider) {
+		if (networkObject == null || !networkObject.IsServer()) {
+			return;
+		}
+
 		if (ballPuzzle) {
 			HawkNetworkBehaviour ballInstance = ballPuzzle.GetBallInstance();
 			if (!ballInstance) {

@@ -40,7 +40,7 @@ public class CubeMissionDeliveryDialogue : HawkNetworkSubBehaviour {
   private void OnDeliveryTriggerEnter(ColliderTriggerEvent arg0, Collider collider) {
     // Trigger colliders are ignored, so only a cube's solid collider counts as a delivery.
     if(collider.isTrigger) return;
-    if(networkObject == null) return;
+    if(networkObject == null || !networkObject.IsServer()) return;
 
     DynamicObject dynObject = collider.GetComponentInParent<DynamicObject>();
     if(dynObject && dynObject.gameObject.activeInHierarchy) {

@@ -224,7 +224,7 @@ public class GForceArcadeGame : HawkNetworkBehaviour
             return;
         }
         
-        networkObject.SendRPC(RPC_CLIENT_ENTERED_EXITED, RPCRecievers.Me, HawkNetworkManager.DefaultInstance.GetTimestep(), false);
+        networkObject.SendRPC(RPC_CLIENT_ENTERED_EXITED, RPCRecievers.All, HawkNetworkManager.DefaultInstance.GetTimestep(), false);
         networkObject.ClearBuffered(RPC_CLIENT_ENTERED_EXITED);
 
         OnServerPlayerExited(currentController);

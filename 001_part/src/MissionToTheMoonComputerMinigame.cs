@@ -270,7 +270,7 @@ public class MissionToTheMoonComputerMinigame : HawkNetworkBehaviour
             actionEnterExit.RequestExit(playerController);
             actionEnterExit.EvacuateAll(false);
             actionEnterExit.SetLocked(true);
-            networkObject.SendRPC(RPC_CLIENT_SUCCESS, true, RPCRecievers.AllOthers);
+            networkObject.SendRPC(RPC_CLIENT_SUCCESS, true, RPCRecievers.All);
         }
     }
 

@@ -7,8 +7,8 @@ using UnityEngine.Events;
 using FMODUnity;
 
 /// <summary>
-/// Fuse socket. A listed fuse dropped in is snapped, held, judged after 2 seconds, and either kept
-/// (correct) or pushed back out (wrong).
+/// Fuse socket. The correct fuse or a listed other one dropped in is snapped, held, judged after 2
+/// seconds, and either kept (correct) or pushed back out (wrong).
 /// </summary>
 public class MissionToTheMoonFuseBoard : HawkNetworkBehaviour
 {
@@ -86,6 +86,8 @@ public class MissionToTheMoonFuseBoard : HawkNetworkBehaviour
 
         if (networkObject == null) return;
 
+        if (!networkObject.IsServer()) return;
+
         if (bCompleted) return;
 
         // timeSinceLastFuse holds the Time.time at which the last check ended. It starts at 0, so
@@ -95,7 +97,7 @@ public class MissionToTheMoonFuseBoard : HawkNetworkBehaviour
         var dynamicObject = collider.GetComponentInParent<DynamicObject>();
         if (dynamicObject)
         {
-            // Only assets listed in otherFusesPrefabs start a check.
+            // Only the correct fuse or assets listed in otherFusesPrefabs start a check.
             if (IsFuseAllowed(dynamicObject))
             {
                 checkCoroutine = StartCoroutine(ServerCheck(dynamicObject));
@@ -239,6 +241,10 @@ public class MissionToTheMoonFuseBoard : HawkNetworkBehaviour
 
     public bool IsFuseAllowed(DynamicObject fuseObject)
     {
+        if (correctFusePrefab.AssetGUID == fuseObject.GetAssetIdRaw())
+        {
+            return true;
+        }
         for (int i = 0; i < otherFusesPrefabs.Length; ++i)
         {
             if (otherFusesPrefabs[i].AssetGUID == fuseObject.GetAssetIdRaw())

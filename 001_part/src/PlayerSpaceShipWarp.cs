@@ -111,7 +111,7 @@ public class PlayerSpaceShipWarp : HawkNetworkSubBehaviour
 		positionSinceWarpStarted = transform.position;
 		if (!bIsWarping)
 		{
-			networkObject.SendRPC(RPC_CLIENT_SET_WARPING, true, RPCRecievers.AllExceptOwner, true);
+			networkObject.SendRPC(RPC_CLIENT_SET_WARPING, true, RPCRecievers.All, true);
 			serverWarpCoroutine = StartCoroutine(WarpUpdate());
 		}
 		return true;
@@ -130,7 +130,7 @@ public class PlayerSpaceShipWarp : HawkNetworkSubBehaviour
 			return;
 		}
 
-		networkObject.SendRPC(RPC_CLIENT_SET_WARPING, true, RPCRecievers.AllExceptOwner, false);
+		networkObject.SendRPC(RPC_CLIENT_SET_WARPING, true, RPCRecievers.All, false);
 
 		if (serverWarpCoroutine != null)
 		{

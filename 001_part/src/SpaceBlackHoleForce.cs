@@ -63,9 +63,9 @@ internal class SpaceBlackHoleForce : HawkNetworkSubBehaviour
                     Vector3 vector4 = Vector3.Lerp(vector2, vector3, t);
                     // Negated so the force points toward this transform.
                     vector4 = -vector4;
-                    // VelocityChange ignores mass, so every body gains the same speed each physics
+                    // Acceleration ignores mass, so every body gains the same speed each physics
                     // step.
-                    item.AddForce(vector4 * force, ForceMode.VelocityChange);
+                    item.AddForce(vector4 * force, ForceMode.Acceleration);
                     // Turns each body so its right axis follows the pull.
                     Quaternion rotation = Quaternion.FromToRotation(item.transform.right, vector4);
                     Vector3 vector5 = HawkMathUtils.ComputeTorque(item, rotation, 0.5f, 0.5f);

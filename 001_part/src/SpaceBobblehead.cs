@@ -26,9 +26,9 @@ public class SpaceBobblehead : MonoBehaviour, IGrabInteract, IModGrabbable
     public void OnPlayerArmRelease(PlayerCharacter character, RagdollHandJoint handJoint)
     {
         grabRefCount--;
-        // Righting restarts on every release, whatever grabRefCount is. StartCoroutine cannot run
+        // Righting restarts only once the last hand lets go. StartCoroutine cannot run
         // on an inactive object.
-        if (fixedUpdateCoroutine == null && base.gameObject.activeInHierarchy)
+        if (grabRefCount <= 0 && fixedUpdateCoroutine == null && base.gameObject.activeInHierarchy)
         {
             fixedUpdateCoroutine = StartCoroutine(FixedUpdatePhysics());
         }

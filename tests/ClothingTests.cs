@@ -194,6 +194,15 @@ public class ClothingTests
     }
 
     [Fact]
+    public void MiningBossDrillIsFreedWhenTheArmIsHiddenDuringTheLock()
+    {
+        var scene = Setup("clothing-mining-boss-drill.txt", "press", Press + "find FirstDrill \"Drill(Clone)\"\nactive Worn false\nrun 0.1\nactive Worn true\nrun 0.1\nprint ArmLights\n" + Press + "run 1");
+
+        Assert.StartsWith("ArmLights = active=True", scene.Output);
+        Assert.False(scene["FirstDrill"]);
+    }
+
+    [Fact]
     public void RabbitHelmetEarsFollowItsLocalVelocity()
     {
         var scene = Scene.File("scenes/clothing-rabbit-helmet.txt");

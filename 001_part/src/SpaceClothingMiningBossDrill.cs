@@ -31,8 +31,12 @@ public class SpaceClothingMiningBossDrill : ClothingCustom
 
     private void OnDisable()
     {
-        // Unity stops coroutines when the behaviour is disabled, so the handle is dropped to let a
-        // new one start later.
+        // Unity stops coroutines when the behaviour is disabled, so the lock bit is cleared and the
+        // handle is dropped to let a new one start later.
+        if (serverDrillCoroutine != null && IsServer())
+        {
+            SetCustomBit(0, false);
+        }
         serverDrillCoroutine = null;
         SetInputHintVisible(false);
     }

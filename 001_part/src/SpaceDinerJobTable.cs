@@ -550,9 +550,10 @@ class SpaceDinerJobTable : HawkNetworkBehaviour
         // Check Added NPCs
         for (int i = 0; i < npcsPacket.npcNetworkids.Count; i++)
         {
-            // Only ids missing from the previous packet are waited for, because their objects may
+            // Ids that are new or not yet in npcs are waited for, because their objects may
             // not exist on this peer yet.
-            if (!previousNPCs.Contains(npcsPacket.npcNetworkids[i]))
+            var id = npcsPacket.npcNetworkids[i];
+            if (!previousNPCs.Contains(id) || npcs == null || !npcs.Exists(n => n && n.networkObject != null && n.networkObject.GetNetworkID() == id))
             {
                 npcsPacket.awaitingNPCsCoroutines.Add(StartCoroutine(NetworkCoroutine.WaitUntillNetworkObjectAvaliable<SpaceDinerJobNPC>(npcsPacket.npcNetworkids[i], OnClientNPCAvaliable)));
             }

@@ -99,7 +99,7 @@ public class SpaceEarthDrill : HawkNetworkSubBehaviour, IGrabInteract, IModGrabb
         handJoint.SetIgnoreUpperArmColliders(true, components);
         if (networkObject != null && networkObject.IsServer())
         {
-            networkObject.SendRPC(RPC_CLIENT_SET_RUNNING, true, RPCRecievers.OtherClients, HawkNetworkManager.DefaultInstance.GetTimestep(), true);
+            networkObject.SendRPC(RPC_CLIENT_SET_RUNNING, true, RPCRecievers.AllClients, HawkNetworkManager.DefaultInstance.GetTimestep(), true);
         }
     }
 

@@ -160,6 +160,7 @@ public class SpacePropsTests
 
         Assert.Equal(new[] { "50", "50" }, Values(scene).Take(2));
         Assert.StartsWith("active=True", Values(scene)[2]);
+        Assert.Equal("[]", Values(scene)[3]);
     }
 
     [Fact]

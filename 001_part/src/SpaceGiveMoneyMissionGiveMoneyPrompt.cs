@@ -81,6 +81,7 @@ class SpaceGiveMoneyMissionGiveMoneyPrompt : MonoBehaviour
                     yield return null;
                     playerController.GetPlayerBasedUI().GetUIPromptCanvas().ShowPrompt_NotEnoughMoney();
                 }
+                HideMoneyPrompt(this, playerController);
                 return;
             }
 

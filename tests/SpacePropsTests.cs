@@ -181,6 +181,15 @@ public class SpacePropsTests
     }
 
     [Fact]
+    public void GymSeatGivesTheInteractInputBackWhenThePlayerIsPutOffEarly()
+    {
+        var script = Scene.Script("scenes/props-gym-swap.txt");
+        var scene = new Scene(script.Substring(0, script.IndexOf("run 0.5\n")) + "run 0.2\ncall Seat.ActionEnterExitInteract.EvacuateAll false\nrun 0.1\nprint Player.PlayerControllerInteractor.interactorInputLocks\n");
+
+        Assert.Equal("[]", Values(scene)[0]);
+    }
+
+    [Fact]
     public void HairDryerLocksThePlayerInWhileItPlays()
     {
         var values = Values(Scene.File("scenes/props-hair-dryer.txt"));

@@ -103,6 +103,11 @@ public class SpaceGymWobblySwapAnimator : HawkNetworkSubBehaviour
 		if (waitingTillAnimationFinishedDic != null && waitingTillAnimationFinishedDic.TryGetValue(controller, out Coroutine coroutine))
 		{
 			StopCoroutine(coroutine);
+			PlayerControllerInteractor interactor = controller ? controller.GetPlayerControllerInteractor() : null;
+			if (interactor)
+			{
+				interactor.SetInteratorInputEnabled(this, true);
+			}
 			waitingTillAnimationFinishedDic.Remove(controller);
 		}
 	}

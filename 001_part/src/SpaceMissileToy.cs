@@ -124,7 +124,7 @@ public class SpaceMissileToy : HawkNetworkSubBehaviour, IExplode, IModExplode
                 destroyAfterSeconds = explosion.GetLongestDuration() + 1.0f;
 
             networkObject.Destroy(destroyAfterSeconds);
-            networkObject.SendRPC(RPC_CLIENT_EXPLODE, RPCRecievers.AUTHORITY);
+            networkObject.SendRPC(RPC_CLIENT_EXPLODE, RPCRecievers.ALL);
         }
     }
 

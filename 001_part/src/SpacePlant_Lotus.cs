@@ -61,7 +61,7 @@ public class SpacePlant_Lotus : HawkNetworkSubBehaviour
     {
         do
         {
-            networkObject.SendRPC(RPC_CLIENT_TRIGGER, RPCRecievers.AUTHORITY);
+            networkObject.SendRPC(RPC_CLIENT_TRIGGER, RPCRecievers.ALL);
 
             yield return null;
 

@@ -86,6 +86,7 @@ public class SpacePlant_LotusEffect : MonoBehaviour
                 }
 
                 bool bRestart = false;
+                float lastImpactToBaseT = 0.0f;
                 for (; ; )
                 {
                     yield return null;
@@ -97,10 +98,11 @@ public class SpacePlant_LotusEffect : MonoBehaviour
                     }
                     else if (Time.time - timeSinceSet < destroyAfterSeconds - SmoothSeconds)
                     {
-                        timeSinceStart = Time.time - SmoothSeconds * impactToBaseT;
+                        timeSinceStart = Time.time - SmoothSeconds * (1.0f - lastImpactToBaseT);
                         bRestart = true;
                         break;
                     }
+                    lastImpactToBaseT = impactToBaseT;
 
                     if (blurEffect)
                     {

@@ -49,6 +49,11 @@ public class SpacePlayAreaFlipper : HawkNetworkBehaviour
             ragdollController.Ragdoll();
         }
 
+        if (networkObject == null || !networkObject.IsServer())
+        {
+            return;
+        }
+
         if (serverSimulateFlipperCoroutine == null)
         {
             serverSimulateFlipperCoroutine = StartCoroutine(ServerSimulateFlipper());

@@ -61,6 +61,7 @@ public class SpaceTurtleEasterEggAllButton : HawkNetworkSubBehaviour
         if (buttonSystem)
         {
             buttonSystem.onSystemComplete -= onSystemComplete;
+            buttonSystem = null;
         }
     }
 

@@ -58,7 +58,8 @@ public class VoidTests
         var lines = Lines(Scene.File("scenes/void-dart-trap.txt"));
 
         Assert.Equal("Trap.Animation.playing = Fire", lines[0]);
-        Assert.Equal("PCharacter.PlayerCharacter.bDead = True", lines[1]);
+        Assert.Equal("Darts.ParticleSystem.isPlaying = True", lines[1]);
+        Assert.Equal("PCharacter.PlayerCharacter.bDead = True", lines[2]);
     }
 
     [Fact]

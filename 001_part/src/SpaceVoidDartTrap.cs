@@ -57,5 +57,10 @@ class SpaceVoidDartTrap : HawkNetworkBehaviour
             // update.
             animation.Sample();
         }
+
+        if (dartFX)
+        {
+            dartFX.Play();
+        }
     }
 }

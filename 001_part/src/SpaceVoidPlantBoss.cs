@@ -226,7 +226,7 @@ class SpaceVoidPlantBoss : HawkNetworkBehaviour {
 		}
 		
 		// The extra true flag matches the one the vine barrier later clears with ClearBuffered.
-		networkObject.SendRPC(RPC_CLIENT_TRIGGER_SLEEP, true, RPCRecievers.Raiders);
+		networkObject.SendRPC(RPC_CLIENT_TRIGGER_SLEEP, true, RPCRecievers.All);
 	}
 
 	void ClientAttack(HawkNetReader reader, HawkRPCInfo info) {

@@ -33,7 +33,7 @@ class SpaceVoidVineBarrier : HawkNetworkBehaviour, ISleepable {
             wakeUpCoroutine = null;
         }
         
-        networkObject.SendRPC(RPC_CLIENT_SET_OPEN, true, RPCRecievers.Raiders, true);
+        networkObject.SendRPC(RPC_CLIENT_SET_OPEN, true, RPCRecievers.All, true);
 
         wakeUpCoroutine = StartCoroutine(ServerWakeUpSim());
     }

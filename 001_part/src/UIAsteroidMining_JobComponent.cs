@@ -35,7 +35,7 @@ internal class UIAsteroidMining_JobComponent : UIElement
 			// This handler is the only place a display is added to the free pool.
 			oreDisplay.onForceHide += delegate
 			{
-				if ((bool)localDisplay)
+				if ((bool)localDisplay && !avaliableDisplays.Contains(localDisplay))
 				{
 					avaliableDisplays.Enqueue(localDisplay);
 				}

@@ -53,6 +53,8 @@ public class UISpaceRescueDungeonRoomPower : UIPlayerBasedCanvas
         this.roomPower = roomPower;
         this.timerSeconds = timerSeconds;
         this.startTimerSeconds = timerSeconds;
+        bTriggeredFirstButton = false;
+        bStop = false;
 
         if (buttonGlyphs != null &&
             buttonGlyphs.Length > 0)

@@ -140,8 +140,20 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 
 	private void OnFailedHit(WormBoppersArcadeWorm arcadeWorm)
 	{
+		if (gameCoroutine != null)
+		{
+			StopCoroutine(gameCoroutine);
+			gameCoroutine = null;
+		}
 		StartCoroutine(DisplayFail());
-		hideWormCoroutineDic?.Clear();
+		if (hideWormCoroutineDic != null)
+		{
+			foreach (Coroutine hideCoroutine in hideWormCoroutineDic.Values)
+			{
+				StopCoroutine(hideCoroutine);
+			}
+			hideWormCoroutineDic.Clear();
+		}
 	}
 
 	private void OnSuccessHit(WormBoppersArcadeWorm arcadeWorm)

@@ -38,9 +38,9 @@ internal class SpaceRobotFactory_EndDoorCardReader : HawkNetworkSubBehaviour
 
 	private void OnDeliveryTriggerEnter(ColliderTriggerEvent triggerEvent, Collider collider)
 	{
-		// Entries are ignored once the reader is activated or while there is no network object, so
-		// only one card can ever trigger it.
-		if (!bActivated && !(networkObject == null))
+		// Entries are ignored once the reader is activated, while there is no network object and
+		// off the server, so only one card can ever trigger it.
+		if (!bActivated && !(networkObject == null) && networkObject.IsServer())
 		{
 			DynamicObject componentInParent = collider.GetComponentInParent<DynamicObject>();
 			// A card counts only if it is active and its raw asset id matches the GUID of the

@@ -14,16 +14,12 @@ namespace HawkNetworking
         server = Server,
         Host = Server,
         SERVER_HOST = Server,
-        AUTHORITY = Server,
 
         // The remote peers only, never the sender: never this machine. SCOPE_SERVER too: with it
         // the server sends the peers what it has already done itself.
         Others = 2,
         SCOPE_SERVER = Others,
-        OtherClients = Others,
-        AllOthers = Others,
         AllButSender = Others,
-        AllExceptOwner = Others,
 
         // The object's owner: this machine, which owns every object.
         Owner = 4,
@@ -33,7 +29,6 @@ namespace HawkNetworking
         AllClients = Others | Owner,
         ALL_CLIENTS = AllClients,
         Observers = AllClients,
-        Raiders = AllClients,
         RESEND_TO_CLIENTS_ON_SERVER = AllClients,
 
         // The server and every client. Buffering changes nothing here: no peer joins later.

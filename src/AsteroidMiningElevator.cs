@@ -129,9 +129,9 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 		{
 			for (int i = 0; i < controllers.Count; i++)
 			{
-				if ((bool)controllers[i])
+				if (controllers[i])
 				{
-					if ((bool)topCameraFocus)
+					if (topCameraFocus)
 					{
 						controllers[i].SetOwnerCameraFocus(topCameraFocus, bSmoothed: true);
 					}
@@ -155,7 +155,7 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 
 	private void ServerCloseDoors()
 	{
-		if ((bool)doubleDoor)
+		if (doubleDoor)
 		{
 			doubleDoor.Set(bOpen: false);
 		}
@@ -163,7 +163,7 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 
 	public void ServerSetDeathAreaActive(bool bEnabled)
 	{
-		if ((bool)deathArea)
+		if (deathArea)
 		{
 			deathArea.gameObject.SetActive(bEnabled);
 		}
@@ -246,7 +246,7 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 
 	private void SetCamera(CameraFocus cameraFocus)
 	{
-		if ((bool)cameraFocus)
+		if (cameraFocus)
 		{
 			if (!elevatorArea)
 			{
@@ -255,7 +255,7 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 			PlayerCharacter[] overlappingPlayers = elevatorArea.GetOverlappingPlayers();
 			foreach (PlayerCharacter playerCharacter in overlappingPlayers)
 			{
-				if ((bool)playerCharacter && (bool)playerCharacter.GetPlayerController())
+				if (playerCharacter && playerCharacter.GetPlayerController())
 				{
 					playerCharacter.GetPlayerController().SetOwnerCameraFocus(cameraFocus, bSmoothed: true);
 				}
@@ -276,7 +276,7 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 		PlayerCharacter[] overlappingPlayers = elevatorArea.GetOverlappingPlayers();
 		foreach (PlayerCharacter playerCharacter in overlappingPlayers)
 		{
-			if ((bool)playerCharacter && (bool)playerCharacter.GetPlayerController())
+			if (playerCharacter && playerCharacter.GetPlayerController())
 			{
 				playerCharacter.GetPlayerController().SetOwnerCameraFocusPlayer();
 			}
@@ -300,7 +300,7 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 		{
 			SetCamera(startCamera);
 		}
-		if ((bool)doubleDoor)
+		if (doubleDoor)
 		{
 			doubleDoor.Set(bOpen: false);
 			// Motion waits until the doors have closed. The null check ends the wait if the door
@@ -359,7 +359,7 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 		networkObject.SendRPC(RPC_CLIENT_SET_MOVING, RPCRecievers.EveryoneBuffered, false);
 		yield return new WaitForSeconds(1f);
 		SetCameraToPlayer();
-		if ((bool)doubleDoor)
+		if (doubleDoor)
 		{
 			doubleDoor.Set(bOpen: true);
 			yield return new WaitUntil(() => !doubleDoor || doubleDoor.HasFinished());
@@ -408,12 +408,12 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 	{
 		if (reader.ReadBoolean())
 		{
-			if ((bool)onUpParticleOneShot)
+			if (onUpParticleOneShot)
 			{
 				onUpParticleOneShot.Play();
 			}
 		}
-		else if ((bool)onDownParticleOneShot)
+		else if (onDownParticleOneShot)
 		{
 			onDownParticleOneShot.Play();
 		}

@@ -28,7 +28,7 @@ internal class SpaceBlackHoleAppearAnim : HawkNetworkSubBehaviour
 
     private void OnFirstPlayerEnter(PlayerCharacter playerCharacter)
     {
-        if ((bool)animation && (bool)appearClip)
+        if (animation && appearClip)
         {
             // PlayQueued waits for the current clip to finish, so a quick exit and re-entry plays
             // both clips in turn.
@@ -38,7 +38,7 @@ internal class SpaceBlackHoleAppearAnim : HawkNetworkSubBehaviour
 
     private void OnLastPlayerExit(PlayerCharacter playerCharacter)
     {
-        if ((bool)animation && (bool)disappearClip)
+        if (animation && disappearClip)
         {
             animation.PlayQueued(disappearClip.name);
         }

@@ -42,7 +42,7 @@ public class SpaceBlackHoleMachine : HawkNetworkBehaviour
             yield return null;
         }
         bRunningCutscene = true;
-        if ((bool)data.animation)
+        if (data.animation)
         {
             data.animation.PlayState();
             // A frame passes before the first IsAnimationPlaying check.

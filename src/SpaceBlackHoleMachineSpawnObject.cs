@@ -19,7 +19,7 @@ public struct SpaceBlackHoleMachineSpawnObjectData
     {
         // Spawns only on the server, only for a matching key, and only with a spawn point and a
         // valid addressable key; otherwise it does nothing.
-        if (this.key == key && HawkNetworkManager.DefaultInstance.IsServer() && (bool)spawnTransform && prefab != null && prefab.RuntimeKeyIsValid())
+        if (this.key == key && HawkNetworkManager.DefaultInstance.IsServer() && spawnTransform && prefab != null && prefab.RuntimeKeyIsValid())
         {
             NetworkPrefab.SpawnNetworkPrefab(prefab, null, spawnTransform.position, spawnTransform.rotation);
         }

@@ -22,7 +22,7 @@ internal class SpaceBlackHoleRenderer : MonoBehaviour
 
     private void OnEnable()
     {
-        if ((bool)UnitySingleton<GameplayCameraManager>.Instance)
+        if (UnitySingleton<GameplayCameraManager>.Instance)
         {
             UnitySingleton<GameplayCameraManager>.GetRawInstance().onCameraPreCull.AddCallback(OnCameraPreCull);
         }

@@ -49,10 +49,10 @@ internal class SpaceBreakableAsteroidBakedData
         SpaceBreakableAsteroid[] array = asteroids;
         foreach (SpaceBreakableAsteroid spaceBreakableAsteroid in array)
         {
-            if ((bool)spaceBreakableAsteroid)
+            if (spaceBreakableAsteroid)
             {
                 Fence component = spaceBreakableAsteroid.GetComponent<Fence>();
-                if ((bool)component)
+                if (component)
                 {
                     component.SetDontDestroy(true);
                     // Kept so the fences can be recovered each time the last chunk unloads.
@@ -64,7 +64,7 @@ internal class SpaceBreakableAsteroidBakedData
         Renderer[] array2 = renderers;
         foreach (Renderer obj in array2)
         {
-            if ((bool)obj)
+            if (obj)
             {
                 obj.enabled = true;
             }
@@ -82,7 +82,7 @@ internal class SpaceBreakableAsteroidBakedData
             Renderer[] array = renderers;
             foreach (Renderer obj in array)
             {
-                if ((bool)obj)
+                if (obj)
                 {
                     obj.enabled = false;
                 }
@@ -90,7 +90,7 @@ internal class SpaceBreakableAsteroidBakedData
             SpaceBreakableAsteroid[] array2 = asteroids;
             foreach (SpaceBreakableAsteroid spaceBreakableAsteroid in array2)
             {
-                if ((bool)spaceBreakableAsteroid)
+                if (spaceBreakableAsteroid)
                 {
                     spaceBreakableAsteroid.gameObject.SetActive(true);
                 }
@@ -109,7 +109,7 @@ internal class SpaceBreakableAsteroidBakedData
             Renderer[] array = renderers;
             foreach (Renderer obj in array)
             {
-                if ((bool)obj)
+                if (obj)
                 {
                     obj.enabled = true;
                 }
@@ -117,14 +117,14 @@ internal class SpaceBreakableAsteroidBakedData
             SpaceBreakableAsteroid[] array2 = asteroids;
             foreach (SpaceBreakableAsteroid spaceBreakableAsteroid in array2)
             {
-                if ((bool)spaceBreakableAsteroid)
+                if (spaceBreakableAsteroid)
                 {
                     spaceBreakableAsteroid.gameObject.SetActive(false);
                 }
             }
             foreach (Fence fence in fences)
             {
-                if ((bool)fence)
+                if (fence)
                 {
                     fence.ServerRecoverFence();
                 }

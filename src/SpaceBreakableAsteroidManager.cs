@@ -30,7 +30,7 @@ public class SpaceBreakableAsteroidManager : MonoBehaviour
     private void OnEnable()
     {
         // Subscribes only if WorldManager exists at enable time; otherwise no chunk events arrive.
-        if ((bool)UnitySingleton<WorldManager>.Instance)
+        if (UnitySingleton<WorldManager>.Instance)
         {
             UnitySingleton<WorldManager>.GetRawInstance().onSceneChunkLoaded += OnSceneChunkLoaded;
             UnitySingleton<WorldManager>.GetRawInstance().onSceneChunkUnloaded += OnSceneChunkUnloaded;

@@ -82,7 +82,7 @@ public class SpaceCameraFocusShip : CameraFocus
 		{
 			SetToForward();
 		}
-		if (bCameraSmoothOnSet && (bool)gameplayCamera)
+		if (bCameraSmoothOnSet && gameplayCamera)
 		{
 			gameplayCamera.transform.SetPositionAndRotation(base.transform.position, base.transform.rotation);
 		}
@@ -106,7 +106,7 @@ public class SpaceCameraFocusShip : CameraFocus
 		}
 		float num = 10f;
 		bool flag = false;
-		if ((bool)warp)
+		if (warp)
 		{
 			float num2 = camera.GetSaveFOV();
 			flag = warp.IsWarping();
@@ -235,7 +235,7 @@ public class SpaceCameraFocusShip : CameraFocus
 
 	public override bool IsFOVChangeAllowed()
 	{
-		if ((bool)warp)
+		if (warp)
 		{
 			// Blocked for 1.1 s after any warp change, just past the 1 s transition, and for the
 			// whole warp.

@@ -78,11 +78,11 @@ internal class SpaceClothingAlienGravitySuit : ClothingCustom
 			if (!bHasSpawned)
 			{
 				bHasSpawned = true;
-				if ((bool)spawnTransform && gravityPrefab != null && gravityPrefab.RuntimeKeyIsValid())
+				if (spawnTransform && gravityPrefab != null && gravityPrefab.RuntimeKeyIsValid())
 				{
 					NetworkPrefab.SpawnNetworkPrefab(gravityPrefab, delegate (HawkNetworkBehaviour x)
 					{
-						if ((bool)x)
+						if (x)
 						{
 							// If the suit is gone or inactive by the time the async spawn
 							// finishes, the spawned object is destroyed so it isn't left behind.
@@ -95,7 +95,7 @@ internal class SpaceClothingAlienGravitySuit : ClothingCustom
 								spawnedDynamic.Add(x);
 								x.onDestroy.AddCallback(OnGravityGeneratorDynamicDestroyed);
 								BananaToPeel component = x.GetComponent<BananaToPeel>();
-								if ((bool)component)
+								if (component)
 								{
 									component.onServerBananaPeelSpawned += OnServerBananaPeelSpawned;
 								}
@@ -119,7 +119,7 @@ internal class SpaceClothingAlienGravitySuit : ClothingCustom
 		if (spawned.Count > 5)
 		{
 			HawkNetworkBehaviour hawkNetworkBehaviour = spawned[0];
-			if ((bool)hawkNetworkBehaviour)
+			if (hawkNetworkBehaviour)
 			{
 				VanishComponent.VanishAndDestroy(hawkNetworkBehaviour.gameObject);
 			}
@@ -142,7 +142,7 @@ internal class SpaceClothingAlienGravitySuit : ClothingCustom
 		// remove.
 		for (int num = spawnedDynamic.Count - 1; num >= 0; num--)
 		{
-			if ((bool)spawnedDynamic[num])
+			if (spawnedDynamic[num])
 			{
 				VanishComponent.VanishAndDestroy(spawnedDynamic[num].gameObject);
 			}
@@ -150,7 +150,7 @@ internal class SpaceClothingAlienGravitySuit : ClothingCustom
 		spawnedDynamic.Clear();
 		for (int num2 = spawned.Count - 1; num2 >= 0; num2--)
 		{
-			if ((bool)spawned[num2])
+			if (spawned[num2])
 			{
 				VanishComponent.VanishAndDestroy(spawned[num2].gameObject);
 			}
@@ -171,10 +171,10 @@ internal class SpaceClothingAlienGravitySuit : ClothingCustom
 
 	private void SetInputHintVisible(bool bVisible)
 	{
-		if ((bool)playerController && playerController.IsLocal())
+		if (playerController && playerController.IsLocal())
 		{
 			PlayerControllerInputHint playerControllerInputHint = playerController.GetPlayerControllerInputHint();
-			if ((bool)playerControllerInputHint)
+			if (playerControllerInputHint)
 			{
 				if (bVisible)
 				{

@@ -40,7 +40,7 @@ public class SpaceClothingBlackHole : MonoBehaviour
 
 	private void UpdateRenderers()
 	{
-		if ((bool)blackHoleTransform && (bool)hipTransform)
+		if (blackHoleTransform && hipTransform)
 		{
 			// OnValidate can run before Awake, so the block may not exist yet.
 			if (propertyBlock == null)

@@ -53,7 +53,7 @@ public class SpaceClothingBobbleheads : ClothingCustom
 		byte customMask2 = GetCustomMask();
 		for (int i = 0; i < bobbleheadsGOs.Length; i++)
 		{
-			if ((bool)bobbleheadsGOs[i])
+			if (bobbleheadsGOs[i])
 			{
 				// Only the matching index is shown. A mask at or past the array length shows none.
 				bobbleheadsGOs[i].SetActive(i == customMask2);
@@ -80,7 +80,7 @@ public class SpaceClothingBobbleheads : ClothingCustom
 		base.OnClothesReady(clothingPiece, characterCustomize);
 		SetInputHintVisible(bVisible: false);
 		saveFile = null;
-		if ((bool)playerController)
+		if (playerController)
 		{
 			SavePlayerPersistentData playerPersistentData = playerController.GetPlayerPersistentData();
 			if (playerPersistentData != null && playerPersistentData.ExternalData != null)
@@ -98,10 +98,10 @@ public class SpaceClothingBobbleheads : ClothingCustom
 
 	private void SetInputHintVisible(bool bVisible)
 	{
-		if ((bool)playerController && playerController.IsLocal())
+		if (playerController && playerController.IsLocal())
 		{
 			PlayerControllerInputHint playerControllerInputHint = playerController.GetPlayerControllerInputHint();
-			if ((bool)playerControllerInputHint)
+			if (playerControllerInputHint)
 			{
 				if (bVisible)
 				{

@@ -41,7 +41,7 @@ public class SpaceCoffeeMachine : HawkNetworkBehaviour
     {
         // Does anything only on the server, and only when the spawn point, the prefab and
         // limitSpawner are all set.
-        if (networkObject != null && networkObject.IsServer() && (bool)coffeeSpawnPoint && coffeePrefab != null && (bool)limitSpawner)
+        if (networkObject != null && networkObject.IsServer() && coffeeSpawnPoint && coffeePrefab != null && limitSpawner)
         {
             limitSpawner.ServerSpawn(coffeePrefab, null, coffeeSpawnPoint.position, coffeeSpawnPoint.rotation);
         }
@@ -67,7 +67,7 @@ public class SpaceCoffeeMachine : HawkNetworkBehaviour
     {
         // The server drops requests while its own animation is playing, so repeated presses during
         // a pour do nothing.
-        if ((bool)animation && !animation.isPlaying && networkObject != null)
+        if (animation && !animation.isPlaying && networkObject != null)
         {
             networkObject.SendRPC(RPC_CLIENT_MAKECOFFEE, RPCRecievers.AllClients);
         }
@@ -75,7 +75,7 @@ public class SpaceCoffeeMachine : HawkNetworkBehaviour
 
     private void ClientMakeCoffee(HawkNetReader reader, HawkRPCInfo info)
     {
-        if ((bool)animation && (bool)pourClip)
+        if (animation && pourClip)
         {
             animation.Play(pourClip.name);
         }
@@ -83,7 +83,7 @@ public class SpaceCoffeeMachine : HawkNetworkBehaviour
 
     private bool IsAllowedToInteract(PlayerController controller)
     {
-        if ((bool)animation)
+        if (animation)
         {
             // Interaction is refused while any clip plays and whenever no Animation is assigned.
             return !animation.isPlaying;

@@ -6,7 +6,7 @@ internal class SpaceCow : MonoBehaviour, IGrabInteract, IModGrabbable
     public void OnPlayerArmGrab(PlayerCharacter character, RagdollHandJoint handJoint)
     {
         Rigidbody component = GetComponent<Rigidbody>();
-        if ((bool)component)
+        if (component)
         {
             // Gravity is turned on at the grab and never turned off here.
             component.useGravity = true;

@@ -52,7 +52,7 @@ public class SpaceCraftDamaged_EngineCore : HawkNetworkSubBehaviour
                 nextTime = UnityEngine.Random.Range(this.dischargeMinSeconds, this.dischargeMaxSeconds);
 
                 // Without a rigidbody the timer keeps running but no discharge is ever sent.
-                if ((bool)rigidbody)
+                if (rigidbody)
                     this.networkObject.SendRPC(this.RPC_CLIENT_DISCHARGE, RPCRecievers.All, rigidbody.velocity.magnitude * 0.1f);
             }
         }
@@ -68,7 +68,7 @@ public class SpaceCraftDamaged_EngineCore : HawkNetworkSubBehaviour
             scale = Mathf.Max(scale, 1.0f);
 
             BaseParticle explode = UnitySingleton<ParticleManager>.Instance.Pop(this.engineCoreFXPrefab);
-            if ((bool)explode)
+            if (explode)
             {
                 explode.transform.rotation = base.transform.rotation;
                 explode.transform.position = base.transform.position;

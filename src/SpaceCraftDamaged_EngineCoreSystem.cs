@@ -283,7 +283,7 @@ public class SpaceCraftDamaged_EngineCoreSystem : HawkNetworkBehaviour
     {
         UnitySingleton<WorldMissionManager>.Instance.StartCutscene(this, localControllers);
 
-        if ((bool)this.engineCoreCamera)
+        if (this.engineCoreCamera)
         {
             foreach (PlayerController localPlayerController in localControllers)
                 localPlayerController.SetOwnerCameraFocus(this.engineCoreCamera, true);
@@ -300,7 +300,7 @@ public class SpaceCraftDamaged_EngineCoreSystem : HawkNetworkBehaviour
     {
         this.bCoreReleased = true;
 
-        if ((bool)this.flashingLightsAnimator)
+        if (this.flashingLightsAnimator)
             this.flashingLightsAnimator.SetTrigger("tLightsOff");
 
         if (this.cutscenePlayers.ContainsLocalPlayers())
@@ -314,7 +314,7 @@ public class SpaceCraftDamaged_EngineCoreSystem : HawkNetworkBehaviour
         {
             foreach (GameObject hide in this.hideWhenComplete)
             {
-                if ((bool)hide)
+                if (hide)
                     hide.SetActive(false);
             }
         }
@@ -326,7 +326,7 @@ public class SpaceCraftDamaged_EngineCoreSystem : HawkNetworkBehaviour
         if (this.cutsceneCoroutine != null)
             return;
 
-        if ((bool)this.cutscenePlayers)
+        if (this.cutscenePlayers)
         {
             // Only local players standing in the trigger are taken into the cutscene.
             List<PlayerCharacter> overlappingLocalPlayers = this.cutscenePlayers.GetOverlappingLocalPlayers();
@@ -336,10 +336,10 @@ public class SpaceCraftDamaged_EngineCoreSystem : HawkNetworkBehaviour
 
                 foreach (PlayerCharacter overlapping in overlappingLocalPlayers)
                 {
-                    if ((bool)overlapping)
+                    if (overlapping)
                     {
                         PlayerController playerController = overlapping.GetPlayerController();
-                        if ((bool)playerController)
+                        if (playerController)
                             localPlayerControllers.Add(playerController);
                     }
                 }
@@ -356,7 +356,7 @@ public class SpaceCraftDamaged_EngineCoreSystem : HawkNetworkBehaviour
         this.timerSoundState = reader.ReadByte();
 
 
-        if ((bool)this.flashingLightsAnimator)
+        if (this.flashingLightsAnimator)
             this.flashingLightsAnimator.SetBool("bLightsFlashing", this.bTimerOn);
 
         if (this.bTimerOn)
@@ -396,7 +396,7 @@ public class SpaceCraftDamaged_EngineCoreSystem : HawkNetworkBehaviour
         // The number of levers pulled, or 0 after a reset.
         sbyte state = reader.ReadSByte();
 
-        if ((bool)this.animator)
+        if (this.animator)
             this.animator.SetInteger("state", state);
     }
 

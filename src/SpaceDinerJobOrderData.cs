@@ -38,7 +38,7 @@ public class SpaceDinerJobOrderData : ScriptableObject
 		if (npcOverrideControllers != null && npcOverrideControllers.Length != 0 && index < npcOverrideControllers.Length)
 		{
 			RuntimeAnimatorController runtimeAnimatorController = npcOverrideControllers[index];
-			if ((bool)runtimeAnimatorController)
+			if (runtimeAnimatorController)
 			{
 				animator.runtimeAnimatorController = runtimeAnimatorController;
 			}

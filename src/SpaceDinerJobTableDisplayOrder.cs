@@ -63,7 +63,7 @@ public class SpaceDinerJobTableDisplayOrder : HawkNetworkSubBehaviour
 			showOrderControllerRef = new Dictionary<PlayerController, int>();
 		}
 		PlayerController playerController = playerCharacter.GetPlayerController();
-		if ((bool)playerController)
+		if (playerController)
 		{
 			if (showOrderControllerRef.ContainsKey(playerController))
 			{
@@ -82,7 +82,7 @@ public class SpaceDinerJobTableDisplayOrder : HawkNetworkSubBehaviour
 			showOrderControllerRef = new Dictionary<PlayerController, int>();
 		}
 		PlayerController playerController = playerCharacter.GetPlayerController();
-		if ((bool)playerController && showOrderControllerRef.ContainsKey(playerController))
+		if (playerController && showOrderControllerRef.ContainsKey(playerController))
 		{
 			// The count only drops for controllers already counted. The entry is removed at zero
 			// so the next enter starts again from 1.
@@ -106,7 +106,7 @@ public class SpaceDinerJobTableDisplayOrder : HawkNetworkSubBehaviour
 
 	private void UpdateOrderDisplay()
 	{
-		if ((bool)jobMission)
+		if (jobMission)
 		{
 			foreach (PlayerController item in jobMission.GetLocalControllersOnJob())
 			{
@@ -160,7 +160,7 @@ public class SpaceDinerJobTableDisplayOrder : HawkNetworkSubBehaviour
 			if (!bBadMood && percent01 < 0.2f)
 			{
 				bBadMood = true;
-				if ((bool)jobTable)
+				if (jobTable)
 				{
 					jobTable.ServerUnhappy();
 				}
@@ -171,7 +171,7 @@ public class SpaceDinerJobTableDisplayOrder : HawkNetworkSubBehaviour
 		// coroutine.
 		timeLeftCoroutine = null;
 		this.onRanOutOfTime?.Invoke(jobTable);
-		if ((bool)jobTable)
+		if (jobTable)
 		{
 			jobTable.ServerRanOutOfTime();
 		}
@@ -219,7 +219,7 @@ public class SpaceDinerJobTableDisplayOrder : HawkNetworkSubBehaviour
 	internal void AssignJobMission(SpaceDinerJobMission jobMission)
 	{
 		this.jobMission = jobMission;
-		if ((bool)jobMission)
+		if (jobMission)
 		{
 			orderPrompt.gameObject.SetActive(true);
 			orderPrompt.HideAll();

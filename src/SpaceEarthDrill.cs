@@ -66,7 +66,7 @@ public class SpaceEarthDrill : HawkNetworkSubBehaviour, IGrabInteract, IModGrabb
         }
         yield return new WaitForFixedUpdate();
         Rigidbody rigidbody = GetComponent<Rigidbody>();
-        if ((bool)snap && (bool)handJoint && (bool)rigidbody)
+        if (snap && handJoint && rigidbody)
         {
             Vector3 position = handJoint.GetAnchorTransform().position;
             // Faces the drill against the anchor's forward, tilted up by 0.2, and copies that
@@ -128,7 +128,7 @@ public class SpaceEarthDrill : HawkNetworkSubBehaviour, IGrabInteract, IModGrabb
         runningTimestep = num;
         if (reader.ReadBoolean())
         {
-            if ((bool)animation && (bool)runningClip)
+            if (animation && runningClip)
             {
                 animation.Play(runningClip.name);
             }
@@ -149,7 +149,7 @@ public class SpaceEarthDrill : HawkNetworkSubBehaviour, IGrabInteract, IModGrabb
                 // instance.
                 runningInstance.clearHandle();
             }
-            if ((bool)animation)
+            if (animation)
             {
                 animation.Stop();
             }

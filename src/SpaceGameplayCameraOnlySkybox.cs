@@ -46,7 +46,7 @@ public class SpaceGameplayCameraOnlySkybox : MonoBehaviour
 				}
 			}.AddComponent<SpaceGameplayCameraOnlySkybox>();
 		}
-		if ((bool)spaceGameplayCameraOnlySkybox)
+		if (spaceGameplayCameraOnlySkybox)
 		{
 			spaceGameplayCameraOnlySkybox.AddKeepAliveRef();
 			renderTexture = spaceGameplayCameraOnlySkybox.renderTexture;
@@ -56,7 +56,7 @@ public class SpaceGameplayCameraOnlySkybox : MonoBehaviour
 	public static void UnsetupHook(GameplayCamera gameplayCamera)
 	{
 		SpaceGameplayCameraOnlySkybox spaceGameplayCameraOnlySkybox = gameplayCamera.GetComponentInChildren<SpaceGameplayCameraOnlySkybox>();
-		if ((bool)spaceGameplayCameraOnlySkybox)
+		if (spaceGameplayCameraOnlySkybox)
 		{
 			spaceGameplayCameraOnlySkybox.RemoveKeepAliveRef();
 		}
@@ -99,7 +99,7 @@ public class SpaceGameplayCameraOnlySkybox : MonoBehaviour
 		{
 			flag = true;
 		}
-		if (flag && (bool)renderTexture)
+		if (flag && renderTexture)
 		{
 			// The texture is released before its size is changed and then recreated at the new
 			// screen size.
@@ -136,7 +136,7 @@ public class SpaceGameplayCameraOnlySkybox : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		if ((bool)renderTexture)
+		if (renderTexture)
 		{
 			renderTexture.Release();
 			UnityEngine.Object.Destroy(renderTexture);

@@ -30,10 +30,10 @@ internal class SpaceGymWobblySwap : HawkNetworkSubBehaviour
 		}
 
 		PlayerCharacter playerCharacter = controller.GetPlayerCharacter();
-		if ((bool)playerCharacter)
+		if (playerCharacter)
 		{
 			var skinnedMeshEnableDisable = playerCharacter.GetComponentInChildren<SkinnedMeshEnableDisable>();
-			if ((bool)skinnedMeshEnableDisable)
+			if (skinnedMeshEnableDisable)
 			{
 				skinnedMeshEnableDisable.gameObject.SetActive(false);
 			}
@@ -57,12 +57,12 @@ internal class SpaceGymWobblySwap : HawkNetworkSubBehaviour
 	private void OnPlayerExited(PlayerController controller)
 	{
 		PlayerCharacter playerCharacter = controller.GetPlayerCharacter();
-		if ((bool)playerCharacter)
+		if (playerCharacter)
 		{
 			// includeInactive is required because entry deactivated this object. Without it the
 			// lookup misses it and the body stays hidden.
 			var skinnedMeshEnableDisable = playerCharacter.GetComponentInChildren<SkinnedMeshEnableDisable>(includeInactive: true);
-			if ((bool)skinnedMeshEnableDisable)
+			if (skinnedMeshEnableDisable)
 			{
 				skinnedMeshEnableDisable.gameObject.SetActive(true);
 			}

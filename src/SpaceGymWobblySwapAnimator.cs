@@ -82,7 +82,7 @@ public class SpaceGymWobblySwapAnimator : HawkNetworkSubBehaviour
 			while (!(currentAnimState2.normalizedTime >= 1f));
 			// Reached in both cases, so the exit is requested whether the clip ended or was
 			// replaced.
-			if ((bool)actionInteract && (bool)controller)
+			if (actionInteract && controller)
 			{
 				actionInteract.RequestExit(controller);
 			}

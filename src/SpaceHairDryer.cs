@@ -25,7 +25,7 @@ internal class SpaceHairDryer : HawkNetworkBehaviour
 
 	private void OnPlayerEntered(PlayerController controller)
 	{
-		if ((bool)animation && (bool)clip)
+		if (animation && clip)
 		{
 			animation.Play(clip.name);
 		}

@@ -12,7 +12,7 @@ public class SpaceHaloRenderer : MonoBehaviour
 	{
 		if (Application.isPlaying)
 		{
-			if ((bool)UnitySingleton<GameplayCameraManager>.Instance)
+			if (UnitySingleton<GameplayCameraManager>.Instance)
 			{
 				UnitySingleton<GameplayCameraManager>.GetRawInstance().onCameraPreCull.AddCallback(OnCameraPreCull);
 			}
@@ -24,7 +24,7 @@ public class SpaceHaloRenderer : MonoBehaviour
 	{
 		if (Application.isPlaying)
 		{
-			if ((bool)UnitySingleton<GameplayCameraManager>.Instance)
+			if (UnitySingleton<GameplayCameraManager>.Instance)
 			{
 				UnitySingleton<GameplayCameraManager>.GetRawInstance().onCameraPreCull.RemoveCallback(OnCameraPreCull);
 			}

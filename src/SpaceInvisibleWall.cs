@@ -20,7 +20,7 @@ public class SpaceInvisibleWall : MonoBehaviour
 
 	private void OnEnable()
 	{
-		if ((bool)UnitySingleton<GameplayCameraManager>.Instance)
+		if (UnitySingleton<GameplayCameraManager>.Instance)
 		{
 			UnitySingleton<GameplayCameraManager>.GetRawInstance().onCameraPreCull.AddCallback(OnCameraPreCull);
 			UnitySingleton<GameplayCameraManager>.GetRawInstance().onCameraAssigned.AddCallback(OnCameraAssigned);

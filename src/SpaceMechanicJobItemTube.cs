@@ -32,7 +32,7 @@ internal struct SpaceMechanicJobItemTubeSpawned
 	public void Destroy()
 	{
 		DestroyPhysicsHolder();
-		if ((bool)instance)
+		if (instance)
 		{
 			VanishComponent.VanishAndDestroy(instance.gameObject);
 		}
@@ -40,7 +40,7 @@ internal struct SpaceMechanicJobItemTubeSpawned
 
 	internal void DestroyPhysicsHolder()
 	{
-		if ((bool)rigidbodyKin)
+		if (rigidbodyKin)
 		{
 			UnityEngine.Object.Destroy(rigidbodyKin.gameObject);
 		}
@@ -129,7 +129,7 @@ internal class SpaceMechanicJobItemTube : HawkNetworkBehaviour
 		}
 		foreach (HawkNetworkBehaviour spawnedInstance in spawnedInstances)
 		{
-			if ((bool)spawnedInstance)
+			if (spawnedInstance)
 			{
 				VanishComponent.VanishAndDestroy(spawnedInstance.gameObject);
 			}
@@ -180,12 +180,12 @@ internal class SpaceMechanicJobItemTube : HawkNetworkBehaviour
 		networkBehaviour.GetComponentsInChildren(CacheColliders);
 		foreach (Collider cacheCollider in CacheColliders)
 		{
-			if ((bool)cacheCollider)
+			if (cacheCollider)
 			{
 				Collider[] array = ignoreColliders;
 				foreach (Collider collider in array)
 				{
-					if ((bool)collider)
+					if (collider)
 					{
 						Physics.IgnoreCollision(collider, cacheCollider, bIgnore);
 					}
@@ -279,7 +279,7 @@ internal class SpaceMechanicJobItemTube : HawkNetworkBehaviour
 			{
 				NetworkPrefab.SpawnNetworkPrefab(spaceMechanicJobItemTubeSpawnable.prefab, delegate(HawkNetworkBehaviour x)
 				{
-					if ((bool)x)
+					if (x)
 					{
 						SetIgnoreColliders(x, bIgnore: true);
 						DynamicObject instance = x as DynamicObject;

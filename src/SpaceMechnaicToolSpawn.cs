@@ -26,7 +26,7 @@ internal class SpaceMechnaicToolSpawn
 			bSpawn = true;
 			NetworkPrefab.SpawnNetworkPrefab(prefab, delegate(HawkNetworkBehaviour x)
 			{
-				if ((bool)x)
+				if (x)
 				{
 					if (bSpawn)
 					{
@@ -46,7 +46,7 @@ internal class SpaceMechnaicToolSpawn
 		if (bSpawn)
 		{
 			bSpawn = false;
-			if ((bool)instance)
+			if (instance)
 			{
 				VanishComponent.VanishAndDestroy(instance.gameObject);
 			}

@@ -16,7 +16,7 @@ internal struct SpaceRescueDungeonDoorData
 	/// </summary>
 	public bool TryShow(bool bForce = false)
 	{
-		if (!bForce && (bool)requirement && !requirement.IsTrue())
+		if (!bForce && requirement && !requirement.IsTrue())
 		{
 			return false;
 		}

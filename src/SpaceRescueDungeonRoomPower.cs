@@ -98,7 +98,7 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 		{
 			foreach (KeyValuePair<PlayerController, UISpaceRescueDungeonRoomPower> powerUIInstance in powerUIInstances)
 			{
-				if ((bool)powerUIInstance.Value)
+				if (powerUIInstance.Value)
 				{
 					powerUIInstance.Value.Hide();
 					Addressables.ReleaseInstance(powerUIInstance.Value.gameObject);
@@ -110,7 +110,7 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 
 	private void OnPlayerEntered(PlayerController controller)
 	{
-		if ((bool)controller && controller.IsLocal() && powerUIPrefab != null && powerUIPrefab.RuntimeKeyIsValid())
+		if (controller && controller.IsLocal() && powerUIPrefab != null && powerUIPrefab.RuntimeKeyIsValid())
 		{
 			if (powerUIInstances == null)
 			{
@@ -122,14 +122,14 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 				// not create a second UI.
 				powerUIInstances[controller] = null;
 				PlayerControllerUI playerControllerUI = controller.GetPlayerControllerUI();
-				if ((bool)playerControllerUI)
+				if (playerControllerUI)
 				{
 					playerControllerUI.CreateUIOnGameplayCanvas(powerUIPrefab, delegate(UIElement x)
 					{
-						if ((bool)x)
+						if (x)
 						{
 							UISpaceRescueDungeonRoomPower component = x.GetComponent<UISpaceRescueDungeonRoomPower>();
-							if ((bool)component)
+							if (component)
 							{
 								// The player may have left while the UI was loading. Their entry
 								// is then gone, so the new instance is released instead of shown.
@@ -163,7 +163,7 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 	/// </summary>
 	internal void ClientFailed(PlayerController playerController)
 	{
-		if (!(networkObject == null) && (bool)playerController)
+		if (!(networkObject == null) && playerController)
 		{
 			networkObject.SendRPC(RPC_SERVER_FAILED, RPCRecievers.Server, playerController.networkObject.GetNetworkID());
 		}
@@ -171,7 +171,7 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 
 	internal void ClientCompleted(PlayerController playerController)
 	{
-		if (!(networkObject == null) && (bool)playerController)
+		if (!(networkObject == null) && playerController)
 		{
 			networkObject.SendRPC(RPC_SERVER_SUCCESS, RPCRecievers.Server, playerController.networkObject.GetNetworkID());
 		}
@@ -179,13 +179,13 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 
 	private void OnPlayerExited(PlayerController controller)
 	{
-		if ((bool)controller && controller.IsLocal())
+		if (controller && controller.IsLocal())
 		{
 			if (powerUIInstances == null)
 			{
 				powerUIInstances = new Dictionary<PlayerController, UISpaceRescueDungeonRoomPower>();
 			}
-			if (powerUIInstances.TryGetValue(controller, out var value) && (bool)value)
+			if (powerUIInstances.TryGetValue(controller, out var value) && value)
 			{
 				value.Hide();
 				Addressables.ReleaseInstance(value.gameObject);
@@ -199,7 +199,7 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 
 	internal void ClientSetPulled(byte count, PlayerController controller)
 	{
-		if (!(networkObject == null) && (bool)controller)
+		if (!(networkObject == null) && controller)
 		{
 			networkObject.SendRPC(RPC_SERVER_LEVER_PACKET, RPCRecievers.Server, controller.networkObject.GetNetworkID(), count);
 		}
@@ -209,7 +209,7 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 	{
 		// Set on every peer that gets the success RPC, which is what blocks further interaction.
 		bPoweredOn = true;
-		if ((bool)animation && (bool)successClip)
+		if (animation && successClip)
 		{
 			animation.Play(successClip.name);
 		}
@@ -219,7 +219,7 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 	private void ClientFailed(HawkNetReader reader, HawkRPCInfo info)
 	{
 		// A late failure never overrides the success animation once powered.
-		if (!bPoweredOn && (bool)animation && (bool)failedClip)
+		if (!bPoweredOn && animation && failedClip)
 		{
 			animation.Play(failedClip.name);
 		}
@@ -243,7 +243,7 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 			actionEnterExitInteract.SetLocked(locked: false);
 			actionEnterExitInteract.RequestExit(playerControllerByNetworkID);
 			PlayerCharacter playerCharacter = playerControllerByNetworkID.GetPlayerCharacter();
-			if ((bool)playerCharacter)
+			if (playerCharacter)
 			{
 				StartCoroutine(KnockOutPlayerWithDelay());
 			}
@@ -256,15 +256,15 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 			{
 				// Knockout and push wait one physics step after the exit request.
 				yield return new WaitForFixedUpdate();
-				if ((bool)playerCharacter)
+				if (playerCharacter)
 				{
 					RagdollController ragdollController = playerCharacter.GetRagdollController();
-					if ((bool)ragdollController)
+					if (ragdollController)
 					{
 						ragdollController.Knockout();
 					}
 					PlayerCharacterMovement playerCharacterMovement = playerCharacter.GetPlayerCharacterMovement();
-					if ((bool)playerCharacterMovement && (bool)forceVector)
+					if (playerCharacterMovement && forceVector)
 					{
 						// A velocity change ignores mass: the default 10 adds 10 units per second
 						// along forceVector's forward.
@@ -352,7 +352,7 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 	/// </summary>
 	private bool IsAllowedToInteract(PlayerController controller)
 	{
-		if ((bool)animation && animation.isPlaying)
+		if (animation && animation.isPlaying)
 		{
 			return false;
 		}

@@ -13,12 +13,12 @@ internal class SpaceRescueDungeonRoomStart : MonoBehaviour
 
 	internal void ServerTeleportCharacter(PlayerController playerController)
 	{
-		if (spawnPoints != null && spawnPoints.Length != 0 && HawkNetworkManager.DefaultInstance.IsServer() && (bool)playerController)
+		if (spawnPoints != null && spawnPoints.Length != 0 && HawkNetworkManager.DefaultInstance.IsServer() && playerController)
 		{
 			// Wrapped before use, so with 3 points the fourth player gets point 0.
 			spawnIndex %= spawnPoints.Length;
 			BaseGamemode gamemode = UnitySingleton<GameInstance>.Instance.GetGamemode();
-			if ((bool)gamemode)
+			if (gamemode)
 			{
 				gamemode.RespawnPlayerCharacter(playerController, spawnPoints[spawnIndex]);
 			}

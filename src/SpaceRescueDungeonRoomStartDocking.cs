@@ -86,11 +86,11 @@ public class SpaceRescueDungeonRoomStartDocking : HawkNetworkSubBehaviour
 		// sound, spawn fires and wobblies, completion callback, then open the doors 1.5 s later.
 		IEnumerator StartDockingCutscene()
 		{
-			if ((bool)jobMission)
+			if (jobMission)
 			{
 				jobMission.IterateControllersOnJob(delegate(PlayerController x)
 				{
-					if ((bool)x)
+					if (x)
 					{
 						// One RPC is sent per controller, so an owner with several controllers
 						// gets several. The validity check in ClientTriggerDockingSound keeps one
@@ -100,13 +100,13 @@ public class SpaceRescueDungeonRoomStartDocking : HawkNetworkSubBehaviour
 				});
 			}
 			networkObject.SendRPC(RPC_CLIENT_DOCKING_STARTED, RPCRecievers.All);
-			if ((bool)dockingAnimation)
+			if (dockingAnimation)
 			{
 				yield return new WaitUntil(() => !dockingAnimation.isPlaying);
 			}
 			yield return new WaitForSeconds(0.2f);
 			networkObject.SendRPC(RPC_CLIENT_TRIGGER_ATTACHED, RPCRecievers.All);
-			if ((bool)generator)
+			if (generator)
 			{
 				generator.SpawnFires();
 				generator.SpawnWobblies();
@@ -118,7 +118,7 @@ public class SpaceRescueDungeonRoomStartDocking : HawkNetworkSubBehaviour
 				AutomaticDoor[] array = dockDoors;
 				foreach (AutomaticDoor automaticDoor in array)
 				{
-					if ((bool)automaticDoor)
+					if (automaticDoor)
 					{
 						automaticDoor.Set(b: true);
 					}
@@ -147,7 +147,7 @@ public class SpaceRescueDungeonRoomStartDocking : HawkNetworkSubBehaviour
 
 	public void ShakeCameras()
 	{
-		if ((bool)shakeRadius)
+		if (shakeRadius)
 		{
 			foreach (PlayerController playerController in shakeRadius.GetPlayerControllers())
 			{
@@ -178,7 +178,7 @@ public class SpaceRescueDungeonRoomStartDocking : HawkNetworkSubBehaviour
 	private void ClientTriggerAttached(HawkNetReader reader, HawkRPCInfo info)
 	{
 		// Skipped when no position transform is assigned.
-		if (!string.IsNullOrEmpty(doorAttachedSound) && (bool)doorAttachedSoundOverride)
+		if (!string.IsNullOrEmpty(doorAttachedSound) && doorAttachedSoundOverride)
 		{
 			RuntimeManager.PlayOneShot(doorAttachedSound, doorAttachedSoundOverride.transform.position);
 		}
@@ -186,7 +186,7 @@ public class SpaceRescueDungeonRoomStartDocking : HawkNetworkSubBehaviour
 
 	private void ClientDockingStarted(HawkNetReader reader, HawkRPCInfo info)
 	{
-		if ((bool)dockingAnimation && (bool)dockingClip)
+		if (dockingAnimation && dockingClip)
 		{
 			dockingAnimation.Play(dockingClip.name);
 		}

@@ -46,7 +46,7 @@ public class SpaceRescueDungeonRoomStartUndocking : HawkNetworkSubBehaviour
 	{
 		// Players without a character are not waited on.
 		yield return new WaitUntil(() => IsAllPlayersInShip(jobMission));
-		if ((bool)dockDoor)
+		if (dockDoor)
 		{
 			dockDoor.Set(b: false);
 		}
@@ -58,14 +58,14 @@ public class SpaceRescueDungeonRoomStartUndocking : HawkNetworkSubBehaviour
 
 	private bool IsAllPlayersInShip(SpaceRescueJobMission jobMission)
 	{
-		if ((bool)jobMission)
+		if (jobMission)
 		{
 			List<PlayerController> controllersOnJob = jobMission.GetControllersOnJob();
 			bool result = true;
 			// An empty job list counts as everyone aboard. A missing jobMission returns false.
 			foreach (PlayerController item in controllersOnJob)
 			{
-				if ((bool)item.GetPlayerCharacter() && !insideTrigger.ContainsPlayer(item.GetPlayerCharacter()))
+				if (item.GetPlayerCharacter() && !insideTrigger.ContainsPlayer(item.GetPlayerCharacter()))
 				{
 					result = false;
 					break;
@@ -78,7 +78,7 @@ public class SpaceRescueDungeonRoomStartUndocking : HawkNetworkSubBehaviour
 
 	internal bool IsPlayerInEscapeArea(PlayerController controller)
 	{
-		if ((bool)controller)
+		if (controller)
 		{
 			return controller.GetPlayerCharacter() && insideTrigger.ContainsPlayer(controller.GetPlayerCharacter());
 		}
@@ -93,7 +93,7 @@ public class SpaceRescueDungeonRoomStartUndocking : HawkNetworkSubBehaviour
 			GameObject[] array = showWhenDocking;
 			foreach (GameObject gameObject in array)
 			{
-				if ((bool)gameObject)
+				if (gameObject)
 				{
 					gameObject.SetActive(active);
 				}

@@ -24,7 +24,7 @@ public class SpaceRescueDungeonRoomUndockButton : HawkNetworkBehaviour
 
 	internal void ServerActivateUndockButton()
 	{
-		if (!(networkObject == null) && networkObject.IsServer() && (bool)undockButton)
+		if (!(networkObject == null) && networkObject.IsServer() && undockButton)
 		{
 			undockButton.SetOn(on: true);
 		}

@@ -45,10 +45,10 @@ internal class SpaceRobotFactory_EndDoorCardReader : HawkNetworkSubBehaviour
 			DynamicObject componentInParent = collider.GetComponentInParent<DynamicObject>();
 			// A card counts only if it is active and its raw asset id matches the GUID of the
 			// configured card prefab.
-			if ((bool)componentInParent && componentInParent.gameObject.activeInHierarchy && cardPrefab != null && cardPrefab.AssetGUID == componentInParent.GetAssetIdRaw())
+			if (componentInParent && componentInParent.gameObject.activeInHierarchy && cardPrefab != null && cardPrefab.AssetGUID == componentInParent.GetAssetIdRaw())
 			{
 				bActivated = true;
-				if ((bool)automaticDoor)
+				if (automaticDoor)
 				{
 					automaticDoor.Set(b: true);
 				}

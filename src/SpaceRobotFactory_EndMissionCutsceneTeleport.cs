@@ -41,17 +41,17 @@ public class SpaceRobotFactory_EndMissionCutsceneTeleport : HawkNetworkSubBehavi
 		}
 		PlayerController playerControllerByNetworkID = UnitySingleton<GameInstance>.Instance.GetPlayerControllerByNetworkID(reader.ReadUInt32());
 		// Requests for a player whose network object the sender does not own are ignored.
-		if ((bool)playerControllerByNetworkID && playerControllerByNetworkID.networkObject.GetOwner() == info.sender)
+		if (playerControllerByNetworkID && playerControllerByNetworkID.networkObject.GetOwner() == info.sender)
 		{
 			if (spawnPoints != null && spawnPoints.Length != 0)
 			{
 				// Spawn points are handed out round robin: with 3 points, accepted requests 0, 1,
 				// 2, 3 go to points 0, 1, 2, 0.
 				SpacePlayerCharacterSpawnPoint spacePlayerCharacterSpawnPoint = spawnPoints[lastTeleportIndex % spawnPoints.Length];
-				if ((bool)spacePlayerCharacterSpawnPoint)
+				if (spacePlayerCharacterSpawnPoint)
 				{
 					BaseGamemode gamemode = UnitySingleton<GameInstance>.Instance.GetGamemode();
-					if ((bool)gamemode)
+					if (gamemode)
 					{
 						gamemode.RespawnPlayerCharacter(playerControllerByNetworkID, spacePlayerCharacterSpawnPoint, bRequireNetworkContext: true);
 					}

@@ -21,7 +21,7 @@ public class SpaceRobotFactory_ItemTeleport : MonoBehaviour
 	private void OnTriggerEnter(Collider other)
 	{
 		DynamicObject componentInParent = other.GetComponentInParent<DynamicObject>();
-		if ((bool)componentInParent && componentInParent.gameObject.activeInHierarchy && (bool)teleportTo)
+		if (componentInParent && componentInParent.gameObject.activeInHierarchy && teleportTo)
 		{
 			// The touched object is removed here, and a new instance of the same prefab is spawned
 			// later at teleportTo.
@@ -40,7 +40,7 @@ public class SpaceRobotFactory_ItemTeleport : MonoBehaviour
 			yield break;
 		}
 		// Waits until a component with that GUID exists before spawning.
-		yield return new WaitUntil(() => (bool)UnitySingleton<GUIDComponentManager>.Instance.GetFirstGUIDComponent(guid));
+		yield return new WaitUntil(() => UnitySingleton<GUIDComponentManager>.Instance.GetFirstGUIDComponent(guid));
 		AssetReference assetReference = HawkNetworkManager.DefaultInstance.GetNetworkPrefab(prefabGUID) as AssetReference;
 		if (assetReference == null || !assetReference.RuntimeKeyIsValid())
 		{
@@ -49,7 +49,7 @@ public class SpaceRobotFactory_ItemTeleport : MonoBehaviour
 		NetworkPrefab.SpawnNetworkPrefab(assetReference, delegate(HawkNetworkBehaviour x)
 		{
 			DynamicObject dynamicObject = x as DynamicObject;
-			if ((bool)dynamicObject)
+			if (dynamicObject)
 			{
 				// relativeForce is given in teleportTo's local space and converted to world space
 				// before being applied.

@@ -118,7 +118,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 			yield return null;
 		}
 		yield return null;
-		if ((bool)inUseVehicle && inUseVehicle.gameObject.activeInHierarchy)
+		if (inUseVehicle && inUseVehicle.gameObject.activeInHierarchy)
 		{
 			waitingForVehicleToLeave = inUseVehicle;
 			inUseVehicle.SetLockMovement(this, bLockMovement: false);
@@ -133,7 +133,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 			GameObject[] array = showWhenInUse;
 			foreach (GameObject gameObject in array)
 			{
-				if ((bool)gameObject)
+				if (gameObject)
 				{
 					gameObject.SetActive(bInUse);
 				}
@@ -144,7 +144,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 			GameObject[] array = showWhenNotInUse;
 			foreach (GameObject gameObject2 in array)
 			{
-				if ((bool)gameObject2)
+				if (gameObject2)
 				{
 					gameObject2.SetActive(!bInUse);
 				}
@@ -162,7 +162,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 		activeVehicle = playerVehicle;
 		activeController = driverController;
 		PlayerVehicleDestructable component = activeVehicle.GetComponent<PlayerVehicleDestructable>();
-		if ((bool)component)
+		if (component)
 		{
 			component.ServerResetVehicle();
 		}
@@ -192,7 +192,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 
 	private void OnServerShopPlayerDestroyed(PlayerController arg1, PlayerCharacter arg2)
 	{
-		if ((bool)activeVehicle)
+		if (activeVehicle)
 		{
 			VanishComponent.VanishAndDestroy(activeVehicle.gameObject);
 		}
@@ -204,10 +204,10 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 		vehicle = null;
 		for (int i = 0; i < vehicles.Count; i++)
 		{
-			if (vehicles[i].IsDriverTheOwner() && vehicles[i] is PlayerSpaceShip && (bool)vehicles[i].GetComponentInParent<PlayerVehicleCustomizeBase>())
+			if (vehicles[i].IsDriverTheOwner() && vehicles[i] is PlayerSpaceShip && vehicles[i].GetComponentInParent<PlayerVehicleCustomizeBase>())
 			{
 				PlayerSpaceShipMovement component = vehicles[i].GetComponent<PlayerSpaceShipMovement>();
-				if ((bool)component && component.HasLanded())
+				if (component && component.HasLanded())
 				{
 					vehicle = vehicles[i];
 					return true;
@@ -219,7 +219,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 
 	public void RequestCancel(PlayerController playerController)
 	{
-		if ((bool)playerController && playerController.IsLocal() && networkObject != null && (bool)playerController && playerController.IsLocal())
+		if (playerController && playerController.IsLocal() && networkObject != null && playerController && playerController.IsLocal())
 		{
 			networkObject.SendRPC(RPC_SERVER_REQUEST_CANCEL, RPCRecievers.SERVER_HOST, playerController.networkObject.GetNetworkID());
 		}
@@ -227,7 +227,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 
 	public void RequestBuy(PlayerController playerController, VehicleCustomizeDataBase vehicleCustomizeData)
 	{
-		if ((bool)playerController && playerController.IsLocal() && networkObject != null && (bool)playerController && playerController.IsLocal())
+		if (playerController && playerController.IsLocal() && networkObject != null && playerController && playerController.IsLocal())
 		{
 			networkObject.SendRPC(RPC_SERVER_REQUEST_APPLY, RPCRecievers.SERVER_HOST, playerController.networkObject.GetNetworkID(), vehicleCustomizeData.SerializeNonAlloc());
 		}
@@ -236,7 +236,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 	private void OnNotficationVehicleEntered(PlayerVehicle playerVehicle)
 	{
 		PlayerController driverPlayerController = playerVehicle.GetDriverPlayerController();
-		if ((bool)driverPlayerController && driverPlayerController.IsLocal())
+		if (driverPlayerController && driverPlayerController.IsLocal())
 		{
 			playerVehicle.onPlayerDriverChanged += OnNotficationVehicleDriverChanged;
 		}
@@ -250,14 +250,14 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 			return;
 		}
 		PlayerController driverPlayerController = playerVehicle.GetDriverPlayerController();
-		if ((bool)driverPlayerController && driverPlayerController.IsLocal())
+		if (driverPlayerController && driverPlayerController.IsLocal())
 		{
 			if (playerVehicle is PlayerSpaceShip)
 			{
 				if (!playerVehicle.IsPersonalVehicle(driverPlayerController))
 				{
 					PlayerControllerInteractor playerControllerInteractor = driverPlayerController.GetPlayerControllerInteractor();
-					if ((bool)playerControllerInteractor)
+					if (playerControllerInteractor)
 					{
 						playerControllerInteractor.ShowInteractNotification(this, null, nonPersonalVehicleText.GetLocalizedString(), false);
 					}
@@ -265,7 +265,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 				else if (!playerVehicle.GetComponent<PlayerVehicleCustomizeBase>())
 				{
 					PlayerControllerInteractor playerControllerInteractor2 = driverPlayerController.GetPlayerControllerInteractor();
-					if ((bool)playerControllerInteractor2)
+					if (playerControllerInteractor2)
 					{
 						playerControllerInteractor2.ShowInteractNotification(this, null, nonCustomizableVehicleText.GetLocalizedString(), false);
 					}
@@ -274,7 +274,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 			else
 			{
 				PlayerControllerInteractor playerControllerInteractor3 = driverPlayerController.GetPlayerControllerInteractor();
-				if ((bool)playerControllerInteractor3)
+				if (playerControllerInteractor3)
 				{
 					playerControllerInteractor3.ShowInteractNotification(this, null, nonSpaceShipVehicleText.GetLocalizedString(), false);
 				}
@@ -284,15 +284,15 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 
 	private void OnNotficationVehicleDriverChanged(ActionEnterExitInteract actionInteract, PlayerController previousDriver, PlayerController currentDriver)
 	{
-		if ((bool)previousDriver && previousDriver.IsLocal())
+		if (previousDriver && previousDriver.IsLocal())
 		{
 			PlayerControllerInteractor playerControllerInteractor = previousDriver.GetPlayerControllerInteractor();
-			if ((bool)playerControllerInteractor)
+			if (playerControllerInteractor)
 			{
 				playerControllerInteractor.HideInteractNotification(this);
 			}
 		}
-		if ((bool)currentDriver && currentDriver.IsLocal())
+		if (currentDriver && currentDriver.IsLocal())
 		{
 			UpdateNotification(actionInteract.GetComponentInParent<PlayerVehicle>());
 		}
@@ -302,10 +302,10 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 	{
 		playerVehicle.onPlayerDriverChanged -= OnNotficationVehicleDriverChanged;
 		PlayerController driverPlayerController = playerVehicle.GetDriverPlayerController();
-		if ((bool)driverPlayerController && driverPlayerController.IsLocal())
+		if (driverPlayerController && driverPlayerController.IsLocal())
 		{
 			PlayerControllerInteractor playerControllerInteractor = driverPlayerController.GetPlayerControllerInteractor();
-			if ((bool)playerControllerInteractor)
+			if (playerControllerInteractor)
 			{
 				playerControllerInteractor.HideInteractNotification(this);
 			}
@@ -336,7 +336,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 			return;
 		}
 		PlayerVehicleCustomizeBase vehicleCustomize = activeVehicle.GetVehicleCustomize();
-		if ((bool)vehicleCustomize)
+		if (vehicleCustomize)
 		{
 			VehicleCustomizeDataBase vehicleCustomizeDataBase = vehicleCustomize.ExportVehicleCustomizeData();
 			if (vehicleCustomizeDataBase != null)
@@ -351,7 +351,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 	private void ServerRequestCancel(HawkNetReader reader, HawkRPCInfo info)
 	{
 		PlayerController playerControllerByNetworkID = GameInstance.Instance.GetPlayerControllerByNetworkID(reader.ReadUInt32());
-		if ((bool)playerControllerByNetworkID && (object)playerControllerByNetworkID.networkObject.GetOwner() == (object)info.sender && (bool)activeVehicle && activeVehicle.GetDriverPlayerController() == playerControllerByNetworkID)
+		if (playerControllerByNetworkID && (object)playerControllerByNetworkID.networkObject.GetOwner() == (object)info.sender && activeVehicle && activeVehicle.GetDriverPlayerController() == playerControllerByNetworkID)
 		{
 			ServerExitShop();
 		}
@@ -365,7 +365,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 		}
 		PlayerVehicle playerVehicle = HawkNetworkManager.DefaultInstance.FindNetworkBehaviour<PlayerVehicle>(reader.ReadUInt32());
 		PlayerController driverController = HawkNetworkManager.DefaultInstance.FindNetworkBehaviour<PlayerController>(reader.ReadUInt32());
-		if (!playerVehicle || !driverController || !driverController.IsLocal() || bSpawningDisplay || (bool)activeDisplay)
+		if (!playerVehicle || !driverController || !driverController.IsLocal() || bSpawningDisplay || activeDisplay)
 		{
 			return;
 		}
@@ -376,7 +376,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 			if (x.Status == AsyncOperationStatus.Succeeded)
 			{
 				VehicleCustomizeShopDisplay component = x.Result.GetComponent<VehicleCustomizeShopDisplay>();
-				if ((bool)component)
+				if (component)
 				{
 					activeDisplay = component;
 					activeDisplay.SetOverridePrefabUI(overrideUIPrefab);
@@ -398,7 +398,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 		}
 		PlayerVehicle playerVehicle = HawkNetworkManager.DefaultInstance.FindNetworkBehaviour<PlayerVehicle>(reader.ReadUInt32());
 		PlayerController playerController = HawkNetworkManager.DefaultInstance.FindNetworkBehaviour<PlayerController>(reader.ReadUInt32());
-		if ((bool)playerVehicle && (bool)playerController && playerController.IsLocal() && (bool)activeDisplay)
+		if (playerVehicle && playerController && playerController.IsLocal() && activeDisplay)
 		{
 			activeDisplay.StopCustomize(this, playerController, playerVehicle);
 			activeDisplay.gameObject.DestroyRelease();

@@ -35,17 +35,17 @@ internal class SpaceSpecialPlanetRenderer : MonoBehaviour
 	{
 		visibleTrigger.onCameraEntered += OnCameraEntered;
 		visibleTrigger.onCameraExited += OnCameraExited;
-		if ((bool)UnitySingleton<GUIDComponentManager>.Instance)
+		if (UnitySingleton<GUIDComponentManager>.Instance)
 		{
 			// Planets already registered are picked up here. The assigned callbacks below only
 			// cover ones registered later.
 			GUIDComponent firstGUIDComponent = UnitySingleton<GUIDComponentManager>.GetRawInstance().GetFirstGUIDComponent(guidNormalPlanet);
-			if ((bool)firstGUIDComponent)
+			if (firstGUIDComponent)
 			{
 				OnNormalPlanetAssigned(firstGUIDComponent);
 			}
 			firstGUIDComponent = UnitySingleton<GUIDComponentManager>.GetRawInstance().GetFirstGUIDComponent(guidShowPlanet);
-			if ((bool)firstGUIDComponent)
+			if (firstGUIDComponent)
 			{
 				OnShowPlanetAssigned(firstGUIDComponent);
 			}
@@ -106,26 +106,26 @@ internal class SpaceSpecialPlanetRenderer : MonoBehaviour
 		{
 			// Cameras without a player controller are skipped. Show and Hide also ignore non-local
 			// controllers.
-			if ((bool)camera.GetPlayerController())
+			if (camera.GetPlayerController())
 			{
 				if (visibleTrigger.ContainsCamera(camera))
 				{
-					if ((bool)normalPlanetVis)
+					if (normalPlanetVis)
 					{
 						normalPlanetVis.Hide(camera.GetPlayerController());
 					}
-					if ((bool)showPlanetVis)
+					if (showPlanetVis)
 					{
 						showPlanetVis.Show(camera.GetPlayerController());
 					}
 				}
 				else
 				{
-					if ((bool)normalPlanetVis)
+					if (normalPlanetVis)
 					{
 						normalPlanetVis.Show(camera.GetPlayerController());
 					}
-					if ((bool)showPlanetVis)
+					if (showPlanetVis)
 					{
 						showPlanetVis.Hide(camera.GetPlayerController());
 					}

@@ -13,12 +13,12 @@ internal class SpaceSpecialPlanetVisibility : MonoBehaviour
 	{
 		if (bShowByDefault)
 		{
-			if ((bool)planetRenderer)
+			if (planetRenderer)
 			{
 				planetRenderer.ShowAll();
 			}
 		}
-		else if ((bool)planetRenderer)
+		else if (planetRenderer)
 		{
 			planetRenderer.HideAll();
 		}
@@ -33,11 +33,11 @@ internal class SpaceSpecialPlanetVisibility : MonoBehaviour
 	public void Show(PlayerController playerController)
 	{
 		// Only local players are handled. Null and remote controllers are ignored.
-		if (!(bool)playerController || !playerController.IsLocal())
+		if (!playerController || !playerController.IsLocal())
 		{
 			return;
 		}
-		if ((bool)planetRenderer)
+		if (planetRenderer)
 		{
 			planetRenderer.Show(playerController);
 		}
@@ -45,11 +45,11 @@ internal class SpaceSpecialPlanetVisibility : MonoBehaviour
 
 	public void Hide(PlayerController playerController)
 	{
-		if (!(bool)playerController || !playerController.IsLocal())
+		if (!playerController || !playerController.IsLocal())
 		{
 			return;
 		}
-		if ((bool)planetRenderer)
+		if (planetRenderer)
 		{
 			planetRenderer.Hide(playerController);
 		}
@@ -59,7 +59,7 @@ internal class SpaceSpecialPlanetVisibility : MonoBehaviour
 	{
 		GameInstance.onAssignedPlayerController += OnAssignedPlayerController;
 		GameInstance.onUnassignedPlayerController += OnUnassignedPlayerController;
-		if ((bool)UnitySingleton<GameInstance>.Instance)
+		if (UnitySingleton<GameInstance>.Instance)
 		{
 			// Controllers assigned before this enable get the default applied now.
 			UnitySingleton<GameInstance>.GetRawInstance().IteratePlayerControllers(OnAssignedPlayerController);
@@ -70,7 +70,7 @@ internal class SpaceSpecialPlanetVisibility : MonoBehaviour
 	{
 		GameInstance.onAssignedPlayerController -= OnAssignedPlayerController;
 		GameInstance.onUnassignedPlayerController -= OnUnassignedPlayerController;
-		if ((bool)UnitySingleton<GameInstance>.GetRawInstance())
+		if (UnitySingleton<GameInstance>.GetRawInstance())
 		{
 			// On disable, every existing controller goes through the unassign path.
 			UnitySingleton<GameInstance>.GetRawInstance().IteratePlayerControllers(OnUnassignedPlayerController);
@@ -79,7 +79,7 @@ internal class SpaceSpecialPlanetVisibility : MonoBehaviour
 
 	private void OnAssignedPlayerController(PlayerController playerController)
 	{
-		if (playerController.IsLocal() && bShowByDefault && (bool)planetRenderer)
+		if (playerController.IsLocal() && bShowByDefault && planetRenderer)
 		{
 			planetRenderer.Show(playerController);
 		}
@@ -94,12 +94,12 @@ internal class SpaceSpecialPlanetVisibility : MonoBehaviour
 		// On unassignment the renderer returns to the default state, undoing any per-player swap.
 		if (!bShowByDefault)
 		{
-			if ((bool)planetRenderer)
+			if (planetRenderer)
 			{
 				planetRenderer.Hide(playerController);
 			}
 		}
-		else if ((bool)planetRenderer)
+		else if (planetRenderer)
 		{
 			planetRenderer.Show(playerController);
 		}

@@ -77,19 +77,19 @@ public class SpaceToyMallet : HawkNetworkSubBehaviour
 				rigidbodies = new List<Rigidbody>();
 			}
 			RagdollController componentInParent = collider.GetComponentInParent<RagdollController>();
-			if ((bool)componentInParent)
+			if (componentInParent)
 			{
 				componentInParent.Knockout();
 				// Every body part of the ragdoll is collected, not only the part that was hit.
 				componentInParent.GetComponentsInChildren(rigidbodies);
 			}
-			else if ((bool)collider.attachedRigidbody)
+			else if (collider.attachedRigidbody)
 			{
 				// GetComponentInParent includes the object itself, so this collects
 				// attachedRigidbody and any rigidbodies below it.
 				collider.attachedRigidbody.GetComponentInParent<Rigidbody>().GetComponentsInChildren(rigidbodies);
 			}
-			if ((bool)forceVector)
+			if (forceVector)
 			{
 				Vector3 velocity = forceVector.transform.forward * force;
 				foreach (Rigidbody rigidbody in rigidbodies)
@@ -100,10 +100,10 @@ public class SpaceToyMallet : HawkNetworkSubBehaviour
 				}
 			}
 			// The effect plays only if something was collected or a customized character was hit.
-			if (rigidbodies.Count > 0 || (bool)collider.GetComponentInParent<CharacterCustomize>())
+			if (rigidbodies.Count > 0 || collider.GetComponentInParent<CharacterCustomize>())
 			{
 				WorldDynamicObject worldDynamicObject = collider.GetComponentInParent<WorldDynamicObject>();
-				if ((bool)worldDynamicObject)
+				if (worldDynamicObject)
 				{
 					worldDynamicObject.ForceReplacement();
 				}
@@ -121,7 +121,7 @@ public class SpaceToyMallet : HawkNetworkSubBehaviour
 	private IEnumerator PlaySmashFX()
 	{
 		BaseParticle fx = UnitySingleton<ParticleManager>.Instance.Pop(smashFXPrefab);
-		if ((bool)smashFXTransform)
+		if (smashFXTransform)
 		{
 			// Attached at zero offset to smashFXTransform; otherwise the effect keeps the
 			// transform Pop returned.
@@ -133,11 +133,11 @@ public class SpaceToyMallet : HawkNetworkSubBehaviour
 		// Waits one frame before polling IsPlaying. The effect goes back to the pool only if it
 		// still exists.
 		yield return null;
-		while ((bool)fx && fx.IsPlaying())
+		while (fx && fx.IsPlaying())
 		{
 			yield return null;
 		}
-		if ((bool)fx)
+		if (fx)
 		{
 			UnitySingleton<ParticleManager>.Instance.Push(smashFXPrefab, fx);
 		}
@@ -154,7 +154,7 @@ public class SpaceToyMallet : HawkNetworkSubBehaviour
 		// again.
 		yield return new WaitForFixedUpdate();
 		Rigidbody component = GetComponent<Rigidbody>();
-		if ((bool)snapTransform && (bool)handJoint && (bool)component)
+		if (snapTransform && handJoint && component)
 		{
 			Vector3 position = handJoint.GetAnchorTransform().position;
 			// The left hand tilts the mallet -30 degrees around the anchor's forward axis, the

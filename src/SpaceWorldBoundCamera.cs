@@ -25,15 +25,15 @@ public class SpaceWorldBoundCamera : HawkNetworkBehaviour
 	private void ClientSetTarget(HawkNetReader reader, HawkRPCInfo info)
 	{
 		PlayerController playerControllerByNetworkID = UnitySingleton<GameInstance>.Instance.GetPlayerControllerByNetworkID(reader.ReadUInt32());
-		if ((bool)playerControllerByNetworkID)
+		if (playerControllerByNetworkID)
 		{
 			HawkNetworkBehaviour hawkNetworkBehaviour = HawkNetworkManager.DefaultInstance.FindNetworkBehaviour(reader.ReadUInt32());
-			if ((bool)hawkNetworkBehaviour)
+			if (hawkNetworkBehaviour)
 			{
 				CameraFocusLookAtTarget component = GetComponent<CameraFocusLookAtTarget>();
 				// Ignored while that player is in free cam. Otherwise the focus also goes to group
 				// members.
-				if ((bool)component && !playerControllerByNetworkID.IsInFreeCam())
+				if (component && !playerControllerByNetworkID.IsInFreeCam())
 				{
 					component.SetTarget(hawkNetworkBehaviour.transform);
 					playerControllerByNetworkID.SetOwnerCameraFocus(component, bSetGroupMemberFocus: true);

@@ -35,7 +35,7 @@ internal class UIAsteroidMining_JobComponent : UIElement
 			// This handler is the only place a display is added to the free pool.
 			oreDisplay.onForceHide += delegate
 			{
-				if ((bool)localDisplay && !avaliableDisplays.Contains(localDisplay))
+				if (localDisplay && !avaliableDisplays.Contains(localDisplay))
 				{
 					avaliableDisplays.Enqueue(localDisplay);
 				}
@@ -81,7 +81,7 @@ internal class UIAsteroidMining_JobComponent : UIElement
 		UIAsteroidMining_OreDisplay oreDisplay = avaliableDisplays.Dequeue();
 		// A destroyed display is dropped from the pool, and its data stays pending for the next
 		// card.
-		if ((bool)oreDisplay)
+		if (oreDisplay)
 		{
 			AsteroidJobDataSuccessOre successData = pendingData.Dequeue();
 			((Component)oreDisplay).transform.SetAsLastSibling();
@@ -106,7 +106,7 @@ internal class UIAsteroidMining_JobComponent : UIElement
 		{
 			foreach (UIAsteroidMining_OreDisplay oreDisplay in allDisplays)
 			{
-				if ((bool)oreDisplay)
+				if (oreDisplay)
 				{
 					oreDisplay.ForceHide();
 				}

@@ -21,7 +21,7 @@ public class UIAsteroidMining_MonsterSpit : UIPlayerBasedCanvas
 	public override void AssignPlayerController(PlayerController playerController)
 	{
 		base.AssignPlayerController(playerController);
-		if ((bool)playerController)
+		if (playerController)
 		{
 			playerController.onPlayerSpawned += new Action<PlayerController, PlayerCharacter>(OnPlayerSpawned);
 		}
@@ -45,7 +45,7 @@ public class UIAsteroidMining_MonsterSpit : UIPlayerBasedCanvas
 				{
 					int index = UnityEngine.Random.Range(0, prefabs.Length);
 					GameObject prefab = prefabs[index];
-					if ((bool)prefab)
+					if (prefab)
 					{
 						// Parented to the spawn point with zero local offset and a random spin
 						// about z.
@@ -74,7 +74,7 @@ public class UIAsteroidMining_MonsterSpit : UIPlayerBasedCanvas
 	/// </summary>
 	private void OnDestroy()
 	{
-		if ((bool)playerController)
+		if (playerController)
 		{
 			playerController.onPlayerSpawned -= new Action<PlayerController, PlayerCharacter>(OnPlayerSpawned);
 		}

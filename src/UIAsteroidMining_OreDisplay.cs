@@ -48,7 +48,7 @@ public class UIAsteroidMining_OreDisplay : UIElement
 	protected override void OnDisable()
 	{
 		base.OnDisable();
-		if ((bool)animator)
+		if (animator)
 		{
 			animator.keepAnimatorStateOnDisable = true;
 			animator.SetTrigger("tIn");
@@ -59,7 +59,7 @@ public class UIAsteroidMining_OreDisplay : UIElement
 	{
 		this.successData = successData;
 		// The money text is hidden when the value is zero or negative.
-		if ((bool)valueText)
+		if (valueText)
 		{
 			((Component)valueText).gameObject.SetActive(successData.money > 0);
 			((TMP_Text)valueText).text = successData.money.ToString();
@@ -80,7 +80,7 @@ public class UIAsteroidMining_OreDisplay : UIElement
 					return result == successData.oreDynamicObjectPrefabGuid;
 				}) >= 0;
 			});
-			if ((bool)gemImage)
+			if (gemImage)
 			{
 				gemImage.sprite = oreSprite.sprite;
 			}
@@ -97,7 +97,7 @@ public class UIAsteroidMining_OreDisplay : UIElement
 	{
 		base.Show();
 		bIsHiding = false;
-		if ((bool)animator)
+		if (animator)
 		{
 			animator.keepAnimatorStateOnDisable = true;
 			animator.SetTrigger("tIn");
@@ -112,7 +112,7 @@ public class UIAsteroidMining_OreDisplay : UIElement
 			return;
 		}
 		bIsHiding = true;
-		if ((bool)animator)
+		if (animator)
 		{
 			animator.SetTrigger("tOut");
 		}

@@ -51,7 +51,7 @@ public class UIGForceArcadeGame : UIPlayerBasedCanvas
 	protected override void Awake()
 	{
 		base.Awake();
-		if ((bool)hitImage)
+		if (hitImage)
 		{
 			defaultHitSizeDelta = hitImage.rectTransform.sizeDelta;
 		}
@@ -127,11 +127,11 @@ public class UIGForceArcadeGame : UIPlayerBasedCanvas
 		{
 			gameValue = 1f;
 		}
-		if ((bool)glyphImage)
+		if (glyphImage)
 		{
 			glyphImage.enabled = false;
 		}
-		if ((bool)hitImage)
+		if (hitImage)
 		{
 			hitImage.rectTransform.sizeDelta = new Vector2(defaultHitSizeDelta.x * gameValue, defaultHitSizeDelta.y);
 		}
@@ -149,7 +149,7 @@ public class UIGForceArcadeGame : UIPlayerBasedCanvas
 		}
 		gameValue -= Time.fixedDeltaTime * speedValue;
 		gameValue = Mathf.Clamp(gameValue, 0f, 1f);
-		if ((bool)hitImage)
+		if (hitImage)
 		{
 			hitImage.rectTransform.sizeDelta = new Vector2(defaultHitSizeDelta.x * gameValue, defaultHitSizeDelta.y);
 		}
@@ -175,7 +175,7 @@ public class UIGForceArcadeGame : UIPlayerBasedCanvas
 		if (num != currentScore)
 		{
 			currentScore = num;
-			if ((bool)scoreText)
+			if (scoreText)
 			{
 				scoreText.text = currentScore.ToString();
 			}
@@ -190,14 +190,14 @@ public class UIGForceArcadeGame : UIPlayerBasedCanvas
 		{
 			// Keyboard and mouse use a different action from gamepads.
 			string actionName = ((GetActiveControllerType() == ControllerType.Keyboard || GetActiveControllerType() == ControllerType.Mouse) ? "Quicktime_Event_04" : "Quicktime_Event_01");
-			if ((bool)glyphImage)
+			if (glyphImage)
 			{
 				glyphImage.enabled = true;
 				glyphImage.sprite = InputGlyphs.GetGlyph(rewiredPlayer, actionName);
 			}
 			if (rewiredPlayer.GetButtonDown(actionName))
 			{
-				if ((bool)glypthPressedAnimation && (bool)glypthPressedClip)
+				if (glypthPressedAnimation && glypthPressedClip)
 				{
 					glypthPressedAnimation.Stop();
 					glypthPressedAnimation.Play(glypthPressedClip.name);
@@ -205,7 +205,7 @@ public class UIGForceArcadeGame : UIPlayerBasedCanvas
 				bPlayerHit = true;
 			}
 		}
-		else if ((bool)glyphImage)
+		else if (glyphImage)
 		{
 			glyphImage.enabled = false;
 		}

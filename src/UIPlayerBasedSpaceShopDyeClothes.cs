@@ -100,31 +100,31 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 	protected override void Awake()
 	{
 		base.Awake();
-		if ((bool)cancelButton)
+		if (cancelButton)
 		{
 			cancelButton.onClick.AddListener(OnCancelButtonClicked);
 		}
-		if ((bool)buyButton)
+		if (buyButton)
 		{
 			buyButton.onClick.AddListener(OnBuyButtonClicked);
 		}
-		if ((bool)helmetButton)
+		if (helmetButton)
 		{
 			helmetButton.onClick.AddListener(OnHelmetButtonClicked);
 		}
-		if ((bool)hatButton)
+		if (hatButton)
 		{
 			hatButton.onClick.AddListener(OnHatButtonClicked);
 		}
-		if ((bool)topButton)
+		if (topButton)
 		{
 			topButton.onClick.AddListener(OnTopButtonClicked);
 		}
-		if ((bool)bottomButton)
+		if (bottomButton)
 		{
 			bottomButton.onClick.AddListener(OnBottomButtonClicked);
 		}
-		if ((bool)defaultButton)
+		if (defaultButton)
 		{
 			defaultButton.onClick.AddListener(OnDefaultButtonClicked);
 		}
@@ -137,7 +137,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 		for (int i = 0; i < tabs.Count; i++)
 		{
 			Button button = tabs[i];
-			if ((bool)button)
+			if (button)
 			{
 				// Each tab button gets both its piece handler and this highlight handler.
 				button.onClick.AddListener(delegate
@@ -146,32 +146,32 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 				});
 			}
 		}
-		if ((bool)lbButton)
+		if (lbButton)
 		{
 			lbButton.onClick.AddListener(OnLBButtonClicked);
 		}
-		if ((bool)rbButton)
+		if (rbButton)
 		{
 			rbButton.onClick.AddListener(OnRBButtonClicked);
 		}
-		if ((bool)hueSliderBackground)
+		if (hueSliderBackground)
 		{
 			hueSliderBackground.texture = CreateHueTexture();
 		}
-		if ((bool)valueSliderBackground)
+		if (valueSliderBackground)
 		{
 			valueSliderBackground.texture = CreateValueTexture();
 		}
 		SetSaturationColour(GetHueColour());
-		if ((bool)hueSlider)
+		if (hueSlider)
 		{
 			hueSlider.onValueChanged.AddListener(OnHueSliderChanged);
 		}
-		if ((bool)saturationSlider)
+		if (saturationSlider)
 		{
 			saturationSlider.onValueChanged.AddListener(OnSaturationSliderChanged);
 		}
-		if ((bool)valueSlider)
+		if (valueSlider)
 		{
 			valueSlider.onValueChanged.AddListener(OnValueSliderChanged);
 		}
@@ -181,17 +181,17 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 	{
 		// These textures are created at runtime in this class, so they must be destroyed here or
 		// they stay in memory.
-		if ((bool)saturationTexture)
+		if (saturationTexture)
 		{
 			Object.Destroy(saturationTexture);
 			saturationTexture = null;
 		}
-		if ((bool)hueSliderBackground && (bool)hueSliderBackground.texture)
+		if (hueSliderBackground && hueSliderBackground.texture)
 		{
 			Object.Destroy(hueSliderBackground.texture);
 			hueSliderBackground.texture = null;
 		}
-		if ((bool)valueSliderBackground && (bool)valueSliderBackground.texture)
+		if (valueSliderBackground && valueSliderBackground.texture)
 		{
 			Object.Destroy(valueSliderBackground.texture);
 			valueSliderBackground.texture = null;
@@ -257,10 +257,10 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 	{
 		this.dyeShop = dyeShop;
 		this.characterUIRenderer = characterUIRenderer;
-		if ((bool)playerController)
+		if (playerController)
 		{
 			SpacePlayerController spacePlayerController = playerController as SpacePlayerController;
-			if ((bool)spacePlayerController)
+			if (spacePlayerController)
 			{
 				SaveSpacePlayer saveSpacePlayer = spacePlayerController.GetSaveSpacePlayer();
 				if (saveSpacePlayer != null)
@@ -271,14 +271,14 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 			}
 		}
 		Show();
-		if ((bool)playerRenderImage && (bool)characterUIRenderer)
+		if (playerRenderImage && characterUIRenderer)
 		{
 			playerRenderImage.texture = characterUIRenderer.GetRenderTexture();
 		}
-		if ((bool)dyeShop)
+		if (dyeShop)
 		{
 			bool bWearingOutfit = dyeShop.IsWearingOutfit();
-			if ((bool)buttonsParent)
+			if (buttonsParent)
 			{
 				buttonsParent.gameObject.SetActive(!bWearingOutfit);
 			}
@@ -301,7 +301,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 				}
 			}
 		}
-		if ((bool)costText)
+		if (costText)
 		{
 			int cost = dyeShop.GetCost();
 			if (cost > 0)
@@ -329,7 +329,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 		// These callbacks are removed in Hide. Show and Hide are expected to be called in pairs.
 		AddLBPressedCallback(OnLBPressed);
 		AddRBPressedCallback(OnRBPressed);
-		if ((bool)playerController)
+		if (playerController)
 		{
 			playerController.SetMinimapVisible(visible: false);
 		}
@@ -344,7 +344,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 		SetGameplayInputEnabled(enabled: true);
 		RemoveLBPressedCallback(OnLBPressed);
 		RemoveRBPressedCallback(OnRBPressed);
-		if ((bool)playerController)
+		if (playerController)
 		{
 			playerController.SetMinimapVisible(visible: true);
 		}
@@ -367,7 +367,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 			// With mouse input, rotate only while the left button is held over the preview image.
 			// Any raycast hit on that object counts.
 			bool flag = false;
-			if (Input.GetMouseButton(0) && (bool)playerRenderImage)
+			if (Input.GetMouseButton(0) && playerRenderImage)
 			{
 				eventDataCurrentPosition.position = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
 				results.Clear();
@@ -386,7 +386,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 			}
 			axis = player.GetAxisRelative("LookDeltaX", 50f) * 10f;
 		}
-		if ((bool)dyeShop)
+		if (dyeShop)
 		{
 			// Degrees per frame are axis times 5. For example, a mouse axis of 0.2 gives 0.2 × 10
 			// × 5 = 10 degrees about the vertical axis.
@@ -452,13 +452,13 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 		}
 		// Left pixel is saturation 0 (white), right is the pure hue at saturation 1.
 		Color[] colors = new Color[2] { Color.white, hueColor };
-		if ((bool)saturationTexture)
+		if (saturationTexture)
 		{
 			saturationTexture.SetPixels(colors);
 			saturationTexture.wrapMode = TextureWrapMode.Repeat;
 			saturationTexture.Apply();
 		}
-		if ((bool)saturationSliderBackground)
+		if (saturationSliderBackground)
 		{
 			saturationSliderBackground.texture = saturationTexture;
 		}
@@ -469,13 +469,13 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 		if (GetActiveControllerType() != ControllerType.Joystick)
 		{
 			// Both buttons must exist, or neither is changed.
-			if ((bool)lbButton && (bool)rbButton)
+			if (lbButton && rbButton)
 			{
 				lbButton.gameObject.SetActive(value: false);
 				rbButton.gameObject.SetActive(value: false);
 			}
 		}
-		else if ((bool)lbButton && (bool)rbButton)
+		else if (lbButton && rbButton)
 		{
 			lbButton.gameObject.SetActive(value: true);
 			rbButton.gameObject.SetActive(value: true);
@@ -494,12 +494,12 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 				return;
 			}
 			CharacterCustomize characterCustomize = characterUIRenderer.GetCharacterCustomize();
-			if ((bool)characterCustomize)
+			if (characterCustomize)
 			{
 				// bFirstSet stays true after the first call, so from then on the saved helmet is
 				// reloaded onto the preview on every helmet selection. On the very first call this
 				// happens only when switching into Head from another type.
-				if ((bFirstSet || (this.selectionType != ClothingSelectionType.Head && selectionType == ClothingSelectionType.Head)) && ((bool)playerController && playerController is SpacePlayerController spacePlayerController))
+				if ((bFirstSet || (this.selectionType != ClothingSelectionType.Head && selectionType == ClothingSelectionType.Head)) && (playerController && playerController is SpacePlayerController spacePlayerController))
 				{
 					SaveSpacePlayer saveSpacePlayer = spacePlayerController.GetSaveSpacePlayer();
 					if (saveSpacePlayer != null)
@@ -521,13 +521,13 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 				return;
 			}
 			CharacterCustomize characterCustomize2 = characterUIRenderer.GetCharacterCustomize();
-			if ((bool)characterCustomize2)
+			if (characterCustomize2)
 			{
 				// The hat tab passes SpaceHelmet with bSpaceHelmet false. The saved hat, tinted
 				// with currentHatColor, is put into the preview's SpaceHelmet slot.
 				if (selectionType == ClothingSelectionType.SpaceHelmet)
 				{
-					if ((bool)playerController)
+					if (playerController)
 					{
 						ClothingPieceData clothingHat = playerController.GetPlayerPersistentData().CurrentClothes.ClothingHat;
 						clothingHat.clothingPrimaryColor = currentHatColor;
@@ -538,7 +538,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 				else
 				{
 					ClothingPiece clothingPiece = characterCustomize2.GetClothingPiece(selectionType);
-					if ((bool)clothingPiece)
+					if (clothingPiece)
 					{
 						SetColour(clothingPiece.GetPrimaryColor());
 					}
@@ -555,7 +555,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 		{
 			return;
 		}
-		if ((bool)previousTabButton)
+		if (previousTabButton)
 		{
 			// Selection state is driven by hand, so the tab looks selected without moving
 			// EventSystem focus off the sliders.
@@ -568,7 +568,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 	private void OnRBButtonClicked()
 	{
 		UIButtonSound component = rbButton.GetComponent<UIButtonSound>();
-		if ((bool)component)
+		if (component)
 		{
 			component.PlaySubmit();
 		}
@@ -585,7 +585,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 			num = 0;
 		}
 		Button button = tabs[num];
-		if ((bool)button)
+		if (button)
 		{
 			// OnSubmit fires the tab's onClick, so both SetTab and the piece handler run.
 			button.OnSubmit(new BaseEventData(EventSystem.current));
@@ -595,7 +595,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 	private void OnLBButtonClicked()
 	{
 		UIButtonSound component = lbButton.GetComponent<UIButtonSound>();
-		if ((bool)component)
+		if (component)
 		{
 			component.PlaySubmit();
 		}
@@ -611,7 +611,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 			num = tabs.Count - 1;
 		}
 		Button button = tabs[num];
-		if ((bool)button)
+		if (button)
 		{
 			button.OnSubmit(new BaseEventData(EventSystem.current));
 		}
@@ -619,7 +619,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 
 	private void OnRBPressed()
 	{
-		if ((bool)rbButton)
+		if (rbButton)
 		{
 			// Shoulder presses go through the on-screen button, so sound and tab cycling match a
 			// click.
@@ -629,7 +629,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 
 	private void OnLBPressed()
 	{
-		if ((bool)lbButton)
+		if (lbButton)
 		{
 			lbButton.OnSubmit(new BaseEventData(EventSystem.current));
 		}
@@ -649,7 +649,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 		if (selectionType == ClothingSelectionType.Head)
 		{
 			ClothingPiece clothingPiece = characterCustomize.GetClothingPiece(ClothingSelectionType.SpaceHelmet);
-			if ((bool)clothingPiece)
+			if (clothingPiece)
 			{
 				clothingPiece.Default();
 				// Moving the sliders here normally re-enters OnColourChanged, and that is what
@@ -661,7 +661,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 		else
 		{
 			ClothingPiece clothingPiece2 = characterCustomize.GetClothingPiece(selectionType);
-			if ((bool)clothingPiece2)
+			if (clothingPiece2)
 			{
 				clothingPiece2.Default();
 				SetColour(clothingPiece2.GetPrimaryColor());
@@ -726,7 +726,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 		if (selectionType == ClothingSelectionType.Head)
 		{
 			ClothingPiece clothingPiece = characterCustomize.GetClothingPiece(ClothingSelectionType.SpaceHelmet);
-			if ((bool)clothingPiece)
+			if (clothingPiece)
 			{
 				// Head edits the SpaceHelmet piece. currentHelmetColor is what OnApplyDye saves.
 				currentHelmetColor = GetHSVColour();
@@ -735,7 +735,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 			return;
 		}
 		ClothingPiece clothingPiece2 = characterCustomize.GetClothingPiece(selectionType);
-		if ((bool)clothingPiece2)
+		if (clothingPiece2)
 		{
 			clothingPiece2.SetPrimaryColor(GetHSVColour());
 		}
@@ -749,7 +749,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 
 	private void OnBuyButtonClicked()
 	{
-		if ((bool)dyeShop)
+		if (dyeShop)
 		{
 			dyeShop.Buy(playerController);
 		}
@@ -757,7 +757,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 
 	private void OnCancelButtonClicked()
 	{
-		if ((bool)dyeShop)
+		if (dyeShop)
 		{
 			dyeShop.CancelDyeShop(playerController);
 		}
@@ -787,15 +787,15 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 		// Setting each slider raises its listener, and the hue change also refills the saturation
 		// texture.
 		Color.RGBToHSV(color, out var H, out var S, out var V);
-		if ((bool)hueSlider)
+		if (hueSlider)
 		{
 			hueSlider.value = H;
 		}
-		if ((bool)saturationSlider)
+		if (saturationSlider)
 		{
 			saturationSlider.value = S;
 		}
-		if ((bool)valueSlider)
+		if (valueSlider)
 		{
 			valueSlider.value = V;
 		}

@@ -13,7 +13,7 @@ public class UISpaceDiner : UIPlayerBasedCanvas
 	{
 		for (int i = 0; i < plates.Length; i++)
 		{
-			if ((bool)plates[i])
+			if (plates[i])
 			{
 				plates[i].SetCrossed(i < crossed);
 			}

@@ -252,16 +252,16 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 		if (controller.IsLocal())
 		{
 			PlayerControllerPet playerControllerPet = controller.GetPlayerControllerPet();
-			if ((bool)playerControllerPet)
+			if (playerControllerPet)
 			{
 				Pet activePet = playerControllerPet.GetActivePet();
-				if ((bool)activePet && (bool)activePet.GetPetMovement() && activePet.GetPetMovement().IsPetFollowing())
+				if (activePet && activePet.GetPetMovement() && activePet.GetPetMovement().IsPetFollowing())
 				{
 					playerControllerPet.ClientSetAllowedPet(this, isAllowed: false);
 				}
 			}
 			PlayerControllerInteractor playerControllerInteractor = controller.GetPlayerControllerInteractor();
-			if ((bool)playerControllerInteractor)
+			if (playerControllerInteractor)
 			{
 				playerControllerInteractor.SetInteratorInputEnabled(this, isEnabled: false);
 			}
@@ -297,12 +297,12 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 		}
 		PlayerControllerPet playerControllerPet = controller.GetPlayerControllerPet();
 		// Pets are allowed again only when none is active.
-		if ((bool)playerControllerPet && !playerControllerPet.GetActivePet())
+		if (playerControllerPet && !playerControllerPet.GetActivePet())
 		{
 			playerControllerPet.ClientSetAllowedPet(this, isAllowed: true);
 		}
 		PlayerControllerInteractor playerControllerInteractor = controller.GetPlayerControllerInteractor();
-		if ((bool)playerControllerInteractor)
+		if (playerControllerInteractor)
 		{
 			playerControllerInteractor.SetInteratorInputEnabled(this, isEnabled: true);
 		}
@@ -417,7 +417,7 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 	private void ClientSetScore(HawkNetReader reader, HawkRPCInfo info)
 	{
 		int num = reader.ReadInt32();
-		if ((bool)scoreText)
+		if (scoreText)
 		{
 			scoreText.text = num.ToString();
 		}
@@ -455,7 +455,7 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 		foreach (WormBoppersArcadeWorm wormBoppersArcadeWorm in array)
 		{
 			wormBoppersArcadeWorm.OwnerDown(bCallFailureEvent: false);
-			if ((bool)actionEnter.GetDriverController())
+			if (actionEnter.GetDriverController())
 			{
 				wormBoppersArcadeWorm.HideGlyth(actionEnter.GetDriverController());
 			}
@@ -463,7 +463,7 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 		yield return new WaitForSeconds(1f);
 		networkObject?.SendRPC(RPC_SERVER_PLAY_FAIL, RPCRecievers.Server);
 		yield return new WaitForSeconds(1f);
-		if ((bool)actionEnter.GetDriverController())
+		if (actionEnter.GetDriverController())
 		{
 			actionEnter.RequestExit(actionEnter.GetDriverController());
 		}
@@ -487,7 +487,7 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 			dt += Time.deltaTime * num;
 		}
 		// The worm may have been destroyed during the wait.
-		if ((bool)myWorm)
+		if (myWorm)
 		{
 			myWorm.OwnerDown();
 		}

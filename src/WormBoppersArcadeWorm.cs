@@ -116,11 +116,11 @@ internal class WormBoppersArcadeWorm : HawkNetworkSubBehaviour
 	/// </summary>
 	public void ShowGlyth(PlayerController playerController)
 	{
-		if (!inputManager && (bool)playerController)
+		if (!inputManager && playerController)
 		{
 			timeSinceShowGlyth = Time.time;
 			inputManager = playerController.GetPlayerControllerInputManager();
-			if ((bool)glythVisRenderer)
+			if (glythVisRenderer)
 			{
 				glythVisRenderer.Show(playerController);
 				if (glythVisRenderer.IsVisibleToAController())
@@ -128,7 +128,7 @@ internal class WormBoppersArcadeWorm : HawkNetworkSubBehaviour
 					glythVisRenderer.gameObject.SetActive(value: true);
 				}
 			}
-			if ((bool)glythRenderer)
+			if (glythRenderer)
 			{
 				glythRenderer.sprite = InputGlyphs.GetGlyph(inputManager.GetRewiredPlayer(), actionName);
 			}
@@ -138,10 +138,10 @@ internal class WormBoppersArcadeWorm : HawkNetworkSubBehaviour
 	public void HideGlyth(PlayerController playerController)
 	{
 		// Only the controller that is currently bound can unbind it.
-		if ((bool)playerController && !(inputManager != playerController.GetPlayerControllerInputManager()))
+		if (playerController && !(inputManager != playerController.GetPlayerControllerInputManager()))
 		{
 			inputManager = null;
-			if ((bool)glythVisRenderer)
+			if (glythVisRenderer)
 			{
 				glythVisRenderer.Hide(playerController);
 				if (!glythVisRenderer.IsVisibleToAController())
@@ -163,7 +163,7 @@ internal class WormBoppersArcadeWorm : HawkNetworkSubBehaviour
 		{
 			if (rewiredPlayer.GetButtonDown(actionName))
 			{
-				if ((bool)glythAnimation && !glythAnimation.isPlaying)
+				if (glythAnimation && !glythAnimation.isPlaying)
 				{
 					glythAnimation.Play(glythPressedClip.name, PlayMode.StopAll);
 				}
@@ -266,7 +266,7 @@ internal class WormBoppersArcadeWorm : HawkNetworkSubBehaviour
 
 	private void AnimationEvent_OnDown()
 	{
-		if ((bool)activeModel)
+		if (activeModel)
 		{
 			activeModel.gameObject.SetActive(value: false);
 		}
@@ -339,7 +339,7 @@ internal class WormBoppersArcadeWorm : HawkNetworkSubBehaviour
 	private void ClientSetModel_Internal(bool bIsWorm, byte index)
 	{
 		this.bIsWorm = bIsWorm;
-		if ((bool)activeModel)
+		if (activeModel)
 		{
 			activeModel.SetActive(value: false);
 		}
@@ -360,7 +360,7 @@ internal class WormBoppersArcadeWorm : HawkNetworkSubBehaviour
 
 	private void ClientWacked_Internal(bool bIsUp, bool bIsWorm)
 	{
-		if ((bool)animation)
+		if (animation)
 		{
 			if (!bIsUp)
 			{
@@ -381,7 +381,7 @@ internal class WormBoppersArcadeWorm : HawkNetworkSubBehaviour
 
 	private void ClientDown_Internal()
 	{
-		if ((bool)animation && (bool)downClip)
+		if (animation && downClip)
 		{
 			animation.Play(downClip.name);
 		}
@@ -389,7 +389,7 @@ internal class WormBoppersArcadeWorm : HawkNetworkSubBehaviour
 
 	private void ClientUp_Internal()
 	{
-		if ((bool)animation && (bool)upClip)
+		if (animation && upClip)
 		{
 			animation.Play(upClip.name);
 		}

@@ -46,8 +46,7 @@ internal class SpaceBreakableAsteroidBakedData
         {
             fences = new List<Fence>();
         }
-        SpaceBreakableAsteroid[] array = asteroids;
-        foreach (SpaceBreakableAsteroid spaceBreakableAsteroid in array)
+        foreach (SpaceBreakableAsteroid spaceBreakableAsteroid in asteroids)
         {
             if (spaceBreakableAsteroid)
             {
@@ -61,12 +60,11 @@ internal class SpaceBreakableAsteroidBakedData
                 spaceBreakableAsteroid.gameObject.SetActive(false);
             }
         }
-        Renderer[] array2 = renderers;
-        foreach (Renderer obj in array2)
+        foreach (Renderer renderer in renderers)
         {
-            if (obj)
+            if (renderer)
             {
-                obj.enabled = true;
+                renderer.enabled = true;
             }
         }
     }
@@ -79,16 +77,14 @@ internal class SpaceBreakableAsteroidBakedData
     {
         if (chunkLoadedRef == 0)
         {
-            Renderer[] array = renderers;
-            foreach (Renderer obj in array)
+            foreach (Renderer renderer in renderers)
             {
-                if (obj)
+                if (renderer)
                 {
-                    obj.enabled = false;
+                    renderer.enabled = false;
                 }
             }
-            SpaceBreakableAsteroid[] array2 = asteroids;
-            foreach (SpaceBreakableAsteroid spaceBreakableAsteroid in array2)
+            foreach (SpaceBreakableAsteroid spaceBreakableAsteroid in asteroids)
             {
                 if (spaceBreakableAsteroid)
                 {
@@ -106,16 +102,14 @@ internal class SpaceBreakableAsteroidBakedData
         chunkLoadedRef--;
         if (chunkLoadedRef == 0)
         {
-            Renderer[] array = renderers;
-            foreach (Renderer obj in array)
+            foreach (Renderer renderer in renderers)
             {
-                if (obj)
+                if (renderer)
                 {
-                    obj.enabled = true;
+                    renderer.enabled = true;
                 }
             }
-            SpaceBreakableAsteroid[] array2 = asteroids;
-            foreach (SpaceBreakableAsteroid spaceBreakableAsteroid in array2)
+            foreach (SpaceBreakableAsteroid spaceBreakableAsteroid in asteroids)
             {
                 if (spaceBreakableAsteroid)
                 {

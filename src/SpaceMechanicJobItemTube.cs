@@ -91,16 +91,15 @@ internal class SpaceMechanicJobItemTube : HawkNetworkBehaviour
 		{
 			return;
 		}
-		AssetReference[] array = junkPrefabs;
-		foreach (AssetReference assetReference in array)
+		foreach (AssetReference assetReference in junkPrefabs)
 		{
 			if (assetReference != null && assetReference.RuntimeKeyIsValid())
 			{
-				SpaceMechanicJobItemTubeSpawnable item = new SpaceMechanicJobItemTubeSpawnable
+				SpaceMechanicJobItemTubeSpawnable spawnable = new SpaceMechanicJobItemTubeSpawnable
 				{
 					prefab = assetReference
 				};
-				itemQueueJunk.Add(item);
+				itemQueueJunk.Add(spawnable);
 			}
 		}
 	}
@@ -182,8 +181,7 @@ internal class SpaceMechanicJobItemTube : HawkNetworkBehaviour
 		{
 			if (cacheCollider)
 			{
-				Collider[] array = ignoreColliders;
-				foreach (Collider collider in array)
+				foreach (Collider collider in ignoreColliders)
 				{
 					if (collider)
 					{
@@ -196,52 +194,52 @@ internal class SpaceMechanicJobItemTube : HawkNetworkBehaviour
 
 	private void MoveInstances()
 	{
-		Quaternion quaternion = Quaternion.AngleAxis(5f, Vector3.up);
-		quaternion *= Quaternion.AngleAxis(4f, Vector3.right);
-		quaternion *= Quaternion.AngleAxis(3f, Vector3.forward);
+		Quaternion spin = Quaternion.AngleAxis(5f, Vector3.up);
+		spin *= Quaternion.AngleAxis(4f, Vector3.right);
+		spin *= Quaternion.AngleAxis(3f, Vector3.forward);
 		// Iterates backwards so RemoveAt does not skip entries.
-		for (int num = instances.Count - 1; num >= 0; num--)
+		for (int i = instances.Count - 1; i >= 0; i--)
 		{
-			SpaceMechanicJobItemTubeSpawned value = instances[num];
+			SpaceMechanicJobItemTubeSpawned value = instances[i];
 			// The holder was destroyed elsewhere, so the entry is dropped.
 			if (!value.rigidbodyKin)
 			{
-				instances.RemoveAt(num);
+				instances.RemoveAt(i);
 				continue;
 			}
 			// A grabbed item leaves the tube. Its holder is removed, collisions are restored, and
 			// the grab time starts the 20 s respawn cooldown.
 			if (value.instance.HasGrabbers())
 			{
-				spawnedInstances.Add(instances[num].instance);
-				instances[num].DestroyPhysicsHolder();
-				instances[num].prefab.timeSinceGrabbed = Time.time;
-				SetIgnoreColliders(instances[num].instance, bIgnore: false);
-				instances.RemoveAt(num);
+				spawnedInstances.Add(instances[i].instance);
+				instances[i].DestroyPhysicsHolder();
+				instances[i].prefab.timeSinceGrabbed = Time.time;
+				SetIgnoreColliders(instances[i].instance, bIgnore: false);
+				instances.RemoveAt(i);
 				continue;
 			}
-			int num2 = value.nextNodeIndex;
+			int nodeIndex = value.nextNodeIndex;
 			// Past the last node, the item is removed and destroyed.
-			if (nodes.Length <= num2)
+			if (nodes.Length <= nodeIndex)
 			{
-				instances.RemoveAt(num);
+				instances.RemoveAt(i);
 				value.Destroy();
 				continue;
 			}
-			Vector3 vector = value.rigidbodyKin.position;
-			Vector3 vector2 = nodes[num2].position - vector;
+			Vector3 position = value.rigidbodyKin.position;
+			Vector3 toNode = nodes[nodeIndex].position - position;
 			// Moves a fixed distance per physics step, not scaled by time. At 50 steps per second
 			// and speed 0.2, that is 10 units per second.
-			vector += vector2.normalized * speed;
-			value.rigidbodyKin.MovePosition(vector);
-			value.rigidbodyKin.MoveRotation(value.rigidbodyKin.rotation * quaternion);
+			position += toNode.normalized * speed;
+			value.rigidbodyKin.MovePosition(position);
+			value.rigidbodyKin.MoveRotation(value.rigidbodyKin.rotation * spin);
 			// Advances within about 0.22 units of the node. A speed above about twice that can
 			// jump back and forth past a node.
-			if (vector2.sqrMagnitude <= 0.05f)
+			if (toNode.sqrMagnitude <= 0.05f)
 			{
-				value.nextNodeIndex = ++num2;
+				value.nextNodeIndex = ++nodeIndex;
 			}
-			instances[num] = value;
+			instances[i] = value;
 		}
 	}
 
@@ -256,19 +254,19 @@ internal class SpaceMechanicJobItemTube : HawkNetworkBehaviour
 			{
 				// Starts at a random index and wraps so each entry is checked once. An entry
 				// qualifies 20 s after a grab and 5 s after its last spawn.
-				int num = UnityEngine.Random.Range(0, itemQueue.Count);
-				int num2 = 0;
+				int start = UnityEngine.Random.Range(0, itemQueue.Count);
+				int offset = 0;
 				do
 				{
-					SpaceMechanicJobItemTubeSpawnable spaceMechanicJobItemTubeSpawnable2 = itemQueue[(num + num2) % itemQueue.Count];
-					if (spaceMechanicJobItemTubeSpawnable2 != null && Time.time - spaceMechanicJobItemTubeSpawnable2.timeSinceGrabbed >= 20f && Time.time - spaceMechanicJobItemTubeSpawnable2.timeSinceSpawned >= 5f)
+					SpaceMechanicJobItemTubeSpawnable candidate = itemQueue[(start + offset) % itemQueue.Count];
+					if (candidate != null && Time.time - candidate.timeSinceGrabbed >= 20f && Time.time - candidate.timeSinceSpawned >= 5f)
 					{
-						spaceMechanicJobItemTubeSpawnable2.timeSinceSpawned = Time.time;
-						spaceMechanicJobItemTubeSpawnable = spaceMechanicJobItemTubeSpawnable2;
+						candidate.timeSinceSpawned = Time.time;
+						spaceMechanicJobItemTubeSpawnable = candidate;
 					}
-					num2++;
+					offset++;
 				}
-				while (spaceMechanicJobItemTubeSpawnable == null && num2 < itemQueue.Count);
+				while (spaceMechanicJobItemTubeSpawnable == null && offset < itemQueue.Count);
 			}
 			if (spaceMechanicJobItemTubeSpawnable == null && itemQueueJunk.Count > 0)
 			{
@@ -283,7 +281,7 @@ internal class SpaceMechanicJobItemTube : HawkNetworkBehaviour
 					{
 						SetIgnoreColliders(x, bIgnore: true);
 						DynamicObject instance = x as DynamicObject;
-						SpaceMechanicJobItemTubeSpawned item = new SpaceMechanicJobItemTubeSpawned
+						SpaceMechanicJobItemTubeSpawned spawned = new SpaceMechanicJobItemTubeSpawned
 						{
 							nextNodeIndex = 1,
 							prefab = spaceMechanicJobItemTubeSpawnable
@@ -291,19 +289,19 @@ internal class SpaceMechanicJobItemTube : HawkNetworkBehaviour
 						// A kinematic holder jointed to the item drags it along the nodes.
 						// Destroying the holder releases the item.
 						GameObject gameObject = new GameObject("PhyscisMover_" + instance.name);
-						item.rigidbodyKin = gameObject.gameObject.AddComponent<Rigidbody>();
-						item.rigidbodyKin.transform.position = (item.rigidbodyKin.position = x.transform.position);
-						item.rigidbodyKin.transform.rotation = (item.rigidbodyKin.rotation = UnityEngine.Random.rotation);
-						item.rigidbodyKin.isKinematic = true;
-						item.rigidbodyKin.gameObject.AddComponent<FixedJoint>().connectedBody = instance.GetRigidbody();
-						item.instance = instance;
-						if (!item.rigidbodyKin || !instance)
+						spawned.rigidbodyKin = gameObject.gameObject.AddComponent<Rigidbody>();
+						spawned.rigidbodyKin.transform.position = (spawned.rigidbodyKin.position = x.transform.position);
+						spawned.rigidbodyKin.transform.rotation = (spawned.rigidbodyKin.rotation = UnityEngine.Random.rotation);
+						spawned.rigidbodyKin.isKinematic = true;
+						spawned.rigidbodyKin.gameObject.AddComponent<FixedJoint>().connectedBody = instance.GetRigidbody();
+						spawned.instance = instance;
+						if (!spawned.rigidbodyKin || !instance)
 						{
 							x.networkObject.Destroy();
 						}
 						else
 						{
-							instances.Add(item);
+							instances.Add(spawned);
 						}
 					}
 				}, nodes[0].position, nodes[0].rotation);
@@ -327,11 +325,11 @@ internal class SpaceMechanicJobItemTube : HawkNetworkBehaviour
 
 	public void AddToItemQueue(AssetReference prefab)
 	{
-		SpaceMechanicJobItemTubeSpawnable item = new SpaceMechanicJobItemTubeSpawnable
+		SpaceMechanicJobItemTubeSpawnable spawnable = new SpaceMechanicJobItemTubeSpawnable
 		{
 			prefab = prefab
 		};
-		itemQueue.Add(item);
+		itemQueue.Add(spawnable);
 	}
 
 	/// <summary>

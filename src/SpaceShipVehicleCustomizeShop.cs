@@ -130,8 +130,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 	{
 		if (showWhenInUse != null)
 		{
-			GameObject[] array = showWhenInUse;
-			foreach (GameObject gameObject in array)
+			foreach (GameObject gameObject in showWhenInUse)
 			{
 				if (gameObject)
 				{
@@ -141,12 +140,11 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 		}
 		if (showWhenNotInUse != null)
 		{
-			GameObject[] array = showWhenNotInUse;
-			foreach (GameObject gameObject2 in array)
+			foreach (GameObject gameObject in showWhenNotInUse)
 			{
-				if (gameObject2)
+				if (gameObject)
 				{
-					gameObject2.SetActive(!bInUse);
+					gameObject.SetActive(!bInUse);
 				}
 			}
 		}
@@ -190,7 +188,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 		activeController = null;
 	}
 
-	private void OnServerShopPlayerDestroyed(PlayerController arg1, PlayerCharacter arg2)
+	private void OnServerShopPlayerDestroyed(PlayerController playerController, PlayerCharacter playerCharacter)
 	{
 		if (activeVehicle)
 		{
@@ -264,19 +262,19 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 				}
 				else if (!playerVehicle.GetComponent<PlayerVehicleCustomizeBase>())
 				{
-					PlayerControllerInteractor playerControllerInteractor2 = driverPlayerController.GetPlayerControllerInteractor();
-					if (playerControllerInteractor2)
+					PlayerControllerInteractor playerControllerInteractor = driverPlayerController.GetPlayerControllerInteractor();
+					if (playerControllerInteractor)
 					{
-						playerControllerInteractor2.ShowInteractNotification(this, null, nonCustomizableVehicleText.GetLocalizedString(), false);
+						playerControllerInteractor.ShowInteractNotification(this, null, nonCustomizableVehicleText.GetLocalizedString(), false);
 					}
 				}
 			}
 			else
 			{
-				PlayerControllerInteractor playerControllerInteractor3 = driverPlayerController.GetPlayerControllerInteractor();
-				if (playerControllerInteractor3)
+				PlayerControllerInteractor playerControllerInteractor = driverPlayerController.GetPlayerControllerInteractor();
+				if (playerControllerInteractor)
 				{
-					playerControllerInteractor3.ShowInteractNotification(this, null, nonSpaceShipVehicleText.GetLocalizedString(), false);
+					playerControllerInteractor.ShowInteractNotification(this, null, nonSpaceShipVehicleText.GetLocalizedString(), false);
 				}
 			}
 		}

@@ -62,31 +62,30 @@ public class SpaceBlackHoleMachine : HawkNetworkBehaviour
         {
             return;
         }
-        DynamicObject componentInParent = collider.GetComponentInParent<DynamicObject>();
+        DynamicObject dynamicObject = collider.GetComponentInParent<DynamicObject>();
         // Items that are inactive or have no network object are ignored.
-        if (!componentInParent || !componentInParent.gameObject.activeInHierarchy || componentInParent.networkObject == null)
+        if (!dynamicObject || !dynamicObject.gameObject.activeInHierarchy || dynamicObject.networkObject == null)
         {
             return;
         }
-        sbyte validBlackHoleDataIndex = GetValidBlackHoleDataIndex(componentInParent);
+        sbyte validBlackHoleDataIndex = GetValidBlackHoleDataIndex(dynamicObject);
         if (validBlackHoleDataIndex < 0)
         {
             return;
         }
         networkObject.SendRPC(RPC_CLIENT_CHECK, RPCRecievers.AllClients, validBlackHoleDataIndex);
         // The item is removed only on the server; clients just play the cutscene.
-        VanishComponent.VanishAndDestroy(componentInParent.gameObject);
+        VanishComponent.VanishAndDestroy(dynamicObject.gameObject);
     }
 
     private void ClientCheckObject(HawkNetReader reader, HawkRPCInfo info)
     {
-        sbyte b = reader.ReadSByte();
+        sbyte index = reader.ReadSByte();
         // Each client checks the index against its own array and ignores any that are out of
         // range.
-        if (b >= 0 && machineDatas.Length != 0 && b < machineDatas.Length)
+        if (index >= 0 && machineDatas.Length != 0 && index < machineDatas.Length)
         {
-            SpaceBlackHoleMachineData value = machineDatas[b];
-            StartCoroutine(CheckCutscene(value));
+            StartCoroutine(CheckCutscene(machineDatas[index]));
         }
     }
 
@@ -97,8 +96,7 @@ public class SpaceBlackHoleMachine : HawkNetworkBehaviour
     {
         for (int i = 0; i < machineDatas.Length; i++)
         {
-            AssetReference[] array = machineDatas[i].acceptedPrefabs;
-            foreach (AssetReference assetReference in array)
+            foreach (AssetReference assetReference in machineDatas[i].acceptedPrefabs)
             {
                 if (assetReference.AssetGUID == dynamicObject.GetAssetIdRaw())
                 {

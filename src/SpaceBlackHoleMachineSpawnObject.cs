@@ -36,10 +36,9 @@ public class SpaceBlackHoleMachineSpawnObject : MonoBehaviour
     /// </summary>
     public void ServerSpawn(string key)
     {
-        SpaceBlackHoleMachineSpawnObjectData[] array = spawnObjectDatas;
-        for (int i = 0; i < array.Length; i++)
+        for (int i = 0; i < spawnObjectDatas.Length; i++)
         {
-            array[i].ServerSpawn(key);
+            spawnObjectDatas[i].ServerSpawn(key);
         }
     }
 }

@@ -42,17 +42,17 @@ internal class SpaceRobotFactory_EndDoorCardReader : HawkNetworkSubBehaviour
 		// off the server, so only one card can ever trigger it.
 		if (!bActivated && !(networkObject == null) && networkObject.IsServer())
 		{
-			DynamicObject componentInParent = collider.GetComponentInParent<DynamicObject>();
+			DynamicObject dynamicObject = collider.GetComponentInParent<DynamicObject>();
 			// A card counts only if it is active and its raw asset id matches the GUID of the
 			// configured card prefab.
-			if (componentInParent && componentInParent.gameObject.activeInHierarchy && cardPrefab != null && cardPrefab.AssetGUID == componentInParent.GetAssetIdRaw())
+			if (dynamicObject && dynamicObject.gameObject.activeInHierarchy && cardPrefab != null && cardPrefab.AssetGUID == dynamicObject.GetAssetIdRaw())
 			{
 				bActivated = true;
 				if (automaticDoor)
 				{
 					automaticDoor.Set(b: true);
 				}
-				VanishComponent.VanishAndDestroy(componentInParent.gameObject);
+				VanishComponent.VanishAndDestroy(dynamicObject.gameObject);
 				// Sent to the server and all clients so every peer, host included, swaps the shown
 				// and hidden objects.
 				networkObject.SendRPC(RPC_CLIENT_SET_ACTIVATED, true, RPCRecievers.ServerAndClients);
@@ -63,16 +63,14 @@ internal class SpaceRobotFactory_EndDoorCardReader : HawkNetworkSubBehaviour
 	private void ClientSetActivated(HawkNetReader reader, HawkRPCInfo info)
 	{
 		// The sent bool is never read; receiving this RPC always means activated.
-		bool flag = true;
-		GameObject[] array = showOnceActivated;
-		foreach (GameObject gameObject in array)
+		bool activated = true;
+		foreach (GameObject gameObject in showOnceActivated)
 		{
-			gameObject.SetActive(flag);
+			gameObject.SetActive(activated);
 		}
-		array = hideOnceActivated;
-		foreach (GameObject gameObject2 in array)
+		foreach (GameObject gameObject in hideOnceActivated)
 		{
-			gameObject2.SetActive(!flag);
+			gameObject.SetActive(!activated);
 		}
 	}
 }

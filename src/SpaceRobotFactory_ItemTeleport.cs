@@ -20,15 +20,15 @@ public class SpaceRobotFactory_ItemTeleport : MonoBehaviour
 
 	private void OnTriggerEnter(Collider other)
 	{
-		DynamicObject componentInParent = other.GetComponentInParent<DynamicObject>();
-		if (componentInParent && componentInParent.gameObject.activeInHierarchy && teleportTo)
+		DynamicObject dynamicObject = other.GetComponentInParent<DynamicObject>();
+		if (dynamicObject && dynamicObject.gameObject.activeInHierarchy && teleportTo)
 		{
 			// The touched object is removed here, and a new instance of the same prefab is spawned
 			// later at teleportTo.
-			componentInParent.ForceUngrabAll();
-			componentInParent.networkObject.Destroy();
-			componentInParent.gameObject.SetActive(value: false);
-			StartCoroutine(WaitTillSceneLoaded(componentInParent.GetAssetId()));
+			dynamicObject.ForceUngrabAll();
+			dynamicObject.networkObject.Destroy();
+			dynamicObject.gameObject.SetActive(value: false);
+			StartCoroutine(WaitTillSceneLoaded(dynamicObject.GetAssetId()));
 		}
 	}
 

@@ -154,8 +154,8 @@ public class MissionToTheMoonComponentTransition : MonoBehaviour {
 
         // Check if still valid after waiting
         if(loadingHandle.Status == AsyncOperationStatus.Succeeded) {
-          GameObject obj = loadingHandle.Result;
-          if(obj) {
+          GameObject cutsceneObject = loadingHandle.Result;
+          if(cutsceneObject) {
             if(spawnTransform) {
               CameraFocusLookAt cameraFocusLookAt = spawnTransform.gameObject.GetOrAddComponent<CameraFocusLookAt>();
               if(cameraFocusLookAt) {
@@ -168,11 +168,11 @@ public class MissionToTheMoonComponentTransition : MonoBehaviour {
             }
 
             // Reparenting with a zero local pose puts the cutscene exactly on spawnTransform.
-            obj.transform.parent = spawnTransform;
-            obj.transform.localPosition = Vector3.zero;
-            obj.transform.localRotation = Quaternion.identity;
+            cutsceneObject.transform.parent = spawnTransform;
+            cutsceneObject.transform.localPosition = Vector3.zero;
+            cutsceneObject.transform.localRotation = Quaternion.identity;
 
-            MissionCommonComponentCutsceneSequence cutsceneSequence = obj.GetComponentInChildren<MissionCommonComponentCutsceneSequence>();
+            MissionCommonComponentCutsceneSequence cutsceneSequence = cutsceneObject.GetComponentInChildren<MissionCommonComponentCutsceneSequence>();
             if(cutsceneSequence) {
               yield return cutsceneSequence.CutsceneManual(cutsceneControllers);
             }

@@ -49,14 +49,13 @@ public class SpaceClothingBlackHole : MonoBehaviour
 			}
 			// The offset is in the black hole's local space and is scaled by it. The result is
 			// expressed in hip space.
-			Vector3 value = hipTransform.InverseTransformPoint(blackHoleTransform.position + blackHoleTransform.TransformVector(localOffset));
-			Renderer[] array = renderers;
-			foreach (Renderer obj in array)
+			Vector3 localHeadPos = hipTransform.InverseTransformPoint(blackHoleTransform.position + blackHoleTransform.TransformVector(localOffset));
+			foreach (Renderer renderer in renderers)
 			{
 				// Reading the block first keeps the renderer's other per-renderer properties.
-				obj.GetPropertyBlock(propertyBlock);
-				propertyBlock.SetVector(Shader_LocalHeadPos, value);
-				obj.SetPropertyBlock(propertyBlock);
+				renderer.GetPropertyBlock(propertyBlock);
+				propertyBlock.SetVector(Shader_LocalHeadPos, localHeadPos);
+				renderer.SetPropertyBlock(propertyBlock);
 			}
 		}
 	}

@@ -22,8 +22,7 @@ internal struct SpaceRescueDungeonDoorData
 		}
 		if (doorGameObjects != null)
 		{
-			GameObject[] array = doorGameObjects;
-			foreach (GameObject gameObject in array)
+			foreach (GameObject gameObject in doorGameObjects)
 			{
 				gameObject.SetActive(value: true);
 			}
@@ -35,8 +34,7 @@ internal struct SpaceRescueDungeonDoorData
 	{
 		if (doorGameObjects != null)
 		{
-			GameObject[] array = doorGameObjects;
-			foreach (GameObject gameObject in array)
+			foreach (GameObject gameObject in doorGameObjects)
 			{
 				gameObject.SetActive(value: false);
 			}

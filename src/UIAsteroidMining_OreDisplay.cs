@@ -70,10 +70,9 @@ public class UIAsteroidMining_OreDisplay : UIElement
 			// match. With no match, the default entry gives a null sprite.
 			SpaceMineOreSprite oreSprite = Array.Find(mineOreSprites, delegate(SpaceMineOreSprite x)
 			{
-				UnityEngine.AddressableAssets.AssetReference[] oreDynamicObjectPrefabs = x.oreDynamicObjectPrefabs;
-				return Array.FindIndex(oreDynamicObjectPrefabs, delegate(UnityEngine.AddressableAssets.AssetReference h)
+				return Array.FindIndex(x.oreDynamicObjectPrefabs, delegate(UnityEngine.AddressableAssets.AssetReference prefab)
 				{
-					if (!Guid.TryParse(h.AssetGUID, out var result))
+					if (!Guid.TryParse(prefab.AssetGUID, out var result))
 					{
 						return false;
 					}

@@ -33,7 +33,7 @@ public class AlienSecretGravityPuzzleMovingBlock : HawkNetworkSubBehaviour {
         }
     }
 
-    private void OnStopSoundTriggerEnter(ColliderTriggerEvent arg0, Collider collider) {
+    private void OnStopSoundTriggerEnter(ColliderTriggerEvent triggerEvent, Collider collider) {
         HawkNetworkBehaviour component = collider.GetComponentInParent<HawkNetworkBehaviour>();
         // Only this block's own collider stops the sound, and only while a loop is playing.
         if (networkObject != null && component == networkObject.GetNetworkBehaviour() && loopInstance.isValid()) {

@@ -23,7 +23,7 @@ public class SpaceVoidVineTrapTrigger : HawkNetworkBehaviour
 		triggerEvent.onTriggerEnter.AddListener(OnColliderTriggerEvent);
 	}
 
-	void OnColliderTriggerEvent(ColliderTriggerEvent arg0, Collider collider) {
+	void OnColliderTriggerEvent(ColliderTriggerEvent trigger, Collider collider) {
 		// Only solid colliders spring the trap.
 		if (collider.isTrigger) {
 			return;

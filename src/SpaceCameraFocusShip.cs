@@ -104,49 +104,49 @@ public class SpaceCameraFocusShip : CameraFocus
 		{
 			return;
 		}
-		float num = 10f;
-		bool flag = false;
+		float followSpeed = 10f;
+		bool bWarping = false;
 		if (warp)
 		{
-			float num2 = camera.GetSaveFOV();
-			flag = warp.IsWarping();
+			float fov = camera.GetSaveFOV();
+			bWarping = warp.IsWarping();
 			// Fraction of the 1-second FOV transition. For example, 0.5 s after the warp state
 			// changed this gives 0.5. LerpAngle clamps values above 1.
-			float num3 = (Time.time - warp.GetTimeSinceWarpChanged()) / 1f;
-			if (flag)
+			float fovBlend = (Time.time - warp.GetTimeSinceWarpChanged()) / 1f;
+			if (bWarping)
 			{
-				num2 = Mathf.LerpAngle(num2, 140f, num3);
+				fov = Mathf.LerpAngle(fov, 140f, fovBlend);
 				// Follows position five times faster during warp so the camera keeps up with the
 				// ship.
-				num = 50f;
-				camera.SetFOV(num2, bFromGame: true, bSkipTransition: false, bSkipDirty: true);
+				followSpeed = 50f;
+				camera.SetFOV(fov, bFromGame: true, bSkipTransition: false, bSkipDirty: true);
 			}
 			else
 			{
-				num2 = Mathf.LerpAngle(140f, camera.GetSaveFOV(), num3);
+				fov = Mathf.LerpAngle(140f, camera.GetSaveFOV(), fovBlend);
 				// Once the transition has finished, the FOV is left alone so the player's own
 				// setting applies.
-				if (num3 <= 1f)
+				if (fovBlend <= 1f)
 				{
-					camera.SetFOV(num2, bFromGame: true, bSkipTransition: false, bSkipDirty: true);
+					camera.SetFOV(fov, bFromGame: true, bSkipTransition: false, bSkipDirty: true);
 				}
 			}
 		}
 		float axisDeltaX = camera.GetAxisDeltaX();
 		float axisDeltaY = camera.GetAxisDeltaY();
-		float num4 = axisDeltaX * rotationSpeed;
-		float num5 = axisDeltaY * rotationSpeed;
-		bool button = camera.GetButton(rewired_LookLeft);
-		bool button2 = camera.GetButton(rewired_LookRight);
+		float yawDelta = axisDeltaX * rotationSpeed;
+		float pitchDelta = axisDeltaY * rotationSpeed;
+		bool bLookLeft = camera.GetButton(rewired_LookLeft);
+		bool bLookRight = camera.GetButton(rewired_LookRight);
 		Vector3 position = transformSync.transform.position;
-		if (Mathf.Abs(num5) > 0.05f || Mathf.Abs(num4) >= 0.05f)
+		if (Mathf.Abs(pitchDelta) > 0.05f || Mathf.Abs(yawDelta) >= 0.05f)
 		{
 			timeSinceMouseDeltaMoved = Time.time;
 		}
-		Vector3 vector = position - previousPosition;
+		Vector3 movement = position - previousPosition;
 		// Counts as moving only above 0.1 units per frame and not mostly backwards. A dot above
 		// -0.7 excludes roughly the rear 90 degrees.
-		if (vector.magnitude > 0.1f && Vector3.Dot(transformSync.transform.forward, vector.normalized) > -0.7f)
+		if (movement.magnitude > 0.1f && Vector3.Dot(transformSync.transform.forward, movement.normalized) > -0.7f)
 		{
 			timeSinceMoved = Time.time;
 			// Moving clears the mouse timer, so only the 1-second stop wait gates recentring.
@@ -160,72 +160,72 @@ public class SpaceCameraFocusShip : CameraFocus
 		}
 		else
 		{
-			rotationEulers.y += num4;
+			rotationEulers.y += yawDelta;
 		}
 		// Pitch stays within ±85 so the camera never passes straight overhead and flips.
-		rotationEulers.x = Mathf.Clamp(rotationEulers.x - num5, -85f, 85f);
+		rotationEulers.x = Mathf.Clamp(rotationEulers.x - pitchDelta, -85f, 85f);
 		rotationEulers.y = HawkMathUtils.Clamp0360(rotationEulers.y);
 		float x = rotationEulers.x;
-		if (button || button2)
+		if (bLookLeft || bLookRight)
 		{
 			// Holding either look button snaps the yaw to the ship's heading. This overrides the
 			// auto-lock and mouse result above.
 			rotationEulers.y = base.transform.rotation.eulerAngles.y;
 		}
-		Vector3 vector2 = base.transform.position + Vector3.up * defaultTargetHeight;
-		Vector3 vector3 = Vector3.forward * distance;
+		Vector3 focusPoint = base.transform.position + Vector3.up * defaultTargetHeight;
+		Vector3 offset = Vector3.forward * distance;
 		Vector3 cameraPosition;
-		if (flag)
+		if (bWarping)
 		{
 			// During warp the ship's own pitch and yaw are used and player input is ignored.
-			Quaternion quaternion = Quaternion.AngleAxis(base.transform.rotation.eulerAngles.x, Vector3.right);
-			Quaternion quaternion2 = Quaternion.AngleAxis(base.transform.rotation.eulerAngles.y, Vector3.up);
-			cameraPosition = vector2 - quaternion2 * (quaternion * vector3);
+			Quaternion pitchRotation = Quaternion.AngleAxis(base.transform.rotation.eulerAngles.x, Vector3.right);
+			Quaternion yawRotation = Quaternion.AngleAxis(base.transform.rotation.eulerAngles.y, Vector3.up);
+			cameraPosition = focusPoint - yawRotation * (pitchRotation * offset);
 		}
-		else if (button && button2)
+		else if (bLookLeft && bLookRight)
 		{
 			// Both buttons held looks back from the front at 1.5 times the distance.
-			Quaternion quaternion3 = Quaternion.AngleAxis(x, Vector3.right);
-			Quaternion quaternion4 = Quaternion.AngleAxis(rotationEulers.y + 180f, Vector3.up);
-			cameraPosition = vector2 - quaternion4 * (quaternion3 * (vector3 * 1.5f));
+			Quaternion pitchRotation = Quaternion.AngleAxis(x, Vector3.right);
+			Quaternion yawRotation = Quaternion.AngleAxis(rotationEulers.y + 180f, Vector3.up);
+			cameraPosition = focusPoint - yawRotation * (pitchRotation * (offset * 1.5f));
 		}
-		else if (button)
+		else if (bLookLeft)
 		{
 			// A single button swings the offset 90 degrees to that side around the ship's up axis.
-			Quaternion quaternion5 = Quaternion.AngleAxis(x, Vector3.right);
-			Quaternion quaternion6 = Quaternion.AngleAxis(rotationEulers.y, Vector3.up);
-			Quaternion quaternion7 = Quaternion.AngleAxis(-90f, base.transform.up);
-			cameraPosition = vector2 - quaternion6 * (quaternion5 * (quaternion7 * -vector3));
+			Quaternion pitchRotation = Quaternion.AngleAxis(x, Vector3.right);
+			Quaternion yawRotation = Quaternion.AngleAxis(rotationEulers.y, Vector3.up);
+			Quaternion sideRotation = Quaternion.AngleAxis(-90f, base.transform.up);
+			cameraPosition = focusPoint - yawRotation * (pitchRotation * (sideRotation * -offset));
 		}
-		else if (button2)
+		else if (bLookRight)
 		{
-			Quaternion quaternion8 = Quaternion.AngleAxis(x, Vector3.right);
-			Quaternion quaternion9 = Quaternion.AngleAxis(rotationEulers.y, Vector3.up);
-			Quaternion quaternion10 = Quaternion.AngleAxis(90f, base.transform.up);
-			cameraPosition = vector2 - quaternion9 * (quaternion8 * (quaternion10 * -vector3));
+			Quaternion pitchRotation = Quaternion.AngleAxis(x, Vector3.right);
+			Quaternion yawRotation = Quaternion.AngleAxis(rotationEulers.y, Vector3.up);
+			Quaternion sideRotation = Quaternion.AngleAxis(90f, base.transform.up);
+			cameraPosition = focusPoint - yawRotation * (pitchRotation * (sideRotation * -offset));
 		}
 		else
 		{
-			Quaternion quaternion11 = Quaternion.AngleAxis(x, Vector3.right);
-			Quaternion quaternion12 = Quaternion.AngleAxis(rotationEulers.y, Vector3.up);
-			cameraPosition = vector2 - quaternion12 * (quaternion11 * vector3);
+			Quaternion pitchRotation = Quaternion.AngleAxis(x, Vector3.right);
+			Quaternion yawRotation = Quaternion.AngleAxis(rotationEulers.y, Vector3.up);
+			cameraPosition = focusPoint - yawRotation * (pitchRotation * offset);
 		}
-		Quaternion quaternion13 = Quaternion.LookRotation(vector2 - cameraPosition, Vector3.up);
+		Quaternion lookRotation = Quaternion.LookRotation(focusPoint - cameraPosition, Vector3.up);
 		float targetDistance;
 		// distance is changed after cameraPosition was built, so the change shows on the next
 		// frame.
-		if (HandleCollision(camera, vector2, out targetDistance, ref cameraPosition))
+		if (HandleCollision(camera, focusPoint, out targetDistance, ref cameraPosition))
 		{
 			// Pulled in no closer than 1 and no further than the default.
-			float num6 = Mathf.Clamp(targetDistance, 1f, defaultDistance);
-			distance = Mathf.Lerp(distance, num6, Time.deltaTime * 10f);
+			float clampedDistance = Mathf.Clamp(targetDistance, 1f, defaultDistance);
+			distance = Mathf.Lerp(distance, clampedDistance, Time.deltaTime * 10f);
 		}
 		else
 		{
 			distance = Mathf.MoveTowards(distance, defaultDistance, Time.deltaTime * 10f);
 		}
-		camera.transform.position = Vector3.Lerp(camera.transform.position, cameraPosition, num * Time.deltaTime);
-		camera.transform.rotation = camera.transform.rotation.SmoothDamp(quaternion13, ref currentRotVelocity, 0.125f, Time.deltaTime);
+		camera.transform.position = Vector3.Lerp(camera.transform.position, cameraPosition, followSpeed * Time.deltaTime);
+		camera.transform.rotation = camera.transform.rotation.SmoothDamp(lookRotation, ref currentRotVelocity, 0.125f, Time.deltaTime);
 	}
 
 	public void SetUseLockSystem(bool bCameraLockSystem)

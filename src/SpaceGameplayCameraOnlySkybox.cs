@@ -90,16 +90,16 @@ public class SpaceGameplayCameraOnlySkybox : MonoBehaviour
 
 	private void OnApplySettings()
 	{
-		bool flag = false;
+		bool bSizeChanged = false;
 		if (renderTexture.width != Screen.width)
 		{
-			flag = true;
+			bSizeChanged = true;
 		}
 		if (renderTexture.height != Screen.height)
 		{
-			flag = true;
+			bSizeChanged = true;
 		}
-		if (flag && renderTexture)
+		if (bSizeChanged && renderTexture)
 		{
 			// The texture is released before its size is changed and then recreated at the new
 			// screen size.

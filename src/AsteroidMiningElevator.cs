@@ -124,7 +124,7 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 		{
 			return;
 		}
-		int num = 0;
+		int spawnIndex = 0;
 		if (spawnPoints != null && spawnPoints.Length != 0)
 		{
 			for (int i = 0; i < controllers.Count; i++)
@@ -136,11 +136,11 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 						controllers[i].SetOwnerCameraFocus(topCameraFocus, bSmoothed: true);
 					}
 					// The modulo cycles through the spawn points: 5 players and 3 points use
-					// points 0,1,2,0,1. Only non-null controllers advance num, so null entries
+					// points 0,1,2,0,1. Only non-null controllers advance spawnIndex, so null entries
 					// don't skip a point.
-					PlayerCharacterSpawnPoint spawnPoint = spawnPoints[num % spawnPoints.Length];
+					PlayerCharacterSpawnPoint spawnPoint = spawnPoints[spawnIndex % spawnPoints.Length];
 					gamemode.RespawnPlayerCharacter(controllers[i], spawnPoint);
-					num++;
+					spawnIndex++;
 				}
 			}
 		}
@@ -236,10 +236,10 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 		if (this.bLockButton != bLockButton || bForced)
 		{
 			this.bLockButton = bLockButton;
-			TouchButtonSet[] array = touchButtons;
-			for (int i = 0; i < array.Length; i++)
+			TouchButtonSet[] buttons = touchButtons;
+			for (int i = 0; i < buttons.Length; i++)
 			{
-				array[i].SetOn(!bLockButton, fireEvent: true, true);
+				buttons[i].SetOn(!bLockButton, fireEvent: true, true);
 			}
 		}
 	}
@@ -289,10 +289,10 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 		// Within 10 units counts as already there: the camera stays put and no moving sound is
 		// sent.
 		bool bBasicallyAlreadyAtTarget = Vector3.Distance(liftRigidbody.position, transform.position) < 10f;
-		TouchButtonSet[] array = touchButtons;
-		for (int i = 0; i < array.Length; i++)
+		TouchButtonSet[] buttons = touchButtons;
+		for (int i = 0; i < buttons.Length; i++)
 		{
-			array[i].SetOn(on: false, fireEvent: true, true);
+			buttons[i].SetOn(on: false, fireEvent: true, true);
 		}
 		// Each trip starts from rest, even one that interrupts a moving lift.
 		currentSpeed = 0f;
@@ -320,8 +320,8 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 		{
 			yield return forFixedUpdate;
 			Vector3 position = liftRigidbody.position;
-			Vector3 vector = transform.position - liftRigidbody.position;
-			float magnitude = vector.magnitude;
+			Vector3 toTarget = transform.position - liftRigidbody.position;
+			float magnitude = toTarget.magnitude;
 			if (magnitude > 100f)
 			{
 				// Farther than 100 units, the speed ramps toward full. For example, liftSpeed 1
@@ -338,16 +338,16 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 				bSetEndCamera = true;
 				SetCamera(endCamera);
 			}
-			float num = Time.fixedDeltaTime * currentSpeed;
+			float step = Time.fixedDeltaTime * currentSpeed;
 			// If this step would overshoot, the lift snaps onto the target and the loop ends.
-			if (magnitude < num)
+			if (magnitude < step)
 			{
-				position += vector;
+				position += toTarget;
 				bAtTarget = true;
 			}
 			else
 			{
-				position += vector.normalized * num;
+				position += toTarget.normalized * step;
 			}
 			liftRigidbody.MovePosition(position);
 		}
@@ -367,10 +367,10 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 		// Buttons are re-enabled only while unlocked. A lock set during the trip keeps them off.
 		if (!bLockButton)
 		{
-			array = touchButtons;
-			for (int i = 0; i < array.Length; i++)
+			buttons = touchButtons;
+			for (int i = 0; i < buttons.Length; i++)
 			{
-				array[i].SetOn(on: true, fireEvent: true, true);
+				buttons[i].SetOn(on: true, fireEvent: true, true);
 			}
 		}
 		liftFakeGravity.gameObject.SetActive(value: false);
@@ -385,10 +385,10 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 			{
 				// The second boolean is only present in the start message, so it is read only
 				// here.
-				string text = (reader.ReadBoolean() ? upSound : downSound);
-				if (!string.IsNullOrEmpty(text))
+				string soundPath = (reader.ReadBoolean() ? upSound : downSound);
+				if (!string.IsNullOrEmpty(soundPath))
 				{
-					soundInstance = RuntimeManager.CreateInstance(text);
+					soundInstance = RuntimeManager.CreateInstance(soundPath);
 					RuntimeManager.AttachInstanceToGameObject(soundInstance, liftRigidbody.transform, null);
 					soundInstance.start();
 				}

@@ -140,16 +140,16 @@ internal class PlayerSpaceShipStun : HawkNetworkSubBehaviour
 				if (meshFilter && !hullStunGameObjects[i])
 				{
 					// We need to copy the hull in the stun state
-					GameObject obj = new GameObject("Stun Version " + hullRend.gameObject.name);
+					GameObject stunHull = new GameObject("Stun Version " + hullRend.gameObject.name);
 					// Parented with an identity local transform so the copy overlays the hull
 					// exactly. Every material slot gets stunMaterial.
-					obj.transform.parent = hullRend.transform;
-					obj.transform.localPosition = Vector3.zero;
-					obj.transform.localRotation = Quaternion.identity;
-					obj.transform.localScale = Vector3.one;
+					stunHull.transform.parent = hullRend.transform;
+					stunHull.transform.localPosition = Vector3.zero;
+					stunHull.transform.localRotation = Quaternion.identity;
+					stunHull.transform.localScale = Vector3.one;
 
-					obj.AddComponent<MeshFilter>().sharedMesh = meshFilter.sharedMesh;
-					MeshRenderer rend = obj.AddComponent<MeshRenderer>();
+					stunHull.AddComponent<MeshFilter>().sharedMesh = meshFilter.sharedMesh;
+					MeshRenderer rend = stunHull.AddComponent<MeshRenderer>();
 					Material[] materials = new Material[hullRend.materials.Length];
 					for (int j = 0; j < materials.Length; ++j)
 					{
@@ -157,7 +157,7 @@ internal class PlayerSpaceShipStun : HawkNetworkSubBehaviour
 					}
 					rend.sharedMaterials = materials;
 
-					hullStunGameObjects[i] = obj;
+					hullStunGameObjects[i] = stunHull;
 				}
 			}
 		}

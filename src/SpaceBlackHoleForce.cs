@@ -41,15 +41,14 @@ internal class SpaceBlackHoleForce : HawkNetworkSubBehaviour
             // Waits first so that every force is applied in step with physics.
             yield return fixedUpdate;
             Vector3 position = base.transform.position;
-            _ = Vector3.up;
-            Quaternion quaternion = Quaternion.AngleAxis(30f, Vector3.up);
-            foreach (Rigidbody item in rigidbodies)
+            Quaternion bend = Quaternion.AngleAxis(30f, Vector3.up);
+            foreach (Rigidbody body in rigidbodies)
             {
-                Vector3 vector = item.position - position;
-                float magnitude = vector.magnitude;
+                Vector3 offset = body.position - position;
+                float magnitude = offset.magnitude;
                 if (magnitude < distanceForForcePull)
                 {
-                    Vector3 vector2 = vector.normalized;
+                    Vector3 direction = offset.normalized;
                     // t runs from 0 at the centre to 1 at the pull radius and is held at 0.2 or
                     // more. With a radius of 10, a body 5 away gets t 0.5, so its pull is bent
                     // about 15° of the full 30°.
@@ -59,17 +58,15 @@ internal class SpaceBlackHoleForce : HawkNetworkSubBehaviour
                         t = 0.2f;
                     }
 
-                    Vector3 vector3 = quaternion * vector2;
-                    Vector3 vector4 = Vector3.Lerp(vector2, vector3, t);
+                    Vector3 pull = Vector3.Lerp(direction, bend * direction, t);
                     // Negated so the force points toward this transform.
-                    vector4 = -vector4;
+                    pull = -pull;
                     // Acceleration ignores mass, so every body gains the same speed each physics
                     // step.
-                    item.AddForce(vector4 * force, ForceMode.Acceleration);
+                    body.AddForce(pull * force, ForceMode.Acceleration);
                     // Turns each body so its right axis follows the pull.
-                    Quaternion rotation = Quaternion.FromToRotation(item.transform.right, vector4);
-                    Vector3 vector5 = HawkMathUtils.ComputeTorque(item, rotation, 0.5f, 0.5f);
-                    item.AddTorque(vector5);
+                    Quaternion rotation = Quaternion.FromToRotation(body.transform.right, pull);
+                    body.AddTorque(HawkMathUtils.ComputeTorque(body, rotation, 0.5f, 0.5f));
                 }
             }
         }

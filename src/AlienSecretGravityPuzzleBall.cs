@@ -41,7 +41,7 @@ class AlienSecretGravityPuzzleBallData {
         winZone.onTriggerEnter.AddListener(OnWinZoneTriggerEnter);
     }
 
-    void OnWinZoneTriggerEnter(ColliderTriggerEvent arg0, Collider collider) {
+    void OnWinZoneTriggerEnter(ColliderTriggerEvent triggerEvent, Collider collider) {
         HawkNetworkBehaviour networkBehaviour = collider.GetComponentInParent<HawkNetworkBehaviour>();
         // Only the ball spawned by this entry counts. A ball deactivated by DestoryBall is ignored
         // while its network destroy is pending.
@@ -174,8 +174,8 @@ public class AlienSecretGravityPuzzleBall : HawkNetworkBehaviour {
         base.NetworkStart(networkObject);
 
         if (deathZones != null) {
-            foreach (var item in deathZones) {
-                item.onTriggerEnter.AddListener(OnDeathZoneTriggerEnter);
+            foreach (var deathZone in deathZones) {
+                deathZone.onTriggerEnter.AddListener(OnDeathZoneTriggerEnter);
             }
         }
 
@@ -233,7 +233,7 @@ public class AlienSecretGravityPuzzleBall : HawkNetworkBehaviour {
     /// A ball in a death zone resets the whole level: every ball respawns and every completed flag
     /// is cleared.
     /// </summary>
-    void OnDeathZoneTriggerEnter(ColliderTriggerEvent arg0, Collider collider) {
+    void OnDeathZoneTriggerEnter(ColliderTriggerEvent triggerEvent, Collider collider) {
         HawkNetworkBehaviour networkBehaviour = collider.GetComponentInParent<HawkNetworkBehaviour>();
         if (!networkBehaviour || !networkBehaviour.gameObject.activeInHierarchy) {
             return;

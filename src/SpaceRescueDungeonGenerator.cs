@@ -110,9 +110,9 @@ public class SpaceRescueDungeonGenerator : HawkNetworkBehaviour
 
             if (!!startRoom)
             {
-                foreach (var item in controllers)
+                foreach (var controller in controllers)
                 {
-                    startRoom.ServerTeleportCharacter(item);
+                    startRoom.ServerTeleportCharacter(controller);
                 }
             }
         }
@@ -125,9 +125,9 @@ public class SpaceRescueDungeonGenerator : HawkNetworkBehaviour
         // IDs are given in spawnedRooms order starting at 10000, and one Random is shared across
         // rooms. The room order therefore decides each room's ID and interior.
         int id = 10000;
-        foreach (ISpaceRescueDungeonRoom item in rooms)
+        foreach (ISpaceRescueDungeonRoom room in rooms)
         {
-            if (item is SpaceRescueDungeonRoom srdr && !!srdr)
+            if (room is SpaceRescueDungeonRoom srdr && !!srdr)
             {
                 srdr.SetRoomUniqueID(id++);
                 srdr.RandomizeInterior(rnd);
@@ -135,9 +135,9 @@ public class SpaceRescueDungeonGenerator : HawkNetworkBehaviour
         }
 
         List<SpaceRescueDungeonRoomPower> powers = new List<SpaceRescueDungeonRoomPower>();
-        foreach (ISpaceRescueDungeonRoom item in rooms)
+        foreach (ISpaceRescueDungeonRoom room in rooms)
         {
-            if (item is SpaceRescueDungeonRoom srdr && !!srdr)
+            if (room is SpaceRescueDungeonRoom srdr && !!srdr)
             {
                 powers.Clear();
                 srdr.GenerateSoundRoom();
@@ -780,9 +780,9 @@ public class SpaceRescueDungeonGenerator : HawkNetworkBehaviour
     {
         if (requirements != null)
         {
-            foreach (SpaceRescueDungeonGeneratorRequirement item in requirements)
+            foreach (SpaceRescueDungeonGeneratorRequirement requirement in requirements)
             {
-                if (!item.IsRequirementsMet(spawnedRooms, actualRooms, info))
+                if (!requirement.IsRequirementsMet(spawnedRooms, actualRooms, info))
                 {
                     return false;
                 }

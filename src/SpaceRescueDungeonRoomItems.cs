@@ -14,9 +14,9 @@ class SpaceRescueDungeonRoomItems : MonoBehaviour
 	{
         if (potentialItems != null)
         {
-			foreach (var item in potentialItems)
+			foreach (var candidate in potentialItems)
 			{
-                item.ForceHide();
+                candidate.ForceHide();
             }
         }
 	}
@@ -34,8 +34,8 @@ class SpaceRescueDungeonRoomItems : MonoBehaviour
 			{
 				randomIndex %= potentialItems.Length;
 
-				var item = potentialItems[randomIndex];
-				if (item.TryShow())
+				var candidate = potentialItems[randomIndex];
+				if (candidate.TryShow())
 				{
 					break;
 				}

@@ -17,13 +17,13 @@ public class SpaceBreakableAsteroidManager : MonoBehaviour
 
     private void Awake()
     {
-        SpaceBreakableAsteroidBakedData[] array = bakedDatas;
-        for (int i = 0; i < array.Length; i++)
+        SpaceBreakableAsteroidBakedData[] baked = bakedDatas;
+        for (int i = 0; i < baked.Length; i++)
         {
-            array[i].Init();
+            baked[i].Init();
             // Dictionary.Add throws on a duplicate position, so each baked entry needs its own
             // chunkPos.
-            chunksLoaded.Add(array[i].GetChunkPos(), array[i]);
+            chunksLoaded.Add(baked[i].GetChunkPos(), baked[i]);
         }
     }
 

@@ -42,10 +42,10 @@ public class SpaceMuseumDailyMoney : HawkNetworkSubBehaviour
 
         if (showWhenMoneyIsReady != null)
         {
-            foreach (GameObject item in showWhenMoneyIsReady)
+            foreach (GameObject shownObject in showWhenMoneyIsReady)
             {
-                if (item)
-                    item.SetActive(bMoneyReady);
+                if (shownObject)
+                    shownObject.SetActive(bMoneyReady);
             }
         }
     }

@@ -70,9 +70,9 @@ public class SpaceRobotFactory_RobotPartProductionLineRobot : HawkNetworkSubBeha
 		{
 			base.StopCoroutine(this.awaitingDynamicCoroutine);
 		}
-		uint num = reader.ReadUInt32();
+		uint replacementId = reader.ReadUInt32();
 		// Each client hides the robot only once the replacement exists locally.
-		this.awaitingDynamicCoroutine = base.StartCoroutine(NetworkCoroutine.WaitUntillNetworkObjectAvaliable(num, delegate(HawkNetworkBehaviour x)
+		this.awaitingDynamicCoroutine = base.StartCoroutine(NetworkCoroutine.WaitUntillNetworkObjectAvaliable(replacementId, delegate(HawkNetworkBehaviour x)
 		{
 			base.gameObject.SetActive(false);
 		}));

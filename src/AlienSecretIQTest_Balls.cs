@@ -105,15 +105,15 @@ public class AlienSecretIQTest_Balls : HawkNetworkSubBehaviour
             hideWhenComplete[i].SetActive(true);
         }
 
-        foreach (var item in ballsButtons)
+        foreach (var button in ballsButtons)
         {
-            item.SetButtonActiveLocally(false);
-            item.onButtonPressed += OnButtonPressed;
+            button.SetButtonActiveLocally(false);
+            button.onButtonPressed += OnButtonPressed;
         }
 
-        foreach (var item in levelProgressionGOs)
+        foreach (var indicator in levelProgressionGOs)
         {
-            item.SetOn(false);
+            indicator.SetOn(false);
         }
     }
 
@@ -132,9 +132,9 @@ public class AlienSecretIQTest_Balls : HawkNetworkSubBehaviour
     /// </summary>
     void OnButtonPressed(int numberCount)
     {
-        foreach (var item in ballsButtons)
+        foreach (var button in ballsButtons)
         {
-            item.SetButtonActiveLocally(false);
+            button.SetButtonActiveLocally(false);
         }
 
         // Cancels a pending level start, so that a second press during the 1 s delay cannot queue
@@ -252,9 +252,9 @@ public class AlienSecretIQTest_Balls : HawkNetworkSubBehaviour
         while (spawnedBalls.Count > 0);
 
         // Re-enables the buttons on every peer, since each peer runs its own simulation.
-        foreach (var item in ballsButtons)
+        foreach (var button in ballsButtons)
         {
-            item.SetButtonActiveLocally(true);
+            button.SetButtonActiveLocally(true);
         }
     }
 
@@ -308,9 +308,9 @@ public class AlienSecretIQTest_Balls : HawkNetworkSubBehaviour
         {
             // Hides the picked-colour markers of every prefab. Only the one picked this round is
             // switched back on below.
-            foreach (var item in ballPrefabs[i].showWhenPicked)
+            foreach (var marker in ballPrefabs[i].showWhenPicked)
             {
-                item.SetActive(false);
+                marker.SetActive(false);
             }
 
             if (i != selectedColorIndex)
@@ -346,27 +346,27 @@ public class AlienSecretIQTest_Balls : HawkNetworkSubBehaviour
 
         var pickedColor = ballPrefabs[selectedColorIndex];
 
-        foreach (var item in pickedColor.showWhenPicked)
+        foreach (var marker in pickedColor.showWhenPicked)
         {
-            item.SetActive(true);
+            marker.SetActive(true);
         }
 
         // The first button in shuffled order gets the correct count. Each later button is one
         // further away, either above or below. For example, with a count of 3 and four buttons: 3,
         // then 4 or 2, then 5 or 1, then 6, because 3 − 3 would be 0.
         int buttonNumberOffset = 0;
-        foreach (var item in remaingButtons)
+        foreach (var button in remaingButtons)
         {
             if (random.NextDouble() > 0.5 || selectedBallCount - buttonNumberOffset <= 0)
             {
-                item.SetNumber(selectedBallCount + buttonNumberOffset, pickedColor.color);
+                button.SetNumber(selectedBallCount + buttonNumberOffset, pickedColor.color);
             }
             else
             {
-                item.SetNumber(selectedBallCount - buttonNumberOffset, pickedColor.color);
+                button.SetNumber(selectedBallCount - buttonNumberOffset, pickedColor.color);
             }
 
-            item.SetButtonActiveLocally(false);
+            button.SetButtonActiveLocally(false);
 
             buttonNumberOffset++;
         }
@@ -466,9 +466,9 @@ public class AlienSecretIQTest_Balls : HawkNetworkSubBehaviour
 
     void DestroyBalls()
     {
-        foreach (var item in ballsButtons)
+        foreach (var button in ballsButtons)
         {
-            item.SetButtonActiveLocally(false);
+            button.SetButtonActiveLocally(false);
         }
 
         for (int i = 0; i < spawnedBalls.Count; i++)
@@ -553,14 +553,14 @@ public class AlienSecretIQTest_Balls : HawkNetworkSubBehaviour
             VanishComponent.VanishLocal(vanishWhenComplete[i]);
         }
 
-        foreach (var item in ballsButtons)
+        foreach (var button in ballsButtons)
         {
-            item.SetButtonActiveLocally(false);
+            button.SetButtonActiveLocally(false);
         }
 
-        foreach (var item in levelProgressionGOs)
+        foreach (var indicator in levelProgressionGOs)
         {
-            item.SetOn(true);
+            indicator.SetOn(true);
         }
 
         bCompleted = true;

@@ -41,31 +41,29 @@ internal class SpaceBlackHoleRenderer : MonoBehaviour
         // Opacity is 0 at minOpacityDistance and rises to 1 at maxOpacityDistance, capped there.
         // With 100 and 50, a camera 75 away gives 0.5. minOpacityDistance must stay above
         // maxOpacityDistance for this division.
-        float num = Vector3.Distance(gameplayCamera.transform.position, base.transform.position);
-        if (num < minOpacityDistance)
+        float distance = Vector3.Distance(gameplayCamera.transform.position, base.transform.position);
+        if (distance < minOpacityDistance)
         {
-            float num2 = (minOpacityDistance - num) / (minOpacityDistance - maxOpacityDistance);
-            if (num2 > 1f)
+            float opacity = (minOpacityDistance - distance) / (minOpacityDistance - maxOpacityDistance);
+            if (opacity > 1f)
             {
-                num2 = 1f;
+                opacity = 1f;
             }
-            Renderer[] array = renderers;
-            foreach (Renderer obj in array)
+            foreach (Renderer renderer in renderers)
             {
-                obj.forceRenderingOff = false;
+                renderer.forceRenderingOff = false;
                 // Reads the existing block first so other per-renderer properties survive.
-                obj.GetPropertyBlock(propertyBlock);
-                propertyBlock.SetFloat(Shader_OpacityID, num2);
-                obj.SetPropertyBlock(propertyBlock);
+                renderer.GetPropertyBlock(propertyBlock);
+                propertyBlock.SetFloat(Shader_OpacityID, opacity);
+                renderer.SetPropertyBlock(propertyBlock);
             }
             return;
         }
         // Past minOpacityDistance the renderers are switched off entirely rather than drawn at
         // zero opacity.
-        Renderer[] array2 = renderers;
-        foreach (Renderer obj2 in array2)
+        foreach (Renderer renderer in renderers)
         {
-            obj2.forceRenderingOff = true;
+            renderer.forceRenderingOff = true;
         }
     }
 

@@ -101,14 +101,13 @@ public class UIGForceArcadeGame : UIPlayerBasedCanvas
 				// Each hit adds speed × step × rate × factor, and the factor falls from 1 to 0.14
 				// as speed nears 200. At the starting speed 0.1 with a 0.02 s step: 0.1 × 0.02 ×
 				// 60 × ~1 ≈ 0.12 of the bar.
-				float num = speedValue / 200f;
-				num = Mathf.Clamp01(num);
-				num = Mathf.Clamp(1f - num, 0.14f, 1f);
-				float num2 = speedValue * Time.fixedDeltaTime;
+				float factor = speedValue / 200f;
+				factor = Mathf.Clamp01(factor);
+				factor = Mathf.Clamp(1f - factor, 0.14f, 1f);
+				float speedStep = speedValue * Time.fixedDeltaTime;
 				// Half precision uses 30 instead of 60, which halves the gain per hit.
-				float num3 = (UnitySingleton<GameInstance>.Instance.GetServerPhysicsPrecisionMode() != PhysicsPrecisionMode.Half) ? 60f : 30f;
-				float num4 = num2 * (num3 * num);
-				gameValue += num4;
+				float rate = (UnitySingleton<GameInstance>.Instance.GetServerPhysicsPrecisionMode() != PhysicsPrecisionMode.Half) ? 60f : 30f;
+				gameValue += speedStep * (rate * factor);
 				gameValue = Mathf.Clamp(gameValue, 0f, 1f);
 			}
 			SimulateGame();
@@ -171,10 +170,10 @@ public class UIGForceArcadeGame : UIPlayerBasedCanvas
 			return;
 		}
 		// The score is the number of whole seconds survived, sent only when it changes.
-		int num = (int)timeLasted;
-		if (num != currentScore)
+		int seconds = (int)timeLasted;
+		if (seconds != currentScore)
 		{
-			currentScore = num;
+			currentScore = seconds;
 			if (scoreText)
 			{
 				scoreText.text = currentScore.ToString();

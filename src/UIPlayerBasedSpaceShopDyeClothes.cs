@@ -232,19 +232,19 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 			saveSpacePlayer.currentHelmetColor = currentHelmetColor;
 			// If the saved GUID does not parse, the wardrobe entries are left alone, but the
 			// helmet colour is still saved and synced.
-			if (System.Guid.TryParse(saveSpacePlayer.currentHelmetGuid, out var result))
+			if (System.Guid.TryParse(saveSpacePlayer.currentHelmetGuid, out var helmetGuid))
 			{
 				List<ClothingPieceData> unlockedClothingData = playerPersistentData.WardrobeData.GetUnlockedClothingData(ClothingSelectionType.SpaceHelmet);
 				for (int i = 0; i < unlockedClothingData.Count; i++)
 				{
-					if (unlockedClothingData[i].clothingPrefabGUID == result)
+					if (unlockedClothingData[i].clothingPrefabGUID == helmetGuid)
 					{
 						// The entry is read, changed and stored back, so the list itself changes
 						// even if ClothingPieceData is a value type. Every entry with a matching
 						// GUID is updated.
-						ClothingPieceData value = unlockedClothingData[i];
-						value.clothingPrimaryColor = currentHelmetColor;
-						unlockedClothingData[i] = value;
+						ClothingPieceData entry = unlockedClothingData[i];
+						entry.clothingPrimaryColor = currentHelmetColor;
+						unlockedClothingData[i] = entry;
 					}
 				}
 			}
@@ -366,7 +366,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 		{
 			// With mouse input, rotate only while the left button is held over the preview image.
 			// Any raycast hit on that object counts.
-			bool flag = false;
+			bool overPreview = false;
 			if (Input.GetMouseButton(0) && playerRenderImage)
 			{
 				eventDataCurrentPosition.position = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
@@ -376,11 +376,11 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 				{
 					if (results[i].gameObject == playerRenderImage.gameObject)
 					{
-						flag = true;
+						overPreview = true;
 					}
 				}
 			}
-			if (!flag)
+			if (!overPreview)
 			{
 				return;
 			}
@@ -404,7 +404,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 	{
 		// Seven stops run from hue 0 to 1, and red appears at both ends so the strip matches
 		// HSVToRGB across the full slider range.
-		Color[] array = new Color[7]
+		Color[] colors = new Color[7]
 		{
 			new Color(1f, 0f, 0f),
 			new Color(1f, 1f, 0f),
@@ -414,31 +414,31 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 			new Color(1f, 0f, 1f),
 			new Color(1f, 0f, 0f)
 		};
-		Texture2D obj = new Texture2D(array.Length, 1)
+		Texture2D texture = new Texture2D(colors.Length, 1)
 		{
 			name = "Hue Texture"
 		};
-		obj.SetPixels(array);
-		obj.wrapMode = TextureWrapMode.Repeat;
-		obj.Apply();
-		return obj;
+		texture.SetPixels(colors);
+		texture.wrapMode = TextureWrapMode.Repeat;
+		texture.Apply();
+		return texture;
 	}
 
 	private Texture2D CreateValueTexture()
 	{
-		Color[] array = new Color[2]
+		Color[] colors = new Color[2]
 		{
 			Color.black,
 			Color.white
 		};
-		Texture2D obj = new Texture2D(array.Length, 1)
+		Texture2D texture = new Texture2D(colors.Length, 1)
 		{
 			name = "Value Texture"
 		};
-		obj.SetPixels(array);
-		obj.wrapMode = TextureWrapMode.Repeat;
-		obj.Apply();
-		return obj;
+		texture.SetPixels(colors);
+		texture.wrapMode = TextureWrapMode.Repeat;
+		texture.Apply();
+		return texture;
 	}
 
 	private void SetSaturationColour(Color hueColor)
@@ -507,7 +507,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 						characterCustomize.SetClothesData(new ClothingPieceData
 						{
 							clothingPrimaryColor = currentHelmetColor,
-							clothingPrefabGUID = (System.Guid.TryParse(saveSpacePlayer.currentHelmetGuid, out var result) ? result : default)
+							clothingPrefabGUID = (System.Guid.TryParse(saveSpacePlayer.currentHelmetGuid, out var helmetGuid) ? helmetGuid : default)
 						}, ClothingSelectionType.SpaceHelmet);
 					}
 				}
@@ -520,8 +520,8 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 			{
 				return;
 			}
-			CharacterCustomize characterCustomize2 = characterUIRenderer.GetCharacterCustomize();
-			if (characterCustomize2)
+			CharacterCustomize characterCustomize = characterUIRenderer.GetCharacterCustomize();
+			if (characterCustomize)
 			{
 				// The hat tab passes SpaceHelmet with bSpaceHelmet false. The saved hat, tinted
 				// with currentHatColor, is put into the preview's SpaceHelmet slot.
@@ -531,13 +531,13 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 					{
 						ClothingPieceData clothingHat = playerController.GetPlayerPersistentData().CurrentClothes.ClothingHat;
 						clothingHat.clothingPrimaryColor = currentHatColor;
-						characterCustomize2.SetClothesData(clothingHat, ClothingSelectionType.SpaceHelmet);
+						characterCustomize.SetClothesData(clothingHat, ClothingSelectionType.SpaceHelmet);
 					}
 					SetColour(currentHatColor);
 				}
 				else
 				{
-					ClothingPiece clothingPiece = characterCustomize2.GetClothingPiece(selectionType);
+					ClothingPiece clothingPiece = characterCustomize.GetClothingPiece(selectionType);
 					if (clothingPiece)
 					{
 						SetColour(clothingPiece.GetPrimaryColor());
@@ -573,18 +573,18 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 			component.PlaySubmit();
 		}
 		// If no tab has been set yet, IndexOf returns -1 and nothing happens.
-		int num = tabs.IndexOf(previousTabButton);
-		if (num < 0 || num >= tabs.Count)
+		int index = tabs.IndexOf(previousTabButton);
+		if (index < 0 || index >= tabs.Count)
 		{
 			return;
 		}
 		// Wrap past the end. For example, index 3 (bottom) goes to 0 (helmet).
-		num++;
-		if (num >= tabs.Count)
+		index++;
+		if (index >= tabs.Count)
 		{
-			num = 0;
+			index = 0;
 		}
-		Button button = tabs[num];
+		Button button = tabs[index];
 		if (button)
 		{
 			// OnSubmit fires the tab's onClick, so both SetTab and the piece handler run.
@@ -599,18 +599,18 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 		{
 			component.PlaySubmit();
 		}
-		int num = tabs.IndexOf(previousTabButton);
-		if (num < 0 || num >= tabs.Count)
+		int index = tabs.IndexOf(previousTabButton);
+		if (index < 0 || index >= tabs.Count)
 		{
 			return;
 		}
 		// Wrap before the start. For example, index 0 goes to 3.
-		num--;
-		if (num < 0)
+		index--;
+		if (index < 0)
 		{
-			num = tabs.Count - 1;
+			index = tabs.Count - 1;
 		}
-		Button button = tabs[num];
+		Button button = tabs[index];
 		if (button)
 		{
 			button.OnSubmit(new BaseEventData(EventSystem.current));
@@ -660,11 +660,11 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 		}
 		else
 		{
-			ClothingPiece clothingPiece2 = characterCustomize.GetClothingPiece(selectionType);
-			if (clothingPiece2)
+			ClothingPiece clothingPiece = characterCustomize.GetClothingPiece(selectionType);
+			if (clothingPiece)
 			{
-				clothingPiece2.Default();
-				SetColour(clothingPiece2.GetPrimaryColor());
+				clothingPiece.Default();
+				SetColour(clothingPiece.GetPrimaryColor());
 			}
 		}
 	}
@@ -734,10 +734,10 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 			}
 			return;
 		}
-		ClothingPiece clothingPiece2 = characterCustomize.GetClothingPiece(selectionType);
-		if (clothingPiece2)
+		ClothingPiece selectedPiece = characterCustomize.GetClothingPiece(selectionType);
+		if (selectedPiece)
 		{
-			clothingPiece2.SetPrimaryColor(GetHSVColour());
+			selectedPiece.SetPrimaryColor(GetHSVColour());
 		}
 		// Keep the hat colour separately, because OnApplyDye reads currentHatColor rather than the
 		// preview piece.

@@ -63,9 +63,9 @@ internal class SpaceClothingAlienGravitySuit : ClothingCustom
 		{
 			// The availability objects show only while bit 0 is clear.
 			bool active = !GetCustomBit(0);
-			foreach (GameObject obj in showWhenAvaliable)
+			foreach (GameObject availableObject in showWhenAvaliable)
 			{
-				obj.SetActive(active);
+				availableObject.SetActive(active);
 			}
 		}
 		if (!IsServer())
@@ -140,19 +140,19 @@ internal class SpaceClothingAlienGravitySuit : ClothingCustom
 		base.OnClothesDestroy(clothingPiece, characterCustomize);
 		// Both lists are emptied here, so destroy callbacks that arrive later have nothing to
 		// remove.
-		for (int num = spawnedDynamic.Count - 1; num >= 0; num--)
+		for (int i = spawnedDynamic.Count - 1; i >= 0; i--)
 		{
-			if (spawnedDynamic[num])
+			if (spawnedDynamic[i])
 			{
-				VanishComponent.VanishAndDestroy(spawnedDynamic[num].gameObject);
+				VanishComponent.VanishAndDestroy(spawnedDynamic[i].gameObject);
 			}
 		}
 		spawnedDynamic.Clear();
-		for (int num2 = spawned.Count - 1; num2 >= 0; num2--)
+		for (int i = spawned.Count - 1; i >= 0; i--)
 		{
-			if (spawned[num2])
+			if (spawned[i])
 			{
-				VanishComponent.VanishAndDestroy(spawned[num2].gameObject);
+				VanishComponent.VanishAndDestroy(spawned[i].gameObject);
 			}
 		}
 		spawned.Clear();

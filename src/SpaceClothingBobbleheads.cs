@@ -44,20 +44,19 @@ public class SpaceClothingBobbleheads : ClothingCustom
 
 	protected override void ClothingUpdate(Rewired.Player player, bool bInputEnabled, bool bInEnteredAction)
 	{
-		bool bVisible = bInputEnabled && !bInEnteredAction;
-		SetInputHintVisible(bVisible);
+		SetInputHintVisible(bInputEnabled && !bInEnteredAction);
 	}
 
 	protected override void OnCustomMaskUpdated(byte customMask)
 	{
-		byte customMask2 = GetCustomMask();
+		byte selectedIndex = GetCustomMask();
 		for (int i = 0; i < bobbleheadsGOs.Length; i++)
 		{
 			if (bobbleheadsGOs[i])
 			{
 				// Only the matching index is shown. A mask at or past the array length shows none.
-				bobbleheadsGOs[i].SetActive(i == customMask2);
-				if (i == customMask2 && !string.IsNullOrEmpty(changedOneshot))
+				bobbleheadsGOs[i].SetActive(i == selectedIndex);
+				if (i == selectedIndex && !string.IsNullOrEmpty(changedOneshot))
 				{
 					// The sound plays on every mask update, including a restore from save.
 					RuntimeManager.PlayOneShotAttached(changedOneshot, bobbleheadsGOs[i]);
@@ -121,14 +120,14 @@ public class SpaceClothingBobbleheads : ClothingCustom
 		{
 			return;
 		}
-		byte num = (byte)(GetCustomMask() + 1);
+		byte nextIndex = (byte)(GetCustomMask() + 1);
 		// Wraps around. With 3 heads, index 2 goes to 3 % 3 = 0.
-		num = (byte)(num % bobbleheadsGOs.Length);
+		nextIndex = (byte)(nextIndex % bobbleheadsGOs.Length);
 		// The choice is stored only when save data was loaded.
 		if (saveFile != null)
 		{
-			saveFile.selectedIndex = num;
+			saveFile.selectedIndex = nextIndex;
 		}
-		SetCustomMask(num);
+		SetCustomMask(nextIndex);
 	}
 }

@@ -108,9 +108,9 @@ public class SpaceDinerJobTableDisplayOrder : HawkNetworkSubBehaviour
 	{
 		if (jobMission)
 		{
-			foreach (PlayerController item in jobMission.GetLocalControllersOnJob())
+			foreach (PlayerController controller in jobMission.GetLocalControllersOnJob())
 			{
-				UpdateOrderDisplay(item);
+				UpdateOrderDisplay(controller);
 			}
 		}
 	}
@@ -205,10 +205,10 @@ public class SpaceDinerJobTableDisplayOrder : HawkNetworkSubBehaviour
 		}
 		if (reader.ReadBoolean())
 		{
-			float num = reader.ReadSingle();
-			if (num > 0f)
+			float timeLeft = reader.ReadSingle();
+			if (timeLeft > 0f)
 			{
-				timeLeftCoroutine = StartCoroutine(UpdateTimeLeft(num));
+				timeLeftCoroutine = StartCoroutine(UpdateTimeLeft(timeLeft));
 			}
 		}
 	}

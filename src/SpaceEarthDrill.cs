@@ -73,10 +73,10 @@ public class SpaceEarthDrill : HawkNetworkSubBehaviour, IGrabInteract, IModGrabb
             // rotation to the Rigidbody.
             rigidbody.transform.forward = -handJoint.GetAnchorTransform().forward + Vector3.up * 0.2f;
             rigidbody.rotation = rigidbody.transform.rotation;
-            Vector3 vector = snap.position - base.transform.position;
+            Vector3 snapOffset = snap.position - base.transform.position;
             // Offsets by snap's offset from the root so that snap, not the pivot, lands on the
             // anchor.
-            rigidbody.transform.position = (rigidbody.position = position - vector);
+            rigidbody.transform.position = (rigidbody.position = position - snapOffset);
             rigidbody.velocity = Vector3.zero;
             rigidbody.angularVelocity = Vector3.zero;
             handJoint.ForceGrab(snap.gameObject, snap.transform.localPosition);
@@ -95,8 +95,7 @@ public class SpaceEarthDrill : HawkNetworkSubBehaviour, IGrabInteract, IModGrabb
             snapCoroutine = StartCoroutine(Snap(handJoint, inLeftHand ? lSnapTransform : rSnapTransform));
             return;
         }
-        Collider[] components = GetComponentsInChildren<Collider>();
-        handJoint.SetIgnoreUpperArmColliders(true, components);
+        handJoint.SetIgnoreUpperArmColliders(true, GetComponentsInChildren<Collider>());
         if (networkObject != null && networkObject.IsServer())
         {
             networkObject.SendRPC(RPC_CLIENT_SET_RUNNING, true, RPCRecievers.AllClients, HawkNetworkManager.DefaultInstance.GetTimestep(), true);
@@ -106,8 +105,7 @@ public class SpaceEarthDrill : HawkNetworkSubBehaviour, IGrabInteract, IModGrabb
     public void OnPlayerArmRelease(PlayerCharacter character, RagdollHandJoint handJoint)
     {
         bHolding = false;
-        Collider[] components = GetComponentsInChildren<Collider>();
-        handJoint.SetIgnoreUpperArmColliders(false, components);
+        handJoint.SetIgnoreUpperArmColliders(false, GetComponentsInChildren<Collider>());
         if (networkObject != null && networkObject.IsServer())
         {
             networkObject.SendRPC(RPC_CLIENT_SET_RUNNING, RPCRecievers.AllClients, HawkNetworkManager.DefaultInstance.GetTimestep(), false);
@@ -118,14 +116,14 @@ public class SpaceEarthDrill : HawkNetworkSubBehaviour, IGrabInteract, IModGrabb
 
     private void ClientSetRunning(HawkNetReader reader, HawkRPCInfo info)
     {
-        ulong num = reader.ReadUInt64();
+        ulong timestep = reader.ReadUInt64();
         // Ignores any message whose timestep is not newer than the last one applied, so a late
         // start cannot undo a stop.
-        if (runningTimestep >= num)
+        if (runningTimestep >= timestep)
         {
             return;
         }
-        runningTimestep = num;
+        runningTimestep = timestep;
         if (reader.ReadBoolean())
         {
             if (animation && runningClip)

@@ -223,10 +223,10 @@ internal class DeveloperMenuTest_DebugOverlay
             {
                 // Found objects are cast to MonoBehaviour, so any type passed in must derive from
                 // it.
-                foreach (var obj in GameObject.FindObjectsOfType(debugDrawType))
+                foreach (var found in GameObject.FindObjectsOfType(debugDrawType))
                 {
                     // Dont care what type, just need the trans
-                    var trans = (MonoBehaviour)obj;
+                    var trans = (MonoBehaviour)found;
 
                     renderersCache.Clear();
                     trans.GetComponentsInChildren(renderersCache);

@@ -91,10 +91,10 @@ public class SpaceClothingHibachi : ClothingCustom
             // Integer Range excludes the upper bound, so any index drawn from a non-empty array is
             // valid.
             int randomIndex = UnityEngine.Random.Range(0, dynamicObjectPrefabs.Length);
-            AssetReference item = dynamicObjectPrefabs[randomIndex];
-            if (item != null)
+            AssetReference prefab = dynamicObjectPrefabs[randomIndex];
+            if (prefab != null)
             {
-                NetworkPrefab.SpawnNetworkPrefab(item, x =>
+                NetworkPrefab.SpawnNetworkPrefab(prefab, x =>
                 {
                     if (x)
                     {

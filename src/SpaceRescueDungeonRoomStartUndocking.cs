@@ -61,17 +61,17 @@ public class SpaceRescueDungeonRoomStartUndocking : HawkNetworkSubBehaviour
 		if (jobMission)
 		{
 			List<PlayerController> controllersOnJob = jobMission.GetControllersOnJob();
-			bool result = true;
+			bool allInShip = true;
 			// An empty job list counts as everyone aboard. A missing jobMission returns false.
-			foreach (PlayerController item in controllersOnJob)
+			foreach (PlayerController controller in controllersOnJob)
 			{
-				if (item.GetPlayerCharacter() && !insideTrigger.ContainsPlayer(item.GetPlayerCharacter()))
+				if (controller.GetPlayerCharacter() && !insideTrigger.ContainsPlayer(controller.GetPlayerCharacter()))
 				{
-					result = false;
+					allInShip = false;
 					break;
 				}
 			}
-			return result;
+			return allInShip;
 		}
 		return false;
 	}
@@ -90,8 +90,7 @@ public class SpaceRescueDungeonRoomStartUndocking : HawkNetworkSubBehaviour
 		bool active = reader.ReadBoolean();
 		if (showWhenDocking != null)
 		{
-			GameObject[] array = showWhenDocking;
-			foreach (GameObject gameObject in array)
+			foreach (GameObject gameObject in showWhenDocking)
 			{
 				if (gameObject)
 				{

@@ -24,9 +24,9 @@ internal class SpaceSpecialPlanetVisibility : MonoBehaviour
 		}
 		// Children are switched on whatever their authored state. Per-player visibility is then
 		// left to planetRenderer.
-		foreach (Transform item in base.transform)
+		foreach (Transform child in base.transform)
 		{
-			item.gameObject.SetActive(value: true);
+			child.gameObject.SetActive(value: true);
 		}
 	}
 

@@ -37,7 +37,7 @@ public class CubeMissionDeliveryDialogue : HawkNetworkSubBehaviour {
     deliveryTrigger.onTriggerEnter.AddListener(OnDeliveryTriggerEnter);
   }
 
-  private void OnDeliveryTriggerEnter(ColliderTriggerEvent arg0, Collider collider) {
+  private void OnDeliveryTriggerEnter(ColliderTriggerEvent triggerEvent, Collider collider) {
     // Trigger colliders are ignored, so only a cube's solid collider counts as a delivery.
     if(collider.isTrigger) return;
     if(networkObject == null || !networkObject.IsServer()) return;

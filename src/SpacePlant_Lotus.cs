@@ -84,9 +84,9 @@ public class SpacePlant_Lotus : HawkNetworkSubBehaviour
         if (effectRadius)
         {
             PlayerController[] localPlayerControllers = effectRadius.GetPlayerControllers(true);
-            foreach (var item in localPlayerControllers)
+            foreach (var controller in localPlayerControllers)
             {
-                GameplayCamera gameplayCamera = item.GetGameplayCamera();
+                GameplayCamera gameplayCamera = controller.GetGameplayCamera();
                 if (gameplayCamera)
                 {
                     SpacePlant_LotusEffect lotusEffect = gameplayCamera.gameObject.GetOrAddComponent<SpacePlant_LotusEffect>();

@@ -324,9 +324,9 @@ internal class SpaceRescueJobMission : JobMission
         byte totalRestored = 0;
         if (powerRooms != null)
         {
-            foreach (var power2 in powerRooms)
+            foreach (var room in powerRooms)
             {
-                if (power2.IsPoweredOn())
+                if (room.IsPoweredOn())
                 {
                     totalRestored++;
                 }

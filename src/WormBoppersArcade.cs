@@ -92,8 +92,7 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 		actionEnter.onPlayerEntered += OnPlayerEntered;
 		actionEnter.onPlayerExited += OnPlayerExited;
 		actionEnter.isAllowedToInteract.AddCallback(IsAllowedToInteract);
-		WormBoppersArcadeWorm[] array = worms;
-		foreach (WormBoppersArcadeWorm wormBoppersArcadeWorm in array)
+		foreach (WormBoppersArcadeWorm wormBoppersArcadeWorm in worms)
 		{
 			wormBoppersArcadeWorm.onSuccessHit += OnSuccessHit;
 			wormBoppersArcadeWorm.onFailedHit += OnFailedHit;
@@ -209,9 +208,9 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 		for (int i = 0; i < worms.Length; i++)
 		{
 			WormBoppersArcadeWorm wormBoppersArcadeWorm = worms[i];
-			int num = UnityEngine.Random.Range(0, worms.Length);
-			worms[i] = worms[num];
-			worms[num] = wormBoppersArcadeWorm;
+			int swapIndex = UnityEngine.Random.Range(0, worms.Length);
+			worms[i] = worms[swapIndex];
+			worms[swapIndex] = wormBoppersArcadeWorm;
 		}
 		if (hideWormCoroutineDic == null)
 		{
@@ -219,19 +218,19 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 		}
 		for (int j = 0; j < worms.Length; j++)
 		{
-			WormBoppersArcadeWorm wormBoppersArcadeWorm2 = worms[j];
-			if (!wormBoppersArcadeWorm2.IsPlayingAnimation() && !wormBoppersArcadeWorm2.IsUp())
+			WormBoppersArcadeWorm worm = worms[j];
+			if (!worm.IsPlayingAnimation() && !worm.IsUp())
 			{
 				// About 70% worms and 30% miners.
 				bool bIsWorm = UnityEngine.Random.value > 0.3f;
-				wormBoppersArcadeWorm2.OwnerSetModel(bIsWorm);
-				wormBoppersArcadeWorm2.OwnerUp();
+				worm.OwnerSetModel(bIsWorm);
+				worm.OwnerUp();
 				// A leftover timer for this hole is stopped before the entry is replaced.
-				if (hideWormCoroutineDic.TryGetValue(wormBoppersArcadeWorm2, out var value))
+				if (hideWormCoroutineDic.TryGetValue(worm, out var value))
 				{
 					StopCoroutine(value);
 				}
-				hideWormCoroutineDic[wormBoppersArcadeWorm2] = StartCoroutine(HideWormAfterSeconds(wormBoppersArcadeWorm2));
+				hideWormCoroutineDic[worm] = StartCoroutine(HideWormAfterSeconds(worm));
 				break;
 			}
 		}
@@ -243,8 +242,7 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 	/// </summary>
 	private void OnPlayerEntered(PlayerController controller)
 	{
-		WormBoppersArcadeWorm[] array = worms;
-		foreach (WormBoppersArcadeWorm wormBoppersArcadeWorm in array)
+		foreach (WormBoppersArcadeWorm wormBoppersArcadeWorm in worms)
 		{
 			wormBoppersArcadeWorm.SetActionInteract(actionEnter);
 		}
@@ -271,10 +269,9 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 			{
 				gameCoroutine = StartCoroutine(GameUpdate());
 			}
-			WormBoppersArcadeWorm[] array2 = worms;
-			foreach (WormBoppersArcadeWorm wormBoppersArcadeWorm2 in array2)
+			foreach (WormBoppersArcadeWorm worm in worms)
 			{
-				wormBoppersArcadeWorm2.ShowGlyth(controller);
+				worm.ShowGlyth(controller);
 			}
 		}
 	}
@@ -306,8 +303,7 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 		{
 			playerControllerInteractor.SetInteratorInputEnabled(this, isEnabled: true);
 		}
-		WormBoppersArcadeWorm[] array = worms;
-		foreach (WormBoppersArcadeWorm wormBoppersArcadeWorm in array)
+		foreach (WormBoppersArcadeWorm wormBoppersArcadeWorm in worms)
 		{
 			wormBoppersArcadeWorm.HideGlyth(controller);
 		}
@@ -319,24 +315,22 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 	/// </summary>
 	private void UpdateActive()
 	{
-		bool flag = actionEnter.GetControllersInVehicleCount() > 0;
+		bool isOccupied = actionEnter.GetControllersInVehicleCount() > 0;
 		if (showWhenActive != null)
 		{
-			GameObject[] array = showWhenActive;
-			foreach (GameObject gameObject in array)
+			foreach (GameObject gameObject in showWhenActive)
 			{
-				gameObject.SetActive(flag);
+				gameObject.SetActive(isOccupied);
 			}
 		}
 		if (showWhenNotActive != null)
 		{
-			GameObject[] array = showWhenNotActive;
-			foreach (GameObject gameObject2 in array)
+			foreach (GameObject idleObject in showWhenNotActive)
 			{
-				gameObject2.SetActive(!flag);
+				idleObject.SetActive(!isOccupied);
 			}
 		}
-		if (!flag)
+		if (!isOccupied)
 		{
 			return;
 		}
@@ -416,10 +410,10 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 
 	private void ClientSetScore(HawkNetReader reader, HawkRPCInfo info)
 	{
-		int num = reader.ReadInt32();
+		int newScore = reader.ReadInt32();
 		if (scoreText)
 		{
-			scoreText.text = num.ToString();
+			scoreText.text = newScore.ToString();
 		}
 	}
 
@@ -451,8 +445,7 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 	/// </summary>
 	private IEnumerator DisplayFail()
 	{
-		WormBoppersArcadeWorm[] array = worms;
-		foreach (WormBoppersArcadeWorm wormBoppersArcadeWorm in array)
+		foreach (WormBoppersArcadeWorm wormBoppersArcadeWorm in worms)
 		{
 			wormBoppersArcadeWorm.OwnerDown(bCallFailureEvent: false);
 			if (actionEnter.GetDriverController())
@@ -480,11 +473,11 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 			yield return null;
 		}
 		float dt = 0f;
-		float num = Mathf.Min(gameSpeed, 2.5f);
+		float speed = Mathf.Min(gameSpeed, 2.5f);
 		while (dt < 1f)
 		{
 			yield return null;
-			dt += Time.deltaTime * num;
+			dt += Time.deltaTime * speed;
 		}
 		// The worm may have been destroyed during the wait.
 		if (myWorm)

@@ -194,9 +194,9 @@ internal class WormBoppersArcadeWorm : HawkNetworkSubBehaviour
 		}
 		else
 		{
-			byte bIndex2 = (byte)UnityEngine.Random.Range(0, miners.Length);
-			networkObject.SendRPC(RPC_SERVER_SET_MODEL, RPCRecievers.Server, bWorm, bIndex2);
-			ClientSetModel_Internal(bWorm, bIndex2);
+			byte bIndex = (byte)UnityEngine.Random.Range(0, miners.Length);
+			networkObject.SendRPC(RPC_SERVER_SET_MODEL, RPCRecievers.Server, bWorm, bIndex);
+			ClientSetModel_Internal(bWorm, bIndex);
 		}
 	}
 
@@ -241,11 +241,11 @@ internal class WormBoppersArcadeWorm : HawkNetworkSubBehaviour
 			return;
 		}
 		bIsWacking = true;
-		bool flag = bIsUp;
-		bool flag2 = bIsWorm;
-		networkObject.SendRPC(RPC_SERVER_WACKED, RPCRecievers.Server, flag, flag2);
-		ClientWacked_Internal(flag, flag2);
-		if (flag && flag2)
+		bool wasUp = bIsUp;
+		bool isWorm = bIsWorm;
+		networkObject.SendRPC(RPC_SERVER_WACKED, RPCRecievers.Server, wasUp, isWorm);
+		ClientWacked_Internal(wasUp, isWorm);
+		if (wasUp && isWorm)
 		{
 			this.onSuccessHit?.Invoke(this);
 		}
@@ -274,16 +274,16 @@ internal class WormBoppersArcadeWorm : HawkNetworkSubBehaviour
 
 	private void ServerSetModel(HawkNetReader reader, HawkRPCInfo info)
 	{
-		bool flag = reader.ReadBoolean();
+		bool isWorm = reader.ReadBoolean();
 		byte bIndex = reader.ReadByte();
-		networkObject.SendRPC(RPC_CLIENT_SET_MODEL, RPCRecievers.All, flag, bIndex);
+		networkObject.SendRPC(RPC_CLIENT_SET_MODEL, RPCRecievers.All, isWorm, bIndex);
 	}
 
 	private void ServerWacked(HawkNetReader reader, HawkRPCInfo info)
 	{
-		bool b = reader.ReadBoolean();
-		bool b2 = reader.ReadBoolean();
-		networkObject.SendRPC(RPC_CLIENT_WACKED, RPCRecievers.All, b, b2);
+		bool isUp = reader.ReadBoolean();
+		bool isWorm = reader.ReadBoolean();
+		networkObject.SendRPC(RPC_CLIENT_WACKED, RPCRecievers.All, isUp, isWorm);
 	}
 
 	private void ServerUp(HawkNetReader reader, HawkRPCInfo info)

@@ -28,10 +28,10 @@ public class SpaceRobotFactory_Detection : HawkNetworkBehaviour
 		// on removal. Strings that fail to parse are skipped.
 		if (UnitySingleton<GUIDComponentManager>.Instance && this.detectionNPCGuids != null)
 		{
-			foreach (string text in this.detectionNPCGuids)
+			foreach (string guidText in this.detectionNPCGuids)
 			{
 				Guid guid;
-				if (Guid.TryParse(text, out guid))
+				if (Guid.TryParse(guidText, out guid))
 				{
 					GUIDComponent firstGUIDComponent = UnitySingleton<GUIDComponentManager>.GetRawInstance().GetFirstGUIDComponent(guid);
 					if (firstGUIDComponent)
@@ -70,10 +70,10 @@ public class SpaceRobotFactory_Detection : HawkNetworkBehaviour
 		// Mirrors the GUID hookup in Awake and unhooks the same guards.
 		if (UnitySingleton<GUIDComponentManager>.InstanceExists && this.detectionNPCGuids != null)
 		{
-			foreach (string text in this.detectionNPCGuids)
+			foreach (string guidText in this.detectionNPCGuids)
 			{
 				Guid guid;
-				if (Guid.TryParse(text, out guid))
+				if (Guid.TryParse(guidText, out guid))
 				{
 					GUIDComponent firstGUIDComponent = UnitySingleton<GUIDComponentManager>.GetRawInstance().GetFirstGUIDComponent(guid);
 					if (firstGUIDComponent)
@@ -187,12 +187,12 @@ public class SpaceRobotFactory_Detection : HawkNetworkBehaviour
 			this.detectedControllers.Add(playerController);
 		}
 		yield return new WaitForSeconds(0.1f);
-		foreach (PlayerController playerController2 in controllers)
+		foreach (PlayerController player in controllers)
 		{
-			if (playerController2)
+			if (player)
 			{
 				// Sent only to each player's owner, so only kicked players hear it.
-				this.networkObject.SendRPC(this.RPC_CLIENT_PLAY_KICKEDOUT_ONESHOT, playerController2.networkObject.GetOwner(), Array.Empty<object>());
+				this.networkObject.SendRPC(this.RPC_CLIENT_PLAY_KICKEDOUT_ONESHOT, player.networkObject.GetOwner(), Array.Empty<object>());
 			}
 		}
 		if (detection && this.detectionDialogs != null && this.detectionDialogs.Length != 0)
@@ -205,11 +205,11 @@ public class SpaceRobotFactory_Detection : HawkNetworkBehaviour
 		{
 			yield return new WaitForSeconds(3f);
 		}
-		foreach (PlayerController playerController3 in controllers)
+		foreach (PlayerController player in controllers)
 		{
-			if (playerController3)
+			if (player)
 			{
-				playerController3.ClientRequestRespawn(-1);
+				player.ClientRequestRespawn(-1);
 			}
 		}
 		yield return new WaitForSeconds(0.5f);
@@ -218,9 +218,9 @@ public class SpaceRobotFactory_Detection : HawkNetworkBehaviour
 			detection.enabled = true;
 			detection.ServerSetSpookOMeter(0f, false, null);
 		}
-		foreach (PlayerController item in controllers)
+		foreach (PlayerController player in controllers)
 		{
-			this.detectedControllers.Remove(item);
+			this.detectedControllers.Remove(player);
 		}
 	}
 
@@ -229,8 +229,8 @@ public class SpaceRobotFactory_Detection : HawkNetworkBehaviour
 	/// </summary>
 	private IEnumerator ServerPlayDetectionDialog(PlayerNPCDetection detection, List<PlayerController> controllers)
 	{
-		HawkNetworkBehaviour componentInParent = detection.GetComponentInParent<HawkNetworkBehaviour>();
-		if (!componentInParent)
+		HawkNetworkBehaviour guardBehaviour = detection.GetComponentInParent<HawkNetworkBehaviour>();
+		if (!guardBehaviour)
 		{
 			yield break;
 		}
@@ -243,7 +243,7 @@ public class SpaceRobotFactory_Detection : HawkNetworkBehaviour
 		int i = 0;
 		while (i < dialogDatas.Length)
 		{
-			byte b = (byte)i;
+			byte lineIndex = (byte)i;
 			foreach (PlayerController playerController in controllers)
 			{
 				if (playerController)
@@ -255,8 +255,8 @@ public class SpaceRobotFactory_Detection : HawkNetworkBehaviour
 						true,
 						playerController.networkObject.GetNetworkID(),
 						randomDialogIndex,
-						b,
-						componentInParent.networkObject.GetNetworkID()
+						lineIndex,
+						guardBehaviour.networkObject.GetNetworkID()
 					});
 				}
 			}
@@ -264,15 +264,15 @@ public class SpaceRobotFactory_Detection : HawkNetworkBehaviour
 			i++;
 		}
 		yield return new WaitForSeconds(2f);
-		foreach (PlayerController playerController2 in controllers)
+		foreach (PlayerController player in controllers)
 		{
-			if (playerController2)
+			if (player)
 			{
 				// The close message carries only the flag and the player ID.
-				this.networkObject.SendRPC(this.RPC_CLIENT_PLAY_DETECTION, playerController2.networkObject.GetOwner(), new object[]
+				this.networkObject.SendRPC(this.RPC_CLIENT_PLAY_DETECTION, player.networkObject.GetOwner(), new object[]
 				{
 					false,
-					playerController2.networkObject.GetNetworkID()
+					player.networkObject.GetNetworkID()
 				});
 			}
 		}
@@ -292,7 +292,7 @@ public class SpaceRobotFactory_Detection : HawkNetworkBehaviour
 	/// </summary>
 	private void ClientPlayDetection(HawkNetReader reader, HawkRPCInfo info)
 	{
-		bool flag = reader.ReadBoolean();
+		bool showLine = reader.ReadBoolean();
 		PlayerController playerControllerByNetworkID = UnitySingleton<GameInstance>.Instance.GetPlayerControllerByNetworkID(reader.ReadUInt32());
 		if (!playerControllerByNetworkID)
 		{
@@ -312,25 +312,25 @@ public class SpaceRobotFactory_Detection : HawkNetworkBehaviour
 		{
 			return;
 		}
-		if (flag)
+		if (showLine)
 		{
-			bool flag2 = false;
+			bool ownsCutscene = false;
 			if (!UnitySingleton<WorldMissionManager>.Instance.IsPlayingCutscene(this, playerControllerByNetworkID))
 			{
 				if (!UnitySingleton<WorldMissionManager>.Instance.IsPlayingCutscene(playerControllerByNetworkID))
 				{
 					UnitySingleton<WorldMissionManager>.Instance.StartCutscene(this, playerControllerByNetworkID, false, false);
-					flag2 = true;
+					ownsCutscene = true;
 				}
 			}
 			else
 			{
-				flag2 = true;
+				ownsCutscene = true;
 			}
-			if (flag2)
+			if (ownsCutscene)
 			{
-				byte b = reader.ReadByte();
-				byte b2 = reader.ReadByte();
+				byte dialogIndex = reader.ReadByte();
+				byte lineIndex = reader.ReadByte();
 				HawkNetworkBehaviour hawkNetworkBehaviour = HawkNetworkManager.DefaultInstance.FindNetworkBehaviour(reader.ReadUInt32());
 				if (hawkNetworkBehaviour)
 				{
@@ -342,12 +342,12 @@ public class SpaceRobotFactory_Detection : HawkNetworkBehaviour
 					}
 				}
 				// Bounds checks guard against indices outside this client's arrays.
-				if (this.detectionDialogs.Length > (int)b)
+				if (this.detectionDialogs.Length > (int)dialogIndex)
 				{
-					MissionDialogScriptableObject missionDialogScriptableObject = this.detectionDialogs[(int)b];
-					if (missionDialogScriptableObject && missionDialogScriptableObject.GetDialogDatas().Length > (int)b2)
+					MissionDialogScriptableObject missionDialogScriptableObject = this.detectionDialogs[(int)dialogIndex];
+					if (missionDialogScriptableObject && missionDialogScriptableObject.GetDialogDatas().Length > (int)lineIndex)
 					{
-						uimissionCanvas.ShowMissionDialog(missionDialogScriptableObject.GetDialogDatas()[(int)b2], false);
+						uimissionCanvas.ShowMissionDialog(missionDialogScriptableObject.GetDialogDatas()[(int)lineIndex], false);
 						return;
 					}
 				}

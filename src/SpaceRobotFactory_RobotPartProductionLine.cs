@@ -115,10 +115,10 @@ internal class SpaceRobotFactory_RobotPartProductionLine : HawkNetworkBehaviour,
 		// int.MaxValue covers every layer but 31, and triggers are ignored.
 		foreach (Collider collider in Physics.OverlapSphere(this.checkTrigger.transform.position, 1.5f, int.MaxValue, QueryTriggerInteraction.Ignore))
 		{
-			SpaceRobotFactory_RobotPartProductionLineRobot componentInParent = collider.GetComponentInParent<SpaceRobotFactory_RobotPartProductionLineRobot>();
-			if (componentInParent)
+			SpaceRobotFactory_RobotPartProductionLineRobot robot = collider.GetComponentInParent<SpaceRobotFactory_RobotPartProductionLineRobot>();
+			if (robot)
 			{
-				hashSet.Add(componentInParent);
+				hashSet.Add(robot);
 			}
 		}
 		foreach (SpaceRobotFactory_RobotPartProductionLineRobot spaceRobotFactory_RobotPartProductionLineRobot in hashSet)
@@ -139,13 +139,13 @@ internal class SpaceRobotFactory_RobotPartProductionLine : HawkNetworkBehaviour,
 			yield return fixedUpdate;
 			if (this.bChecking)
 			{
-				bool b = true;
+				bool bPassed = true;
 				// The check fails whenever any player stands in the check trigger.
 				if (this.checkTrigger && this.checkTrigger.GetOverlappingPlayers().Count > 0)
 				{
-					b = false;
+					bPassed = false;
 				}
-				this.networkObject.SendRPC(this.RPC_CLIENT_PLAY_CHECK, RPCRecievers.All, new object[] { b });
+				this.networkObject.SendRPC(this.RPC_CLIENT_PLAY_CHECK, RPCRecievers.All, new object[] { bPassed });
 				if (this.bRunningSound)
 				{
 					this.bRunningSound = false;
@@ -167,8 +167,8 @@ internal class SpaceRobotFactory_RobotPartProductionLine : HawkNetworkBehaviour,
 				// Example: speed 10 and a 0.02 s step give 0.2 per step. Step 28 reaches 5.6, past
 				// the 5.50002 interval, so it starts a check and keeps the 0.09998 excess so
 				// spacing does not drift.
-				float num = this.movementSpeed * Time.fixedDeltaTime;
-				this.distanceTravelled += num;
+				float step = this.movementSpeed * Time.fixedDeltaTime;
+				this.distanceTravelled += step;
 				if (this.distanceTravelled >= this.checkDistanceInterval)
 				{
 					this.distanceTravelled -= this.checkDistanceInterval;
@@ -176,13 +176,13 @@ internal class SpaceRobotFactory_RobotPartProductionLine : HawkNetworkBehaviour,
 				}
 				foreach (Rigidbody rigidbody in this.moveables)
 				{
-					Vector3 vector = rigidbody.position;
-					vector += normalized * num;
+					Vector3 nextPosition = rigidbody.position;
+					nextPosition += normalized * step;
 					// Past the end, a moveable wraps to the start plus its overshoot (0.1 beyond
 					// the end lands 0.1 past the start), and its robots are shown again.
-					if (Vector3.Dot((cachedEndPos - vector).normalized, normalized) < 0f)
+					if (Vector3.Dot((cachedEndPos - nextPosition).normalized, normalized) < 0f)
 					{
-						vector = cachedStartPos - (cachedEndPos - vector);
+						nextPosition = cachedStartPos - (cachedEndPos - nextPosition);
 						robotCache.Clear();
 						rigidbody.GetComponentsInChildren<SpaceRobotFactory_RobotPartProductionLineRobot>(true, robotCache);
 						foreach (SpaceRobotFactory_RobotPartProductionLineRobot spaceRobotFactory_RobotPartProductionLineRobot in robotCache)
@@ -190,7 +190,7 @@ internal class SpaceRobotFactory_RobotPartProductionLine : HawkNetworkBehaviour,
 							spaceRobotFactory_RobotPartProductionLineRobot.ServerShow();
 						}
 					}
-					rigidbody.MovePosition(vector);
+					rigidbody.MovePosition(nextPosition);
 				}
 			}
 		}
@@ -237,20 +237,20 @@ internal class SpaceRobotFactory_RobotPartProductionLine : HawkNetworkBehaviour,
 
 	private void ClientSetMovingSoundPlaying(HawkNetReader reader, HawkRPCInfo info)
 	{
-		bool flag = reader.ReadBoolean();
-		if (!flag)
+		bool bPlaying = reader.ReadBoolean();
+		if (!bPlaying)
 		{
 			this.runningSound.TriggerCue();
 		}
-		this.runningSound.gameObject.SetActive(flag);
+		this.runningSound.gameObject.SetActive(bPlaying);
 	}
 
 	private void ClientPlayCheck(HawkNetReader reader, HawkRPCInfo info)
 	{
-		bool flag = reader.ReadBoolean();
+		bool bPassed = reader.ReadBoolean();
 		if (this.checkAnimation)
 		{
-			if (flag)
+			if (bPassed)
 			{
 				if (this.successCheckClip)
 				{

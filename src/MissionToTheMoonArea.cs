@@ -174,9 +174,9 @@ public class MissionToTheMoonArea : HawkNetworkBehaviour {
           break;
 
         case PlayerCharacterSound.PlayerSoundEvent.OnLandedBig:
-          PlayerCharacterMovement movement2 = playerCharacter.GetPlayerCharacterMovement();
-          if(movement2 && landedParticlePrefab) {
-            UnitySingleton<ParticleManager>.Instance.PopPlayPush(landedParticlePrefab, movement2.GetCenterFeetPosition(), movement2.GetPlayerBody().transform.rotation);
+          PlayerCharacterMovement landedMovement = playerCharacter.GetPlayerCharacterMovement();
+          if(landedMovement && landedParticlePrefab) {
+            UnitySingleton<ParticleManager>.Instance.PopPlayPush(landedParticlePrefab, landedMovement.GetCenterFeetPosition(), landedMovement.GetPlayerBody().transform.rotation);
           }
           break;
       }

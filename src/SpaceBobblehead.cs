@@ -41,9 +41,9 @@ public class SpaceBobblehead : MonoBehaviour, IGrabInteract, IModGrabbable
         while (true)
         {
             yield return fixedUpdate;
-            Quaternion quaternion = Quaternion.Euler(new Vector3(0f, base.transform.eulerAngles.y, 0f));
-            Vector3 vector = HawkMathUtils.ComputeTorque(rigidbody, quaternion, 5.65f, 0.1f);
-            rigidbody.AddTorque(vector);
+            Quaternion uprightRotation = Quaternion.Euler(new Vector3(0f, base.transform.eulerAngles.y, 0f));
+            Vector3 torque = HawkMathUtils.ComputeTorque(rigidbody, uprightRotation, 5.65f, 0.1f);
+            rigidbody.AddTorque(torque);
         }
     }
 

@@ -44,11 +44,11 @@ public class SpaceDinerJobDrinkRobot : HawkNetworkBehaviour
         // this destroyed robot.
         if (spawnedItems != null)
         {
-            foreach (var item in spawnedItems)
+            foreach (var spawnedItem in spawnedItems)
             {
-                if (item)
+                if (spawnedItem)
                 {
-                    item.onDestroy.RemoveCallback(OnItemSpawnedDestroyed);
+                    spawnedItem.onDestroy.RemoveCallback(OnItemSpawnedDestroyed);
                 }
             }
         }

@@ -66,20 +66,20 @@ public class SpaceGymWobblySwapAnimator : HawkNetworkSubBehaviour
 		if (animator && !string.IsNullOrEmpty(enteredAnimatorStateName))
 		{
 			int hash = Animator.StringToHash(enteredAnimatorStateName);
-			AnimatorStateInfo currentAnimState2;
+			AnimatorStateInfo currentAnimState;
 			do
 			{
 				// Yields one frame before the first read so the state started by Play has taken
 				// effect. The wait ends when another state is current or normalizedTime reaches 1.
 				yield return null;
-				currentAnimState2 = animator.GetCurrentAnimatorStateInfo(0);
-				if (currentAnimState2.shortNameHash != hash)
+				currentAnimState = animator.GetCurrentAnimatorStateInfo(0);
+				if (currentAnimState.shortNameHash != hash)
 				{
 					break;
 				}
-				currentAnimState2 = animator.GetCurrentAnimatorStateInfo(0);
+				currentAnimState = animator.GetCurrentAnimatorStateInfo(0);
 			}
-			while (!(currentAnimState2.normalizedTime >= 1f));
+			while (!(currentAnimState.normalizedTime >= 1f));
 			// Reached in both cases, so the exit is requested whether the clip ended or was
 			// replaced.
 			if (actionInteract && controller)

@@ -19,10 +19,10 @@ public class SpaceMuseumDailyMoneyPersist : MonoBehaviour
 
         if(showWhenAvaliable != null)
         {
-            foreach (GameObject item in showWhenAvaliable)
+            foreach (GameObject shownObject in showWhenAvaliable)
             {
-                if (item)
-                    item.SetActive(true);
+                if (shownObject)
+                    shownObject.SetActive(true);
             }
         }
     }
@@ -49,10 +49,10 @@ public class SpaceMuseumDailyMoneyPersist : MonoBehaviour
 
         if (showWhenAvaliable != null)
         {
-            foreach (GameObject item in showWhenAvaliable)
+            foreach (GameObject shownObject in showWhenAvaliable)
             {
-                if (item)
-                    item.SetActive(true);
+                if (shownObject)
+                    shownObject.SetActive(true);
             }
         }
 
@@ -67,10 +67,10 @@ public class SpaceMuseumDailyMoneyPersist : MonoBehaviour
 
         if (showWhenAvaliable != null)
         {
-            foreach (GameObject item in showWhenAvaliable)
+            foreach (GameObject shownObject in showWhenAvaliable)
             {
-                if (item)
-                    item.SetActive(false);
+                if (shownObject)
+                    shownObject.SetActive(false);
             }
         }
 

@@ -76,12 +76,12 @@ public class SpaceToyMallet : HawkNetworkSubBehaviour
 			{
 				rigidbodies = new List<Rigidbody>();
 			}
-			RagdollController componentInParent = collider.GetComponentInParent<RagdollController>();
-			if (componentInParent)
+			RagdollController ragdoll = collider.GetComponentInParent<RagdollController>();
+			if (ragdoll)
 			{
-				componentInParent.Knockout();
+				ragdoll.Knockout();
 				// Every body part of the ragdoll is collected, not only the part that was hit.
-				componentInParent.GetComponentsInChildren(rigidbodies);
+				ragdoll.GetComponentsInChildren(rigidbodies);
 			}
 			else if (collider.attachedRigidbody)
 			{
@@ -168,10 +168,10 @@ public class SpaceToyMallet : HawkNetworkSubBehaviour
 				component.transform.rotation = handJoint.GetAnchorTransform().rotation * Quaternion.AngleAxis(30f, handJoint.GetAnchorTransform().forward);
 			}
 			component.rotation = component.transform.rotation;
-			Vector3 vector = snapTransform.position - base.transform.position;
+			Vector3 snapOffset = snapTransform.position - base.transform.position;
 			// Offsets the body so that snapTransform, not the pivot, lands on the hand anchor.
 			// Transform and Rigidbody poses are both written so they agree.
-			component.transform.position = (component.position = position - vector);
+			component.transform.position = (component.position = position - snapOffset);
 			component.velocity = Vector3.zero;
 			component.angularVelocity = Vector3.zero;
 			handJoint.ForceGrab(snapTransform.gameObject, snapTransform.transform.localPosition, true);

@@ -118,7 +118,7 @@ public class AlienSecretGravityPuzzleMovingPlatform : HawkNetworkBehaviour
         }
     }
 
-    void OnEndTriggerEnter(ColliderTriggerEvent arg0, Collider collider)
+    void OnEndTriggerEnter(ColliderTriggerEvent triggerEvent, Collider collider)
     {
         // completedCoroutine makes the end trigger act at most once per platform.
         if(completedCoroutine != null)

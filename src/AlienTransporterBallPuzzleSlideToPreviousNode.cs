@@ -70,7 +70,7 @@ public class AlienTransporterBallPuzzleSlideToPreviousNode : HawkNetworkSubBehav
 		}
 	}
 
-    private void OnBallTriggerEnter(ColliderTriggerEvent arg0, Collider collider) {
+    private void OnBallTriggerEnter(ColliderTriggerEvent triggerEvent, Collider collider) {
 		AlienTransporterBallPuzzleSlideNode node = collider.GetComponentInParent<AlienTransporterBallPuzzleSlideNode>();
 		// CanOccupySpace claims the node as a side effect, so the old node is freed only after the
 		// new claim succeeds. If the node is occupied, the ball keeps its current node.

@@ -40,8 +40,7 @@ internal struct CubeMissionDeliveryDialogueDelivery
 		{
 			return false;
 		}
-		AssetReference[] array = acceptedCubes;
-		foreach (AssetReference assetReference in array)
+		foreach (AssetReference assetReference in acceptedCubes)
 		{
 			if (!(assetReference.AssetGUID != dynamicObject.GetAssetIdRaw()))
 			{

@@ -235,7 +235,7 @@ public class PlayerConcealment : HawkNetworkBehaviour, IWaterInteract, IDestroyC
 
     }
 
-    private void OnServerPlayerCharacterSpawned(PlayerController arg1, PlayerCharacter arg2)
+    private void OnServerPlayerCharacterSpawned(PlayerController controller, PlayerCharacter character)
     {
         networkObject.Destroy();
     }

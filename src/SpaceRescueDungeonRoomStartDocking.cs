@@ -115,8 +115,7 @@ public class SpaceRescueDungeonRoomStartDocking : HawkNetworkSubBehaviour
 			yield return new WaitForSeconds(1.5f);
 			if (dockDoors != null)
 			{
-				AutomaticDoor[] array = dockDoors;
-				foreach (AutomaticDoor automaticDoor in array)
+				foreach (AutomaticDoor automaticDoor in dockDoors)
 				{
 					if (automaticDoor)
 					{

@@ -21,7 +21,7 @@ public class SpaceRescueWobblyRescuePoint : HawkNetworkBehaviour
         deliverTrigger.onTriggerEnter.AddListener(OnDeliverTriggerEnter);
     }
 
-    private void OnDeliverTriggerEnter(ColliderTriggerEvent arg0, Collider collider)
+    private void OnDeliverTriggerEnter(ColliderTriggerEvent triggerEvent, Collider collider)
     {
         if (collider.isTrigger)
         {

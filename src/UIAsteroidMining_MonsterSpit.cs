@@ -27,7 +27,7 @@ public class UIAsteroidMining_MonsterSpit : UIPlayerBasedCanvas
 		}
 	}
 
-	private void OnPlayerSpawned(PlayerController arg1, PlayerCharacter arg2)
+	private void OnPlayerSpawned(PlayerController controller, PlayerCharacter character)
 	{
 		AddressablesHelper.DestroyRelease(base.gameObject);
 	}

@@ -100,7 +100,7 @@ public class SpaceCameraFocusShip : CameraFocus
 	{
 		// Until the first sync has arrived, updates are skipped, but only for 0.1 s after focus.
 		// After that the camera runs anyway.
-		if (!transformSync || (!transformSync.HasRecievedInitialWithDelay() && Time.time - time <= 0.1f))
+		if (!transformSync || (!transformSync.HasRecievedInitialWithDelay() && Time.time - time <= InitialTimeOverride))
 		{
 			return;
 		}
@@ -112,10 +112,10 @@ public class SpaceCameraFocusShip : CameraFocus
 			bWarping = warp.IsWarping();
 			// Fraction of the 1-second FOV transition. For example, 0.5 s after the warp state
 			// changed this gives 0.5. LerpAngle clamps values above 1.
-			float fovBlend = (Time.time - warp.GetTimeSinceWarpChanged()) / 1f;
+			float fovBlend = (Time.time - warp.GetTimeSinceWarpChanged()) / WarpCameraFOVSeconds;
 			if (bWarping)
 			{
-				fov = Mathf.LerpAngle(fov, 140f, fovBlend);
+				fov = Mathf.LerpAngle(fov, WarpCameraFOV, fovBlend);
 				// Follows position five times faster during warp so the camera keeps up with the
 				// ship.
 				followSpeed = 50f;
@@ -123,7 +123,7 @@ public class SpaceCameraFocusShip : CameraFocus
 			}
 			else
 			{
-				fov = Mathf.LerpAngle(140f, camera.GetSaveFOV(), fovBlend);
+				fov = Mathf.LerpAngle(WarpCameraFOV, camera.GetSaveFOV(), fovBlend);
 				// Once the transition has finished, the FOV is left alone so the player's own
 				// setting applies.
 				if (fovBlend <= 1f)
@@ -153,17 +153,17 @@ public class SpaceCameraFocusShip : CameraFocus
 			timeSinceMouseDeltaMoved = 0f;
 		}
 		previousPosition = position;
-		if (Time.time - timeSinceMoved >= 1f && Time.time - timeSinceMouseDeltaMoved >= 2f && bCameraLockSystem)
+		if (Time.time - timeSinceMoved >= FocusVehicleRotationVelocityTime && Time.time - timeSinceMouseDeltaMoved >= FocusVehicleRotationTime && bCameraLockSystem)
 		{
 			// Recentres only after 1 s without movement and 2 s without mouse input.
-			rotationEulers.y = Mathf.LerpAngle(rotationEulers.y, base.transform.rotation.eulerAngles.y, Time.deltaTime * 20f);
+			rotationEulers.y = Mathf.LerpAngle(rotationEulers.y, base.transform.rotation.eulerAngles.y, Time.deltaTime * FocusVehicleRotationAxisLerp);
 		}
 		else
 		{
 			rotationEulers.y += yawDelta;
 		}
 		// Pitch stays within ±85 so the camera never passes straight overhead and flips.
-		rotationEulers.x = Mathf.Clamp(rotationEulers.x - pitchDelta, -85f, 85f);
+		rotationEulers.x = Mathf.Clamp(rotationEulers.x - pitchDelta, -XRotationClamp, XRotationClamp);
 		rotationEulers.y = HawkMathUtils.Clamp0360(rotationEulers.y);
 		float x = rotationEulers.x;
 		if (bLookLeft || bLookRight)
@@ -218,14 +218,14 @@ public class SpaceCameraFocusShip : CameraFocus
 		{
 			// Pulled in no closer than 1 and no further than the default.
 			float clampedDistance = Mathf.Clamp(targetDistance, 1f, defaultDistance);
-			distance = Mathf.Lerp(distance, clampedDistance, Time.deltaTime * 10f);
+			distance = Mathf.Lerp(distance, clampedDistance, Time.deltaTime * Lerp);
 		}
 		else
 		{
-			distance = Mathf.MoveTowards(distance, defaultDistance, Time.deltaTime * 10f);
+			distance = Mathf.MoveTowards(distance, defaultDistance, Time.deltaTime * Lerp);
 		}
 		camera.transform.position = Vector3.Lerp(camera.transform.position, cameraPosition, followSpeed * Time.deltaTime);
-		camera.transform.rotation = camera.transform.rotation.SmoothDamp(lookRotation, ref currentRotVelocity, 0.125f, Time.deltaTime);
+		camera.transform.rotation = camera.transform.rotation.SmoothDamp(lookRotation, ref currentRotVelocity, SmoothTime, Time.deltaTime);
 	}
 
 	public void SetUseLockSystem(bool bCameraLockSystem)

@@ -116,7 +116,7 @@ internal class SpaceClothingAlienGravitySuit : ClothingCustom
 		networkBehaviour.onDestroy.AddCallback(OnGravityGeneratorDestroyed);
 		spawned.Add(networkBehaviour);
 		// At most 5 are kept. A sixth makes the oldest vanish, first in, first out.
-		if (spawned.Count > 5)
+		if (spawned.Count > MaxGravityGenerators)
 		{
 			HawkNetworkBehaviour hawkNetworkBehaviour = spawned[0];
 			if (hawkNetworkBehaviour)

@@ -157,7 +157,7 @@ public class SpaceDinerJobTableDisplayOrder : HawkNetworkSubBehaviour
 			timeLeft -= Time.deltaTime;
 			float percent01 = Mathf.Clamp01(timeLeft / initalTime);
 			orderPrompt.SetTimer01(percent01);
-			if (!bBadMood && percent01 < 0.2f)
+			if (!bBadMood && percent01 < BadMoodPercent)
 			{
 				bBadMood = true;
 				if (jobTable)

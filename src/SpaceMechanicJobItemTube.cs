@@ -259,7 +259,7 @@ internal class SpaceMechanicJobItemTube : HawkNetworkBehaviour
 				do
 				{
 					SpaceMechanicJobItemTubeSpawnable candidate = itemQueue[(start + offset) % itemQueue.Count];
-					if (candidate != null && Time.time - candidate.timeSinceGrabbed >= 20f && Time.time - candidate.timeSinceSpawned >= 5f)
+					if (candidate != null && Time.time - candidate.timeSinceGrabbed >= TimeTillNextSpawnAfterGrabbing && Time.time - candidate.timeSinceSpawned >= 5f)
 					{
 						candidate.timeSinceSpawned = Time.time;
 						spaceMechanicJobItemTubeSpawnable = candidate;

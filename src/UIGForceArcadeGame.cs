@@ -101,7 +101,7 @@ public class UIGForceArcadeGame : UIPlayerBasedCanvas
 				// Each hit adds speed × step × rate × factor, and the factor falls from 1 to 0.14
 				// as speed nears 200. At the starting speed 0.1 with a 0.02 s step: 0.1 × 0.02 ×
 				// 60 × ~1 ≈ 0.12 of the bar.
-				float factor = speedValue / 200f;
+				float factor = speedValue / MaxSpeed;
 				factor = Mathf.Clamp01(factor);
 				factor = Mathf.Clamp(1f - factor, 0.14f, 1f);
 				float speedStep = speedValue * Time.fixedDeltaTime;
@@ -121,7 +121,7 @@ public class UIGForceArcadeGame : UIPlayerBasedCanvas
 	private void SimulateNotInGameState()
 	{
 		// Before play, the bar fills from empty to full over 1.5 s after Show.
-		gameValue = (Time.time - timeSinceShow) / 1.5f;
+		gameValue = (Time.time - timeSinceShow) / BootupSeconds;
 		if (gameValue > 1f)
 		{
 			gameValue = 1f;
@@ -142,9 +142,9 @@ public class UIGForceArcadeGame : UIPlayerBasedCanvas
 		// Speed grows by 0.06 per second up to 200, and the bar drains by speed per second. From a
 		// full bar at speed 0.1, it empties in about 4.3 s with no hits.
 		speedValue += Time.fixedDeltaTime * accelerationSpeed;
-		if (speedValue > 200f)
+		if (speedValue > MaxSpeed)
 		{
-			speedValue = 200f;
+			speedValue = MaxSpeed;
 		}
 		gameValue -= Time.fixedDeltaTime * speedValue;
 		gameValue = Mathf.Clamp(gameValue, 0f, 1f);
@@ -159,7 +159,7 @@ public class UIGForceArcadeGame : UIPlayerBasedCanvas
 		// Speed is sent at most every 0.1 s, scaled down by the animation factor of 3.
 		if (Time.fixedTime - syncAnimationSpeedTime > 0.1f)
 		{
-			float speed = speedValue / 3f;
+			float speed = speedValue / MaxAnimationSpeed;
 			syncAnimationSpeedTime = Time.fixedTime;
 			game.ClientSendSpeed(speed);
 		}

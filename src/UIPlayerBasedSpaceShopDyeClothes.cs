@@ -390,7 +390,7 @@ public class UIPlayerBasedSpaceShopDyeClothes : UIPlayerBasedShopDyeClothesBase
 		{
 			// Degrees per frame are axis times 5. For example, a mouse axis of 0.2 gives 0.2 × 10
 			// × 5 = 10 degrees about the vertical axis.
-			characterUIRenderer.GetCameraPivot().localRotation *= Quaternion.AngleAxis(axis * 5f, Vector3.up);
+			characterUIRenderer.GetCameraPivot().localRotation *= Quaternion.AngleAxis(axis * RotatePlayer, Vector3.up);
 		}
 	}
 

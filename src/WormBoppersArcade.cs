@@ -161,9 +161,9 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 		// reached after 40 hits.
 		score++;
 		gameSpeed += 0.1f;
-		if (gameSpeed > 5f)
+		if (gameSpeed > MaxGameSpeed)
 		{
-			gameSpeed = 5f;
+			gameSpeed = MaxGameSpeed;
 		}
 		// The server echoes the score to all clients, this one included, so the score text updates
 		// everywhere.
@@ -182,7 +182,7 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 	{
 		// Holds the time of the last spawn, not of the game start.
 		float timeSinceStarted = Time.time;
-		float timeTillNextWorm = UnityEngine.Random.Range(1f, 3f);
+		float timeTillNextWorm = UnityEngine.Random.Range(TimeTillNextWormMin, TimeTillNextWormMax);
 		score = 0;
 		gameSpeed = 1f;
 		while (true)
@@ -193,7 +193,7 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 				timeSinceStarted = Time.time;
 				// The spawn interval shrinks as speed rises. At speed 1 it is 1–3 s, at 2 it is
 				// 0.5–1.5 s, and at the cap of 5 it is 0.2–0.6 s.
-				timeTillNextWorm = UnityEngine.Random.Range(1f / gameSpeed, 3f / gameSpeed);
+				timeTillNextWorm = UnityEngine.Random.Range(TimeTillNextWormMin / gameSpeed, TimeTillNextWormMax / gameSpeed);
 				OwnerDisplayNextWorm();
 			}
 		}
@@ -473,8 +473,8 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 			yield return null;
 		}
 		float dt = 0f;
-		float speed = Mathf.Min(gameSpeed, 2.5f);
-		while (dt < 1f)
+		float speed = Mathf.Min(gameSpeed, MaxHideWormGameSpeed);
+		while (dt < TimeTillWormHides)
 		{
 			yield return null;
 			dt += Time.deltaTime * speed;

@@ -73,11 +73,11 @@ public class SpaceRescueFlare : HawkNetworkSubBehaviour
         }
 
         previousTimestep = timestep;
-        bool bIsTurnedOff = reader.ReadBoolean();
+        bool bFlareOn = reader.ReadBoolean();
         
         if (particle)
         {
-            particle.SetPlaying(bIsTurnedOff);
+            particle.SetPlaying(bFlareOn);
         }
     }
 }

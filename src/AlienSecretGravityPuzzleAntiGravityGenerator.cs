@@ -57,7 +57,7 @@ public class AlienSecretGravityPuzzleAntiGravityGenerator : HawkNetworkSubBehavi
     public override void RegisterRPCs(HawkNetworkObject networkObject) {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_SET_ACTIVATED = networkObject.RegisterRPC(ClientSetActivated, RPCValidateMask.SERVER);
+        RPC_CLIENT_SET_ACTIVATED = networkObject.RegisterRPC(ClientSetActivated, RPCValidateMask.Server);
         RPC_SERVER_INTERACT = networkObject.RegisterRPC(ServerInteract);
     }
 
@@ -75,7 +75,7 @@ public class AlienSecretGravityPuzzleAntiGravityGenerator : HawkNetworkSubBehavi
 
         // Auto-activation makes the server send the interact request to itself.
         if (bAutoActivate && networkObject.IsServer()) {
-            networkObject.SendRPC(RPC_SERVER_INTERACT, RPCRecievers.SERVER);
+            networkObject.SendRPC(RPC_SERVER_INTERACT, RPCRecievers.Server);
         }
     }
 
@@ -83,7 +83,7 @@ public class AlienSecretGravityPuzzleAntiGravityGenerator : HawkNetworkSubBehavi
         // Feeds the 0.2-second interact cooldown in IsAllowedToInteract.
         timeSinceInteract = Time.time;
         if (networkObject != null) {
-            networkObject.SendRPC(RPC_SERVER_INTERACT, RPCRecievers.SERVER);
+            networkObject.SendRPC(RPC_SERVER_INTERACT, RPCRecievers.Server);
         }
     }
 
@@ -113,7 +113,7 @@ public class AlienSecretGravityPuzzleAntiGravityGenerator : HawkNetworkSubBehavi
         if (bActivated || !isAllowedToDeploy.Invoke()) {
             return;
         }
-        networkObject.SendRPC(RPC_CLIENT_SET_ACTIVATED, true, RPCRecievers.ALL_CLIENTS,
+        networkObject.SendRPC(RPC_CLIENT_SET_ACTIVATED, true, RPCRecievers.AllClients,
             true);
     }
 
@@ -169,7 +169,7 @@ public class AlienSecretGravityPuzzleAntiGravityGenerator : HawkNetworkSubBehavi
         yield return new WaitForSeconds(timeTillUndeploy);
         // Clears the stored activation before announcing the undeploy.
         networkObject.ClearBuffered(RPC_CLIENT_SET_ACTIVATED);
-        networkObject.SendRPC(RPC_CLIENT_SET_ACTIVATED, RPCRecievers.ALL, false);
+        networkObject.SendRPC(RPC_CLIENT_SET_ACTIVATED, RPCRecievers.All, false);
     }
 
     public bool IsActivated() {

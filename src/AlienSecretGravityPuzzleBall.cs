@@ -165,9 +165,9 @@ public class AlienSecretGravityPuzzleBall : HawkNetworkBehaviour {
     protected override void RegisterRPCs(HawkNetworkObject networkObject) {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_COMPLETED = networkObject.RegisterRPC(ClientCompleted, RPCValidateMask.SERVER);
-        RPC_CLIENT_PLAY_DEATH_FX = networkObject.RegisterRPC(ClientPlayDeathFX, RPCValidateMask.SERVER);
-        RPC_CLIENT_PLAY_COMPLETE_FX = networkObject.RegisterRPC(ClientPlayCompleteFX, RPCValidateMask.SERVER);
+        RPC_CLIENT_COMPLETED = networkObject.RegisterRPC(ClientCompleted, RPCValidateMask.Server);
+        RPC_CLIENT_PLAY_DEATH_FX = networkObject.RegisterRPC(ClientPlayDeathFX, RPCValidateMask.Server);
+        RPC_CLIENT_PLAY_COMPLETE_FX = networkObject.RegisterRPC(ClientPlayCompleteFX, RPCValidateMask.Server);
     }
 
     protected override void NetworkStart(HawkNetworkObject networkObject) {
@@ -204,7 +204,7 @@ public class AlienSecretGravityPuzzleBall : HawkNetworkBehaviour {
 
         Vector3 ballPosition = data.GetBallPosition();
         byte index = (byte)Array.IndexOf(ballDatas, data);
-        networkObject.SendRPC(RPC_CLIENT_PLAY_COMPLETE_FX, RPCRecievers.ALL, index, ballPosition);
+        networkObject.SendRPC(RPC_CLIENT_PLAY_COMPLETE_FX, RPCRecievers.All, index, ballPosition);
 
 
         // Returns while any ball is incomplete, so the completion RPC and onCompleted fire once,
@@ -217,7 +217,7 @@ public class AlienSecretGravityPuzzleBall : HawkNetworkBehaviour {
             }
         }
 
-        networkObject.SendRPC(RPC_CLIENT_COMPLETED, RPCRecievers.ALL);
+        networkObject.SendRPC(RPC_CLIENT_COMPLETED, RPCRecievers.All);
         onCompleted?.Invoke(this);
     }
 
@@ -246,7 +246,7 @@ public class AlienSecretGravityPuzzleBall : HawkNetworkBehaviour {
                 if (index >= 0) {
                     // Sent before RespawnBall, because GetBallPosition needs the instance that
                     // RespawnBall destroys.
-                    networkObject.SendRPC(RPC_CLIENT_PLAY_DEATH_FX, RPCRecievers.ALL, index, ballDatas[i].GetBallPosition());
+                    networkObject.SendRPC(RPC_CLIENT_PLAY_DEATH_FX, RPCRecievers.All, index, ballDatas[i].GetBallPosition());
                 }
                 bBallEnteredDeathZone = true;
                 ballDatas[i].RespawnBall(false);

@@ -24,7 +24,7 @@ public class AlienSecretGravityPuzzleBallManager : HawkNetworkBehaviour {
     protected override void RegisterRPCs(HawkNetworkObject networkObject) {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_SET_CURRENT_LEVEL = networkObject.RegisterRPC(ClientSetCurrentLevel, RPCValidateMask.SERVER);
+        RPC_CLIENT_SET_CURRENT_LEVEL = networkObject.RegisterRPC(ClientSetCurrentLevel, RPCValidateMask.Server);
     }
 
     protected override void NetworkStart(HawkNetworkObject networkObject) {
@@ -59,7 +59,7 @@ public class AlienSecretGravityPuzzleBallManager : HawkNetworkBehaviour {
         }
         // Payload is false, then the level as a byte, in the order ClientSetCurrentLevel reads
         // them. Levels above 255 would wrap.
-        networkObject.SendRPC(RPC_CLIENT_SET_CURRENT_LEVEL, true, RPCRecievers.ALL_CLIENTS,
+        networkObject.SendRPC(RPC_CLIENT_SET_CURRENT_LEVEL, true, RPCRecievers.AllClients,
             false, (byte)level);
     }
 
@@ -68,7 +68,7 @@ public class AlienSecretGravityPuzzleBallManager : HawkNetworkBehaviour {
             return;
         }
 
-        networkObject.SendRPC(RPC_CLIENT_SET_CURRENT_LEVEL, true, RPCRecievers.ALL_CLIENTS,
+        networkObject.SendRPC(RPC_CLIENT_SET_CURRENT_LEVEL, true, RPCRecievers.AllClients,
             true);
     }
 

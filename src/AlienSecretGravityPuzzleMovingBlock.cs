@@ -37,7 +37,7 @@ public class AlienSecretGravityPuzzleMovingBlock : HawkNetworkSubBehaviour {
         HawkNetworkBehaviour component = collider.GetComponentInParent<HawkNetworkBehaviour>();
         // Only this block's own collider stops the sound, and only while a loop is playing.
         if (networkObject != null && component == networkObject.GetNetworkBehaviour() && loopInstance.isValid()) {
-            networkObject.SendRPC(RPC_CLIENT_SET_MOVING, RPCRecievers.ALL, false);
+            networkObject.SendRPC(RPC_CLIENT_SET_MOVING, RPCRecievers.All, false);
         }
     }
 
@@ -52,7 +52,7 @@ public class AlienSecretGravityPuzzleMovingBlock : HawkNetworkSubBehaviour {
     public override void RegisterRPCs(HawkNetworkObject networkObject) {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_SET_MOVING = networkObject.RegisterRPC(ClientSetMoving, RPCValidateMask.SERVER);
+        RPC_CLIENT_SET_MOVING = networkObject.RegisterRPC(ClientSetMoving, RPCValidateMask.Server);
     }
 
     void OnCurrentGravityAreaChanged(GravityRigidbody gravityRigidbody, BaseGravityArea gravityArea) {
@@ -71,7 +71,7 @@ public class AlienSecretGravityPuzzleMovingBlock : HawkNetworkSubBehaviour {
 
 
             if (!gravityRigidbody.GetRigidbody().IsSleeping()) {
-                networkObject.SendRPC(RPC_CLIENT_SET_MOVING, RPCRecievers.ALL, true);
+                networkObject.SendRPC(RPC_CLIENT_SET_MOVING, RPCRecievers.All, true);
                 Vector3 previousPos = gravityRigidbody.GetRigidbody().position;
                 yield return wait;
                 // Moving means more than 0.001 units per fixed step, because 1e-06 is the square
@@ -83,7 +83,7 @@ public class AlienSecretGravityPuzzleMovingBlock : HawkNetworkSubBehaviour {
 
                 // When a stop trigger is assigned, the stop comes from that trigger instead.
                 if (!stopSoundColliderTrigger) {
-                    networkObject.SendRPC(RPC_CLIENT_SET_MOVING, RPCRecievers.ALL, false);
+                    networkObject.SendRPC(RPC_CLIENT_SET_MOVING, RPCRecievers.All, false);
                 }
             }
         }

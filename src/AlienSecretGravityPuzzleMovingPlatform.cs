@@ -67,9 +67,9 @@ public class AlienSecretGravityPuzzleMovingPlatform : HawkNetworkBehaviour
     protected override void RegisterRPCs(HawkNetworkObject networkObject)
     {
         base.RegisterRPCs(networkObject);
-        RPC_CLIENT_SET_MOVING = networkObject.RegisterRPC(this.ClientSetMoving, RPCValidateMask.REQUIRE_SERVER);
-        RPC_CLIENT_PLAY_DESTROYFX = networkObject.RegisterRPC(this.ClientPlayDestroyFX, RPCValidateMask.REQUIRE_SERVER);
-        RPC_CLIENT_HIT_FLOOR = networkObject.RegisterRPC(this.ClientHitFloor, RPCValidateMask.REQUIRE_SERVER);
+        RPC_CLIENT_SET_MOVING = networkObject.RegisterRPC(this.ClientSetMoving, RPCValidateMask.Server);
+        RPC_CLIENT_PLAY_DESTROYFX = networkObject.RegisterRPC(this.ClientPlayDestroyFX, RPCValidateMask.Server);
+        RPC_CLIENT_HIT_FLOOR = networkObject.RegisterRPC(this.ClientHitFloor, RPCValidateMask.Server);
     }
 
     protected override void NetworkStart(HawkNetworkObject networkObject)
@@ -113,7 +113,7 @@ public class AlienSecretGravityPuzzleMovingPlatform : HawkNetworkBehaviour
             timeSinceHitFloor = Time.time;
             if(networkObject != null && networkObject.IsServer())
             {
-                networkObject.SendRPCUnreliable(RPC_CLIENT_HIT_FLOOR, RPCRecievers.ALL_CLIENTS);
+                networkObject.SendRPCUnreliable(RPC_CLIENT_HIT_FLOOR, RPCRecievers.AllClients);
             }
         }
     }
@@ -161,7 +161,7 @@ public class AlienSecretGravityPuzzleMovingPlatform : HawkNetworkBehaviour
     {
         if(networkObject != null && networkObject.IsServer())
         {
-            networkObject.SendRPC(RPC_CLIENT_SET_MOVING, RPCRecievers.ALL_CLIENTS, false);
+            networkObject.SendRPC(RPC_CLIENT_SET_MOVING, RPCRecievers.AllClients, false);
         }
 
         if(moveCoroutine != null)
@@ -190,7 +190,7 @@ public class AlienSecretGravityPuzzleMovingPlatform : HawkNetworkBehaviour
 
     IEnumerator Moving()
     {
-        networkObject.SendRPC(RPC_CLIENT_SET_MOVING, RPCRecievers.ALL_CLIENTS, true);
+        networkObject.SendRPC(RPC_CLIENT_SET_MOVING, RPCRecievers.AllClients, true);
         // The direction is read once, so moving directionTransform mid-run has no effect.
         Vector3 direction = directionTransform.forward;
         Rigidbody rigidbody = GetComponentInChildren<Rigidbody>();
@@ -225,7 +225,7 @@ public class AlienSecretGravityPuzzleMovingPlatform : HawkNetworkBehaviour
         if(rigidbody)
         {
             rigidbody.velocity = Vector3.zero;
-            networkObject.SendRPC(RPC_CLIENT_PLAY_DESTROYFX, RPCRecievers.ALL_CLIENTS, rigidbody.transform.position, rigidbody.transform.rotation);
+            networkObject.SendRPC(RPC_CLIENT_PLAY_DESTROYFX, RPCRecievers.AllClients, rigidbody.transform.position, rigidbody.transform.rotation);
         }
         StopMovingCoroutine();
 

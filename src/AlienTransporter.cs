@@ -122,7 +122,7 @@ public class AlienTransporter : HawkNetworkSubBehaviour
     {
         if (!networkObject.IsServer()) yield break;
 
-        networkObject.SendRPC(RPC_CLIENT_PLAY_BEAM_FX, RPCRecievers.Everyone);
+        networkObject.SendRPC(RPC_CLIENT_PLAY_BEAM_FX, RPCRecievers.All);
 
         // Occupants are read after this delay, so only players still inside are teleported.
         yield return new WaitForSeconds(timeTillTeleport);

@@ -336,7 +336,7 @@ public class AlienTransporterBallPuzzle : HawkNetworkSubBehaviour
 						else
 						{
 							// Buffered so players who join later also receive the ball ID.
-							this.networkObject.SendRPC(RPC_CLIENT_SET_BALL, true, RPCRecievers.AllBuffered, this.ballInstance.networkObject.GetNetworkID());
+							this.networkObject.SendRPC(RPC_CLIENT_SET_BALL, true, RPCRecievers.All, this.ballInstance.networkObject.GetNetworkID());
 						}
 					}
 
@@ -567,7 +567,7 @@ public class AlienTransporterBallPuzzle : HawkNetworkSubBehaviour
 		this.OnServerSetBallLocked(bIsBallLocked);
 
 		// Buffered so late joiners get the lock state.
-		this.networkObject.SendRPC(RPC_CLIENT_LOCK_BALL, true, RPCRecievers.AllBuffered, bIsBallLocked);
+		this.networkObject.SendRPC(RPC_CLIENT_LOCK_BALL, true, RPCRecievers.All, bIsBallLocked);
 	}
 
 	/// <summary>

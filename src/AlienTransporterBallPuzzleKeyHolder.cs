@@ -41,7 +41,7 @@ public class AlienTransporterBallPuzzleKeyHolder : HawkNetworkBehaviour {
 			return;
 		}
 
-        networkObject.SendRPC(RPC_CLIENT_PLAY_SHOW_CLIP, RPCRecievers.ALL);
+        networkObject.SendRPC(RPC_CLIENT_PLAY_SHOW_CLIP, RPCRecievers.All);
 	}
 
 	private void AnimationEvent_ApplyVars() {
@@ -49,7 +49,7 @@ public class AlienTransporterBallPuzzleKeyHolder : HawkNetworkBehaviour {
 			return;
 		}
 
-        networkObject.SendRPC(RPC_CLIENT_CHECK_APPLY_VARS, RPCRecievers.ALL);
+        networkObject.SendRPC(RPC_CLIENT_CHECK_APPLY_VARS, RPCRecievers.All);
 	}
 
 	private void AnimationEvent_SpawnKey() {

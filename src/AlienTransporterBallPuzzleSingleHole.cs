@@ -50,7 +50,7 @@ public class AlienTransporterBallPuzzleSingleHole : HawkNetworkSubBehaviour {
 				// hole.
 				ballInstance.transform.SetPositionAndRotation(triggerEvent.transform.position, triggerEvent.transform.rotation);
 				ballPuzzle.ServerSetBallLocked(true);
-                networkObject.SendRPC(RPC_CLIENT_LOCKED_IN, RPCRecievers.ALL);
+                networkObject.SendRPC(RPC_CLIENT_LOCKED_IN, RPCRecievers.All);
 
 				// Each key holder only starts its show clip here; the keys spawn from its
 				// animation events.

@@ -105,7 +105,7 @@ public class AlienTransporterBallSelectorPuzzle : HawkNetworkSubBehaviour
         base.NetworkPost(networkObject);
         
         // Sends this connection's initial stage; later changes go through UpdateMissionState.
-        networkObject.SendRPC(RPC_SERVER_SET_ON_RIGHTMISSION_STAGE, RPCRecievers.server, this.puzzleSpawnRequirements.IsRequirementsMet());
+        networkObject.SendRPC(RPC_SERVER_SET_ON_RIGHTMISSION_STAGE, RPCRecievers.Server, this.puzzleSpawnRequirements.IsRequirementsMet());
     }
 
     private void OnEnable()
@@ -631,7 +631,7 @@ public class AlienTransporterBallSelectorPuzzle : HawkNetworkSubBehaviour
     private IEnumerator UpdateMissionState()
     {
         yield return null;
-        networkObject.SendRPC(RPC_SERVER_SET_ON_RIGHTMISSION_STAGE, RPCRecievers.server, puzzleSpawnRequirements.IsRequirementsMet());
+        networkObject.SendRPC(RPC_SERVER_SET_ON_RIGHTMISSION_STAGE, RPCRecievers.Server, puzzleSpawnRequirements.IsRequirementsMet());
     }
 
     /// <summary>

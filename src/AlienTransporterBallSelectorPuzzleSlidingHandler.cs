@@ -34,7 +34,7 @@ public class AlienTransporterBallSelectorPuzzleSlidingHandler : HawkNetworking.H
     public override void RegisterRPCs(HawkNetworking.HawkNetworkObject networkObject)
     {
         base.RegisterRPCs(networkObject);
-        RPC_CLIENT_COMPLETE = networkObject.RegisterRPC(ClientComplete, HawkNetworking.RPCValidateMask.server);
+        RPC_CLIENT_COMPLETE = networkObject.RegisterRPC(ClientComplete, HawkNetworking.RPCValidateMask.Server);
     }
 
     public override void NetworkStart(HawkNetworking.HawkNetworkObject networkObject)
@@ -106,7 +106,7 @@ public class AlienTransporterBallSelectorPuzzleSlidingHandler : HawkNetworking.H
        
         if (puzzlesInOrderPrefabs.Length <= puzzleIndex)
         {
-            networkObject.SendRPC(RPC_CLIENT_COMPLETE, HawkNetworking.RPCRecievers.all, true);
+            networkObject.SendRPC(RPC_CLIENT_COMPLETE, HawkNetworking.RPCRecievers.All, true);
             
             if (keyHolders != null)
             {
@@ -125,7 +125,7 @@ public class AlienTransporterBallSelectorPuzzleSlidingHandler : HawkNetworking.H
         }
         else
         {
-            networkObject.SendRPC(RPC_CLIENT_COMPLETE, HawkNetworking.RPCRecievers.all, false);
+            networkObject.SendRPC(RPC_CLIENT_COMPLETE, HawkNetworking.RPCRecievers.All, false);
             ServerSetCurrentPuzzle(puzzlesInOrderPrefabs[puzzleIndex]);
         }
     }

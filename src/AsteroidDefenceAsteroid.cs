@@ -59,7 +59,7 @@ public class AsteroidDefenceAsteroid : HawkNetworkBehaviour
             UnitySingleton<AsteroidDefenceAsteroidManager>.Instance.Assign(this);
         }
 
-        networkObject.SendRPC(RPC_CLIENT_SET_DATA, RPCRecievers.EveryoneBuffered, syncData.SerializeNonAlloc());
+        networkObject.SendRPC(RPC_CLIENT_SET_DATA, RPCRecievers.All, syncData.SerializeNonAlloc());
     }
 
     private void ClientSetData(HawkNetReader reader, HawkRPCInfo info)

@@ -314,7 +314,7 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 		if (!bBasicallyAlreadyAtTarget)
 		{
 			// Buffered, so clients that join later also get it. The payload is (moving, going up).
-			networkObject.SendRPC(RPC_CLIENT_SET_MOVING, RPCRecievers.EveryoneBuffered, true, bFXTop);
+			networkObject.SendRPC(RPC_CLIENT_SET_MOVING, RPCRecievers.All, true, bFXTop);
 		}
 		while (!bAtTarget)
 		{
@@ -354,9 +354,9 @@ public class AsteroidMiningElevator : HawkNetworkBehaviour
 		// Arrival effects only play after trips that took longer than a second.
 		if (Time.time - timeSinceAnimationStarted > 1f)
 		{
-			networkObject.SendRPC(RPC_CLIENT_PLAY_FX, RPCRecievers.EveryoneBuffered, bFXTop);
+			networkObject.SendRPC(RPC_CLIENT_PLAY_FX, RPCRecievers.All, bFXTop);
 		}
-		networkObject.SendRPC(RPC_CLIENT_SET_MOVING, RPCRecievers.EveryoneBuffered, false);
+		networkObject.SendRPC(RPC_CLIENT_SET_MOVING, RPCRecievers.All, false);
 		yield return new WaitForSeconds(1f);
 		SetCameraToPlayer();
 		if (doubleDoor)

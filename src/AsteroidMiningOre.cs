@@ -27,7 +27,7 @@ public class AsteroidMiningOre : HawkNetworkSubBehaviour
     {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_PROCESSED = networkObject.RegisterRPC(ClientProcessed, RPCValidateMask.ServerOnly);
+        RPC_CLIENT_PROCESSED = networkObject.RegisterRPC(ClientProcessed, RPCValidateMask.Server);
     }
 
     /// <summary>

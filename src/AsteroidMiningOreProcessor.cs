@@ -47,9 +47,9 @@ public class AsteroidMiningOreProcessor : HawkNetworkBehaviour
     {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_SET_PROCESSING = networkObject.RegisterRPC(ClientSetProcessing, RPCValidateMask.ServerOnly);
-        RPC_CLIENT_DESTORYED_OBJECT = networkObject.RegisterRPC(ClientDestroyedObject, RPCValidateMask.ServerOnly);
-        RPC_CLIENT_PLAY_DELIVER_SOUND = networkObject.RegisterRPC(ClientPlayDeliverSound, RPCValidateMask.ServerOnly);
+        RPC_CLIENT_SET_PROCESSING = networkObject.RegisterRPC(ClientSetProcessing, RPCValidateMask.Server);
+        RPC_CLIENT_DESTORYED_OBJECT = networkObject.RegisterRPC(ClientDestroyedObject, RPCValidateMask.Server);
+        RPC_CLIENT_PLAY_DELIVER_SOUND = networkObject.RegisterRPC(ClientPlayDeliverSound, RPCValidateMask.Server);
     }
 
     protected override void NetworkStart(HawkNetworkObject networkObject)
@@ -199,7 +199,7 @@ public class AsteroidMiningOreProcessor : HawkNetworkBehaviour
         // turns it off.
         if (gettingCloseRef == 0)
         {
-            networkObject.SendRPC(RPC_CLIENT_SET_PROCESSING, true, RPCRecievers.Observers, true);
+            networkObject.SendRPC(RPC_CLIENT_SET_PROCESSING, true, RPCRecievers.AllClients, true);
         }
 
         gettingCloseRef++;
@@ -211,7 +211,7 @@ public class AsteroidMiningOreProcessor : HawkNetworkBehaviour
 
         if (gettingCloseRef == 0)
         {
-            networkObject.SendRPC(RPC_CLIENT_SET_PROCESSING, true, RPCRecievers.Observers, false);
+            networkObject.SendRPC(RPC_CLIENT_SET_PROCESSING, true, RPCRecievers.AllClients, false);
         }
     }
 

@@ -28,7 +28,7 @@ class AsteroidMonsterSpaceProjectile : SpaceProjectile
     protected override void RegisterRPCs(HawkNetworkObject networkObject)
     {
         base.RegisterRPCs(networkObject);
-        RPC_CLIENT_SPLAT_PLAYER = networkObject.RegisterRPC(ClientSplatPlayer, RPCValidateMask.Client);
+        RPC_CLIENT_SPLAT_PLAYER = networkObject.RegisterRPC(ClientSplatPlayer, RPCValidateMask.Server);
     }
 
     protected override void OnHitCollider(Collider collider, SpaceProjectileData syncData)

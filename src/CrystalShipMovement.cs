@@ -31,7 +31,7 @@ internal class CrystalShipMovement : PlayerSpaceShipMovement
 	{
 		base.RegisterRPCs(networkObject);
 
-		RPC_CLIENT_TELEPORT_SHIP = networkObject.RegisterRPC(ClientTeleportShip, RPCValidateMask.IGNORE_VALIDATION);
+		RPC_CLIENT_TELEPORT_SHIP = networkObject.RegisterRPC(ClientTeleportShip, RPCValidateMask.NONE);
 	}
 
 	internal override void ServerSimulateMovement(SpaceShipInput input, bool bInputEnabled,
@@ -140,12 +140,12 @@ internal class CrystalShipMovement : PlayerSpaceShipMovement
 		{
 			// Success sends a sound fixed at the old position, then one attached to the ship;
 			// failure sends only the attached one.
-			networkObject.SendRPC(RPC_CLIENT_TELEPORT_SHIP, RPCRecievers.ALL, previousPosition, false, true);
-			networkObject.SendRPC(RPC_CLIENT_TELEPORT_SHIP, RPCRecievers.ALL, nextPosition, true, true);
+			networkObject.SendRPC(RPC_CLIENT_TELEPORT_SHIP, RPCRecievers.All, previousPosition, false, true);
+			networkObject.SendRPC(RPC_CLIENT_TELEPORT_SHIP, RPCRecievers.All, nextPosition, true, true);
 		}
 		else
 		{
-			networkObject.SendRPC(RPC_CLIENT_TELEPORT_SHIP, RPCRecievers.ALL, nextPosition, true, false);
+			networkObject.SendRPC(RPC_CLIENT_TELEPORT_SHIP, RPCRecievers.All, nextPosition, true, false);
 		}
 	}
 

@@ -41,7 +41,7 @@ public class Fence : HawkNetworkBehaviour
         if (bBroken || networkObject == null || !networkObject.IsServer())
             return;
 
-        networkObject.SendRPC(RPC_CLIENT_SET_BROKEN, RPCRecievers.AllBuffered, true);
+        networkObject.SendRPC(RPC_CLIENT_SET_BROKEN, RPCRecievers.All, true);
         if (!bDontDestroy)
         {
             networkObject.Destroy(destroySecondsAfterBroken);
@@ -53,7 +53,7 @@ public class Fence : HawkNetworkBehaviour
         if (!bBroken || networkObject == null || !networkObject.IsServer())
             return;
 
-        networkObject.SendRPC(RPC_CLIENT_SET_BROKEN, RPCRecievers.AllBuffered, false);
+        networkObject.SendRPC(RPC_CLIENT_SET_BROKEN, RPCRecievers.All, false);
     }
 
     private void ClientSetBroken(HawkNetReader reader, HawkRPCInfo info)

@@ -50,9 +50,9 @@ public class GForceArcadeGame : HawkNetworkBehaviour
         
         RPC_SERVER_REQUEST_ENTER = networkObject.RegisterRPC(ServerRequestEnter);
         RPC_SERVER_REQUEST_EXIT = networkObject.RegisterRPC(ServerRequestExit);
-        RPC_CLIENT_ENTERED_EXITED = networkObject.RegisterRPC(ClientEnterExited, RPCValidateMask.FromServer);
-        RPC_CLIENT_ENTERED = networkObject.RegisterRPC(ClientEntered, RPCValidateMask.FromServer);
-        RPC_CLIENT_EXITED = networkObject.RegisterRPC(ClientExited, RPCValidateMask.FromServer);
+        RPC_CLIENT_ENTERED_EXITED = networkObject.RegisterRPC(ClientEnterExited, RPCValidateMask.Server);
+        RPC_CLIENT_ENTERED = networkObject.RegisterRPC(ClientEntered, RPCValidateMask.Server);
+        RPC_CLIENT_EXITED = networkObject.RegisterRPC(ClientExited, RPCValidateMask.Server);
         RPC_CLIENT_UPDATE_SPEED = networkObject.RegisterRPC(ClientUpdateSpeed, ValidateClientUpdateSpeed);
         RPC_CLIENT_UPDATE_SCORE = networkObject.RegisterRPC(ClientUpdateScore, ValidateClientUpdateSpeed);
     }
@@ -134,7 +134,7 @@ public class GForceArcadeGame : HawkNetworkBehaviour
             return;
         }
         
-        networkObject.SendRPCUnreliable(RPC_CLIENT_UPDATE_SPEED, RPCRecievers.Me, speed);
+        networkObject.SendRPCUnreliable(RPC_CLIENT_UPDATE_SPEED, RPCRecievers.Owner, speed);
     }
 
     public void ClientSendScore(int score)
@@ -154,7 +154,7 @@ public class GForceArcadeGame : HawkNetworkBehaviour
             WobblySoundRoomManager.PlayOneShot(soundRoom, counterOnshot, transform.position);
         }
         
-        networkObject.SendRPCUnreliable(RPC_CLIENT_UPDATE_SCORE, RPCRecievers.Me, score);
+        networkObject.SendRPCUnreliable(RPC_CLIENT_UPDATE_SCORE, RPCRecievers.Owner, score);
     }
 
     private void OnServerPlayerEntered(PlayerController controller)
@@ -257,7 +257,7 @@ public class GForceArcadeGame : HawkNetworkBehaviour
         
         if (networkObject != null)
         {
-            networkObject.SendRPC(RPC_CLIENT_UPDATE_SPEED, RPCRecievers.Me, -1.0f);
+            networkObject.SendRPC(RPC_CLIENT_UPDATE_SPEED, RPCRecievers.Owner, -1.0f);
         }
     }
 

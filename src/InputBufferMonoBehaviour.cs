@@ -49,7 +49,7 @@ public abstract class InputBufferMonoBehaviour<T> : HawkNetworkSubBehaviour wher
 
         HawkNetWriter writer = new HawkNetWriter();
         input.Serialize(writer);
-        networkObject.SendRPC(RPC_SERVER_INPUT, RPCRecievers.SERVER, writer.ToArray());
+        networkObject.SendRPC(RPC_SERVER_INPUT, RPCRecievers.Server, writer.ToArray());
     }
 
     private void ServerReceiveInput(HawkNetReader reader, HawkRPCInfo info)

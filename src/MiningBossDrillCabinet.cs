@@ -67,7 +67,7 @@ public class MiningBossDrillCabinet : HawkNetworkBehaviour
             // The limit spawner does the spawning. The sound RPC is sent only when a spawner and
             // spawn point exist.
             limitSpawner.ServerSpawn(drillPrefab, null, spawnPoint.position, spawnPoint.rotation);
-            networkObject.SendRPC(RPC_CLIENT_SPAWNED, RPCRecievers.Everyone);
+            networkObject.SendRPC(RPC_CLIENT_SPAWNED, RPCRecievers.All);
         }
     }
 

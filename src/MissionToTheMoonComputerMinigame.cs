@@ -56,8 +56,8 @@ public class MissionToTheMoonComputerMinigame : HawkNetworkBehaviour
         // Outcome RPCs accept only the object's authority, so only the server's broadcast plays
         // the success or fail effects. The server RPCs above have no mask and check ownership
         // themselves instead.
-        RPC_CLIENT_SUCCESS = networkObject.RegisterRPC(ClientSuccess, validationMask: RPCValidateMask.Authority);
-        RPC_CLIENT_FAILED = networkObject.RegisterRPC(ClientFailed, validationMask: RPCValidateMask.Authority);
+        RPC_CLIENT_SUCCESS = networkObject.RegisterRPC(ClientSuccess, validationMask: RPCValidateMask.Server);
+        RPC_CLIENT_FAILED = networkObject.RegisterRPC(ClientFailed, validationMask: RPCValidateMask.Server);
     }
 
     protected override void NetworkStart(HawkNetworkObject networkObject)

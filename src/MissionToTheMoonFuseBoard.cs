@@ -69,12 +69,12 @@ public class MissionToTheMoonFuseBoard : HawkNetworkBehaviour
     protected override void RegisterRPCs(HawkNetworkObject networkObject)
     {
         base.RegisterRPCs(networkObject);
-        RPC_CLIENT_SNAP_FUSE = networkObject.RegisterRPC(ClientSnapFuse, validationMask: RPCValidateMask.Authority);
-        RPC_CLIENT_ON_COMPLETE = networkObject.RegisterRPC(ClientOnComplete, validationMask: RPCValidateMask.Authority);
-        RPC_CLIENT_ON_FAILED = networkObject.RegisterRPC(ClientOnFailed, validationMask: RPCValidateMask.Authority);
-        RPC_CLIENT_PLAY_SUCCESS = networkObject.RegisterRPC(ClientPlaySuccess, validationMask: RPCValidateMask.Authority);
-        RPC_CLIENT_PLAY_FAILED = networkObject.RegisterRPC(ClientPlayFailed, validationMask: RPCValidateMask.Authority);
-        RPC_CLIENT_PLAY_WRONG_PARTICLE = networkObject.RegisterRPC(ClientPlayWrongParticle, validationMask: RPCValidateMask.Authority);
+        RPC_CLIENT_SNAP_FUSE = networkObject.RegisterRPC(ClientSnapFuse, validationMask: RPCValidateMask.Server);
+        RPC_CLIENT_ON_COMPLETE = networkObject.RegisterRPC(ClientOnComplete, validationMask: RPCValidateMask.Server);
+        RPC_CLIENT_ON_FAILED = networkObject.RegisterRPC(ClientOnFailed, validationMask: RPCValidateMask.Server);
+        RPC_CLIENT_PLAY_SUCCESS = networkObject.RegisterRPC(ClientPlaySuccess, validationMask: RPCValidateMask.Server);
+        RPC_CLIENT_PLAY_FAILED = networkObject.RegisterRPC(ClientPlayFailed, validationMask: RPCValidateMask.Server);
+        RPC_CLIENT_PLAY_WRONG_PARTICLE = networkObject.RegisterRPC(ClientPlayWrongParticle, validationMask: RPCValidateMask.Server);
     }
 
     private void OnColliderTriggerEvent(ColliderTriggerEvent triggerEvent, Collider collider)

@@ -33,10 +33,10 @@ public class PlayerConcealment : HawkNetworkBehaviour, IWaterInteract, IDestroyC
         base.RegisterRPCs(networkObject);
         // Assign and name-hide are registered with SERVER_OWNED. The turn-back request has no
         // mask, so ServerRequestTurnBack checks the sender itself.
-        RPC_CLIENT_ASSIGN_CONTROLLER = networkObject.RegisterRPC(ClientAssignController, RPCValidateMask.SERVER_OWNED);
+        RPC_CLIENT_ASSIGN_CONTROLLER = networkObject.RegisterRPC(ClientAssignController, RPCValidateMask.Server);
         RPC_SERVER_REQUEST_TURN_BACK = networkObject.RegisterRPC(ServerRequestTurnBack);
         RPC_CLIENT_PLAY_REAPPEAR_PLAYER = networkObject.RegisterRPC(ClientPlayReappearPlayer);
-        RPC_CLIENT_HIDE_PLAYER_NAME = networkObject.RegisterRPC(ClientHidePlayerName, RPCValidateMask.SERVER_OWNED);
+        RPC_CLIENT_HIDE_PLAYER_NAME = networkObject.RegisterRPC(ClientHidePlayerName, RPCValidateMask.Server);
 
 
     }
@@ -88,7 +88,7 @@ public class PlayerConcealment : HawkNetworkBehaviour, IWaterInteract, IDestroyC
 
         // This is sent at once, not after the delay, so peers can bind the controller before the
         // transform is handed over.
-        networkObject.SendRPC(RPC_CLIENT_ASSIGN_CONTROLLER, true, RPCRecievers.ALL_PEERS, playerController.networkObject.GetNetworkID()); ;
+        networkObject.SendRPC(RPC_CLIENT_ASSIGN_CONTROLLER, true, RPCRecievers.All, playerController.networkObject.GetNetworkID()); ;
     }
 
     public void ClientRequestTurnBack()
@@ -98,7 +98,7 @@ public class PlayerConcealment : HawkNetworkBehaviour, IWaterInteract, IDestroyC
             return;
         }
 
-        networkObject.SendRPC(RPC_SERVER_REQUEST_TURN_BACK, RPCRecievers.SERVER);
+        networkObject.SendRPC(RPC_SERVER_REQUEST_TURN_BACK, RPCRecievers.Server);
 
     }
 
@@ -191,7 +191,7 @@ public class PlayerConcealment : HawkNetworkBehaviour, IWaterInteract, IDestroyC
             var characterPlayer = playerController.GetPlayerCharacter();
             if (characterPlayer)
             {
-                networkObject.SendRPC(RPC_CLIENT_HIDE_PLAYER_NAME, true, RPCRecievers.ALL_PEERS, characterPlayer.networkObject.GetNetworkID()); ;
+                networkObject.SendRPC(RPC_CLIENT_HIDE_PLAYER_NAME, true, RPCRecievers.All, characterPlayer.networkObject.GetNetworkID()); ;
                 PlayerCharacter.FakeHide(characterPlayer, transform, false);
             }
 
@@ -340,7 +340,7 @@ public class PlayerConcealment : HawkNetworkBehaviour, IWaterInteract, IDestroyC
 
                     gamemode.RespawnPlayerCharacter(playerController, spawnPoint, true);
 
-                    networkObject.SendRPC(RPC_CLIENT_PLAY_REAPPEAR_PLAYER, RPCRecievers.ALL);
+                    networkObject.SendRPC(RPC_CLIENT_PLAY_REAPPEAR_PLAYER, RPCRecievers.All);
 
                 }
             }

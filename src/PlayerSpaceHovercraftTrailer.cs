@@ -46,7 +46,7 @@ public class PlayerSpaceHovercraftTrailer : HawkNetworkSubBehaviour
     {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_PLAY_CRASH = networkObject.RegisterRPC(ClientPlayCrash, RPCValidateMask.IGNORE_VALIDATION);
+        RPC_CLIENT_PLAY_CRASH = networkObject.RegisterRPC(ClientPlayCrash, RPCValidateMask.NONE);
     }
 
     public override void NetworkStart(HawkNetworkObject networkObject)
@@ -116,7 +116,7 @@ public class PlayerSpaceHovercraftTrailer : HawkNetworkSubBehaviour
             out ContactPoint contactPoint, out float impactForce))
         {
             // Sent unreliably to every peer; payload order is contact point, then impact force.
-            networkObject.SendRPCUnreliable(RPC_CLIENT_PLAY_CRASH, RPCRecievers.ALL,
+            networkObject.SendRPCUnreliable(RPC_CLIENT_PLAY_CRASH, RPCRecievers.All,
                 contactPoint.point, impactForce);
         }
     }

@@ -21,7 +21,7 @@ internal class PlayerSpaceShipStun : HawkNetworkSubBehaviour
 	{
 		base.RegisterRPCs(networkObject);
 
-		RPC_CLIENT_STUN = networkObject.RegisterRPC(ClientStun, RPCValidateMask.CanValidate);
+		RPC_CLIENT_STUN = networkObject.RegisterRPC(ClientStun, RPCValidateMask.Server);
 	}
 
 

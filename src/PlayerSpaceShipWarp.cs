@@ -20,7 +20,7 @@ public class PlayerSpaceShipWarp : HawkNetworkSubBehaviour
 	{
 		base.RegisterRPCs(networkObject);
 
-		RPC_CLIENT_SET_WARPING = networkObject.RegisterRPC(ClientSetWarping, RPCValidateMask.CanValidate);
+		RPC_CLIENT_SET_WARPING = networkObject.RegisterRPC(ClientSetWarping, RPCValidateMask.Server);
 	}
 
 	public override void NetworkStart(HawkNetworkObject networkObject)

@@ -22,7 +22,7 @@ public class SpaceBlackHoleMachine : HawkNetworkBehaviour
     protected override void RegisterRPCs(HawkNetworkObject networkObject)
     {
         base.RegisterRPCs(networkObject);
-        RPC_CLIENT_CHECK = networkObject.RegisterRPC((HawkNetworkObject.RPCCallback)ClientCheckObject, RPCValidateMask.ClientsOnlyMask);
+        RPC_CLIENT_CHECK = networkObject.RegisterRPC((HawkNetworkObject.RPCCallback)ClientCheckObject, RPCValidateMask.Server);
     }
 
     protected override void NetworkStart(HawkNetworkObject networkObject)

@@ -33,7 +33,7 @@ public class SpaceCoffeeMachine : HawkNetworkBehaviour
     protected override void RegisterRPCs(HawkNetworkObject networkObject)
     {
         base.RegisterRPCs(networkObject);
-        RPC_CLIENT_MAKECOFFEE = networkObject.RegisterRPC((HawkNetworkObject.RPCCallback)ClientMakeCoffee, RPCValidateMask.ClientsOnlyMask);
+        RPC_CLIENT_MAKECOFFEE = networkObject.RegisterRPC((HawkNetworkObject.RPCCallback)ClientMakeCoffee, RPCValidateMask.Server);
         RPC_SERVER_MAKECOFFEE = networkObject.RegisterRPC((HawkNetworkObject.RPCCallback)ServerMakeCoffee);
     }
 

@@ -47,9 +47,9 @@ public class SpaceDinerHibachiChef : HawkNetworkSubBehaviour
     {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_SET_ANIMATION = networkObject.RegisterRPC(ClientSetAnimation, RPCValidateMask.IS_CLIENT);
-        RPC_CLIENT_TRIGGER_ATTACK = networkObject.RegisterRPC(ClientTriggerAttack, RPCValidateMask.IS_CLIENT);
-        RPC_CLIENT_PLAY_MISSED_ORDER_DIALOG = networkObject.RegisterRPC(ClientPlayMissedOrderDialog, RPCValidateMask.IS_CLIENT);
+        RPC_CLIENT_SET_ANIMATION = networkObject.RegisterRPC(ClientSetAnimation, RPCValidateMask.Server);
+        RPC_CLIENT_TRIGGER_ATTACK = networkObject.RegisterRPC(ClientTriggerAttack, RPCValidateMask.Server);
+        RPC_CLIENT_PLAY_MISSED_ORDER_DIALOG = networkObject.RegisterRPC(ClientPlayMissedOrderDialog, RPCValidateMask.Server);
     }
 
     public override void NetworkPost(HawkNetworkObject networkObject)
@@ -299,7 +299,7 @@ public class SpaceDinerHibachiChef : HawkNetworkSubBehaviour
 
         // AllBufferedLast lets late joiners get only the newest state. The timestep lets clients
         // drop older state that arrives late.
-        networkObject.SendRPC(RPC_CLIENT_SET_ANIMATION, true, RPCRecievers.AllBufferedLast, HawkNetworkManager.DefaultInstance.GetTimestep(), animationData.SerializeNonAlloc());
+        networkObject.SendRPC(RPC_CLIENT_SET_ANIMATION, true, RPCRecievers.All, HawkNetworkManager.DefaultInstance.GetTimestep(), animationData.SerializeNonAlloc());
     }
 
     public void ServerPlayMissedOrderDialog()

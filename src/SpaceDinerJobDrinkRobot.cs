@@ -58,7 +58,7 @@ public class SpaceDinerJobDrinkRobot : HawkNetworkBehaviour
     {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_REQUEST_DRINK = networkObject.RegisterRPC(ClientRequestDrink, RPCValidateMask.IS_CLIENT);
+        RPC_CLIENT_REQUEST_DRINK = networkObject.RegisterRPC(ClientRequestDrink, RPCValidateMask.Server);
     }
 
     protected override void NetworkStart(HawkNetworkObject networkObject)

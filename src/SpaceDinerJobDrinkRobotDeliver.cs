@@ -30,8 +30,8 @@ public class SpaceDinerJobDrinkRobotDeliver : HawkNetworkSubBehaviour
     {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_TRIGGER_DELIVER = networkObject.RegisterRPC(ClientTriggerDeliver, RPCValidateMask.IS_CLIENT);
-        RPC_CLIENT_TRIGGER_GRABBED_DELIVER = networkObject.RegisterRPC(ClientTriggerGrabbed, RPCValidateMask.IS_CLIENT);
+        RPC_CLIENT_TRIGGER_DELIVER = networkObject.RegisterRPC(ClientTriggerDeliver, RPCValidateMask.Server);
+        RPC_CLIENT_TRIGGER_GRABBED_DELIVER = networkObject.RegisterRPC(ClientTriggerGrabbed, RPCValidateMask.Server);
     }
 
     public void ServerDeliverFood(SpaceDinerJobDrinkRobotFood food)

@@ -29,8 +29,8 @@ class SpaceDinerJobNPC : HawkNetworkBehaviour
     {
         base.RegisterRPCs(networkObject);
         // The RPC ids come from registration order. Sending before this runs would use id zero.
-        RPC_CLIENT_SET_ORDER = networkObject.RegisterRPC(ClientSetOrder, RPCValidateMask.AllValidation);
-        RPC_CLIENT_GOT_ORDER = networkObject.RegisterRPC(ClientGotOrder, RPCValidateMask.AllValidation);
+        RPC_CLIENT_SET_ORDER = networkObject.RegisterRPC(ClientSetOrder, RPCValidateMask.Server);
+        RPC_CLIENT_GOT_ORDER = networkObject.RegisterRPC(ClientGotOrder, RPCValidateMask.Server);
     }
 
     protected override void NetworkStart(HawkNetworkObject networkObject)

@@ -40,7 +40,7 @@ class SpaceDinerJobNPCAnimation : HawkNetworkSubBehaviour
 
         // The server is a receiver too, so the host applies the animation through
         // ClientSetAnimation like any client.
-        networkObject.SendRPC(RPC_CLIENT_SET_ANIMATION, true, RPCRecievers.Observers | RPCRecievers.Server, animationData.SerializeNonAlloc());
+        networkObject.SendRPC(RPC_CLIENT_SET_ANIMATION, true, RPCRecievers.AllClients | RPCRecievers.Server, animationData.SerializeNonAlloc());
     }
 
     /// <summary>

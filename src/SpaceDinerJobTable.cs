@@ -222,7 +222,7 @@ class SpaceDinerJobTable : HawkNetworkBehaviour
         displayOrder.ServerSetTimeLeft(timeLeft);
 
         // Send RPC to Clients
-        networkObject.SendRPC(RPC_CLIENT_TABLE_POPULATED, RPCRecievers.Observers);
+        networkObject.SendRPC(RPC_CLIENT_TABLE_POPULATED, RPCRecievers.AllClients);
     }
 
     /// <summary>
@@ -314,7 +314,7 @@ class SpaceDinerJobTable : HawkNetworkBehaviour
             displayOrder.ServerDisableTimer();
         }
 
-        networkObject.SendRPC(RPC_CLIENT_TABLE_EATING, RPCRecievers.Observers);
+        networkObject.SendRPC(RPC_CLIENT_TABLE_EATING, RPCRecievers.AllClients);
     }
 
     internal void ServerUnhappy()
@@ -329,7 +329,7 @@ class SpaceDinerJobTable : HawkNetworkBehaviour
             return;
         }
 
-        networkObject.SendRPC(RPC_CLIENT_TRIGGER_TABLE_UNHAPPY, RPCRecievers.Observers);
+        networkObject.SendRPC(RPC_CLIENT_TRIGGER_TABLE_UNHAPPY, RPCRecievers.AllClients);
     }
 
     void ServerAngry()
@@ -339,7 +339,7 @@ class SpaceDinerJobTable : HawkNetworkBehaviour
             return;
         }
 
-        networkObject.SendRPC(RPC_CLIENT_TRIGGER_TABLE_ANGRY, RPCRecievers.Observers);
+        networkObject.SendRPC(RPC_CLIENT_TRIGGER_TABLE_ANGRY, RPCRecievers.AllClients);
     }
 
     internal void ServerRanOutOfTime()
@@ -415,7 +415,7 @@ class SpaceDinerJobTable : HawkNetworkBehaviour
         OnNPCsUpdated();
         // The server also receives this. On the host, npcsPacket is the same object just sent, so
         // the diff finds nothing added or removed and npcs gains no duplicates.
-        networkObject.SendRPC(RPC_CLIENT_SEND_NPCS, true, RPCRecievers.Observers | RPCRecievers.Server, npcsPacket.SerializeNonAlloc());
+        networkObject.SendRPC(RPC_CLIENT_SEND_NPCS, true, RPCRecievers.AllClients | RPCRecievers.Server, npcsPacket.SerializeNonAlloc());
     }
 
     internal void ShowNPCOrders(PlayerController controller)

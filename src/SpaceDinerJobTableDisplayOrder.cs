@@ -35,7 +35,7 @@ public class SpaceDinerJobTableDisplayOrder : HawkNetworkSubBehaviour
 	public override void RegisterRPCs(HawkNetworkObject networkObject)
 	{
 		base.RegisterRPCs(networkObject);
-		RPC_CLIENT_SET_TIME = networkObject.RegisterRPC(ClinetSetTime, RPCValidateMask.ServerOnly);
+		RPC_CLIENT_SET_TIME = networkObject.RegisterRPC(ClinetSetTime, RPCValidateMask.Server);
 	}
 
 	public override void NetworkStart(HawkNetworkObject networkObject)

@@ -41,7 +41,7 @@ public class SpaceEarthDrill : HawkNetworkSubBehaviour, IGrabInteract, IModGrabb
     public override void RegisterRPCs(HawkNetworkObject networkObject)
     {
         base.RegisterRPCs(networkObject);
-        RPC_CLIENT_SET_RUNNING = networkObject.RegisterRPC((HawkNetworkObject.RPCCallback)ClientSetRunning, RPCValidateMask.ClientsOnlyMask);
+        RPC_CLIENT_SET_RUNNING = networkObject.RegisterRPC((HawkNetworkObject.RPCCallback)ClientSetRunning, RPCValidateMask.Server);
     }
 
     private void OnDestroy()

@@ -76,7 +76,7 @@ public class SpaceLostMemoryNPC : HawkNetworkSubBehaviour, IGrabInteract, IModGr
             {
                 ++targetDialog;
             }
-            networkObject.SendRPC(RPC_CLIENT_SET_DIALOG, RPCRecievers.Everyone, targetDialog);
+            networkObject.SendRPC(RPC_CLIENT_SET_DIALOG, RPCRecievers.All, targetDialog);
             lastPlayedDialog = targetDialog;
         }
     }

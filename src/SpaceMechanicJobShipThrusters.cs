@@ -17,7 +17,7 @@ public class SpaceMechanicJobShipThrusters : HawkNetworkSubBehaviour
 
         // ServerOnly means only the server may trigger this; other code goes through
         // ServerSetThrustersOn.
-        RPC_CLIENT_SET_THRUSTERS_ON = networkObject.RegisterRPC(ClientSetThrustersOn, RPCValidateMask.ServerOnly);
+        RPC_CLIENT_SET_THRUSTERS_ON = networkObject.RegisterRPC(ClientSetThrustersOn, RPCValidateMask.Server);
     }
 
     /// <summary>

@@ -30,8 +30,8 @@ public class SpaceMissileToy : HawkNetworkSubBehaviour, IExplode, IModExplode
     {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_ACTIVATED = networkObject.RegisterRPC(ClientActivated, RPCValidateMask.SERVER);
-        RPC_CLIENT_EXPLODE = networkObject.RegisterRPC(ClientExplode, RPCValidateMask.SERVER);
+        RPC_CLIENT_ACTIVATED = networkObject.RegisterRPC(ClientActivated, RPCValidateMask.Server);
+        RPC_CLIENT_EXPLODE = networkObject.RegisterRPC(ClientExplode, RPCValidateMask.Server);
     }
     public override void NetworkStart(HawkNetworkObject networkObject)
     {
@@ -82,7 +82,7 @@ public class SpaceMissileToy : HawkNetworkSubBehaviour, IExplode, IModExplode
                 if (serverSimulate == null)
                     serverSimulate = StartCoroutine(ServerSimulate());
 
-                networkObject.SendRPC(RPC_CLIENT_ACTIVATED, true, RPCRecievers.ALL);
+                networkObject.SendRPC(RPC_CLIENT_ACTIVATED, true, RPCRecievers.All);
             }
         }
     }
@@ -124,7 +124,7 @@ public class SpaceMissileToy : HawkNetworkSubBehaviour, IExplode, IModExplode
                 destroyAfterSeconds = explosion.GetLongestDuration() + 1.0f;
 
             networkObject.Destroy(destroyAfterSeconds);
-            networkObject.SendRPC(RPC_CLIENT_EXPLODE, RPCRecievers.ALL);
+            networkObject.SendRPC(RPC_CLIENT_EXPLODE, RPCRecievers.All);
         }
     }
 

@@ -68,7 +68,7 @@ public class SpaceMuseumDailyMoney : HawkNetworkSubBehaviour
 
             persist.MarkMoneyRecieved();
 
-            networkObject.SendRPC(RPC_SERVER_REQUEST_MONEY, RPCRecievers.SERVER);
+            networkObject.SendRPC(RPC_SERVER_REQUEST_MONEY, RPCRecievers.Server);
         }
     }
     void ServerRequestMoney(HawkNetReader reader, HawkRPCInfo info)

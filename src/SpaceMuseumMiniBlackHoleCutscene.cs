@@ -24,7 +24,7 @@ public class SpaceMuseumMiniBlackHoleCutscene : HawkNetworkSubBehaviour
     {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_START_ANIMATION = networkObject.RegisterRPC(ClientStartAnimation, RPCValidateMask.SERVER);
+        RPC_CLIENT_START_ANIMATION = networkObject.RegisterRPC(ClientStartAnimation, RPCValidateMask.Server);
     }
     public override void NetworkPost(HawkNetworkObject networkObject)
     {
@@ -40,7 +40,7 @@ public class SpaceMuseumMiniBlackHoleCutscene : HawkNetworkSubBehaviour
     {
         if (networkObject != null && networkObject.IsServer())
         {
-            networkObject.SendRPC(RPC_CLIENT_START_ANIMATION, RPCRecievers.ALL);
+            networkObject.SendRPC(RPC_CLIENT_START_ANIMATION, RPCRecievers.All);
         }
     }
     void ClientStartAnimation(HawkNetReader reader, HawkRPCInfo info)

@@ -47,8 +47,8 @@ public class SpacePhotoRobot : HawkNetworkBehaviour
     {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_TRIGGER_PHOTO = networkObject.RegisterRPC(ClientTriggerPhoto, RPCValidateMask.ClientCallOnly);
-        RPC_CLIENT_SYNC_ROTATION = networkObject.RegisterRPC(ClientSyncRotation, RPCValidateMask.ClientCallOnly);
+        RPC_CLIENT_TRIGGER_PHOTO = networkObject.RegisterRPC(ClientTriggerPhoto, RPCValidateMask.Server);
+        RPC_CLIENT_SYNC_ROTATION = networkObject.RegisterRPC(ClientSyncRotation, RPCValidateMask.Server);
     }
 
     // Animation event for starting the timer for showing the photo
@@ -179,7 +179,7 @@ public class SpacePhotoRobot : HawkNetworkBehaviour
         {
             // Buffered last, so players who join later get the final framing. This is the framing
             // TakePhoto renders from.
-            networkObject.SendRPC(RPC_CLIENT_SYNC_ROTATION, true, RPCRecievers.AllBufferedLast, rotatePivot.localRotation, camera.transform.localRotation);
+            networkObject.SendRPC(RPC_CLIENT_SYNC_ROTATION, true, RPCRecievers.All, rotatePivot.localRotation, camera.transform.localRotation);
         }
     }
 

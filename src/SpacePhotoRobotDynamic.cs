@@ -16,7 +16,7 @@ public class SpacePhotoRobotDynamic : HawkNetworkSubBehaviour
     {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_SET_PHOTO_ROBOT = networkObject.RegisterRPC(ClientSetPhotoRobot, RPCValidateMask.ClientCallOnly);
+        RPC_CLIENT_SET_PHOTO_ROBOT = networkObject.RegisterRPC(ClientSetPhotoRobot, RPCValidateMask.Server);
     }
 
     #region Server

@@ -39,7 +39,7 @@ public class SpacePlant_Lotus : HawkNetworkSubBehaviour
     {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_TRIGGER = networkObject.RegisterRPC(ClientTrigger, RPCValidateMask.SERVER);
+        RPC_CLIENT_TRIGGER = networkObject.RegisterRPC(ClientTrigger, RPCValidateMask.Server);
     }
     public override void NetworkStart(HawkNetworkObject networkObject)
     {
@@ -61,7 +61,7 @@ public class SpacePlant_Lotus : HawkNetworkSubBehaviour
     {
         do
         {
-            networkObject.SendRPC(RPC_CLIENT_TRIGGER, RPCRecievers.ALL);
+            networkObject.SendRPC(RPC_CLIENT_TRIGGER, RPCRecievers.All);
 
             yield return null;
 

@@ -90,7 +90,7 @@ public class SpacePlant_SpaceCactus : HawkNetworkSubBehaviour
         var waitTillAnimationComplete = new WaitUntil(() => { return !animation.isPlaying; });
         do
         {
-            networkObject.SendRPCUnreliable(RPC_CLIENT_ATTACK, RPCRecievers.Observers);
+            networkObject.SendRPCUnreliable(RPC_CLIENT_ATTACK, RPCRecievers.AllClients);
 
             // Skip a frame so the clip started by the RPC is playing before the wait checks
             // isPlaying.

@@ -66,7 +66,7 @@ public class SpacePlayAreaFlipper : HawkNetworkBehaviour
     /// </summary>
     private IEnumerator ServerSimulateFlipper()
     {
-        networkObject.SendRPC(RPC_CLIENT_TRIGGER_ANIMATION, RPCRecievers.Observers);
+        networkObject.SendRPC(RPC_CLIENT_TRIGGER_ANIMATION, RPCRecievers.AllClients);
 
         // Animation is triggered next frame on clients. Wait 1 frame, then play for duration.
         yield return null;

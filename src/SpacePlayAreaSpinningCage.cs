@@ -69,7 +69,7 @@ public class SpacePlayAreaSpinningCage : HawkNetworkBehaviour
             if (eventInstance.isValid())
             {
                 networkObject.ClearBuffered(RPC_CLIENT_STARTSTOP_SOUND);
-                networkObject.SendRPC(RPC_CLIENT_STARTSTOP_SOUND, RPCRecievers.Observers, false);
+                networkObject.SendRPC(RPC_CLIENT_STARTSTOP_SOUND, RPCRecievers.AllClients, false);
             }
         }
     }
@@ -94,7 +94,7 @@ public class SpacePlayAreaSpinningCage : HawkNetworkBehaviour
         // Without a Rigidbody the coroutine ends at once and nothing spins.
         if (rigidbody)
         {
-            networkObject.SendRPC(RPC_CLIENT_STARTSTOP_SOUND, RPCRecievers.Observers, true);
+            networkObject.SendRPC(RPC_CLIENT_STARTSTOP_SOUND, RPCRecievers.AllClients, true);
             for (; ; )
             {
                 yield return fixedUpdate;

@@ -16,7 +16,7 @@ public class SpacePositivityRobot : HawkNetworkSubBehaviour
     {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_PLAY_DIALOG = networkObject.RegisterRPC(ClientPlayDialog, RPCValidateMask.ClientCallOnly);
+        RPC_CLIENT_PLAY_DIALOG = networkObject.RegisterRPC(ClientPlayDialog, RPCValidateMask.Server);
     }
 
     #region Server

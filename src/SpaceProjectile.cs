@@ -41,7 +41,7 @@ class SpaceProjectile : HawkNetworkBehaviour
         if (networkObject == null || !networkObject.IsServer())
             return;
 
-        networkObject.SendRPC(RPC_CLIENT_SET_DATA, RPCRecievers.EveryoneBuffered, data.SerializeNonAlloc());
+        networkObject.SendRPC(RPC_CLIENT_SET_DATA, RPCRecievers.All, data.SerializeNonAlloc());
         networkObject.Destroy(lifeSeconds);
     }
 

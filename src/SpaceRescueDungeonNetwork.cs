@@ -15,7 +15,7 @@ class SpaceRescueDungeonNetwork : HawkNetworkSubBehaviour
     public override void RegisterRPCs(HawkNetworkObject networkObject)
     {
         base.RegisterRPCs(networkObject);
-        RPC_CLIENT_SYNC = networkObject.RegisterRPC(ClientSync, RPCValidateMask.EXECUTOR_FROM_SERVER);
+        RPC_CLIENT_SYNC = networkObject.RegisterRPC(ClientSync, RPCValidateMask.Server);
     }
 
     internal void ServerSendRooms(List<ISpaceRescueDungeonRoom> spawnedRooms, int seed)
@@ -57,7 +57,7 @@ class SpaceRescueDungeonNetwork : HawkNetworkSubBehaviour
         }
 
         var payload = packet.SerializeNonAlloc();
-        networkObject.SendRPC(RPC_CLIENT_SYNC, RPCRecievers.SCOPE_SERVER, payload);
+        networkObject.SendRPC(RPC_CLIENT_SYNC, RPCRecievers.Others, payload);
     }
     
     void ClientSync(HawkNetReader reader, HawkRPCInfo info)

@@ -75,9 +75,9 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 		RPC_SERVER_SUCCESS = networkObject.RegisterRPC(ServerSuccess);
 		RPC_SERVER_FAILED = networkObject.RegisterRPC(ServerFailed);
 		RPC_SERVER_LEVER_PACKET = networkObject.RegisterRPC(ServerLeverPacket);
-		RPC_CLIENT_SUCCESS = networkObject.RegisterRPC(ClientSuccess, RPCValidateMask.ClientIsHost);
-		RPC_CLIENT_FAILED = networkObject.RegisterRPC(ClientFailed, RPCValidateMask.ClientIsHost);
-		RPC_CLIENT_LEVER_PACKET = networkObject.RegisterRPC(ClientLeverPacket, RPCValidateMask.ClientIsHost);
+		RPC_CLIENT_SUCCESS = networkObject.RegisterRPC(ClientSuccess, RPCValidateMask.Server);
+		RPC_CLIENT_FAILED = networkObject.RegisterRPC(ClientFailed, RPCValidateMask.Server);
+		RPC_CLIENT_LEVER_PACKET = networkObject.RegisterRPC(ClientLeverPacket, RPCValidateMask.Server);
 	}
 
 	public override void NetworkStart(HawkNetworkObject networkObject)
@@ -250,7 +250,7 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 			actionEnterExitInteract.EvacuateAll(bEvacuateInvalidPlayers: false);
 			// Resets every lever to unpulled. AllButSender with allowSelfReceive also runs it on
 			// the server.
-			networkObject.SendRPC(RPC_CLIENT_LEVER_PACKET, allowSelfReceive: true, RPCRecievers.AllButSender, (byte)0);
+			networkObject.SendRPC(RPC_CLIENT_LEVER_PACKET, allowSelfReceive: true, RPCRecievers.Others, (byte)0);
 			networkObject.SendRPC(RPC_CLIENT_FAILED, RPCRecievers.All);
 			IEnumerator KnockOutPlayerWithDelay()
 			{
@@ -294,7 +294,7 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 			actionEnterExitInteract.RequestExit(playerControllerByNetworkID);
 			actionEnterExitInteract.EvacuateAll(bEvacuateInvalidPlayers: false);
 			actionEnterExitInteract.SetLocked(locked: true);
-			networkObject.SendRPC(RPC_CLIENT_SUCCESS, allowSelfReceive: true, RPCRecievers.AllButSender);
+			networkObject.SendRPC(RPC_CLIENT_SUCCESS, allowSelfReceive: true, RPCRecievers.Others);
 		}
 	}
 
@@ -338,7 +338,7 @@ public class SpaceRescueDungeonRoomPower : HawkNetworkSubBehaviour
 		// Lever counts are only relayed while the sender's player is still in the seat.
 		if (actionEnterExitInteract.GetVehicleInfo().IsPlayerInVehicle(playerControllerByNetworkID))
 		{
-			networkObject.SendRPC(RPC_CLIENT_LEVER_PACKET, allowSelfReceive: true, RPCRecievers.AllButSender, pulled);
+			networkObject.SendRPC(RPC_CLIENT_LEVER_PACKET, allowSelfReceive: true, RPCRecievers.Others, pulled);
 		}
 	}
 

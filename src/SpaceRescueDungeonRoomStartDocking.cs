@@ -53,10 +53,10 @@ public class SpaceRescueDungeonRoomStartDocking : HawkNetworkSubBehaviour
 	public override void RegisterRPCs(HawkNetworkObject networkObject)
 	{
 		base.RegisterRPCs(networkObject);
-		RPC_CLIENT_DOCKING_STARTED = networkObject.RegisterRPC(ClientDockingStarted, RPCValidateMask.ClientIsHost);
-		RPC_CLIENT_TRIGGER_DOCKING_SOUND = networkObject.RegisterRPC(ClientTriggerDockingSound, RPCValidateMask.ClientIsHost);
-		RPC_CLIENT_STOP_DOCKING_SOUND = networkObject.RegisterRPC(ClientStopDockingSound, RPCValidateMask.ClientIsHost);
-		RPC_CLIENT_TRIGGER_ATTACHED = networkObject.RegisterRPC(ClientTriggerAttached, RPCValidateMask.ClientIsHost);
+		RPC_CLIENT_DOCKING_STARTED = networkObject.RegisterRPC(ClientDockingStarted, RPCValidateMask.Server);
+		RPC_CLIENT_TRIGGER_DOCKING_SOUND = networkObject.RegisterRPC(ClientTriggerDockingSound, RPCValidateMask.Server);
+		RPC_CLIENT_STOP_DOCKING_SOUND = networkObject.RegisterRPC(ClientStopDockingSound, RPCValidateMask.Server);
+		RPC_CLIENT_TRIGGER_ATTACHED = networkObject.RegisterRPC(ClientTriggerAttached, RPCValidateMask.Server);
 	}
 
 	public override void NetworkStart(HawkNetworkObject networkObject)

@@ -25,7 +25,7 @@ public class SpaceRescueDungeonRoomStartUndocking : HawkNetworkSubBehaviour
 	public override void RegisterRPCs(HawkNetworkObject networkObject)
 	{
 		base.RegisterRPCs(networkObject);
-		RPC_CLIENT_SET_IS_DOCKING = networkObject.RegisterRPC(ClientSetIsDocking, RPCValidateMask.ClientIsHost);
+		RPC_CLIENT_SET_IS_DOCKING = networkObject.RegisterRPC(ClientSetIsDocking, RPCValidateMask.Server);
 	}
 
 	public override void NetworkStart(HawkNetworkObject networkObject)

@@ -19,7 +19,7 @@ public class SpaceRescueFlare : HawkNetworkSubBehaviour
     public override void RegisterRPCs(HawkNetworkObject networkObject)
     {
         base.RegisterRPCs(networkObject);
-        RPC_CLIENT_SET_FLARE_ON = networkObject.RegisterRPC(ClientSetFlareOn, RPCValidateMask.EXECUTOR_FROM_SERVER);
+        RPC_CLIENT_SET_FLARE_ON = networkObject.RegisterRPC(ClientSetFlareOn, RPCValidateMask.Server);
     }
 
     public override void NetworkStart(HawkNetworkObject networkObject)
@@ -43,7 +43,7 @@ public class SpaceRescueFlare : HawkNetworkSubBehaviour
         // stale or reordered messages.
         if (networkObject != null && networkObject.IsServer())
         {
-            networkObject.SendRPC(RPC_CLIENT_SET_FLARE_ON, true, RPCRecievers.MODE_FROM_SERVER_INCLUDING_SELF |  RPCRecievers.RESEND_TO_CLIENTS_ON_SERVER, HawkNetworkManager.DefaultInstance.GetTimestep(), false);
+            networkObject.SendRPC(RPC_CLIENT_SET_FLARE_ON, true, RPCRecievers.All |  RPCRecievers.AllClients, HawkNetworkManager.DefaultInstance.GetTimestep(), false);
         }
     }
     
@@ -58,7 +58,7 @@ public class SpaceRescueFlare : HawkNetworkSubBehaviour
         
         if (networkObject != null && networkObject.IsServer())
         {
-            networkObject.SendRPC(RPC_CLIENT_SET_FLARE_ON, true, RPCRecievers.MODE_FROM_SERVER_INCLUDING_SELF |  RPCRecievers.RESEND_TO_CLIENTS_ON_SERVER, HawkNetworkManager.DefaultInstance.GetTimestep(), true);
+            networkObject.SendRPC(RPC_CLIENT_SET_FLARE_ON, true, RPCRecievers.All |  RPCRecievers.AllClients, HawkNetworkManager.DefaultInstance.GetTimestep(), true);
         }
     }
 

@@ -100,10 +100,10 @@ internal class SpaceRescueJobMission : JobMission
 
         // RPC ids are assigned at registration. Every peer must register in the same order so that
         // the ids match.
-        RPC_CLIENT_FIRE_TAKENOUT = networkObject.RegisterRPC(ClientFireTakenOut, RPCValidateMask.AllClients);
-        RPC_CLIENT_WOBBLY_RESCUED = networkObject.RegisterRPC(ClientRescuedWobbly, RPCValidateMask.AllClients);
-        RPC_CLIENT_SET_ALARM_ACTIVE = networkObject.RegisterRPC(ClientSetAlarmActive, RPCValidateMask.AllClients);
-        RPC_CLIENT_SET_UNDOCK_ACTIVE = networkObject.RegisterRPC(ClientSetUndockActive, RPCValidateMask.AllClients);
+        RPC_CLIENT_FIRE_TAKENOUT = networkObject.RegisterRPC(ClientFireTakenOut, RPCValidateMask.Server);
+        RPC_CLIENT_WOBBLY_RESCUED = networkObject.RegisterRPC(ClientRescuedWobbly, RPCValidateMask.Server);
+        RPC_CLIENT_SET_ALARM_ACTIVE = networkObject.RegisterRPC(ClientSetAlarmActive, RPCValidateMask.Server);
+        RPC_CLIENT_SET_UNDOCK_ACTIVE = networkObject.RegisterRPC(ClientSetUndockActive, RPCValidateMask.Server);
     }
 
     protected override void NetworkStart(HawkNetworkObject networkObject)

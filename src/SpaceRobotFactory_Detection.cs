@@ -48,8 +48,8 @@ public class SpaceRobotFactory_Detection : HawkNetworkBehaviour
 	protected override void RegisterRPCs(HawkNetworkObject networkObject)
 	{
 		base.RegisterRPCs(networkObject);
-		this.RPC_CLIENT_PLAY_DETECTION = networkObject.RegisterRPC(new HawkNetworkObject.RPCCallback(this.ClientPlayDetection), (RPCValidateMask)1);
-		this.RPC_CLIENT_PLAY_KICKEDOUT_ONESHOT = networkObject.RegisterRPC(new HawkNetworkObject.RPCCallback(this.ClientPlayKickedoutOneshot), (RPCValidateMask)1);
+		this.RPC_CLIENT_PLAY_DETECTION = networkObject.RegisterRPC(new HawkNetworkObject.RPCCallback(this.ClientPlayDetection), RPCValidateMask.Server);
+		this.RPC_CLIENT_PLAY_KICKEDOUT_ONESHOT = networkObject.RegisterRPC(new HawkNetworkObject.RPCCallback(this.ClientPlayKickedoutOneshot), RPCValidateMask.Server);
 	}
 
 	protected override void NetworkStart(HawkNetworkObject networkObject)

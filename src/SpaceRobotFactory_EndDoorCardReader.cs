@@ -55,7 +55,7 @@ internal class SpaceRobotFactory_EndDoorCardReader : HawkNetworkSubBehaviour
 				VanishComponent.VanishAndDestroy(dynamicObject.gameObject);
 				// Sent to the server and all clients so every peer, host included, swaps the shown
 				// and hidden objects.
-				networkObject.SendRPC(RPC_CLIENT_SET_ACTIVATED, true, RPCRecievers.ServerAndClients);
+				networkObject.SendRPC(RPC_CLIENT_SET_ACTIVATED, true, RPCRecievers.All);
 			}
 		}
 	}

@@ -14,9 +14,9 @@ internal class SpaceRobotFactory_RobotPartProductionLine : HawkNetworkBehaviour,
 	protected override void RegisterRPCs(HawkNetworkObject networkObject)
 	{
 		base.RegisterRPCs(networkObject);
-		this.RPC_CLIENT_SET_MOVING = networkObject.RegisterRPC(new HawkNetworkObject.RPCCallback(this.ClientSetMoving), (RPCValidateMask)1);
-		this.RPC_CLIENT_PLAY_CHECK = networkObject.RegisterRPC(new HawkNetworkObject.RPCCallback(this.ClientPlayCheck), (RPCValidateMask)1);
-		this.RPC_CLIENT_SET_MOVING_SOUND_PLAYING = networkObject.RegisterRPC(new HawkNetworkObject.RPCCallback(this.ClientSetMovingSoundPlaying), (RPCValidateMask)1);
+		this.RPC_CLIENT_SET_MOVING = networkObject.RegisterRPC(new HawkNetworkObject.RPCCallback(this.ClientSetMoving), RPCValidateMask.Server);
+		this.RPC_CLIENT_PLAY_CHECK = networkObject.RegisterRPC(new HawkNetworkObject.RPCCallback(this.ClientPlayCheck), RPCValidateMask.Server);
+		this.RPC_CLIENT_SET_MOVING_SOUND_PLAYING = networkObject.RegisterRPC(new HawkNetworkObject.RPCCallback(this.ClientSetMovingSoundPlaying), RPCValidateMask.Server);
 	}
 
 	protected override void NetworkStart(HawkNetworkObject networkObject)
@@ -227,7 +227,7 @@ internal class SpaceRobotFactory_RobotPartProductionLine : HawkNetworkBehaviour,
 			this.bRunningSound = false;
 			this.networkObject.SendRPC(this.RPC_CLIENT_SET_MOVING_SOUND_PLAYING, RPCRecievers.All, new object[] { false });
 		}
-		this.networkObject.SendRPC(this.RPC_CLIENT_SET_MOVING, true, (RPCRecievers)6, new object[] { bValue });
+		this.networkObject.SendRPC(this.RPC_CLIENT_SET_MOVING, true, RPCRecievers.AllClients, new object[] { bValue });
 	}
 
 	public void Toggle()

@@ -12,8 +12,8 @@ public class SpaceRobotFactory_RobotPartProductionLineRobot : HawkNetworkSubBeha
 	public override void RegisterRPCs(HawkNetworkObject networkObject)
 	{
 		base.RegisterRPCs(networkObject);
-		this.RPC_CLIENT_SET_ACTIVE = networkObject.RegisterRPC(new HawkNetworkObject.RPCCallback(this.ClientSetActive), (RPCValidateMask)1);
-		this.RPC_CLIENT_SET_DEACTIVE_ONCE_REPLACEMENT_SPAWNED = networkObject.RegisterRPC(new HawkNetworkObject.RPCCallback(this.ClientSetDeactiveOnceReplacementSpawned), (RPCValidateMask)1);
+		this.RPC_CLIENT_SET_ACTIVE = networkObject.RegisterRPC(new HawkNetworkObject.RPCCallback(this.ClientSetActive), RPCValidateMask.Server);
+		this.RPC_CLIENT_SET_DEACTIVE_ONCE_REPLACEMENT_SPAWNED = networkObject.RegisterRPC(new HawkNetworkObject.RPCCallback(this.ClientSetDeactiveOnceReplacementSpawned), RPCValidateMask.Server);
 	}
 
 	public void ServerShow()

@@ -44,7 +44,7 @@ class SpaceShipRaceJobDisruptor : HawkNetworkBehaviour
     {
         // Load the RPCs
         base.RegisterRPCs(networkObject);
-        RPC_CLIENT_TRIGGER_ANIMATION = networkObject.RegisterRPC(ClientTriggerAnimation, RPCValidateMask.ServerOnly);
+        RPC_CLIENT_TRIGGER_ANIMATION = networkObject.RegisterRPC(ClientTriggerAnimation, RPCValidateMask.Server);
     }
     protected override void NetworkStart(HawkNetworkObject networkObject)
     {

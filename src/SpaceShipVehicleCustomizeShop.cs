@@ -76,11 +76,11 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 	protected override void RegisterRPCs(HawkNetworkObject networkObject)
 	{
 		base.RegisterRPCs(networkObject);
-		RPC_CLIENT_PLAYER_VEHICLE_ENTERED_SHOP = networkObject.RegisterRPC(ClientPlayerVehicleEnteredShop, RPCValidateMask.SERVER);
-		RPC_CLIENT_PLAYER_VEHICLE_EXITED_SHOP = networkObject.RegisterRPC(ClientPlayerVehicleExitedShop, RPCValidateMask.SERVER);
+		RPC_CLIENT_PLAYER_VEHICLE_ENTERED_SHOP = networkObject.RegisterRPC(ClientPlayerVehicleEnteredShop, RPCValidateMask.Server);
+		RPC_CLIENT_PLAYER_VEHICLE_EXITED_SHOP = networkObject.RegisterRPC(ClientPlayerVehicleExitedShop, RPCValidateMask.Server);
 		RPC_SERVER_REQUEST_CANCEL = networkObject.RegisterRPC(ServerRequestCancel);
 		RPC_SERVER_REQUEST_APPLY = networkObject.RegisterRPC(ServerRequestApply);
-		RPC_CLIENT_SET_IN_USE = networkObject.RegisterRPC(ClientSetInUse, RPCValidateMask.SERVER);
+		RPC_CLIENT_SET_IN_USE = networkObject.RegisterRPC(ClientSetInUse, RPCValidateMask.Server);
 	}
 
 	protected override void NetworkStart(HawkNetworkObject networkObject)
@@ -167,7 +167,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 		playerVehicle.SetIndestructable(this, bIndestructable: true);
 		activeController.onServerPlayerDestroyed += OnServerShopPlayerDestroyed;
 		networkObject.SendRPC(RPC_CLIENT_PLAYER_VEHICLE_ENTERED_SHOP, driverController.networkObject.GetOwner(), playerVehicle.networkObject.GetNetworkID(), driverController.networkObject.GetNetworkID());
-		networkObject.SendRPC(RPC_CLIENT_SET_IN_USE, bReliable: true, RPCRecievers.ALL, bInUse: true);
+		networkObject.SendRPC(RPC_CLIENT_SET_IN_USE, bReliable: true, RPCRecievers.All, bInUse: true);
 	}
 
 	private void ServerExitShop()
@@ -183,7 +183,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 		activeController.onServerPlayerDestroyed -= OnServerShopPlayerDestroyed;
 		activeVehicle.SetIndestructable(this, bIndestructable: false);
 		networkObject.SendRPC(RPC_CLIENT_PLAYER_VEHICLE_EXITED_SHOP, activeController.networkObject.GetOwner(), activeVehicle.networkObject.GetNetworkID(), activeController.networkObject.GetNetworkID());
-		networkObject.SendRPC(RPC_CLIENT_SET_IN_USE, bReliable: true, RPCRecievers.ALL, bInUse: false);
+		networkObject.SendRPC(RPC_CLIENT_SET_IN_USE, bReliable: true, RPCRecievers.All, bInUse: false);
 		activeVehicle = null;
 		activeController = null;
 	}
@@ -219,7 +219,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 	{
 		if (playerController && playerController.IsLocal() && networkObject != null && playerController && playerController.IsLocal())
 		{
-			networkObject.SendRPC(RPC_SERVER_REQUEST_CANCEL, RPCRecievers.SERVER_HOST, playerController.networkObject.GetNetworkID());
+			networkObject.SendRPC(RPC_SERVER_REQUEST_CANCEL, RPCRecievers.Server, playerController.networkObject.GetNetworkID());
 		}
 	}
 
@@ -227,7 +227,7 @@ internal class SpaceShipVehicleCustomizeShop : HawkNetworkBehaviour, IVehicleCus
 	{
 		if (playerController && playerController.IsLocal() && networkObject != null && playerController && playerController.IsLocal())
 		{
-			networkObject.SendRPC(RPC_SERVER_REQUEST_APPLY, RPCRecievers.SERVER_HOST, playerController.networkObject.GetNetworkID(), vehicleCustomizeData.SerializeNonAlloc());
+			networkObject.SendRPC(RPC_SERVER_REQUEST_APPLY, RPCRecievers.Server, playerController.networkObject.GetNetworkID(), vehicleCustomizeData.SerializeNonAlloc());
 		}
 	}
 

@@ -25,7 +25,7 @@ public class SpaceTurtleEasterEggAllButton : HawkNetworkSubBehaviour
     {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_COMPLETE = networkObject.RegisterRPC(ClientComplete, RPCValidateMask.Local);
+        RPC_CLIENT_COMPLETE = networkObject.RegisterRPC(ClientComplete, RPCValidateMask.Server);
     }
 
     void Awake()
@@ -69,7 +69,7 @@ public class SpaceTurtleEasterEggAllButton : HawkNetworkSubBehaviour
     {
         if (networkObject != null && networkObject.IsServer())
         {
-            networkObject.SendRPC(RPC_CLIENT_COMPLETE, RPCRecievers.Everyone);
+            networkObject.SendRPC(RPC_CLIENT_COMPLETE, RPCRecievers.All);
         }
     }
 

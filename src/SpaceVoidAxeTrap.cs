@@ -32,7 +32,7 @@ class SpaceVoidAxeTrap : HawkNetworkBehaviour
     {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_TRIGGER = networkObject.RegisterRPC(ClientTrigger, RPCValidateMask.Local);
+        RPC_CLIENT_TRIGGER = networkObject.RegisterRPC(ClientTrigger, RPCValidateMask.Server);
     }
 
     protected override void NetworkStart(HawkNetworkObject networkObject)
@@ -104,7 +104,7 @@ class SpaceVoidAxeTrap : HawkNetworkBehaviour
             animation.playAutomatically = true;
         }
 
-        networkObject.SendRPC(RPC_CLIENT_TRIGGER, HawkNetworking.RPCRecievers.Everyone);
+        networkObject.SendRPC(RPC_CLIENT_TRIGGER, HawkNetworking.RPCRecievers.All);
     }
 
     void OnCollisionEventEnter(CollisionEvent collisionEvent, Collision collision)

@@ -21,7 +21,7 @@ class SpaceVoidCrystal : HawkNetworkBehaviour, ISpaceProjectileCallback
     {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_HIT = networkObject.RegisterRPC(ClientHit, RPCValidateMask.Local);
+        RPC_CLIENT_HIT = networkObject.RegisterRPC(ClientHit, RPCValidateMask.Server);
     }
 
     private void OnCollisionEnter(Collision collision)
@@ -50,7 +50,7 @@ class SpaceVoidCrystal : HawkNetworkBehaviour, ISpaceProjectileCallback
             return;
         }
 
-        networkObject.SendRPC(RPC_CLIENT_HIT, HawkNetworking.RPCRecievers.Everyone);
+        networkObject.SendRPC(RPC_CLIENT_HIT, HawkNetworking.RPCRecievers.All);
     }
 
     bool ISpaceProjectileCallback.OnSpaceProjectileHit(SpaceProjectile projectile)

@@ -18,7 +18,7 @@ class SpaceVoidDartTrap : HawkNetworkBehaviour
     {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_FIRE = networkObject.RegisterRPC(ClientFire, RPCValidateMask.Local);
+        RPC_CLIENT_FIRE = networkObject.RegisterRPC(ClientFire, RPCValidateMask.Server);
     }
 
     protected override void NetworkStart(HawkNetworkObject networkObject)
@@ -45,7 +45,7 @@ class SpaceVoidDartTrap : HawkNetworkBehaviour
             return;
         }
 
-        networkObject.SendRPC(RPC_CLIENT_FIRE, HawkNetworking.RPCRecievers.Everyone);
+        networkObject.SendRPC(RPC_CLIENT_FIRE, HawkNetworking.RPCRecievers.All);
     }
 
     void ClientFire(HawkNetReader reader, HawkRPCInfo info)

@@ -18,7 +18,7 @@ class SpaceVoidPlantBlob : HawkNetworkBehaviour
     {
         base.RegisterRPCs(networkObject);
 
-        RPC_CLIENT_TRIGGER = networkObject.RegisterRPC(ClientTrigger, RPCValidateMask.Local);
+        RPC_CLIENT_TRIGGER = networkObject.RegisterRPC(ClientTrigger, RPCValidateMask.Server);
     }
 
     public void ServerTrigger()
@@ -29,7 +29,7 @@ class SpaceVoidPlantBlob : HawkNetworkBehaviour
         }
 
         // Every call is broadcast, so repeated triggers restart the cross-fade on all peers.
-        networkObject.SendRPC(RPC_CLIENT_TRIGGER, HawkNetworking.RPCRecievers.Everyone);
+        networkObject.SendRPC(RPC_CLIENT_TRIGGER, HawkNetworking.RPCRecievers.All);
     }
 
     void ClientTrigger(HawkNetReader reader, HawkRPCInfo info)

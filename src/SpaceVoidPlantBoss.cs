@@ -51,9 +51,9 @@ class SpaceVoidPlantBoss : HawkNetworkBehaviour {
 
 	protected override void RegisterRPCs(HawkNetworkObject networkObject) {
 		base.RegisterRPCs(networkObject);
-		RPC_CLIENT_SET_BOSSMODE = networkObject.RegisterRPC(ClientSetBossMode, RPCValidateMask.FromClient);
-		RPC_CLIENT_TRIGGER_SLEEP = networkObject.RegisterRPC(ClientTriggerSleep, RPCValidateMask.FromClient);
-		RPC_CLIENT_ATTACK = networkObject.RegisterRPC(ClientAttack, RPCValidateMask.FromClient);
+		RPC_CLIENT_SET_BOSSMODE = networkObject.RegisterRPC(ClientSetBossMode, RPCValidateMask.Server);
+		RPC_CLIENT_TRIGGER_SLEEP = networkObject.RegisterRPC(ClientTriggerSleep, RPCValidateMask.Server);
+		RPC_CLIENT_ATTACK = networkObject.RegisterRPC(ClientAttack, RPCValidateMask.Server);
 	}
 
 	protected override void NetworkStart(HawkNetworkObject networkObject) {

@@ -17,7 +17,7 @@ class SpaceVoidPlantBossPlayerDeath : HawkNetworkBehaviour {
 	
 	protected override void RegisterRPCs(HawkNetworkObject networkObject) {
 		base.RegisterRPCs(networkObject);
-		RPC_CLIENT_ANIMATION = networkObject.RegisterRPC(ClientAnimation, RPCValidateMask.FromClient);
+		RPC_CLIENT_ANIMATION = networkObject.RegisterRPC(ClientAnimation, RPCValidateMask.Server);
 	}
 	
 	public void ServerTrigger(PlayerCharacter playerCharacter) {

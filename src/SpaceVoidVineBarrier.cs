@@ -16,7 +16,7 @@ class SpaceVoidVineBarrier : HawkNetworkBehaviour, ISleepable {
 
     protected override void RegisterRPCs(HawkNetworkObject networkObject) {
         base.RegisterRPCs(networkObject);
-        RPC_CLIENT_SET_OPEN = networkObject.RegisterRPC(ClientSetOpen, RPCValidateMask.FromClient);
+        RPC_CLIENT_SET_OPEN = networkObject.RegisterRPC(ClientSetOpen, RPCValidateMask.Server);
     }
 
     /// <summary>

@@ -14,7 +14,7 @@ public class SpaceVoidVineTrapTrigger : HawkNetworkBehaviour
 
 	protected override void RegisterRPCs(HawkNetworkObject networkObject) {
 		base.RegisterRPCs(networkObject);
-		RPC_CLIENT_PLAY = networkObject.RegisterRPC(ClientPlay, RPCValidateMask.FromClient);
+		RPC_CLIENT_PLAY = networkObject.RegisterRPC(ClientPlay, RPCValidateMask.Server);
 	}
 
 	protected override void NetworkStart(HawkNetworkObject networkObject) {

@@ -11,7 +11,7 @@ public class SpaceWarpBoost : HawkNetworkSubBehaviour {
 
     public override void RegisterRPCs(HawkNetworkObject networkObject) {
         base.RegisterRPCs(networkObject);
-        RPC_CLIENT_WARP = networkObject.RegisterRPC(ClientWarp, RPCValidateMask.FromClient);
+        RPC_CLIENT_WARP = networkObject.RegisterRPC(ClientWarp, RPCValidateMask.Server);
     }
 
     public override void NetworkStart(HawkNetworkObject networkObject) {

@@ -9,7 +9,7 @@ public class SpaceWorldBoundCamera : HawkNetworkBehaviour
 	{
 		base.RegisterRPCs(networkObject);
 		// A malformed target RPC disconnects the sender.
-		RPC_CLIENT_SET_TARGET = networkObject.RegisterRPC(ClientSetTarget, RPCValidateMask.DisconnectIfInvalid);
+		RPC_CLIENT_SET_TARGET = networkObject.RegisterRPC(ClientSetTarget, RPCValidateMask.Server);
 	}
 
 	public void ServerSetTarget(HawkNetworkBehaviour target, PlayerController controller)

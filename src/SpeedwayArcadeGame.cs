@@ -77,15 +77,15 @@ public class SpeedwayArcadeGame : HawkNetworkBehaviour
 
         RPC_SERVER_REQUEST_ENTER = networkObject.RegisterRPC(ServerRequestEnter);
         RPC_SERVER_REQUEST_EXIT = networkObject.RegisterRPC(ServerRequestExit, ValidateClient);
-        RPC_CLIENT_ENTERED_EXITED = networkObject.RegisterRPC(ClientEnterExited, RPCValidateMask.ServerOnly);
-        RPC_CLIENT_ENTERED = networkObject.RegisterRPC(ClientEntered, RPCValidateMask.ServerOnly);
-        RPC_CLIENT_EXITED = networkObject.RegisterRPC(ClientExited, RPCValidateMask.ServerOnly);
+        RPC_CLIENT_ENTERED_EXITED = networkObject.RegisterRPC(ClientEnterExited, RPCValidateMask.Server);
+        RPC_CLIENT_ENTERED = networkObject.RegisterRPC(ClientEntered, RPCValidateMask.Server);
+        RPC_CLIENT_EXITED = networkObject.RegisterRPC(ClientExited, RPCValidateMask.Server);
         RPC_SERVER_RELIABLE_INPUT = networkObject.RegisterRPC(ServerReliableInput, ValidateClient);
-        RPC_CLIENT_MOVED = networkObject.RegisterRPC(ClientMoved, RPCValidateMask.ServerOnly);
-        RPC_CLIENT_SET_SPEED = networkObject.RegisterRPC(ClientSetSpeed, RPCValidateMask.ServerOnly);
-        RPC_CLIENT_SET_SCORE = networkObject.RegisterRPC(ClientSetScore, RPCValidateMask.ServerOnly);
-        RPC_CLIENT_BULLET_SPAWNED = networkObject.RegisterRPC(ClientBulletSpawned, RPCValidateMask.ServerOnly);
-        RPC_CLIENT_BULLET_DESTROYED = networkObject.RegisterRPC(ClientBulletDestroyed, RPCValidateMask.ServerOnly);
+        RPC_CLIENT_MOVED = networkObject.RegisterRPC(ClientMoved, RPCValidateMask.Server);
+        RPC_CLIENT_SET_SPEED = networkObject.RegisterRPC(ClientSetSpeed, RPCValidateMask.Server);
+        RPC_CLIENT_SET_SCORE = networkObject.RegisterRPC(ClientSetScore, RPCValidateMask.Server);
+        RPC_CLIENT_BULLET_SPAWNED = networkObject.RegisterRPC(ClientBulletSpawned, RPCValidateMask.Server);
+        RPC_CLIENT_BULLET_DESTROYED = networkObject.RegisterRPC(ClientBulletDestroyed, RPCValidateMask.Server);
     }
 
     protected override void NetworkStart(HawkNetworkObject networkObject)
@@ -188,7 +188,7 @@ public class SpeedwayArcadeGame : HawkNetworkBehaviour
                 SpeedPacket.speed = currentSpeed;
                 networkObject.SendRPCUnreliable(
                     RPC_CLIENT_SET_SPEED,
-                    RPCRecievers.Multicast,
+                    RPCRecievers.All,
                     SpeedPacket.SerializeNonAlloc());
             }
         }
@@ -244,7 +244,7 @@ public class SpeedwayArcadeGame : HawkNetworkBehaviour
             {
                 networkObject.SendRPCUnreliable(
                     RPC_CLIENT_BULLET_DESTROYED,
-                    RPCRecievers.Multicast);
+                    RPCRecievers.All);
             }
         }
     }
@@ -291,7 +291,7 @@ public class SpeedwayArcadeGame : HawkNetworkBehaviour
                     {
                         networkObject.SendRPCUnreliable(
                             RPC_CLIENT_BULLET_SPAWNED,
-                            RPCRecievers.Multicast);
+                            RPCRecievers.All);
                     }
                     
                     x.StartCoroutine(SimulateBullet(x, line));
@@ -446,7 +446,7 @@ public class SpeedwayArcadeGame : HawkNetworkBehaviour
         networkObject.SendRPC(
             RPC_CLIENT_ENTERED_EXITED,
             true,
-            RPCRecievers.Observers,
+            RPCRecievers.AllClients,
             HawkNetworkManager.DefaultInstance.GetTimestep(),
             true);
     }
@@ -498,7 +498,7 @@ public class SpeedwayArcadeGame : HawkNetworkBehaviour
 
         networkObject.SendRPC(
             RPC_CLIENT_ENTERED_EXITED,
-            RPCRecievers.Multicast,
+            RPCRecievers.All,
             HawkNetworkManager.DefaultInstance.GetTimestep(),
             false);
         networkObject.ClearBuffered(RPC_CLIENT_ENTERED_EXITED);
@@ -549,7 +549,7 @@ public class SpeedwayArcadeGame : HawkNetworkBehaviour
                 bikeRigidbody.MovePosition(targetTransform.position);
                 networkObject.SendRPC(
                     RPC_CLIENT_MOVED,
-                    RPCRecievers.Multicast);
+                    RPCRecievers.All);
             }
         }
     }
@@ -760,7 +760,7 @@ public class SpeedwayArcadeGame : HawkNetworkBehaviour
                     networkObject.SendRPC(
                         RPC_CLIENT_SET_SCORE,
                         true,
-                        RPCRecievers.Host | RPCRecievers.Observers,
+                        RPCRecievers.Server | RPCRecievers.AllClients,
                         score);
                 }
             }

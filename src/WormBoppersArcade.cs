@@ -80,9 +80,9 @@ internal class WormBoppersArcade : HawkNetworkBehaviour, IWobblySoundRoomChangea
 		base.RegisterRPCs(networkObject);
 		// Client RPCs accept only server-sent calls. Server RPCs pass only if the sender owns the
 		// currently seated driver.
-		RPC_CLIENT_SET_SCORE = networkObject.RegisterRPC(ClientSetScore, RPCValidateMask.Self);
+		RPC_CLIENT_SET_SCORE = networkObject.RegisterRPC(ClientSetScore, RPCValidateMask.Server);
 		RPC_SERVER_SET_SCORE = networkObject.RegisterRPC(ServerSetScore, OnValidateSetScore);
-		RPC_CLIENT_PLAY_FAIL = networkObject.RegisterRPC(ClientPlayFail, RPCValidateMask.Self);
+		RPC_CLIENT_PLAY_FAIL = networkObject.RegisterRPC(ClientPlayFail, RPCValidateMask.Server);
 		RPC_SERVER_PLAY_FAIL = networkObject.RegisterRPC(ServerPlayFail, OnValidateSetScore);
 	}
 

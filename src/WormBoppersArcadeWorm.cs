@@ -85,10 +85,10 @@ internal class WormBoppersArcadeWorm : HawkNetworkSubBehaviour
 	public override void RegisterRPCs(HawkNetworkObject networkObject)
 	{
 		base.RegisterRPCs(networkObject);
-		RPC_CLIENT_UP = networkObject.RegisterRPC(ClientUp, RPCValidateMask.Self);
-		RPC_CLIENT_DOWN = networkObject.RegisterRPC(ClientDown, RPCValidateMask.Self);
-		RPC_CLIENT_WACKED = networkObject.RegisterRPC(ClientWacked, RPCValidateMask.Self);
-		RPC_CLIENT_SET_MODEL = networkObject.RegisterRPC(ClientSetModel, RPCValidateMask.Self);
+		RPC_CLIENT_UP = networkObject.RegisterRPC(ClientUp, RPCValidateMask.Server);
+		RPC_CLIENT_DOWN = networkObject.RegisterRPC(ClientDown, RPCValidateMask.Server);
+		RPC_CLIENT_WACKED = networkObject.RegisterRPC(ClientWacked, RPCValidateMask.Server);
+		RPC_CLIENT_SET_MODEL = networkObject.RegisterRPC(ClientSetModel, RPCValidateMask.Server);
 		RPC_SERVER_UP = networkObject.RegisterRPC(ServerUp, ValidateOwner);
 		RPC_SERVER_DOWN = networkObject.RegisterRPC(ServerDown, ValidateOwner);
 		RPC_SERVER_WACKED = networkObject.RegisterRPC(ServerWacked, ValidateOwner);

@@ -136,7 +136,7 @@ public class AlienSecretGravityPuzzleMovingPlatform : HawkNetworkBehaviour
                 vel.x = vel.z = 0f;
                 rb.velocity = vel;
             }
-            completedCoroutine = StartCoroutine(ko());
+            completedCoroutine = StartCoroutine(RestartAfterPlayersLeave());
             StopMovingCoroutine();
         }
     }
@@ -145,7 +145,7 @@ public class AlienSecretGravityPuzzleMovingPlatform : HawkNetworkBehaviour
     /// Waits until no players are on the platform, then 10 s more, then restarts with a vanish. On
     /// clients this coroutine also runs, but Restart returns early there.
     /// </summary>
-    IEnumerator ko()
+    IEnumerator RestartAfterPlayersLeave()
     {
         while(onPlatformTrigger.ContainsPlayers())
             yield return null;

@@ -555,7 +555,7 @@ class SpaceDinerJobTable : HawkNetworkBehaviour
             var id = npcsPacket.npcNetworkids[i];
             if (!previousNPCs.Contains(id) || npcs == null || !npcs.Exists(n => n && n.networkObject != null && n.networkObject.GetNetworkID() == id))
             {
-                npcsPacket.awaitingNPCsCoroutines.Add(StartCoroutine(NetworkCoroutine.WaitUntillNetworkObjectAvaliable<SpaceDinerJobNPC>(npcsPacket.npcNetworkids[i], OnClientNPCAvaliable)));
+                npcsPacket.awaitingNPCsCoroutines.Add(StartCoroutine(NetworkCoroutine.WaitUntillNetworkObjectAvaliable<SpaceDinerJobNPC>(id, OnClientNPCAvaliable)));
             }
         }
     }

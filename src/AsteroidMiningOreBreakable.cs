@@ -67,11 +67,11 @@ public class AsteroidMiningOreBreakable : HawkNetworkBehaviour
         if (bMined || networkObject == null)
             return;
 
-        // Set before the server check so repeated explosions or hits never mine twice.
-        bMined = true;
-
         if (networkObject.IsServer())
         {
+            // Set on the server only, so repeated explosions or hits never mine twice there, and a
+            // client still mines when the server's message comes.
+            bMined = true;
             OnMined(data);
 
             // Others only, because the server has already run OnMined itself.

@@ -146,7 +146,7 @@ public class SpeedwayArcadeGame : HawkNetworkBehaviour
         {
             networkObject.SendRPC(
                 RPC_SERVER_REQUEST_ENTER,
-                RPCRecievers.All,
+                RPCRecievers.Server,
                 controller.networkObject.GetNetworkID());
         }
     }
